@@ -1,0 +1,3 @@
+using UnityEngine;
+
+delegate void AudioRecorderSuccessCallback();

@@ -1,0 +1,10 @@
+using UnityEngine;
+
+namespace CallbackDelegate
+{
+    class CallbackDelegate
+    {
+    }
+
+
+}

@@ -1,0 +1,4 @@
+namespace Convert
+{
+    public delegate T ConvertDelegate<T>(System.IntPtr ptr);
+}
