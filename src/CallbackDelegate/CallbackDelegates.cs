@@ -1,0 +1,6 @@
+namespace CallbackDelegate
+{
+    public delegate void VoidCallback();
+
+    public delegate void StepperCallback(int value);
+}

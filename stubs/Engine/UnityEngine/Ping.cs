@@ -1,0 +1,33 @@
+// Stand-in for Unity's UnityEngine.Ping: sends a real ICMP echo in the background; time is the round trip in ms, -1 until done or on failure.
+using System.Threading.Tasks;
+
+namespace UnityEngine
+{
+    public sealed class Ping
+    {
+        volatile bool done;
+        volatile int ms = -1;
+
+        public string ip { get; }
+        public bool isDone => done;
+        public int time => done ? ms : -1;
+
+        public Ping(string address)
+        {
+            ip = address;
+            Task.Run(async () =>
+            {
+                try
+                {
+                    using var p = new System.Net.NetworkInformation.Ping();
+                    var reply = await p.SendPingAsync(address, 2000);
+                    if (reply.Status == System.Net.NetworkInformation.IPStatus.Success) ms = (int)reply.RoundtripTime;
+                }
+                catch (System.Exception) { }
+                done = true;
+            });
+        }
+
+        public void DestroyPing() { }
+    }
+}

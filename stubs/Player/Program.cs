@@ -1,0 +1,107 @@
+// The stand-in for the Unity player (the program's start): loads AppLaunchScene, runs frames and takes the user's touches as typed commands.
+using System;
+using System.Globalization;
+using System.Linq;
+using UnityEngine;
+using UnityEngine.EventSystems;
+using UnityEngine.SceneManagement;
+using UnityEngine.UI;
+
+public static class Program
+{
+    public static int Main(string[] args)
+    {
+        SceneManager.LoadScene(args.Length > 0 ? args[0] : "AppLaunchScene");
+        EngineLoop.Step();
+        string line;
+        while ((line = Console.ReadLine()) != null && !EngineLoop.QuitRequested)
+        {
+            line = line.Trim();
+            if (line.Length == 0 || line.StartsWith("#")) continue;
+            try { Run(line); }
+            catch (Exception e) { Console.WriteLine("! " + e.Message); }
+        }
+        if (!EngineLoop.QuitRequested) EngineLoop.Run(5f);
+        return 0;
+    }
+
+    static void Run(string line)
+    {
+        string[] words = line.Split(new[] { ' ' }, 2);
+        string rest = words.Length > 1 ? words[1].Trim() : "";
+        switch (words[0])
+        {
+            case "wait": EngineLoop.Run(float.Parse(rest, CultureInfo.InvariantCulture)); break;
+            case "scene": Console.WriteLine("scene: " + SceneManager.GetActiveScene().name); break;
+            case "dump": Dump(rest); break;
+            case "click": Act(rest, go => UserInput.Click(go)); break;
+            case "type":
+                {
+                    string[] p = rest.Split(new[] { ' ' }, 2);
+                    Act(p[0], go => UserInput.Type(go, p.Length > 1 ? p[1] : ""));
+                    break;
+                }
+            case "drag":
+                {
+                    string[] p = rest.Split(' ');
+                    Vector2 delta = new Vector2(float.Parse(p[1], CultureInfo.InvariantCulture), float.Parse(p[2], CultureInfo.InvariantCulture));
+                    Act(p[0], go => UserInput.Drag(go, delta));
+                    break;
+                }
+            default: Console.WriteLine("! unknown command: " + words[0]); break;
+        }
+    }
+
+    static void Act(string path, Func<GameObject, bool> action)
+    {
+        GameObject go = Lookup(path);
+        if (go == null) { Console.WriteLine("! no active object " + path); return; }
+        if (!action(go)) Console.WriteLine("! nothing took the input on " + path);
+        EngineLoop.Step();
+    }
+
+    // an active object by its path from a root ("Root/Child/Grandchild"); the last path part alone also matches anywhere
+    static GameObject Lookup(string path)
+    {
+        string[] parts = path.Split('/');
+        foreach (GameObject root in Roots())
+        {
+            Transform t = Match(root.transform, parts, 0);
+            if (t != null) return t.gameObject;
+        }
+        return Roots().SelectMany(r => r.GetComponentsInChildren<Transform>()).Select(t => Match(t, parts, 0)).FirstOrDefault(t => t != null)?.gameObject;
+    }
+
+    static Transform Match(Transform t, string[] parts, int i)
+    {
+        if (!t.gameObject.activeInHierarchy || t.name != parts[i]) return null;
+        if (i == parts.Length - 1) return t;
+        foreach (Transform c in t) { Transform found = Match(c, parts, i + 1); if (found != null) return found; }
+        return null;
+    }
+
+    // the active roots of every loaded scene, DontDestroyOnLoad ones included
+    static GameObject[] Roots()
+    {
+        return Object.FindObjectsOfType<Transform>().Select(t => t.root.gameObject).Distinct().ToArray();
+    }
+
+    // the screen: active objects with what they show
+    static void Dump(string path)
+    {
+        GameObject[] roots = path.Length > 0 ? new[] { Lookup(path) } : Roots();
+        foreach (GameObject root in roots.Where(r => r != null)) Dump(root.transform, 0);
+    }
+
+    static void Dump(Transform t, int depth)
+    {
+        if (!t.gameObject.activeInHierarchy) return;
+        string shown = "";
+        if (t.TryGetComponent(out Text text) && text.enabled && !string.IsNullOrEmpty(text.text)) shown += " \"" + text.text.Replace("\n", "\\n") + "\"";
+        if (t.TryGetComponent(out InputField input)) shown += " [input: " + input.text + "]";
+        if (t.TryGetComponent(out Toggle toggle)) shown += toggle.isOn ? " [on]" : " [off]";
+        if (t.TryGetComponent(out Button _)) shown += " [button]";
+        Console.WriteLine(new string(' ', depth * 2) + t.name + shown);
+        foreach (Transform c in t) Dump(c, depth + 1);
+    }
+}
