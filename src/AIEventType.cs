@@ -11,7 +11,7 @@ public enum AIEventType
 // AI 游戏音符判定，数值为 GameScore.statusExclusiveCountArr 的下标（与 GameScoreClass.GameNoteStatus 同序）
 public enum AIGameStatusType
 {
-    AI_PERFECT,
-    AI_LATE,
     AI_EARLY,
+    AI_LATE,
+    AI_PERFECT,
 }

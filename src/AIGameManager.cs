@@ -504,7 +504,7 @@ public class AIGameManager : MonoBehaviour
         System.IntPtr musicScoreRenderPtr;
         float headTime;
         float slicedOffsetTime;
-        string lastPath = LessonUtil.getLastPath(path);
+        string lastPath = Util.getLastPath(path);
         //判断有没有该musicScore，有的话直接获取
         string keyName = BITParse.BITParse.getMusicScoreRenderKeyname(lastPath, 0, 0);
         

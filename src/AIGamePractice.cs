@@ -154,16 +154,16 @@ public class AIGamePractice : MonoBehaviour, IBITResourceObject
         if (staveResource.type == ResourceType.ResourceType_AIGamePractice || staveResource.type == ResourceType.ResourceType_VideoStaveInternal || staveResource.type == ResourceType.ResourceType_VideoStaveExternal)
         {
             VideoStaveData videoStaveData = (VideoStaveData)staveResource.data;
-            accompanimentUrl = LessonUtil.URLtoLessonPath(videoStaveData.accompaniment_url, Singleton<LessonData>.Instance.getCurrentLessonId());
+            accompanimentUrl = Util.URLtoLessonPath(videoStaveData.accompaniment_url, Singleton<LessonData>.Instance.getCurrentLessonId());
             bgMusicUrl = videoStaveData.ralvebexName;
-            bgMusicUrl = LessonUtil.URLtoLessonPath(bgMusicUrl,Singleton<LessonData>.Instance.getCurrentLessonId());
+            bgMusicUrl = Util.URLtoLessonPath(bgMusicUrl,Singleton<LessonData>.Instance.getCurrentLessonId());
             videoOffsetTime = videoStaveData.offsetTime;
-            string videoUrl = LessonUtil.URLtoLessonPath(videoStaveData.videoUrl, Singleton<LessonData>.Instance.getCurrentLessonId(), true);
+            string videoUrl = Util.URLtoLessonPath(videoStaveData.videoUrl, Singleton<LessonData>.Instance.getCurrentLessonId(), true);
             initVideo(videoUrl);
         }
         else
         {
-            accompanimentUrl = LessonUtil.URLtoLessonPath(((StaveData)staveResource.data).accompaniment_url, Singleton<LessonData>.Instance.getCurrentLessonId());
+            accompanimentUrl = Util.URLtoLessonPath(((StaveData)staveResource.data).accompaniment_url, Singleton<LessonData>.Instance.getCurrentLessonId());
             initVideo();
         }
 

@@ -74,8 +74,8 @@ public class AudioTest : MonoBehaviour {
     /// <param name="status"></param>
     [MonoPInvokeCallback(typeof(AudioProcess.ChordCallBackDelegate))]
     public static void audioCallBack(IntPtr statusArr, IntPtr freArr, int status, int length) {
-        int[] statusData = Convert.Convert.convertGenericArr<int, int>(statusArr, length);
-        float[] freData = Convert.Convert.convertGenericArr<float, float>(freArr, length);
+        int[] statusData = PtrConvert.PtrConvert.convertGenericArr<int, int>(statusArr, length);
+        float[] freData = PtrConvert.PtrConvert.convertGenericArr<float, float>(freArr, length);
         string str = string.Empty;
         if (statusData != null) {
             for (int i = 0; i < length; i++) {

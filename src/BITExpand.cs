@@ -194,7 +194,7 @@ public class BITExpand : MonoBehaviour, IBITResourceObject
         GameObjectPanelExtend.setVisible(displayUI.gameObject, false);
         GameObjectPanelExtend.setVisible(displayImg.gameObject, true);
         Singleton<Tipsmanager>.Instance.ShowTips(TipType.none, this.gameObject, "正在加载...");
-        string imagePathFinal = LessonUtil.URLtoLessonPath(imagePath, Singleton<LessonData>.Instance.getCurrentLessonId());
+        string imagePathFinal = Util.URLtoLessonPath(imagePath, Singleton<LessonData>.Instance.getCurrentLessonId());
         if (File.Exists(imagePathFinal))
         {
             Singleton<ImageLoader>.Instance.LoadImage(imagePathFinal, displayImg);
@@ -405,7 +405,7 @@ public class BITExpand : MonoBehaviour, IBITResourceObject
             string imgUrl = info.coverUrl;
             nameText.text = info.title;
 
-            string localImgUrl = LessonUtil.URLtoLessonPath(imgUrl, Singleton<LessonData>.Instance.getCurrentLessonId());
+            string localImgUrl = Util.URLtoLessonPath(imgUrl, Singleton<LessonData>.Instance.getCurrentLessonId());
             if (File.Exists(localImgUrl))
             {
                 Singleton<ImageLoader>.Instance.LoadImage(localImgUrl, thumbImg);

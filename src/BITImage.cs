@@ -108,7 +108,7 @@ public class BITImage:MonoBehaviour, BIT.IBITResourceObject
         base.gameObject.SetActive(true);
         
         string url = ((BIT.SampleData)bitResource.data).url;
-        string filePath = LessonUtil.URLtoLessonPath(url, Singleton<LessonData>.Instance.getCurrentLessonId(), false);
+        string filePath = Util.URLtoLessonPath(url, Singleton<LessonData>.Instance.getCurrentLessonId(), false);
         if (File.Exists(filePath))
         {
             loadImage(filePath);

@@ -2150,7 +2150,7 @@ public class BITMakerL : MonoBehaviour, ICanvasRaycastFilter
     {
         int PerOffTime = 1;
         int AllOffTime = 10;
-        BITEvent bitEvent = null;
+        BITEvent bitEvent;
 
         foreach (var item in this.resObjectsMap)
         {

@@ -58,7 +58,7 @@ public class BITVideoPlayer : MonoBehaviour, IBITResourcePlayObject
             SampleData data = (SampleData)bitResource.data;
             string url = data.url;
 
-            string fileUrl = LessonUtil.URLtoLessonPath(url, Singleton<LessonData>.Instance.getCurrentLessonId(), true);
+            string fileUrl = Util.URLtoLessonPath(url, Singleton<LessonData>.Instance.getCurrentLessonId(), true);
             {
                 if (File.Exists(fileUrl))
                 {

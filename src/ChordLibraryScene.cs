@@ -2,7 +2,7 @@ using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UI;
 using System;
-using ChordUtil;
+using static ChordUtil;
 using ChordLibrary;
 using DG.Tweening;
 using MIDIToolbox;
@@ -55,8 +55,8 @@ public class ChordLibraryScene: MonoBehaviour {
 		MidiToolbox.create (ApplicationData.isGuitar () ? 25 : 24);
 
 		spriteSet = CCStaveSpriteSet.Instance;
-		baseNameArr = ChordUtil.ChordUtil.Instance.getBaseNameArr ();
-		rulesArr = ChordUtil.ChordUtil.Instance.getRulesArr ();
+		baseNameArr = ChordUtil.Instance.getBaseNameArr ();
+		rulesArr = ChordUtil.Instance.getRulesArr ();
 		initChordContent ();
 		initChordFretboard ();
 
@@ -118,7 +118,7 @@ public class ChordLibraryScene: MonoBehaviour {
 
 	private void initChordFretboard() {
 		ChordFretboard.create ();
-		ChordFretboard.setTune (ChordUtil.ChordUtil.reversedTuneArr);
+		ChordFretboard.setTune (ChordUtil.reversedTuneArr);
 	}
 
 	private void initLeftScrollView() {
@@ -895,7 +895,7 @@ public class ChordLibraryScene: MonoBehaviour {
 				}
 			}
 
-			ChordUtil.ChordUtil.PlayChordSound (infor);
+			ChordUtil.PlayChordSound (infor);
 		};
 
 		if (curSelectedItemIndex == -1 && dataIndex == 0) {

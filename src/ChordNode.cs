@@ -416,6 +416,11 @@ public class ChordNode  {
         this.drawChordUI();
     }
 
+    public void UpdateChordUI()
+    {
+        this.drawChordUI();
+    }
+
     public void drawChordUI()
     {
         fretNum = calcFretNum();

@@ -1,6 +1,7 @@
 using UnityEngine;
 using System.Collections.Generic;
 using UnityEngine.UI;
+using UtilExtend;
 
 /// <summary>
 /// panel扩展
@@ -332,7 +333,7 @@ public static class GameObjectPanelExtend
         return alpha;
     }
 
-    public static void setSprite(this GameObject gameObj, Sprite sprite,bool setNativeSize=true)
+    public static void setSprite(this GameObject gameObj, Sprite sprite,bool isClone=true)
     {
         SpriteRenderer spriteRender = gameObj.GetComponent<SpriteRenderer>();
         if (spriteRender != null)
@@ -344,7 +345,7 @@ public static class GameObjectPanelExtend
         if (image != null)
         {
             image.sprite = sprite;
-            if (sprite!= null &&setNativeSize)
+            if (sprite!= null &&isClone)
             {
                 image.SetNativeSize();
             }
@@ -605,7 +606,7 @@ public static class GameObjectPanelExtend
         }
         return new Vector2();
     }
-    public static T clone<T>(this T obj, bool clear = false, string objName = "") where T : Object
+    public static T clone<T>(this T obj, bool isClone = false, string objName = "") where T : Object
     {
         Object destObj;
         Transform transform = null;
@@ -623,7 +624,7 @@ public static class GameObjectPanelExtend
         }
 
         GameObject gameObj=destObj as GameObject;
-        if (clear && gameObj!=null)
+        if (isClone && gameObj!=null)
         {
             transform = gameObj.transform;
             transform.localEulerAngles = new Vector3(0, 0, 0);

@@ -203,15 +203,15 @@ public class LoadResourceScene: MonoBehaviour {
                 string demoUrl = (string)jsonData["data"]["url"];
                 string scoreUrl = (string)jsonData["data"]["score"]["url"];
                 string scoreName = (string)jsonData["data"]["name"];
-                string demoPath = LessonUtil.URLtoDemoPath(demoUrl, materialId, true);
-                string scorePath = LessonUtil.URLtoDemoPath(scoreUrl, materialId, false);
+                string demoPath = Util.URLtoDemoPath(demoUrl, materialId, true);
+                string scorePath = Util.URLtoDemoPath(scoreUrl, materialId, false);
 
                 _redirectParams.Add("offset_time", offsetTime.ToString());
                 _redirectParams.Add("scoreName", scoreName);
                 _redirectParams.Add("videoFilePath", demoPath);
                 _redirectParams.Add("ralvebexFilePath", scorePath);
 
-                LessonUtil.CreateLessonPath("0");
+                Util.CreateLessonPath("0");
 
                 addDownloadQueue("0", demoUrl, true);
                 addDownloadQueue("0", scoreUrl);
@@ -309,8 +309,8 @@ public class LoadResourceScene: MonoBehaviour {
                                 addDownloadQueue(sectionIdJ, captionJ);
                             }
                             JSONArray materials = sections[j]["practice_materials"].AsArray;
-                            LessonUtil.CreateLessonPath(sectionIdJ);
-                            string path = LessonUtil.lessonPath(sectionIdJ) + "main.json";
+                            Util.CreateLessonPath(sectionIdJ);
+                            string path = Util.lessonPath(sectionIdJ) + "main.json";
                             File.WriteAllText(path, event_data);
                             if (string.IsNullOrEmpty(downloadUrlJ) && redirectScene != "class/record")
                             {
@@ -494,7 +494,7 @@ public class LoadResourceScene: MonoBehaviour {
             {
                 string downloadUrl = (string)jsonData["data"]["video_url"];
                 string caption = (string)jsonData["data"]["caption"];
-                string demoPath = LessonUtil.URLtoLessonPath(downloadUrl, lessonId, true);
+                string demoPath = Util.URLtoLessonPath(downloadUrl, lessonId, true);
                 string event_data = (string)jsonData["data"]["event_data"];
 
                 _redirectParams.Add("mainVideoPath", demoPath);
@@ -537,8 +537,8 @@ public class LoadResourceScene: MonoBehaviour {
                 _downloadUrlArr = new List<string>();
                 _savePathArr = new List<string>();
 
-                LessonUtil.CreateLessonPath(lessonId);
-                string path = LessonUtil.lessonPath(lessonId) + "main.json";
+                Util.CreateLessonPath(lessonId);
+                string path = Util.lessonPath(lessonId) + "main.json";
                 File.WriteAllText(path, event_data);
                 if (string.IsNullOrEmpty (downloadUrl)&&redirectScene != "class/record") {
 					Singleton<Tipsmanager>.Instance.ShowTips (TipType.none, gameObject, "课件视频都没有！");
@@ -676,7 +676,7 @@ public class LoadResourceScene: MonoBehaviour {
 		_downloadUrlArr = new List<string>();
 		_savePathArr = new List<string>();
 
-		string path = LessonUtil.lessonPath(lessonId);
+		string path = Util.lessonPath(lessonId);
 		if (!Directory.Exists(path))
 		{
 			Directory.CreateDirectory(path);
@@ -763,7 +763,7 @@ public class LoadResourceScene: MonoBehaviour {
 			Directory.CreateDirectory(tempDir);
 		}
 		//获取文件名
-		string savePath = tempDir + LessonUtil.getLastPath (downloadUrl);
+		string savePath = tempDir + Util.getLastPath (downloadUrl);
 		if (!IsInsideFolder(savePath, tempDir))
 		{
 			return string.Empty;
@@ -786,7 +786,7 @@ public class LoadResourceScene: MonoBehaviour {
 			Directory.CreateDirectory(tempDir);
 		}
 		//获取文件名
-		string savePath = tempDir + LessonUtil.getLastPath (downloadUrl);
+		string savePath = tempDir + Util.getLastPath (downloadUrl);
 		if (!IsInsideFolder(savePath, tempDir))
 		{
 			return string.Empty;
@@ -804,8 +804,8 @@ public class LoadResourceScene: MonoBehaviour {
 			return string.Empty;
 		}
         //获取文件名
-        string savePath = LessonUtil.URLtoLessonPath(downloadUrl, lessonId, isMp4);
-        if (!IsInsideFolder(savePath, LessonUtil.lessonPath(lessonId)))
+        string savePath = Util.URLtoLessonPath(downloadUrl, lessonId, isMp4);
+        if (!IsInsideFolder(savePath, Util.lessonPath(lessonId)))
         {
             return string.Empty;
         }
@@ -919,7 +919,7 @@ public class LoadResourceScene: MonoBehaviour {
 			routeParams["transferTips"] = bitLessonTips;
 		}
 		if("BITPlayer".Equals(redirectScene)){
-			string lessonDir = LessonUtil.lessonPath(bitLessonId);
+			string lessonDir = Util.lessonPath(bitLessonId);
 			long dataSize = UtilTools.getDirectorySize(lessonDir);
 			if(dataSize > 0){
 				LessonDownloadManager.Instance.addLessonDownLoadData(bitLessonId,bitLessonName,dataSize);

@@ -6,6 +6,7 @@ using System.Text.RegularExpressions;
 using UnityEngine.UI;
 using DG.Tweening;
 using SimpleJSON;
+using UtilExtend;
 
 public class LoginPanel : MonoBehaviour
 {

@@ -27,7 +27,7 @@ public class PayHelper : MonoBehaviour
         }
     }
 
-    public event PayDelegate onPayCallback;
+    public PayDelegate onPayCallback;
 
     [CSharpCallLua]
     public delegate void PayDelegate(bool paySuccess);
@@ -96,6 +96,11 @@ public class PayHelper : MonoBehaviour
     {
         string goodsString = string.Format("[[\"{0}\", \"课程\", 1]]", goods_id);
         PayChargeWithGoods(goods_id, goodsString, channel, itemName, showOnGameObjcet, code,coupon);
+    }
+
+    public void PayCharge(string goods_id, string channel, GameObject showOnGameObjcet)
+    {
+        PayCharge(goods_id, channel, string.Empty, showOnGameObjcet);
     }
     /// <summary>
     /// Ios客户端充值回调

@@ -91,7 +91,7 @@ public class SettingPanel : MonoBehaviour {
 		messageBtnText.color = bMessageOpen ? Color.white : cGray;
 		messageBtnText.text = bMessageOpen ? "已开启" : "已关闭";
 
-		instrumentText.text = Singleton<ApplicationData>.Instance.instrumentType == ApplicationData.InstrumentType.Guitar ? "吉他" : "尤克里里";
+		instrumentText.text = Singleton<ApplicationData>.Instance.instrumentType == InstrumentType.Guitar ? "吉他" : "尤克里里";
         if (Application.platform != RuntimePlatform.Android)
         {
             audioTestObj.SetActive(false);
@@ -104,7 +104,7 @@ public class SettingPanel : MonoBehaviour {
 
     private void onInstrumentChanged(object sender,EventArgs e)
     {
-        instrumentText.text = Singleton<ApplicationData>.Instance.instrumentType == ApplicationData.InstrumentType.Guitar ? "吉他" : "尤克里里";
+        instrumentText.text = Singleton<ApplicationData>.Instance.instrumentType == InstrumentType.Guitar ? "吉他" : "尤克里里";
     }
 
 	void resizeScrollContent()

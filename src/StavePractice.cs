@@ -416,8 +416,8 @@ public class StavePractice : MonoBehaviour
         }
         else
         {
-            musicFilePath = UnityEngine.Application.persistentDataPath + "/audio/" + LessonUtil.getLastPath(StavePracticeData.Instance.mp3_url1);
-            standardFilePath = UnityEngine.Application.persistentDataPath + "/audio/" + LessonUtil.getLastPath(StavePracticeData.Instance.mp3_url2);
+            musicFilePath = UnityEngine.Application.persistentDataPath + "/audio/" + Util.getLastPath(StavePracticeData.Instance.mp3_url1);
+            standardFilePath = UnityEngine.Application.persistentDataPath + "/audio/" + Util.getLastPath(StavePracticeData.Instance.mp3_url2);
             if (File.Exists(musicFilePath) || File.Exists(standardFilePath))
             {
                 hasBgAudio = true;
@@ -621,14 +621,14 @@ public class StavePractice : MonoBehaviour
             || staveResource.type == BIT.ResourceType.ResourceType_VideoStaveExternal)
         {
             BIT.VideoStaveData videoStaveResData = (BIT.VideoStaveData)staveResource.data;
-            bgAudioUrl = LessonUtil.URLtoLessonPath(videoStaveResData.accompaniment_url, Singleton<LessonData>.Instance.getCurrentLessonId(), false);
+            bgAudioUrl = Util.URLtoLessonPath(videoStaveResData.accompaniment_url, Singleton<LessonData>.Instance.getCurrentLessonId(), false);
             videoOffsetTime = videoStaveResData.offsetTime;
-            string vidPath = LessonUtil.URLtoLessonPath(videoStaveResData.videoUrl, Singleton<LessonData>.Instance.getCurrentLessonId(), true);
+            string vidPath = Util.URLtoLessonPath(videoStaveResData.videoUrl, Singleton<LessonData>.Instance.getCurrentLessonId(), true);
             initVideo(vidPath);
         }
         else
         {
-            bgAudioUrl = LessonUtil.URLtoLessonPath(((BIT.StaveData)staveResource.data).accompaniment_url, Singleton<LessonData>.Instance.getCurrentLessonId(), false);
+            bgAudioUrl = Util.URLtoLessonPath(((BIT.StaveData)staveResource.data).accompaniment_url, Singleton<LessonData>.Instance.getCurrentLessonId(), false);
             initVideo(string.Empty);
         }
         if (!File.Exists(bgAudioUrl))

@@ -68,8 +68,8 @@ public class StaveVerticalScene : MonoBehaviour
             }
             else
             {
-                mp3Path1 = Application.persistentDataPath + "/audio/" + LessonUtil.getLastPath(StavePracticeData.Instance.mp3_url1);
-                mp3Path2 = Application.persistentDataPath + "/audio/" + LessonUtil.getLastPath(StavePracticeData.Instance.mp3_url2);
+                mp3Path1 = Application.persistentDataPath + "/audio/" + Util.getLastPath(StavePracticeData.Instance.mp3_url1);
+                mp3Path2 = Application.persistentDataPath + "/audio/" + Util.getLastPath(StavePracticeData.Instance.mp3_url2);
                 if (File.Exists(mp3Path1) || File.Exists(mp3Path2))
                 {
                     hasBgAudio = true;

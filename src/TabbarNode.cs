@@ -100,7 +100,7 @@ public class TabbarNode : MonoBehaviour {
 	public void onInstrumentChanged(object sender,EventArgs e){
 
 	
-        if (Singleton<ApplicationData>.Instance.instrumentType == ApplicationData.InstrumentType.Guitar)
+        if (Singleton<ApplicationData>.Instance.instrumentType == InstrumentType.Guitar)
         {
             items[2].SetActive(false);
             items[1].setPositionX(270);

@@ -62,6 +62,19 @@ public class UserHelper : Singleton<UserHelper>
 		}
 	}
 
+	// 未登录时弹出登录界面，返回true（调用方随即中止操作）
+	public bool needShowLogin
+	{
+		get
+		{
+			if (!isLoggedIn)
+			{
+				PanelManager.Instance.OpenPanle(UIName.LoginPanel);
+			}
+			return !isLoggedIn;
+		}
+	}
+
 	public string UID 
 	{
 		get 

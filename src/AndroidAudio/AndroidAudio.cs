@@ -69,7 +69,7 @@ namespace AndroidAudio
             int length = 0;
             length = tuneArr.Length;
             // int-byte
-            pArr = Convert.Convert.unConvertArr<int>(tuneArr);
+            pArr = PtrConvert.PtrConvert.unConvertArr<int>(tuneArr);
             AndroidAudio_Internal.setChordInitInfo(pArr, capo, key, length);
         }
 
@@ -83,9 +83,9 @@ namespace AndroidAudio
             float[] ret = null;
             int length = dataArr.Length;
             //int-byte
-            pArr = Convert.Convert.unConvertArr<int>(dataArr);
+            pArr = PtrConvert.PtrConvert.unConvertArr<int>(dataArr);
             retArr = AndroidAudio_Internal.setChordFreArr(pArr, length);
-            ret = Convert.Convert.convertGenericArr<float,float>(retArr, length / 2);
+            ret = PtrConvert.PtrConvert.convertGenericArr<float,float>(retArr, length / 2);
             //释放内存
             Marshal.FreeHGlobal(pArr);
             return ret;

@@ -55,7 +55,8 @@ namespace BIT
     }
 
     // 时间轴上的一个事件：time 为距上一事件的毫秒数，absoluteTime 为累计毫秒数，obj 为具体事件（BITEvent_Show 等）
-    public class BITEvent
+    // 值类型：录制器/编辑器按值取出、修改后写回（资源对象的 BITPause 收 BITEvent?）
+    public struct BITEvent
     {
         public int time;
         public BITEventType type;

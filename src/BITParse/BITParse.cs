@@ -238,7 +238,7 @@ namespace BITParse
             {
                 BITEventData_ChordData data = new BITEventData_ChordData();
                 data.time = jsonArray[i]["time"].AsInt;
-                data.status = JSONUtil.ConvertIntArr(jsonArray[i]["fre"].AsArray);
+                data.status = JSONUtil.ConvertIntArr(jsonArray[i]["status"].AsArray);
                 arr[i] = data;
             }
             return arr;
@@ -425,6 +425,11 @@ namespace BITParse
                 }
             }
             return bitResource;
+        }
+        public static object ConvertAPIResourceData(JSONObject jsonObject, string lessonId)
+        {
+            BIT.ResourceType resType;
+            return ConvertAPIResourceData(jsonObject, lessonId, out resType);
         }
         public static object ConvertAPIResourceData(JSONObject jsonObject, string lessonId, out BIT.ResourceType resType)
         {
@@ -656,7 +661,7 @@ namespace BITParse
             {
                 return;
             }
-            ralvebexName = LessonUtil.URLtoLessonPath(ralvebexName, Singleton<LessonData>.Instance.getCurrentLessonId(), false);
+            ralvebexName = Util.URLtoLessonPath(ralvebexName, Singleton<LessonData>.Instance.getCurrentLessonId(), false);
             MusicScoreRender scoreRender;
             string path = UtilTools.findRalvebexPath(ralvebexName);
             int tar = 1;

@@ -3,7 +3,7 @@ using System;
 
 namespace ChordLibrary
 {
-    public class ChordLibrary_Internal
+    public partial class ChordLibrary_Internal
     {
 		private const string PluginName = "ChordLibrary";
 	
@@ -17,7 +17,7 @@ namespace ChordLibrary
         public static extern int chord_calFinger(IntPtr fretPtr, IntPtr fingerPtr, int length);
 
         [DllImport(PluginName)]
-        public static extern void chord_calFinger1(IntPtr fretPtr, IntPtr fingerPtr, int length);
+        public static extern int chord_calFinger1(IntPtr fretPtr, IntPtr fingerPtr, int length);
 
         [DllImport(PluginName)]
         public static extern int chordFretboard_new(ref IntPtr ptr);

@@ -6,25 +6,25 @@ using UnityEngine;
 // 和弓包的交互类。负责调用弓包相应的函数，对数据进行解码和格式转换。
 namespace ChordLibrary
 {
-	class ChordLibrary_Internal
+	partial class ChordLibrary_Internal
 	{
-		public static int chord_isStroke(IntPtr fretArr, int count)
+		public static int chords_isStroke(IntPtr fretArr, int count)
 		{
 			return isStroke(fretArr, count);
 		}
 
-		public static void chord_calTransformNameArr(IntPtr chordName, int baseNum, IntPtr ruleArr, int ruleCount,
+		public static void chords_calTransformNameArr(IntPtr chordName, int baseNum, IntPtr ruleArr, int ruleCount,
 			ref IntPtr nameArr, int flag)
 		{
 			calTransformNameArr(chordName, baseNum, ruleArr, ruleCount, ref nameArr, flag);
 		}
 
-		public static int chord_calFinger(IntPtr stringArr, IntPtr rfingerArr, int countNum)
+		public static int chords_calFinger(IntPtr stringArr, IntPtr rfingerArr, int countNum)
 		{
 			return calFinger(stringArr, rfingerArr, countNum);
 		}
 
-		public static int chord_calFinger1(IntPtr stringArr, IntPtr rfingerArr, int countNum)
+		public static int chords_calFinger1(IntPtr stringArr, IntPtr rfingerArr, int countNum)
 		{
 			return calFinger1(stringArr, rfingerArr, countNum);
 		}

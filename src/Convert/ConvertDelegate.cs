@@ -1,4 +1,4 @@
-namespace Convert
+namespace PtrConvert
 {
     public delegate T ConvertDelegate<T>(System.IntPtr ptr);
 }

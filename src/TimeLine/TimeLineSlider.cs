@@ -50,12 +50,12 @@ namespace TimeLine
         private SortedDictionary<float, GameObject> groupMarkObjPositionXMap = new SortedDictionary<float, GameObject>();
         private SortedDictionary<float, BITEventGroupNodeInfo> groupMarkInfoMap = new SortedDictionary<float, BITEventGroupNodeInfo>();
         private onGroupEventRemove groupEventRemoveCallback;
-        private onEventRemove eventRemoveCallback;
+        private TimeLineBar.onEventRemove eventRemoveCallback;
         public void setGroupEventRemoveCallback(onGroupEventRemove callback)
         {
             groupEventRemoveCallback = callback;
         }
-        public void setEventRemoveCallback(onEventRemove callback)
+        public void setEventRemoveCallback(TimeLineBar.onEventRemove callback)
         {
             eventRemoveCallback = callback;
         }
