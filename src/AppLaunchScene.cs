@@ -89,7 +89,7 @@ public class AppLaunchScene : MonoBehaviour
         ClickListener.Get(launchImage.gameObject).onClickAction = () => 
         {
             if(!AppCfg.BundleMode)
-                UnitySingleton<AISceneManager>.Instance.Open("MainUIScene", null);
+                UnitySingleton<AISceneManager>.Instance.Open("MainUIScene");
         };
 
         ClickListener.Get(retryObj).onClickAction = retry;

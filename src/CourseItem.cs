@@ -98,11 +98,6 @@ public class CourseItem : ItemBase
     }
 
 
-    public void Close()
-    {
-        thisGo.SetActive(false);
-    }
-
     public void ResetDownloadStatus()
     {
         string cId = courcedata.id.ToString();

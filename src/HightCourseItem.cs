@@ -57,11 +57,6 @@ public class HightCourseItem : ItemBase {
 		Singleton<LoadManager>.Instance.LoadImage(data.iconUrl,courseiconIma);
 	}
 
-	public void Close()
-	{
-		thisGo.SetActive (false);
-	}
-
 	public void UpdataState(bool iscur,float scale)
 	{
 		if (iscur) {

@@ -6,7 +6,6 @@ namespace com.talnotia.iguitar { internal static class NamespaceHolder { } }
 namespace cProtocol.c2s { internal static class NamespaceHolder { } }
 namespace VectorUtil { internal static class NamespaceHolder { } }
 namespace Utilities { internal static class NamespaceHolder { } }
-namespace PlayBack { internal static class NamespaceHolder { } }
 namespace MissileUniverse { internal static class NamespaceHolder { } }
 namespace LorraVel { internal static class NamespaceHolder { } }
 namespace GameLibrary { internal static class NamespaceHolder { } }

@@ -11,6 +11,13 @@ public static class Program
 {
     public static int Main(string[] args)
     {
+        // the app's server: the stand-in on this machine unless GUITAR_SERVER names one
+        GuitarServer server = null;
+        if (string.IsNullOrEmpty(Environment.GetEnvironmentVariable("GUITAR_SERVER")))
+        {
+            server = GuitarServer.Start();
+            Environment.SetEnvironmentVariable("GUITAR_SERVER", server.Url);
+        }
         SceneManager.LoadScene(args.Length > 0 ? args[0] : "AppLaunchScene");
         EngineLoop.Step();
         string line;
@@ -22,6 +29,7 @@ public static class Program
             catch (Exception e) { Console.WriteLine("! " + e.Message); }
         }
         if (!EngineLoop.QuitRequested) EngineLoop.Run(5f);
+        server?.Stop();
         return 0;
     }
 
@@ -83,7 +91,7 @@ public static class Program
     // the active roots of every loaded scene, DontDestroyOnLoad ones included
     static GameObject[] Roots()
     {
-        return Object.FindObjectsOfType<Transform>().Select(t => t.root.gameObject).Distinct().ToArray();
+        return UnityEngine.Object.FindObjectsOfType<Transform>().Select(t => t.root.gameObject).Distinct().ToArray();
     }
 
     // the screen: active objects with what they show

@@ -121,7 +121,8 @@ namespace UnityEngine
                 Component c = go.GetComponentNoCreate(type);
                 if (c != null) return c;
             }
-            return null;
+            // a stand-in object holds what the prefab would have held
+            return standIn && activeInHierarchy ? GetComponent(type) : null;
         }
         public T[] GetComponentsInChildren<T>() { return GetComponentsInChildren<T>(false); }
         public T[] GetComponentsInChildren<T>(bool includeInactive)
