@@ -25,21 +25,33 @@ public static class Program
         {
             line = line.Trim();
             if (line.Length == 0 || line.StartsWith("#")) continue;
-            try { Run(line); }
+            try { Command(line); }
             catch (Exception e) { Console.WriteLine("! " + e.Message); }
         }
-        if (!EngineLoop.QuitRequested) EngineLoop.Run(5f);
+        if (!EngineLoop.QuitRequested) Run(5f);
         server?.Stop();
         return 0;
     }
 
-    static void Run(string line)
+    // frames at the phone's pace (60 a second), so that the network and the clock agree
+    static void Run(float seconds)
+    {
+        var clock = System.Diagnostics.Stopwatch.StartNew();
+        for (int frame = 1; frame <= (int)Math.Round(seconds / EngineLoop.FrameTime) && !EngineLoop.QuitRequested; frame++)
+        {
+            EngineLoop.Step();
+            int ahead = (int)(frame * EngineLoop.FrameTime * 1000 - clock.ElapsedMilliseconds);
+            if (ahead > 0) System.Threading.Thread.Sleep(ahead);
+        }
+    }
+
+    static void Command(string line)
     {
         string[] words = line.Split(new[] { ' ' }, 2);
         string rest = words.Length > 1 ? words[1].Trim() : "";
         switch (words[0])
         {
-            case "wait": EngineLoop.Run(float.Parse(rest, CultureInfo.InvariantCulture)); break;
+            case "wait": Run(float.Parse(rest, CultureInfo.InvariantCulture)); break;
             case "scene": Console.WriteLine("scene: " + SceneManager.GetActiveScene().name); break;
             case "dump": Dump(rest); break;
             case "click": Act(rest, go => UserInput.Click(go)); break;
