@@ -75,7 +75,7 @@ public class AISceneManager : UnitySingleton<AISceneManager> {
 
 	//单场景管理相加的方式可以减弱很多方法，已经依赖于使用自己拼凑的堆栈来管理场景了。
 	public void BackScene () {
-		if (_loadedSceneStack.Count > 0) {
+		if (_loadedSceneStack.Count > 1) {
 			Scene currentScene = _loadedSceneStack.Pop ();
 			Scene lastScene = _loadedSceneStack.Peek ();
 			if (lastScene.name.Equals ("MainUIScene")) {

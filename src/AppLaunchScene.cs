@@ -30,6 +30,7 @@ public class AppLaunchScene : MonoBehaviour
             Screen.sleepTimeout = SleepTimeout.NeverSleep;
 
             UnitySingleton<AISceneManager>.Instance.Init();
+            new GameObject("UnityURLRouter").AddComponent<UnityURLRouter>();
 
             retryObj = GameObjectPanelExtend.getChildByName(gameObject, "Panel/RetryButton");
             repairObj = GameObjectPanelExtend.getChildByName(gameObject, "Panel/Repair");

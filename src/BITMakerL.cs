@@ -1061,7 +1061,7 @@ public class BITMakerL : MonoBehaviour, ICanvasRaycastFilter
     /// 关闭制作页面
     /// </summary>
     private void quitMaker(){
-        UnityURLRouter.CurrentRouter().BackScene();
+        UnitySingleton<AISceneManager>.Instance.BackScene();
     }
 
     private void quitNativePage(){

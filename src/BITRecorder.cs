@@ -710,7 +710,7 @@ public class BITRecorder : MonoBehaviour
             isRecording = false;
         }
         stopVideoProcess();
-        UnityURLRouter.CurrentRouter().BackScene();
+        UnitySingleton<AISceneManager>.Instance.BackScene();
     }
 
     private void onPreviewClick(GameObject obj, PointerEventData eventData)

@@ -774,7 +774,7 @@ public class CourseListPanel : MonoBehaviour
             returnBtn.gameObject.SetActive(false);
         } else {
             Debug.Log("back");
-            UnityURLRouter.CurrentRouter().BackScene();
+            UnitySingleton<AISceneManager>.Instance.BackScene();
         }
 
         

@@ -64,6 +64,12 @@ public class EventManager : Singleton<EventManager>
             LoginEvent(this, EventArgs.Empty);
     }
 
+    public void LogoutSuccess()
+    {
+        if (LogoutEvent != null)
+            LogoutEvent(this, EventArgs.Empty);
+    }
+
     public void DispatchInstrumentChangedEvent()
     {
         if (InstrumentChangedEvent != null)

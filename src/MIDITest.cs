@@ -316,7 +316,7 @@ public class MIDITest:MonoBehaviour
 
     GameObject.Find ("Start").GetComponent<Button> ().onClick.AddListener (() =>
 			{
-        UnityURLRouter.CurrentRouter().BackScene();
+        UnitySingleton<AISceneManager>.Instance.BackScene();
 			});
 
     GameObject.Find ("Stop").GetComponent<Button> ().onClick.AddListener (() =>

@@ -140,7 +140,7 @@ public class MusicLibraryScene : MonoBehaviour
 	public void BackButtonClick()
     {
 		AudioHelper.Instance.PlaySoundEffect(AudioHelper.SoundEffect.Close);
-        UnityURLRouter.CurrentRouter().BackScene();
+        UnitySingleton<AISceneManager>.Instance.BackScene();
     }
 
 	public void OnScrollValueChange(Vector2 p)

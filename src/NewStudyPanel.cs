@@ -695,7 +695,7 @@ public class NewStudyPanel : MonoBehaviour
         else
         {
             Debug.Log("back");
-            UnityURLRouter.CurrentRouter().BackScene();
+            UnitySingleton<AISceneManager>.Instance.BackScene();
         }
     }
 

@@ -131,6 +131,6 @@ public class PracticeList : MonoBehaviour {
 
 	public void OnBackClick()
 	{
-		UnityURLRouter.CurrentRouter().BackScene();
+		UnitySingleton<AISceneManager>.Instance.BackScene();
     }
 }

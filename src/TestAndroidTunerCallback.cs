@@ -29,7 +29,7 @@ public class TestAndroidTunerCallback : MonoBehaviour
 
     void backClick(GameObject go, PointerEventData eventData)
     {
-        UnityURLRouter.CurrentRouter().BackScene();
+        UnitySingleton<AISceneManager>.Instance.BackScene();
     }
 
     void startTuner()

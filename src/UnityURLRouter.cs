@@ -285,8 +285,8 @@ public class UnityURLRouter : MonoBehaviour
     // 如果需要显示等待界面，一定要等到场景完全加载后再释放掉当前场景，只释放当前场景的节点，而不是所有节点
     private IEnumerator LoadSceneAsyncCoroutine(string sceneName, Scene lastScene)
     {
-        _asyncOp = SceneManager.LoadSceneAsync(sceneName, LoadSceneMode.Additive);
-        while (!_asyncOp.isDone)
+        UnitySingleton<AISceneManager>.Instance.Open(sceneName, _currentParamsDict);
+        while (getLastScene() == lastScene)
         {
             yield return new WaitForEndOfFrame();
 

@@ -161,6 +161,7 @@ public class UserHelper : Singleton<UserHelper>
         Umeng.GA.ProfileSignOff();
 
 		NativeBridgeHelper.LogoutEaseMob ();
+		Singleton<EventManager>.Instance.LogoutSuccess ();
 	}
 
 	//检查登录冲突

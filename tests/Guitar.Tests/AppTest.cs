@@ -19,7 +19,14 @@ public abstract class AppTest : IDisposable
         return s;
     }
 
-    protected AppTest() { EngineLoop.Reset(dataPath); }
+    static AppTest() { } // the server starts before the first test, not at the first use of the field
+    protected AppTest()
+    {
+        EngineLoop.Reset(dataPath);
+        foreach (Type t in typeof(Singleton<>).Assembly.GetTypes()) // a fresh app: no singleton left from another test
+            if (t.IsClass && !t.IsAbstract && !t.ContainsGenericParameters && t.GetConstructor(Type.EmptyTypes) != null)
+                typeof(Singleton<>).MakeGenericType(t).GetProperty("Instance").SetValue(null, null);
+    }
 
     // runs frames until the condition holds or the (real) time is up; true when it held
     protected static bool RunUntil(Func<bool> condition, float seconds = 10f)
@@ -36,6 +43,8 @@ public abstract class AppTest : IDisposable
 
     public virtual void Dispose()
     {
+        RunUntil(() => false, 0.3f); // the answers still on their way reach this test's screen, not the next one's
+        Environment.SetEnvironmentVariable("GUITAR_SERVER", server.Url);
         EngineLoop.Reset();
         try { Directory.Delete(dataPath, true); } catch (IOException) { }
     }

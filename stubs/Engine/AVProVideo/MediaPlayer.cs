@@ -39,6 +39,8 @@ namespace RenderHeads.Media.AVProVideo
         const float DefaultDurationMs = 60000f; // when the length cannot be read from the file
 
         public string m_VideoPath;
+        public bool m_AutoOpen = true;
+        public bool m_AutoStart = true;
 
         MediaPlayerEvent events;
         [NonSerialized] Playback playback;
@@ -66,6 +68,12 @@ namespace RenderHeads.Media.AVProVideo
         public void Pause() => Clock.Pause();
         public void Stop() => Clock.Pause();
         public void SetDebugGuiEnabled(bool enabled) => debugGui = enabled;
+
+        // a video set in the inspector opens when the player starts, unless the code opened one first
+        void Start()
+        {
+            if (m_AutoOpen && !Clock.opened && !string.IsNullOrEmpty(m_VideoPath)) Clock.Open(m_VideoPath, m_AutoStart);
+        }
 
         void Update() => Clock.Tick(Time.deltaTime);
 

@@ -26,7 +26,8 @@ namespace UnityEngine
         {
             get { string p = Path.Combine(persistentDataPath, "cache"); Directory.CreateDirectory(p); return p; }
         }
-        public static RuntimePlatform platform { get { return RuntimePlatform.WindowsEditor; } }
+        // settable (not Unity API) so that a test can run the code's phone branches
+        public static RuntimePlatform platform { get; set; } = RuntimePlatform.WindowsEditor;
         public static bool isMobilePlatform { get { return false; } }
         public static bool isEditor { get { return true; } }
         public static bool isPlaying { get { return true; } }

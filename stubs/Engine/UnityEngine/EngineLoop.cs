@@ -167,6 +167,7 @@ namespace UnityEngine
             PlayerPrefs.Reload();
             Screen.ResetState();
             Input.ResetState();
+            Application.platform = RuntimePlatform.WindowsEditor;
         }
     }
 }

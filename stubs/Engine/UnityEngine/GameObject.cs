@@ -99,7 +99,7 @@ namespace UnityEngine
         {
             Component c = GetComponentNoCreate(type);
             if (c == null && standIn && typeof(Component).IsAssignableFrom(type) && !type.IsAbstract && !type.IsInterface)
-                c = AddComponent(type);
+                c = StandIn.SceneComponent(this, type);
             return c;
         }
         public Component GetComponent(string type)
@@ -220,6 +220,7 @@ namespace UnityEngine
             GameObject clone = CloneNode(parent, map, pairs);
             clone.name = name + "(Clone)";
             foreach (var pair in pairs) CopyFields(pair.Key, pair.Value, map);
+            foreach (var pair in pairs) if (standIn) StandIn.WireCalls(pair.Value);
             foreach (var pair in pairs) if (pair.Value is MonoBehaviour mb) EngineLoop.Register(mb);
             if (clone.activeInHierarchy) clone.ActiveChanged(true);
             return clone;
