@@ -1,4 +1,5 @@
-// Stand-in for Unity's UnityEngine.Ping: sends a real ICMP echo in the background; time is the round trip in ms, -1 until done or on failure.
+// Stand-in for Unity's UnityEngine.Ping: sends a real ICMP echo in the background (to the host of GUITAR_SERVER when that is set,
+// as every outgoing request of the app); time is the round trip in ms, -1 until done or on failure.
 using System.Threading.Tasks;
 
 namespace UnityEngine
@@ -15,6 +16,8 @@ namespace UnityEngine
         public Ping(string address)
         {
             ip = address;
+            string server = System.Environment.GetEnvironmentVariable("GUITAR_SERVER");
+            if (!string.IsNullOrEmpty(server)) address = new System.Uri(server).Host;
             Task.Run(async () =>
             {
                 try
