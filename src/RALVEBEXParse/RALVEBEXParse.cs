@@ -110,6 +110,10 @@ namespace RALVEBEXParse
         // 截取片段：保留前 headNum 个头部小节，接上第 startIndex..endIndex 小节（含两端，下标含头部小节）
         public static MusicScoreRender sliceMusicScoreRender(MusicScoreRender ms, int headNum, int startIndex, int endIndex)
         {
+            if (ms.trackRenderArr == null)
+            {
+                return ms;
+            }
             MusicScoreRender sliced = ms;
             sliced.trackRenderArr = new TrackRender[ms.trackRenderArr.Length];
             for (int i = 0; i < ms.trackRenderArr.Length; i++)
