@@ -98,7 +98,7 @@ namespace UnityEngine
         public Component GetComponent(Type type)
         {
             Component c = GetComponentNoCreate(type);
-            if (c == null && standIn && typeof(Component).IsAssignableFrom(type) && !type.IsAbstract && !type.IsInterface)
+            if (c == null && standIn && typeof(Component).IsAssignableFrom(type) && !type.IsAbstract && !type.IsInterface && StandIn.CouldHold(this, type))
                 c = StandIn.SceneComponent(this, type);
             return c;
         }
@@ -196,8 +196,8 @@ namespace UnityEngine
                 for (int i = 1; i < parts.Length && t != null; i++) t = t.FindActiveChild(parts[i]);
                 if (t != null) return t.gameObject;
             }
-            // a scene object that the code expects: the stand-in makes it
-            return StandIn.MakeSceneObject(parts);
+            // a scene object that the code expects: the stand-in makes it, unless the app makes it itself
+            return StandIn.AppMade(parts) ? null : StandIn.MakeSceneObject(parts);
         }
         public static GameObject FindWithTag(string tag) { return FindGameObjectWithTag(tag); }
         public static GameObject FindGameObjectWithTag(string tag) { return FindGameObjectsWithTag(tag).FirstOrDefault(); }

@@ -5,6 +5,7 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
+using System.Reflection.Emit;
 using UnityEngine.SceneManagement;
 
 namespace UnityEngine
@@ -211,7 +212,8 @@ namespace UnityEngine
                             ?? GameObject.AllInScenes().Select(g => g.GetComponentNoCreate(ft)).FirstOrDefault(x => x != null);
                         if (existing != null) return existing;
                     }
-                    return ChildFor(owner, fieldName).gameObject.GetComponent(ft);
+                    GameObject child = ChildFor(owner, fieldName).gameObject;
+                    return child.GetComponentNoCreate(ft) ?? SceneComponent(child, ft); // the scene wired one: the object holds it
                 }
                 return Placeholder(ft, fieldName);
             }
@@ -261,6 +263,21 @@ namespace UnityEngine
             return t;
         }
 
+        // What a scene's object could hold, as in Unity: a UI object (one that holds, or lies under one that holds, a UI component)
+        // holds no world component (renderer, collider, mesh); an object with a world component holds no UI component; an object
+        // holds at most one Graphic.
+        internal static bool CouldHold(GameObject go, Type type)
+        {
+            bool ui = false;
+            for (Transform t = go.transform; t != null && !ui; t = t.parent) ui = t.gameObject.components.Any(c => IsUI(c.GetType()));
+            if (IsWorld(type)) return !ui;
+            if (!IsUI(type)) return true;
+            return !go.components.Any(c => IsWorld(c.GetType()) || c is UI.Graphic && typeof(UI.Graphic).IsAssignableFrom(type));
+        }
+
+        static bool IsUI(Type t) { return typeof(EventSystems.UIBehaviour).IsAssignableFrom(t) || t == typeof(Canvas); }
+        static bool IsWorld(Type t) { return typeof(Renderer).IsAssignableFrom(t) || typeof(Collider).IsAssignableFrom(t) || t == typeof(MeshFilter) || t == typeof(TextMesh); }
+
         // a component that the scene's object would hold, its art a blank placeholder
         internal static Component SceneComponent(GameObject go, Type type)
         {
@@ -299,6 +316,98 @@ namespace UnityEngine
             shown.ExceptWith(hidden);
             shownLater[type] = shown;
             return shown;
+        }
+
+        // Names that the app's code gives to objects it makes itself: a string literal that reaches Object.name, new GameObject(name, ...)
+        // or a plug-in constructor that makes a GameObject of that name; the literal alone, or the literal and any number when the
+        // code appends one ("NoteItem" + i). A scene holds none of them: Find answers null for a path with such a part
+        // until the app has made it, and makes any other missing path (the scene would hold it).
+        internal static bool AppMade(IEnumerable<string> parts)
+        {
+            if (appNames == null) appNames = ScanAppNames();
+            return parts.Any(p =>
+            {
+                string stem = p.TrimEnd("0123456789".ToCharArray());
+                return appNames.Contains("=" + p) || stem.Length < p.Length && appNames.Contains("#" + stem);
+            });
+        }
+
+        static HashSet<string> appNames;
+        static readonly string[] NameMakers = { "UnityEngine.GameObject", "Vectrosity.VectorLine" }; // constructors whose "name" names a GameObject
+        static readonly Dictionary<short, OpCode> opCodes = typeof(OpCodes).GetFields(BindingFlags.Public | BindingFlags.Static)
+            .Select(f => (OpCode)f.GetValue(null)).ToDictionary(o => o.Value);
+
+        // a walk over each method's IL with a stack of what is known of each value: "=text" a literal, "#" a number, "#text" a literal and a number
+        static HashSet<string> ScanAppNames()
+        {
+            var names = new HashSet<string>();
+            Assembly app = Resolve(() => Assembly.Load("Guitar"));
+            if (app == null) return names;
+            const BindingFlags all = BindingFlags.Instance | BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly;
+            foreach (MethodBase m in app.GetTypes().SelectMany(t => t.GetMethods(all).Cast<MethodBase>().Concat(t.GetConstructors(all))))
+            {
+                byte[] il = Resolve(() => m.GetMethodBody())?.GetILAsByteArray();
+                var stack = new List<string>();
+                for (int i = 0; il != null && i < il.Length;)
+                {
+                    if (!opCodes.TryGetValue(il[i] == 0xFE ? (short)(0xFE00 | il[i + 1]) : il[i], out OpCode op)) break;
+                    int at = i + op.Size;
+                    i = at + OperandSize(op.OperandType, il, at);
+                    int token = op.OperandType == OperandType.InlineNone || at + 4 > il.Length ? 0 : BitConverter.ToInt32(il, at);
+                    string pushed = null;
+                    int pops = Count(op.StackBehaviourPop.ToString()), pushes = Count(op.StackBehaviourPush.ToString());
+                    if (op == OpCodes.Ldstr) pushed = "=" + Resolve(() => m.Module.ResolveString(token));
+                    else if (op == OpCodes.Dup) pushed = stack.LastOrDefault();
+                    else if (op == OpCodes.Box && Resolve(() => m.Module.ResolveType(token, TypeArgs(m.DeclaringType), null))?.IsPrimitive == true) pushed = "#";
+                    else if (op == OpCodes.Call || op == OpCodes.Callvirt || op == OpCodes.Newobj)
+                    {
+                        MethodBase callee = Resolve(() => m.Module.ResolveMethod(token, TypeArgs(m.DeclaringType), m.IsGenericMethod ? m.GetGenericArguments() : null));
+                        if (callee == null) { stack.Clear(); continue; }
+                        ParameterInfo[] ps = callee.GetParameters();
+                        pops = ps.Length + (callee.IsStatic || op == OpCodes.Newobj ? 0 : 1);
+                        pushes = op == OpCodes.Newobj || callee is MethodInfo mi && mi.ReturnType != typeof(void) ? 1 : 0;
+                        var args = Enumerable.Range(0, pops).Select(k => stack.Count - pops + k >= 0 ? stack[stack.Count - pops + k] : null).ToList();
+                        if (callee.DeclaringType == typeof(string) && callee.Name == "Concat") pushed = Joined(args);
+                        if (callee.Name == "ToString" && callee.DeclaringType.IsPrimitive) pushed = "#";
+                        string name = callee.Name == "set_name" && typeof(Object).IsAssignableFrom(callee.DeclaringType) ? args.Last()
+                            : op == OpCodes.Newobj && NameMakers.Contains(callee.DeclaringType.FullName) && ps.Length > 0 && ps[0].Name == "name" ? args[0] : null;
+                        if (name != null && name.Length > 1) names.Add(name);
+                    }
+                    else if (pops < 0) { stack.Clear(); continue; }
+                    stack.RemoveRange(Math.Max(0, stack.Count - pops), Math.Min(stack.Count, pops));
+                    for (int k = 0; k < pushes; k++) stack.Add(k == 0 || op == OpCodes.Dup ? pushed : null);
+                    if (op.FlowControl == FlowControl.Branch || op.FlowControl == FlowControl.Return || op.FlowControl == FlowControl.Throw) stack.Clear();
+                }
+            }
+            return names;
+        }
+
+        // pieces joined: a literal while every piece is one; literals and then a number name objects "text<number>"
+        static string Joined(List<string> pieces)
+        {
+            if (pieces.Any(p => p == null) || pieces.Take(pieces.Count - 1).Any(p => p[0] != '=')) return null;
+            string text = string.Concat(pieces.Select(p => p.Substring(1)));
+            return pieces.Last()[0] == '#' ? "#" + text : pieces.Last()[0] == '=' ? "=" + text : null;
+        }
+
+        // values an instruction takes or leaves by its stack behaviour's name ("Popi_popi" takes 2); -1 when it varies
+        static int Count(string behaviour)
+        {
+            if (behaviour.StartsWith("Var")) return -1;
+            return behaviour.EndsWith("0") ? 0 : behaviour.Split('_').Length;
+        }
+
+        static int OperandSize(OperandType type, byte[] il, int at)
+        {
+            switch (type)
+            {
+                case OperandType.InlineNone: return 0;
+                case OperandType.ShortInlineBrTarget: case OperandType.ShortInlineI: case OperandType.ShortInlineVar: return 1;
+                case OperandType.InlineVar: return 2;
+                case OperandType.InlineI8: case OperandType.InlineR: return 8;
+                case OperandType.InlineSwitch: return 4 + 4 * BitConverter.ToInt32(il, at);
+                default: return 4;
+            }
         }
 
         static string CalledName(MethodBase m, byte[] il, int at)

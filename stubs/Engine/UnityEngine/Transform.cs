@@ -50,7 +50,8 @@ namespace UnityEngine
         }
         public void DetachChildren() { foreach (Transform c in children.ToArray()) c.SetParent(null); }
 
-        // path lookup; in a scene or prefab made by the stand-in a missing object is made (the scene would hold it)
+        // path lookup; in a scene or prefab made by the stand-in a missing object is made (the scene would hold it),
+        // unless a part of the path is a name that the app gives to objects it makes (StandIn.AppMade)
         public Transform Find(string path)
         {
             if (string.IsNullOrEmpty(path)) return this;
@@ -61,7 +62,7 @@ namespace UnityEngine
                 foreach (Transform c in t.children) if (c.gameObject.name == part && !c.destroyed) { next = c; break; }
                 if (next == null)
                 {
-                    if (!gameObject.standIn) return null;
+                    if (!gameObject.standIn || StandIn.AppMade(path.Split('/'))) return null;
                     next = StandIn.MakeChild(t, part);
                 }
                 t = next;
