@@ -19,10 +19,16 @@ namespace UnityEngine
             ["TunerLand"] = new[] { "TunerScene" },
         };
 
+        // objects of a scene that carry an app class which no field of the scene's root names ("path:Class")
+        public static readonly Dictionary<string, string[]> SceneObjects = new Dictionary<string, string[]>
+        {
+            ["ChordLibraryScene"] = new[] { "Guide:ChordLibraryGuide" },
+        };
+
         // inspector lists and arrays ("Class.field") that a scene fills with that many objects, which the code indexes
         public static readonly Dictionary<string, int> ListSizes = new Dictionary<string, int>
         {
-            ["TabbarNode.items"] = 5, ["TabbarNode.bgImages"] = 2, ["HomeScene.backgroundImages"] = 3, ["InstrumentSelectionPanel.instObjs"] = 2,
+            ["TabbarNode.items"] = 5, ["TabbarNode.bgImages"] = 2, ["HomeScene.backgroundImages"] = 3, ["InstrumentSelectionPanel.instObjs"] = 2, ["ChordNodeItem.oxImages"] = 2, ["ChordNodeItem.buttonImages"] = 4,
         };
 
         // the inspector's persistent calls ("Class.field" = method): a click on the field's object (a list element passes its index),
@@ -49,6 +55,8 @@ namespace UnityEngine
             ("TipsPanle", "commonGo/tipGo2", "titleTxt2 TipdesTxt2 stateiconImage3"),
             ("TipsPanle", "commonGo/QAGo", "buyQaTitleTxt buyQanumTxt buyQapriceTxt"), ("TipsPanle", "commonGo/overQAGo", "QaovernumTxt QaovertimeTxt"),
             ("TipsPanle", "commonGo/buycourseGo", "good1Btn good2Btn good1confirmImage good2confirmImage good1des good2des good1price good2price buycoursetotalTxt"),
+            ("ChordLibraryScene", "BaseScroll/Viewport", "scrollContent1"), ("ChordLibraryScene", "RuleScroll/Viewport", "scrollContent2"),
+            ("ChordLibraryScene", "ParamScroll/Viewport", "scrollContent3"),
         }.SelectMany(e => e.fields.Split(' ').Select(f => (key: e.owner + "." + f, e.parent))).ToDictionary(p => p.key, p => p.parent);
 
         // fields' objects that carry an app class which no code wires ("Class.field" = class)
@@ -99,6 +107,8 @@ namespace UnityEngine
                 Type t = ScriptType(c);
                 if (t != null) root.AddComponent(t);
             }
+            foreach (string held in SceneObjects.TryGetValue(sceneName, out string[] objects) ? objects : new string[0])
+                MakeChild(root.transform, held.Split(':')[0]).gameObject.AddComponent(ScriptType(held.Split(':')[1]));
             root.SetActive(true);
         }
 
