@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using AOT;
 using BIT;
@@ -6,10 +7,11 @@ using RALVEBEXParse;
 using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.EventSystems;
+using UnityEngine.UI;
 
-// 横向曲谱层：按曲谱的节拍时间走播放时钟（倍速、倒计时、循环小节、伴奏音轨），
-// 评分模式下把每个节拍交给识别，按识别结果计分；播放、暂停、结束、识别数据回调给课程录制/练习界面
-public class CCStaveLayer : MonoBehaviour, IBITResourcePlayObject, IBITResourceRecognizeObject, IDragHandler
+// 横向曲谱层：用 CC* 节点画出音轨的小节、节拍、和弦与歌词，按曲谱的节拍时间走播放时钟（倍速、倒计时、循环小节、伴奏音轨、
+// MIDI 与节拍器），曲谱随时间左移；评分模式下把每个节拍交给识别，按识别结果计分；播放、暂停、结束、选节拍、点和弦、识别数据回调给课程录制/练习界面
+public class CCStaveLayer : MonoBehaviour, IBITResourcePlayObject, IBITResourceRecognizeObject, IDragHandler, IPointerClickHandler
 {
     [Serializable]
     public class GameScoreEvent : UnityEvent<GameScore.GameScore> { }
@@ -19,6 +21,16 @@ public class CCStaveLayer : MonoBehaviour, IBITResourcePlayObject, IBITResourceR
     public Action<ChordNodeInfor> onChordClickEvent;
     public bool enableAudioProcess = false;
     public bool enableSelectBeat = false;
+
+    //弦线；小节与节拍、和弦、歌词三层随播放一起左移
+    public GameObject stringContentNode;
+    public GameObject contentNode;
+    public GameObject chordNode;
+    public GameObject lyricsNode;
+
+    //歌词在弦下方、和弦在弦上方占的高度
+    private const float LyricsHeight = 50f;
+    private const float ChordSpace = 20f;
 
     private static CCStaveLayer instance;
 
@@ -46,6 +58,17 @@ public class CCStaveLayer : MonoBehaviour, IBITResourcePlayObject, IBITResourceR
     private bool hasBackAudioFile = false;
     private bool isMetronomeOn = false;
     private GameScore.GameScore curGameScore;
+
+    private RenderInfor renderInfor;
+    private CCStaveSpriteSet spriteSet;
+    private GameObject spriteNode;
+    private GameObject cursorNode;
+    private Text calLyricsSpanText;
+    private float cursorOffsetWidth = 0f;
+    //曲谱是片段时（BITParse 截取），MIDI 放的是整首：片段在整首中的开始时间，以及头部小节时长
+    private float slicedOffsetTime = 0f;
+    private float headTime = 0f;
+    private bool needSkipMIDI = false;
 
     private onPlayCallBack playCallback;
     private onPlayCallBack playAfterCountdownCallback;
@@ -90,6 +113,7 @@ public class CCStaveLayer : MonoBehaviour, IBITResourcePlayObject, IBITResourceR
     public void initData(string ralvebexName, string ralvebexPath, RenderInfor renderInfor)
     {
         Clear();
+        this.renderInfor = renderInfor;
         string path = UtilTools.findRalvebexPath(string.IsNullOrEmpty(ralvebexPath) ? ralvebexName : ralvebexPath);
         setMusicScoreRender(RALVEBEXParse.RALVEBEXParse.parse(path, 1, renderInfor, 0, 0), RALVEBEXParse.RALVEBEXParse.currentMSRenderPtr(), true);
     }
@@ -100,6 +124,7 @@ public class CCStaveLayer : MonoBehaviour, IBITResourcePlayObject, IBITResourceR
         _musicScoreRenderPtr = renderPtr;
         hasRender = true;
         ownRender = own;
+        initMIDIPlayer();
         ChangeTrack(0);
     }
 
@@ -126,6 +151,9 @@ public class CCStaveLayer : MonoBehaviour, IBITResourcePlayObject, IBITResourceR
         if (BITParse.BITParse.hasMusicScoreRender(key))
         {
             Clear();
+            renderInfor = BITParse.BITParse.renderInfor;
+            slicedOffsetTime = BITParse.BITParse.getMusicScoreSlicedOffsetTime(key);
+            headTime = BITParse.BITParse.getMusicScoreSlicedHeadTime(key);
             setMusicScoreRender(BITParse.BITParse.getMusicScoreRender(key), BITParse.BITParse.getMusicScoreRenderPtr(key), false);
         }
         else
@@ -144,6 +172,7 @@ public class CCStaveLayer : MonoBehaviour, IBITResourcePlayObject, IBITResourceR
             TrackRender track = _musicScoreRender.trackRenderArr[index];
             beatRenderArr = track.beatRenderArr ?? new BeatRender[0];
         }
+        buildStave();
         Reset();
     }
 
@@ -170,6 +199,11 @@ public class CCStaveLayer : MonoBehaviour, IBITResourcePlayObject, IBITResourceR
     {
         Pause(false);
         clearAllTracks();
+        clearStave();
+        if (hasRender)
+        {
+            MidiPlayer.free();
+        }
         if (ownRender && _musicScoreRenderPtr != IntPtr.Zero)
         {
             RALVEBEXParse.RALVEBEXParse.ralvebex_free(_musicScoreRenderPtr);
@@ -179,6 +213,280 @@ public class CCStaveLayer : MonoBehaviour, IBITResourcePlayObject, IBITResourceR
         _musicScoreRenderPtr = IntPtr.Zero;
         ownRender = false;
         beatRenderArr = new BeatRender[0];
+        slicedOffsetTime = 0f;
+        headTime = 0f;
+    }
+    #endregion
+
+    #region 曲谱节点
+    //用 CC* 节点画出当前音轨：小节线与符杠、节拍的品位与休止、和弦图、歌词
+    private void buildStave()
+    {
+        clearStave();
+        if (beatRenderArr.Length == 0)
+        {
+            return;
+        }
+        initNodePools();
+        TrackRender track = _musicScoreRender.trackRenderArr[trackIndex];
+        int stringNum = track.stringNum;
+        float stringHeight = renderInfor.spaceHeight * stringNum;
+        cursorOffsetWidth = renderInfor.viewWidth / 4;
+        float[] stringYArr = new float[stringNum];
+        for (int i = 0; i < stringNum; i++)
+        {
+            stringYArr[i] = renderInfor.spaceHeight / 2 + i * renderInfor.spaceHeight;
+        }
+        CCCalculationManager.spaceHeight = renderInfor.spaceHeight;
+        CCCalculationManager.stringNum = stringNum;
+        CCCalculationManager.stringYArr = stringYArr;
+        CCCalculationManager.CalNoteBackNodeUVI(beatRenderArr);
+        CCCalculationManager.CalMeasureNodeUVI(track.measureRenderArr, beatRenderArr, renderInfor.baseNoteWidth);
+
+        stringContentNode.setPositionY(LyricsHeight);
+        contentNode.setPositionY(LyricsHeight);
+        chordNode.setPositionY(LyricsHeight + stringHeight + ChordSpace);
+        for (int i = 0; i < stringNum; i++)
+        {
+            GameObject line = lineNode("string-" + i, new Vector2(renderInfor.viewWidth, 2));
+            line.setAnchorPoint(new Vector2(0, 0.5f));
+            line.setPosition(new Vector2(0, stringYArr[i]));
+            stringContentNode.addChild(line);
+        }
+        if (cursorNode == null)
+        {
+            cursorNode = lineNode("cursorNode", new Vector2(2, stringHeight));
+            cursorNode.setParent(stringContentNode.getParent());
+        }
+        cursorNode.setAnchorPoint(new Vector2(0.5f, 0));
+        cursorNode.setPosition(new Vector2(cursorOffsetWidth, LyricsHeight));
+
+        for (int i = 0; i < track.measureRenderLength; i++)
+        {
+            CCMeasureNode measureNode = new CCMeasureNode();
+            measureNode.cursorOffsetWidth = cursorOffsetWidth;
+            measureNode.spaceHeight = renderInfor.spaceHeight;
+            measureNode.baseNoteWidth = renderInfor.baseNoteWidth;
+            measureNode.beatRenderArr = beatRenderArr;
+            measureNode.beatCount = beatRenderArr.Length;
+            measureNode.measureRenderArr = track.measureRenderArr;
+            measureNode.measureRender = track.measureRenderArr[i];
+            measureNode.measureCount = track.measureRenderLength;
+            measureNode.spriteSet = spriteSet;
+            measureNode.stringNum = stringNum;
+            measureNode.spriteNode = spriteNode;
+            measureNode.yArr = stringYArr;
+            measureNode.initMeasureNode();
+            measureNode.drawMeasureNode(false, false);
+            if (i == 0)
+            {
+                measureNode.drawCapoTune(track.capo, track.tuneArr, track.instrument, stringNum, 0);
+            }
+            contentNode.addChild(measureNode.getGameObject());
+        }
+        for (int i = 0; i < beatRenderArr.Length; i++)
+        {
+            CCBeatNode beatNode = new CCBeatNode();
+            beatNode.cursorOffsetWidth = cursorOffsetWidth;
+            beatNode.spaceHeight = renderInfor.spaceHeight;
+            beatNode.baseNoteWidth = renderInfor.baseNoteWidth;
+            beatNode.measureRenderArr = track.measureRenderArr;
+            beatNode.beatRender = beatRenderArr[i];
+            beatNode.beatRenderArr = beatRenderArr;
+            beatNode.beatCount = beatRenderArr.Length;
+            beatNode.spriteSet = spriteSet;
+            beatNode.stringNum = stringNum;
+            beatNode.spriteNode = spriteNode;
+            beatNode.yArr = stringYArr;
+            beatNode.initBeatNode();
+            beatNode.drawBeatNode(false);
+            beatNode.getGameObject().name = "ccNode-b-" + i;
+            contentNode.addChild(beatNode.getGameObject());
+        }
+        ChordRender[] chordRenderArr = track.chordRenderArr ?? new ChordRender[0];
+        for (int i = 0; i < chordRenderArr.Length; i++)
+        {
+            CCChordNode node = new CCChordNode();
+            node.cursorOffsetWidth = cursorOffsetWidth;
+            node.chordRender = chordRenderArr[i];
+            node.chordRenderIndex = chordRenderArr[i].chordRenderIndex;
+            node.beatRenderIndex = chordRenderArr[i].beatRenderIndex;
+            node.curStringNum = stringNum;
+            node.spriteSet = spriteSet;
+            node.spriteNode = spriteNode;
+            node.initChordNode();
+            node.drawChordNode(false);
+            ChordRender chordRender = chordRenderArr[i];
+            ClickListener.Get(node.getGameObject().getChildByName("chordClickBg")).onClick = obj => onChordClick(chordRender);
+            chordNode.addChild(node.getGameObject());
+        }
+        LyricsRender[] lyricsRenderArr = track.lyricsRenderArr ?? new LyricsRender[0];
+        CCCalculationManager.CalLyricsSpan(calLyricsSpanText, beatRenderArr, lyricsRenderArr);
+        for (int i = 0; i < lyricsRenderArr.Length; i++)
+        {
+            CCLyricsNode node = new CCLyricsNode();
+            node.cursorOffsetWidth = cursorOffsetWidth;
+            node.lyricsIndex = i;
+            node.lyricsRender = lyricsRenderArr[i];
+            node.lyricsRenderArr = lyricsRenderArr;
+            node.beatRenderArr = beatRenderArr;
+            node.spriteSet = spriteSet;
+            node.spriteNode = spriteNode;
+            node.initLyricsNode();
+            node.drawLyricsNode(false);
+            lyricsNode.addChild(node.getGameObject());
+        }
+    }
+
+    private void clearStave()
+    {
+        foreach (GameObject node in new[] { stringContentNode, contentNode, chordNode, lyricsNode })
+        {
+            if (node != null)
+            {
+                node.removeAllChildren();
+            }
+        }
+    }
+
+    //横线（弦、光标）：拉长的 unitBar
+    private GameObject lineNode(string name, Vector2 size)
+    {
+        GameObject node = spriteNode.clone(true);
+        node.name = name;
+        node.SetActive(true);
+        node.setSprite(spriteSet.unitBarSprite, true);
+        node.setScale(size.x / spriteSet.unitBarSprite.rect.width, size.y / spriteSet.unitBarSprite.rect.height);
+        node.setColor(Color.gray);
+        return node;
+    }
+
+    //节点对象池（与竖版乐谱同名），横版的和弦多一个点击区
+    private void initNodePools()
+    {
+        if (spriteNode != null)
+        {
+            return;
+        }
+        spriteSet = Singleton<CCStaveSpriteSet>.Instance;
+        spriteSet.setOnParent(gameObject);
+        spriteNode = Resources.Load<GameObject>("Prefabs/Stave/spriteNode").clone();
+        spriteNode.setParent(gameObject);
+        spriteNode.SetActive(false);
+        CCCalculationManager.radius = spriteSet.noteBackgroundSprite.rect.width / 2;
+
+        ObjectPool pool = ObjectPool.getInstance();
+        pool.createPool("spriteNode", 300, spriteNode);
+        Dictionary<string, Sprite> sprites = new Dictionary<string, Sprite>
+        {
+            { "unitBarNode", spriteSet.unitBarSprite }, { "deadNode", spriteSet.deadSprite }, { "dottedNode", spriteSet.dottedSprite },
+            { "doubleDottedNode", spriteSet.doubleDottedSprite }, { "backNode1", spriteSet.noteBackgroundSprite }, { "chordClickBg", spriteSet.alphaSprite },
+            { "chord_x", spriteSet.chordLetterSpriteMap["x"] }, { "chord_o", spriteSet.chordLetterSpriteMap["o"] }, { "chord_-", spriteSet.chordLetterSpriteMap["-"] },
+            { "chordTable6x4", spriteSet.chordTableSpriteMap["6x4"] }, { "chordTable4x4", spriteSet.chordTableSpriteMap["4x4"] }
+        };
+        for (int i = 0; i < 10; i++)
+        {
+            sprites["noteNumNode-" + i] = spriteSet.noteNumSpriteMap[i.ToString()];
+        }
+        GameObject node = spriteNode.clone(true);
+        foreach (KeyValuePair<string, Sprite> item in sprites)
+        {
+            node.setSprite(item.Value, true);
+            pool.createPool(item.Key, 100, node);
+        }
+        node.destroy();
+
+        pool.createPool("ccNode", 300, textNode(null, 0));
+        Font font = (Font)Resources.Load("Font/PingFang", typeof(Font));
+        pool.createPool("lyricsNode", 100, textNode(font, CCLyricsNode.LyricsFontSize));
+        calLyricsSpanText = textNode(font, CCLyricsNode.LyricsFontSize).GetComponent<Text>();
+        calLyricsSpanText.gameObject.setParent(gameObject);
+        GameObject chordName = textNode((Font)Resources.GetBuiltinResource(typeof(Font), "Arial.ttf"), 30);
+        chordName.GetComponent<Text>().alignment = TextAnchor.UpperCenter;
+        pool.createPool("chordNameNode", 50, chordName);
+        GameObject backNode = Resources.Load<GameObject>("Prefabs/Stave/BackNode").clone();
+        backNode.SetActive(false);
+        pool.createPool("backNode", 200, backNode);
+        GameObject measureNode = Resources.Load<GameObject>("Prefabs/Stave/PointNode").clone();
+        measureNode.GetComponent<MeshRenderer>().material.color = UtilTools.hexToColor("0x949494");
+        measureNode.SetActive(false);
+        pool.createPool("measureNode", 100, measureNode);
+    }
+
+    //没有图片的节点，font 不为空时带一个黑色文字
+    private GameObject textNode(Font font, int fontSize)
+    {
+        GameObject node = spriteNode.clone(true);
+        node.GetComponent<SpriteRenderer>().destroy();
+        node.SetActive(false);
+        if (font != null)
+        {
+            Text text = node.AddComponent<Text>();
+            text.color = Color.black;
+            text.font = font;
+            text.fontSize = fontSize;
+        }
+        return node;
+    }
+
+    //当前时间在曲谱上的位置：所在节拍的起点加上节拍内走过的比例
+    private float playWidth()
+    {
+        if (beatRenderArr.Length == 0)
+        {
+            return 0f;
+        }
+        BeatRender beat = beatRenderArr[curBeatIndex];
+        float rate = beat.beatTime > 0 ? Mathf.Clamp01((_curPlayTime - beat.beatOffsetTime) / beat.beatTime) : 0f;
+        return beat.beatOffsetWidth + rate * beat.beatWidth;
+    }
+
+    //曲谱左移，让当前位置停在光标处
+    private void moveStave()
+    {
+        float x = -playWidth();
+        foreach (GameObject node in new[] { contentNode, chordNode, lyricsNode })
+        {
+            if (node != null)
+            {
+                node.setPositionX(x);
+            }
+        }
+    }
+
+    //选节拍：点中曲谱上的位置，跳到该处的节拍并回调 setIndex（小节序号、节拍序号）
+    public void OnPointerClick(PointerEventData eventData)
+    {
+        if (!enableSelectBeat || isRunning || countdownLeft >= 0 || beatRenderArr.Length == 0)
+        {
+            return;
+        }
+        float x = eventData.position.x - contentNode.transform.position.x - cursorOffsetWidth + 0.5f;
+        int beatIndex = 0;
+        while (beatIndex + 1 < beatRenderArr.Length && beatRenderArr[beatIndex + 1].beatOffsetWidth <= x)
+        {
+            beatIndex++;
+        }
+        _curPlayTime = beatRenderArr[beatIndex].beatOffsetTime;
+        updateBeatIndex();
+        if (setIndexCallback != null)
+        {
+            setIndexCallback(this, beatRenderArr[beatIndex].measureRenderIndex, beatIndex);
+        }
+    }
+
+    //点和弦：和弦图的数据交给 onChordClickEvent
+    private void onChordClick(ChordRender chordRender)
+    {
+        ChordNodeInfor infor = new ChordNodeInfor();
+        infor.name = chordRender.markName;
+        infor.baseFret = chordRender.baseFret;
+        infor.fretArr = UtilTools.sbyteArrToIntArr(chordRender.fretArr);
+        infor.fingerArr = UtilTools.sbyteArrToIntArr(chordRender.fingerArr);
+        if (onChordClickEvent != null)
+        {
+            onChordClickEvent(infor);
+        }
     }
     #endregion
 
@@ -222,6 +530,7 @@ public class CCStaveLayer : MonoBehaviour, IBITResourcePlayObject, IBITResourceR
         bool wasPlaying = isRunning || countdownLeft >= 0;
         isRunning = false;
         countdownLeft = -1f;
+        MidiPlayer.stop();
         if (enableAudioProcess)
         {
             AudioProcess.AudioProcess.enableCal(0);
@@ -252,6 +561,8 @@ public class CCStaveLayer : MonoBehaviour, IBITResourcePlayObject, IBITResourceR
     public void setSpeed(float playSpeed)
     {
         speed = playSpeed;
+        MidiPlayer.setSpeed(playSpeed);
+        updateMIDITracks();
     }
 
     public float getPlayProgress()
@@ -280,6 +591,7 @@ public class CCStaveLayer : MonoBehaviour, IBITResourcePlayObject, IBITResourceR
             AudioProcess.AudioProcess.enableCal(1);
         }
         playBackAudio();
+        playMIDI();
         if (playAfterCountdownCallback != null)
         {
             playAfterCountdownCallback(this, speed, (int)BITPlayMode.BITPlayMode_FreePlay, getPlayProgress(), 0);
@@ -307,12 +619,19 @@ public class CCStaveLayer : MonoBehaviour, IBITResourcePlayObject, IBITResourceR
             _curPlayTime = cycleStartTime;
             updateBeatIndex();
             playBackAudio();
+            playMIDI();
             return;
         }
         while (curBeatIndex + 1 < beatRenderArr.Length && beatRenderArr[curBeatIndex + 1].beatOffsetTime <= _curPlayTime)
         {
             curBeatIndex++;
             dispatchBeat(beatRenderArr[curBeatIndex]);
+        }
+        moveStave();
+        if (needSkipMIDI && _curPlayTime >= headTime)
+        {
+            needSkipMIDI = false;
+            MidiPlayer.startAtTime(slicedOffsetTime);
         }
         if (_curPlayTime >= totalTime)
         {
@@ -328,6 +647,7 @@ public class CCStaveLayer : MonoBehaviour, IBITResourcePlayObject, IBITResourceR
         {
             curBeatIndex++;
         }
+        moveStave();
     }
 
     private void playEnd()
@@ -471,6 +791,7 @@ public class CCStaveLayer : MonoBehaviour, IBITResourcePlayObject, IBITResourceR
         {
             isRunning = true;
             playBackAudio();
+            playMIDI();
         }
     }
 
@@ -706,6 +1027,7 @@ public class CCStaveLayer : MonoBehaviour, IBITResourcePlayObject, IBITResourceR
         {
             hasBackAudioFile = true;
             AudioProcess.AudioProcess.addAudioTrackFileName(audioPath, (int)totalTime);
+            updateMIDITracks();
         }
     }
 
@@ -719,6 +1041,7 @@ public class CCStaveLayer : MonoBehaviour, IBITResourcePlayObject, IBITResourceR
     public void setBackAudioEnable(bool enable)
     {
         enableBackAudioPlay = enable;
+        updateMIDITracks();
         if (isRunning)
         {
             if (enable)
@@ -751,11 +1074,60 @@ public class CCStaveLayer : MonoBehaviour, IBITResourcePlayObject, IBITResourceR
     public void turnOnMetronome()
     {
         isMetronomeOn = true;
+        updateMIDITracks();
     }
 
     public void turnOffMetronome()
     {
         isMetronomeOn = false;
+        updateMIDITracks();
+    }
+
+    //MIDI：没有伴奏或变速时放乐谱各音轨，节拍器是最后一条音轨
+    private void initMIDIPlayer()
+    {
+        string sf2Path = Application.streamingAssetsPath + "/MIDI/default.sf2";
+        if (PlatformUtil.isAndroid())
+        {
+            sf2Path = Application.persistentDataPath + "/default.sf2";
+        }
+        MidiPlayer.createWithMSRender(_musicScoreRenderPtr, sf2Path);
+        updateMIDITracks();
+    }
+
+    private void updateMIDITracks()
+    {
+        if (!hasRender)
+        {
+            return;
+        }
+        bool scoreOn = !BgMusicOn() || speed != 1f;
+        for (int i = 0; i < _musicScoreRender.trackNum; i++)
+        {
+            if (scoreOn)
+            {
+                MidiPlayer.turnOnTrack(i);
+            }
+            else
+            {
+                MidiPlayer.turnOffTrack(i);
+            }
+        }
+        if (isMetronomeOn)
+        {
+            MidiPlayer.turnOnTrack(_musicScoreRender.trackNum);
+        }
+        else
+        {
+            MidiPlayer.turnOffTrack(_musicScoreRender.trackNum);
+        }
+    }
+
+    //片段的头部小节放整首的头部，之后跳到片段在整首中的位置
+    private void playMIDI()
+    {
+        needSkipMIDI = slicedOffsetTime > 0 && _curPlayTime < headTime;
+        MidiPlayer.startAtTime(slicedOffsetTime > 0 && !needSkipMIDI ? _curPlayTime - headTime + slicedOffsetTime : _curPlayTime);
     }
     #endregion
 }

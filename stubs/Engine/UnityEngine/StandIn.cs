@@ -77,6 +77,22 @@ namespace UnityEngine
             ["IntroPanel.mediaPlayer.m_VideoPath"] = System.IO.Path.Combine(Application.streamingAssetsPath, "Video", "intro.mp4"),
         };
 
+        // the art that a prefab holds as sprites of its named children, which the code looks up by name ("x{0-9}": x0 ... x9)
+        public static readonly Dictionary<string, string> Sprites = new Dictionary<string, string>
+        {
+            ["StaveSpriteSet"] = "alpha noteBackground unitBar hammerOnOrPullOff1 hammerOnOrPullOff2 palmMute tile bend slide arpeggio downarrow uparrow "
+                + "harmonic1 harmonic2 dotted pauseWhole pauseHalf pauseQuarter pauseEighth pauseSixteenth pauseThirtySecond pauseSixtyFourth dead dead1 "
+                + "guitar_border h_line point ukulele_border transparent tuner_white_bg tuner_gray_ring_bg tuner_green_ring_bg tuner_match tuner_cursor "
+                + "fret_{0-9} tempo_{0-9} measure_{0-9} chord_{0-9} nTuplet_{0-9} little_{0-9} bend_{1-5} strNum_{1-8} chord_a chord_a_l chord_b chord_b_l "
+                + "chord_c chord_c_l chord_d chord_d_l chord_e chord_e_l chord_f chord_f_l chord_g chord_g_l chord_i_l chord_j_l chord_m chord_m_l chord_n_l "
+                + "chord_s_l chord_u_l chord_# chord_( chord_) chord_+ chord_- chord_o chord_x chord_slash little_A little_B little_b_l little_C little_D "
+                + "little_E little_F little_G little_m_l little_= little_# little_capo little_music chord_6x4 chord_6x5 chord_6x6 chord_4x4 chord_4x5 chord_4x6 "
+                + "chord_new_6_4 chord_new_6_5 chord_new_6_6 chord_new_4_4 chord_new_4_5 chord_new_4_6 tuner_a tuner_b tuner_c tuner_d tuner_e tuner_f "
+                + "tuner_g jianpu_{1-7} jianpu_1_1 jianpu_2_1 jianpu_3_1 jianpu_4_1 jianpu_5_1 jianpu_6_1 jianpu_7_1 jianpu_1_2 jianpu_2_2 jianpu_3_2 "
+                + "jianpu_4_2 jianpu_5_2 jianpu_6_2 jianpu_7_2",
+            ["BITSpriteSet"] = "bit_play bit_pause bit_stave_play bit_stave_pause bit_stave_record bit_stave_recording",
+        };
+
         static readonly Dictionary<string, GameObject> prefabs = new Dictionary<string, GameObject>();
         static readonly Dictionary<string, Type> types = new Dictionary<string, Type>();
         static int fillDepth;
@@ -119,6 +135,17 @@ namespace UnityEngine
             prefab = new GameObject(name) { standIn = true, isAsset = true };
             Type t = ScriptType(name);
             if (t != null) prefab.AddComponent(t);
+            if (Sprites.TryGetValue(name, out string art))
+                foreach (string part in art.Split(' '))
+                {
+                    int open = part.IndexOf('{');
+                    string[] range = open < 0 ? null : part.Substring(open + 1, part.Length - open - 2).Split('-');
+                    for (int i = open < 0 ? 0 : int.Parse(range[0]); i <= (open < 0 ? 0 : int.Parse(range[1])); i++)
+                    {
+                        string child = open < 0 ? part : part.Substring(0, open) + i;
+                        MakeChild(prefab.transform, child).gameObject.AddComponent<SpriteRenderer>().sprite = new Sprite { name = child };
+                    }
+                }
             prefabs[path] = prefab;
             return prefab;
         }
