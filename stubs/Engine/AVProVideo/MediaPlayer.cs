@@ -1,8 +1,13 @@
-// Stand-in for AVPro Video's MediaPlayer: plays nothing, but opens, raises the player events and keeps the playback clock frame by frame.
+// Stand-in for AVPro Video's MediaPlayer: plays nothing, but opens (a URL's file is fetched), raises the player events and keeps the
+// playback clock frame by frame over the file's duration.
 using System;
 using System.IO;
+using System.Net.Http;
+using System.Threading;
+using System.Threading.Tasks;
 using UnityEngine;
 using UnityEngine.Events;
+using UnityEngine.Networking;
 
 namespace RenderHeads.Media.AVProVideo
 {
@@ -84,8 +89,8 @@ namespace RenderHeads.Media.AVProVideo
         {
             readonly MediaPlayer player;
             internal bool opened;
-            bool failed, ready, wantPlay, started, finished, muted;
-            int stage;
+            bool failed, loading, ready, wantPlay, started, finished, muted;
+            int stage, opening;
             float durationMs, positionMs, rate = 1f, volume = 1f;
 
             internal Playback(MediaPlayer player) { this.player = player; }
@@ -96,13 +101,37 @@ namespace RenderHeads.Media.AVProVideo
                 opened = true;
                 wantPlay = autoPlay;
                 string local = LocalPath(path);
-                failed = local != null && !File.Exists(local);
-                durationMs = local != null && !failed ? Mp4.DurationMs(local) ?? DefaultDurationMs : DefaultDurationMs;
+                if (local != null)
+                {
+                    failed = !File.Exists(local);
+                    durationMs = failed ? 0f : Mp4.DurationMs(local) ?? DefaultDurationMs;
+                    return;
+                }
+                // a URL: the file it names is fetched (through GUITAR_SERVER); one that does not answer is an error
+                loading = true;
+                int current = ++opening;
+                Task.Run(async () =>
+                {
+                    byte[] data = null;
+                    try
+                    {
+                        FetchResult r = await WebFetch.Send(new HttpRequestMessage(HttpMethod.Get, path), null, WebFetch.DefaultConnectTimeout, CancellationToken.None, null);
+                        if (r.Status >= 200 && r.Status <= 299) data = r.Data;
+                    }
+                    catch (Exception) { }
+                    EngineLoop.Post(() =>
+                    {
+                        if (current != opening || !opened) return;
+                        loading = false;
+                        failed = data == null;
+                        durationMs = failed ? 0f : Mp4.DurationMs(new MemoryStream(data)) ?? DefaultDurationMs;
+                    });
+                });
             }
 
             internal void Close()
             {
-                opened = failed = ready = wantPlay = started = finished = false;
+                opened = failed = loading = ready = wantPlay = started = finished = false;
                 stage = 0;
                 durationMs = positionMs = 0f;
             }
@@ -112,6 +141,7 @@ namespace RenderHeads.Media.AVProVideo
                 if (!opened) return;
                 if (!ready)
                 {
+                    if (loading) return;
                     if (failed)
                     {
                         opened = false;
@@ -166,9 +196,15 @@ namespace RenderHeads.Media.AVProVideo
     {
         internal static float? DurationMs(string path)
         {
+            try { return DurationMs(File.OpenRead(path)); }
+            catch (IOException) { return null; }
+            catch (UnauthorizedAccessException) { return null; }
+        }
+
+        internal static float? DurationMs(Stream s)
+        {
             try
             {
-                using var s = File.OpenRead(path);
                 using var r = new BinaryReader(s);
                 long moov = FindBox(r, 0, s.Length, "moov");
                 if (moov < 0) return null;
@@ -182,7 +218,6 @@ namespace RenderHeads.Media.AVProVideo
                 return timescale == 0 ? (float?)null : (float)(duration * 1000.0 / timescale);
             }
             catch (IOException) { return null; }
-            catch (UnauthorizedAccessException) { return null; }
         }
 
         static long FindBox(BinaryReader r, long from, long to, string type)

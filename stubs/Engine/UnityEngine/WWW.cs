@@ -1,4 +1,5 @@
 // Stand-in for Unity's WWW: fetches an http(s) URL with HttpClient or reads a local file (file:// or a path) on the next frame; yields until done.
+// Its audio clip holds the samples of a downloaded WAV.
 using System;
 using System.IO;
 using System.Net.Http;
@@ -60,7 +61,7 @@ namespace UnityEngine
         public AudioClip GetAudioClip() => Clip();
         public AudioClip GetAudioClip(bool threeD, bool stream) => Clip();
         public AudioClip GetAudioClip(bool threeD, bool stream, AudioType audioType) => Clip();
-        AudioClip Clip() => new AudioClip { name = Path.GetFileNameWithoutExtension(url.Split('?')[0]) };
+        AudioClip Clip() => AudioClip.FromWav(Path.GetFileNameWithoutExtension(url.Split('?')[0]), bytes);
 
         public void Dispose() => cts.Cancel();
     }
