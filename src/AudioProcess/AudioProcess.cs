@@ -24,6 +24,21 @@ namespace AudioProcess
         private static RecordVolumeDelegate recordVolumeCallback;
         private static AndroidCallbackHelper.DelayTimeCallback delayTimeCallback;
 
+        // 原生库在自己的线程上采集与识别，结果经 Loom 交回主线程，由 audioProcess_runCallbacks 调用各个回调
+        private delegate void PostDelegate();
+        private static readonly PostDelegate postCallback = onPost;
+
+        static AudioProcess()
+        {
+            audioProcess_setPost(Marshal.GetFunctionPointerForDelegate(postCallback));
+        }
+
+        [AOT.MonoPInvokeCallback(typeof(PostDelegate))]
+        private static void onPost()
+        {
+            Loom.QueueOnMainThread(audioProcess_runCallbacks);
+        }
+
         [DllImport(PluginName, EntryPoint = "audioProcess_create")]
         public static extern void create(float sampleRate, int mode, int flag);
         [DllImport(PluginName, EntryPoint = "audioProcess_init")]
@@ -80,6 +95,10 @@ namespace AudioProcess
         [DllImport(PluginName, EntryPoint = "audioProcess_resetWriteRecordFile")]
         public static extern void resetWriteRecordFile();
 
+        [DllImport(PluginName)]
+        private static extern void audioProcess_setPost(IntPtr post);
+        [DllImport(PluginName)]
+        private static extern void audioProcess_runCallbacks();
         [DllImport(PluginName)]
         private static extern void audioProcess_setCallback(IntPtr callback, int mode);
         [DllImport(PluginName)]

@@ -121,6 +121,7 @@ public static class Program
         if (t.TryGetComponent(out InputField input)) shown += " [input: " + input.text + "]";
         if (t.TryGetComponent(out Toggle toggle)) shown += toggle.isOn ? " [on]" : " [off]";
         if (t.TryGetComponent(out Button _)) shown += " [button]";
+        if (t.TryGetComponent(out Image image) && image.enabled && image.sprite != null && !string.IsNullOrEmpty(image.sprite.name)) shown += " <" + image.sprite.name + ">";
         Console.WriteLine(new string(' ', depth * 2) + t.name + shown);
         foreach (Transform c in t) Dump(c, depth + 1);
     }

@@ -1,0 +1,128 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Runtime.InteropServices;
+using UnityEngine;
+using UnityEngine.EventSystems;
+using UnityEngine.SceneManagement;
+using UnityEngine.UI;
+using Xunit;
+using Object = UnityEngine.Object;
+
+// U1-U2: the tuners hear the microphone (a WAV that the test writes) through the audio engine
+public class TunerTests : AppTest
+{
+    [DllImport("libc")] static extern int setenv(string name, string value, int overwrite);
+    [DllImport("libc")] static extern int unsetenv(string name);
+
+    // the microphone stand-in hears a sine of this frequency (0: silence)
+    protected void Mic(float fre, float seconds = 8f)
+    {
+        string path = Path.Combine(dataPath, "mic.wav");
+        Directory.CreateDirectory(dataPath);
+        const int rate = 44100;
+        int n = (int)(rate * seconds);
+        using (var w = new BinaryWriter(File.Create(path)))
+        {
+            w.Write("RIFF".ToCharArray()); w.Write(36 + n * 2); w.Write("WAVEfmt ".ToCharArray());
+            w.Write(16); w.Write((short)1); w.Write((short)1); w.Write(rate); w.Write(rate * 2); w.Write((short)2); w.Write((short)16);
+            w.Write("data".ToCharArray()); w.Write(n * 2);
+            for (int i = 0; i < n; i++) w.Write((short)(16000 * Math.Sin(2 * Math.PI * fre * i / rate)));
+        }
+        setenv("GUITAR_MIC_WAV", path, 1);
+    }
+
+    public override void Dispose() { base.Dispose(); unsetenv("GUITAR_MIC_WAV"); }
+
+    static void Click(GameObject go) { Assert.True(UserInput.Click(go), go.name); EngineLoop.Step(); }
+    static GameObject At(string path) { return GameObject.Find(path); }
+    static StringButton String(int n) { return At("TunerLand/TunerH/instrumentModel/StringName" + n).GetComponent<StringButton>(); }
+    static bool Shown(string path) { return At(path) != null && At(path).activeInHierarchy; }
+    static bool InTune(int n) { return Shown("TunerLand/TunerH/match_flag") && String(n).getIsSelected(); }
+    static RectTransform Cursor => (RectTransform)At("TunerLand/TunerH/cursor").transform;
+
+    // the tuner opened by its route, as the home screen's tuner button opens it
+    static void OpenTuner(string instrument)
+    {
+        SceneManager.LoadScene("Default");
+        EngineLoop.Step();
+        UnitySingleton<AISceneManager>.Instance.Init();
+        new GameObject("UnityURLRouter").AddComponent<UnityURLRouter>();
+        UnityURLRouter.CurrentRouter().Open("unity://tool/tuner?instrument_type=" + instrument + "&alone=true");
+        Assert.True(RunUntil(() => SceneManager.GetActiveScene().name == "TunerLand"));
+    }
+
+    [Fact]
+    public void U1_TheTunerFromTheHomeScreenTunesTheAStringHeardAndGoesBack()
+    {
+        Mic(110);
+        SceneManager.LoadScene("AppLaunchScene");
+        Assert.True(RunUntil(() => SceneManager.GetActiveScene().name == "MainUIScene", 20));
+        Click(Object.FindObjectOfType<TabbarNode>().tunerButtonObj);
+        Assert.True(RunUntil(() => SceneManager.GetActiveScene().name == "TunerLand"));
+        Assert.Equal("吉他调音器", At("TunerLand/LeftArea/TitleText").GetComponent<Text>().text);
+
+        Assert.True(RunUntil(() => InTune(5)));
+        Assert.True(String(5).isCheck);
+        Assert.False(String(6).getIsSelected() || String(4).getIsSelected());
+
+        Click(At("TunerLand/Back"));
+        Assert.Equal("MainUIScene", SceneManager.GetActiveScene().name);
+        Assert.False(SceneManager.GetSceneByName("TunerLand").isLoaded);
+        Assert.Empty(EngineLoop.Errors);
+    }
+
+    // flat: the cursor goes left with the Hz below it; sharp: right; silence: nothing moves
+    [Theory]
+    [InlineData(105f, -1)]
+    [InlineData(115f, 1)]
+    [InlineData(0f, 0)]
+    public void U1_TheCursorShowsHowFarTheStringIsFromItsNote(float fre, int side)
+    {
+        Mic(fre);
+        OpenTuner("guitar");
+        if (side == 0)
+        {
+            RunUntil(() => false, 1.5f);
+            Assert.Equal(0f, Cursor.anchoredPosition.x);
+            Assert.False(Shown("TunerLand/TunerH/offsetObj") || Shown("TunerLand/TunerH/match_flag"));
+            Assert.DoesNotContain(Enumerable.Range(1, 6), n => String(n).isCheck);
+            return;
+        }
+        Assert.True(RunUntil(() => Shown("TunerLand/TunerH/offsetObj")));
+        Assert.True(String(5).isCheck);
+        Assert.False(Shown("TunerLand/TunerH/match_flag"));
+        Assert.Equal(side, Math.Sign(Cursor.anchoredPosition.x));
+        string digit = At("TunerLand/TunerH/offsetObj/" + (side < 0 ? "text2" : "text0")).GetComponent<Image>().sprite.name;
+        Assert.Contains(digit, new[] { "chord_4", "chord_5" }); // 5 Hz off, cut to a whole number
+    }
+
+    [Fact]
+    public void U1_TheUkuleleTunerTunesItsFourStrings()
+    {
+        Mic(440);
+        OpenTuner("ukulele");
+        Assert.Equal("尤克里里调音器", At("TunerLand/LeftArea/TitleText").GetComponent<Text>().text);
+        Assert.True(RunUntil(() => InTune(1)));
+        Assert.Equal(4, At("TunerLand/TunerH/instrumentModel").GetComponentsInChildren<StringButton>().Length);
+    }
+
+    // a logged-in user picks Dropped D: the low D is the sixth string in tune, not a flat E; a guest is asked to log in first
+    [Fact]
+    public void U1_ANonStandardTuningTakesEffect()
+    {
+        Mic(73.42f);
+        OpenTuner("guitar");
+        Dropdown tunings = At("TunerLand/LeftArea/Dropdown").GetComponent<Dropdown>();
+        Click(tunings.gameObject);
+        Click(tunings.transform.Find("Dropdown List").GetChild(4).gameObject);
+        Assert.Equal(0, tunings.value);
+        Assert.NotNull(Object.FindObjectOfType<LoginPanel>());
+
+        Singleton<UserHelper>.Instance.SetLoginData(new UserData { uid = 1001, token = "t" });
+        Click(tunings.gameObject);
+        Click(tunings.transform.Find("Dropdown List").GetChild(4).gameObject);
+        Assert.Equal(4, tunings.value);
+        Assert.True(RunUntil(() => InTune(6)));
+    }
+}
