@@ -1,4 +1,4 @@
-// Stand-in for the app's server: an HTTP server on 127.0.0.1 answering from ServerData/ files and from what was posted.
+// Stand-in for the app's server: an HTTP server on 127.0.0.1 answering from ServerData/ files and from the app's own saves.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -12,7 +12,8 @@ using System.Text.Json.Nodes;
 using System.Threading.Tasks;
 using System.Web;
 
-// GET /a/b → data/a/b.json; PUT/POST /a/b keeps the fields (form or JSON) and answers data/a/b.json merged with them;
+// GET /a/b → data/a/b.json, with the fields that the app's own saves (Saves) or a test (Set) keep for that path in its "data";
+// POST/PUT /a/b → the same after keeping the saved fields, or the answer of its handler (Handlers) when it has one;
 // GET /files/... → the bytes of data/files/...; anything else → 404.
 public class GuitarServer
 {
@@ -32,8 +33,24 @@ public class GuitarServer
     readonly HttpListener listener = new HttpListener();
     readonly string dataDir;
     readonly List<Request> requests = new List<Request>();
-    readonly Dictionary<string, JsonObject> posted = new Dictionary<string, JsonObject>();
-    readonly Dictionary<string, List<string>> links = new Dictionary<string, List<string>>();
+    // The app's own saves: the fields that a POST or PUT to the path sends are kept for the answers of the read path
+    // ({id}: any one path part, the same in both). Never a purchase or activation state.
+    static readonly (string post, string fields, string read)[] Saves =
+    {
+        ("v1/user/modify", "nickname", "v3/me"), ("v1/user/modify", "nickname", "v1/login"),
+        ("v3/lessons/{id}", "event_data", "v3/lessons/{id}"), ("v3/push_control", "push_control", "v3/push_control"),
+    };
+
+    // Endpoints that answer from what was posted: (server, posted fields, the data file's answer) → the answer.
+    static readonly Dictionary<string, Func<GuitarServer, JsonObject, JsonNode, JsonNode>> Handlers = new Dictionary<string, Func<GuitarServer, JsonObject, JsonNode, JsonNode>>
+    {
+        ["v3/exchange"] = (server, fields, refusal) => server.codes.TryGetValue(fields["code"]?.ToString() ?? "", out string title)
+            ? JsonNode.Parse("{\"error\":0,\"message\":\"\",\"data\":{\"error_code\":0,\"message\":\"激活成功\",\"title\":" + JsonValue.Create(title).ToJsonString() + "}}")
+            : refusal,
+    };
+
+    readonly Dictionary<string, JsonObject> kept = new Dictionary<string, JsonObject>(); // read path → fields
+    readonly Dictionary<string, string> codes = new Dictionary<string, string>();        // activation code → the course it unlocks
 
     public string Url { get; }
 
@@ -47,15 +64,25 @@ public class GuitarServer
         this.dataDir = dataDir;
         Url = "http://127.0.0.1:" + port;
         listener.Prefixes.Add(Url + "/");
-        string linkFile = Path.Combine(dataDir, "links.txt");
-        if (File.Exists(linkFile))
-            foreach (string line in File.ReadAllLines(linkFile))
-            {
-                string[] p = line.Split(' ', StringSplitOptions.RemoveEmptyEntries);
-                if (p.Length < 2 || p[0].StartsWith("#")) continue;
-                if (!links.TryGetValue(p[0], out var to)) links[p[0]] = to = new List<string>();
-                to.Add(p[1]);
-            }
+    }
+
+    /// <summary>Starts from the data files again: forgets the requests, the saves and what tests set or registered.</summary>
+    public void Reset()
+    {
+        lock (requests) requests.Clear();
+        lock (kept) { kept.Clear(); codes.Clear(); }
+    }
+
+    /// <summary>A test's own setting: the answers of the path hold these fields (a JSON object) in their "data".</summary>
+    public void Set(string path, string fields)
+    {
+        lock (kept) Keep(path.Trim('/'), JsonNode.Parse(fields).AsObject());
+    }
+
+    /// <summary>A test's own activation code: the exchange accepts it for the course of that title.</summary>
+    public void AcceptCode(string code, string title)
+    {
+        lock (kept) codes[code] = title;
     }
 
     /// <summary>Starts on the port of the setting GUITAR_SERVER_PORT (default 8525; 0 = a free port).</summary>
@@ -152,27 +179,42 @@ public class GuitarServer
         if (key.Length == 0 || !File.Exists(jsonFile))
             return null;
         JsonNode doc = JsonNode.Parse(File.ReadAllText(jsonFile));
-        lock (posted)
+        lock (kept)
         {
             if (method == "POST" || method == "PUT" || method == "PATCH")
             {
                 JsonObject fields = Fields(body, contentType);
-                Keep(key, fields);
-                if (links.TryGetValue(key, out var targets))
-                    foreach (string target in targets)
-                        Keep(target, fields);
+                foreach (var save in Saves)
+                {
+                    string read = ReadPath(save.post, save.read, key);
+                    if (read == null || !fields.ContainsKey(save.fields)) continue;
+                    Keep(read, new JsonObject { [save.fields] = fields[save.fields]?.DeepClone() });
+                }
+                if (Handlers.TryGetValue(key, out var handler)) return Encoding.UTF8.GetBytes(handler(this, fields, doc).ToJsonString(Out));
             }
-            if (posted.TryGetValue(key, out var kept))
-                Merge(doc is JsonObject o && o["data"] is JsonObject d ? d : doc as JsonObject, kept);
+            if (kept.TryGetValue(key, out var k))
+                Merge(doc is JsonObject o && o["data"] is JsonObject d ? d : doc as JsonObject, k);
         }
         return Encoding.UTF8.GetBytes(doc.ToJsonString(Out));
     }
 
+    // the read path of a save whose post path matches the key, or null
+    static string ReadPath(string post, string read, string key)
+    {
+        string[] p = post.Split('/'), k = key.Split('/');
+        if (p.Length != k.Length) return null;
+        string id = null;
+        for (int i = 0; i < p.Length; i++)
+            if (p[i] == "{id}") id = k[i];
+            else if (p[i] != k[i]) return null;
+        return read.Replace("{id}", id);
+    }
+
     void Keep(string key, JsonObject fields)
     {
-        if (!posted.TryGetValue(key, out var kept)) posted[key] = kept = new JsonObject();
+        if (!kept.TryGetValue(key, out var to)) kept[key] = to = new JsonObject();
         foreach (var f in fields)
-            kept[f.Key] = f.Value?.DeepClone();
+            to[f.Key] = f.Value?.DeepClone();
     }
 
     // Form fields or a JSON object body.

@@ -6,7 +6,7 @@ using Xunit;
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
 
 // Each test starts from an empty engine with its own persistent data folder, as a freshly installed app,
-// with the app's requests going to the server stand-in on this machine.
+// with the app's requests going to the server stand-in on this machine, started from its data files.
 public abstract class AppTest : IDisposable
 {
     protected static readonly GuitarServer server = StartServer();
@@ -22,11 +22,15 @@ public abstract class AppTest : IDisposable
     static AppTest() { } // the server starts before the first test, not at the first use of the field
     protected AppTest()
     {
+        server.Reset(); // the server's answers come from its data files again
         EngineLoop.Reset(dataPath);
         foreach (Type t in typeof(Singleton<>).Assembly.GetTypes()) // a fresh app: no singleton left from another test
             if (t.IsClass && !t.IsAbstract && !t.ContainsGenericParameters && t.GetConstructor(Type.EmptyTypes) != null)
                 typeof(Singleton<>).MakeGenericType(t).GetProperty("Instance").SetValue(null, null);
     }
+
+    protected static T Find<T>() where T : UnityEngine.Object { return UnityEngine.Object.FindObjectOfType<T>(); }
+    protected static string Toast => Find<TipsPanle>()?.tipsTxt.text; // the toast on the screen
 
     // runs frames until the condition holds or the (real) time is up; true when it held
     protected static bool RunUntil(Func<bool> condition, float seconds = 10f)

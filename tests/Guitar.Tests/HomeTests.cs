@@ -1,8 +1,6 @@
 using System;
 using System.IO;
 using System.Linq;
-using System.Net.Http;
-using System.Text;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.SceneManagement;
@@ -12,9 +10,7 @@ using Object = UnityEngine.Object;
 // H: the home screen (MainUIScene): start config, banner and cards, tab bars, intro, instrument choice, tips
 public class HomeTests : AppTest
 {
-    static T Find<T>() where T : Object { return Object.FindObjectOfType<T>(); }
     static ApplicationData App => Singleton<ApplicationData>.Instance;
-    static string Toast => Find<TipsPanle>()?.tipsTxt.text;
     static void Click(GameObject go) { Assert.True(UserInput.Click(go), go.name); EngineLoop.Step(); }
 
     // a user who has chosen the guitar and seen the intro before
@@ -35,8 +31,7 @@ public class HomeTests : AppTest
     static GuitarServer StartServer(string startFields)
     {
         GuitarServer own = GuitarServer.Start(0);
-        using var http = new HttpClient();
-        http.PostAsync(own.Url + "/v3/start", new StringContent(startFields, Encoding.UTF8, "application/json")).Result.EnsureSuccessStatusCode();
+        own.Set("v3/start", startFields);
         return own;
     }
 

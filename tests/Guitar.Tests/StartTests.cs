@@ -2,7 +2,6 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Net;
-using System.Net.Http;
 using System.Net.Sockets;
 using UnityEngine;
 using UnityEngine.EventSystems;
@@ -88,9 +87,8 @@ public class StartTests : AppTest
         GuitarServer own = GuitarServer.Start(0);
         try
         {
-            using (var http = new HttpClient())
-                http.PostAsync(own.Url + "/v3/asset_boudle_info", new StringContent(
-                    "{\"has_new_version\":true,\"force_update\":true,\"new_version_code\":\"2.1.0\",\"update_description\":\"新版本：调音器更准了\"}")).Result.EnsureSuccessStatusCode();
+            own.Set("v3/asset_boudle_info",
+                "{\"has_new_version\":true,\"force_update\":true,\"new_version_code\":\"2.1.0\",\"update_description\":\"新版本：调音器更准了\"}");
             Environment.SetEnvironmentVariable("GUITAR_SERVER", own.Url);
             SceneManager.LoadScene("AppLaunchScene");
             EngineLoop.Step();

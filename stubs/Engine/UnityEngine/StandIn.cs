@@ -40,6 +40,7 @@ namespace UnityEngine
             ["HomePanel.card2ButtonText"] = "OnCard2ButtonClick", ["HomePanel.exitAppButton"] = "OnExitAppButtonClick", ["MainScene.UpdateButton"] = "OnUpdateClick",
             ["MainScene.UpdateCloseObj"] = "OnUpdateCloseClick", ["IntroPanel.skipButton"] = "skipButtonClick", ["IntroPanel.mediaPlayer"] = "OnVideoEvent",
             ["InstrumentSelectionPanel.instObjs"] = "OnInstrumentButtonClick", ["InstrumentSelectionPanel.enterButton"] = "OnEnterButtonClick",
+            ["UserCenterPanel.codeButtonObj"] = "OnCodeButtonClick",
         };
 
         // where fields' objects lie under their owner's object when the code relies on it ("Class.field" = parent path)
