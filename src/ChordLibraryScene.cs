@@ -839,6 +839,33 @@ public class ChordLibraryScene: MonoBehaviour {
 	private void onInitializeItem(GameObject go, int dataIndex) {
 		ChordNodeInfor infor = chordsData[dataIndex];
 		ChordNodeItem script = go.GetComponent<ChordNodeItem>();
+		script.ChordClickCallback = (item, chordInfor, type) => {
+			if (SimulateFingerboardData.Instance.canAddChordInfor) {
+				if (!SimulateFingerboardData.Instance.AddChordNodeInfor(infor, chordNameText.text))
+				{
+					PanelManager.Instance.ShowToast(1, "特殊和弦无法使用", gameObject);
+				}
+			} else {
+				if (curSelectedItem != null) {
+					curSelectedItem.showOutLine (false);
+				}
+
+				curSelectedItemIndex = dataIndex;
+				curSelectedItem = item;
+				curSelectedItem.showOutLine (true);
+
+				if (chordLibraryHandCtr != null) {
+					chordLibraryHandCtr.SetFinger (infor);
+				}
+
+				if(ApplicationData.Instance.instrumentType == InstrumentType.ukulele && BLEHelper.instance.isConnected)
+	            {
+					BLEHelper.instance.TurnOnLight((int)BLEDefine.TurnOnLightType.OOXX, UtilTools.intArrToSByteArr(infor.fretArr), false, 0);
+				}
+			}
+
+			ChordUtil.PlayChordSound (infor);
+		};
 		script.configUI((item) => {
 			item.CHORD_DIRECTION = ChordNodeItem.ChordDirection.Vertical;
 			item.CHORD_SIZE = chordItemSize;
@@ -870,33 +897,6 @@ public class ChordLibraryScene: MonoBehaviour {
 			}
 		});
 		script.setChordData(infor);
-		script.ChordClickCallback = (item, chordInfor, type) => {
-			if (SimulateFingerboardData.Instance.canAddChordInfor) {
-				if (!SimulateFingerboardData.Instance.AddChordNodeInfor(infor, chordNameText.text))
-				{
-					PanelManager.Instance.ShowToast(1, "特殊和弦无法使用", gameObject);
-				}
-			} else {
-				if (curSelectedItem != null) {
-					curSelectedItem.showOutLine (false);
-				}
-
-				curSelectedItemIndex = dataIndex;
-				curSelectedItem = item;
-				curSelectedItem.showOutLine (true);
-
-				if (chordLibraryHandCtr != null) {
-					chordLibraryHandCtr.SetFinger (infor);
-				}
-
-				if(ApplicationData.Instance.instrumentType == InstrumentType.ukulele && BLEHelper.instance.isConnected)
-	            {
-					BLEHelper.instance.TurnOnLight((int)BLEDefine.TurnOnLightType.OOXX, UtilTools.intArrToSByteArr(infor.fretArr), false, 0);
-				}
-			}
-
-			ChordUtil.PlayChordSound (infor);
-		};
 
 		if (curSelectedItemIndex == -1 && dataIndex == 0) {
 			curSelectedItem = script;

@@ -320,6 +320,12 @@ namespace UnityEngine
         internal static Component SceneComponent(GameObject go, Type type)
         {
             Component c = go.AddComponent(type);
+            if (type.Assembly == typeof(StandIn).Assembly) // the scene's engine parts come before the app's scripts (the order handlers run in)
+            {
+                go.components.Remove(c);
+                int app = go.components.FindIndex(x => x.GetType().Assembly != typeof(StandIn).Assembly);
+                go.components.Insert(app < 0 ? go.components.Count : app, c);
+            }
             if (c is UI.Image image) image.sprite = new Sprite();
             return c;
         }
