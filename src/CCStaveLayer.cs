@@ -64,6 +64,7 @@ public class CCStaveLayer : MonoBehaviour, IBITResourcePlayObject, IBITResourceR
     private GameObject spriteNode;
     private GameObject cursorNode;
     private Text calLyricsSpanText;
+    private List<Transform> beatNodes = new List<Transform>();
     private float cursorOffsetWidth = 0f;
     //曲谱是片段时（BITParse 截取），MIDI 放的是整首：片段在整首中的开始时间，以及头部小节时长
     private float slicedOffsetTime = 0f;
@@ -302,6 +303,7 @@ public class CCStaveLayer : MonoBehaviour, IBITResourcePlayObject, IBITResourceR
             beatNode.drawBeatNode(false);
             beatNode.getGameObject().name = "ccNode-b-" + i;
             contentNode.addChild(beatNode.getGameObject());
+            beatNodes.Add(beatNode.getGameObject().transform);
         }
         ChordRender[] chordRenderArr = track.chordRenderArr ?? new ChordRender[0];
         for (int i = 0; i < chordRenderArr.Length; i++)
@@ -340,6 +342,7 @@ public class CCStaveLayer : MonoBehaviour, IBITResourcePlayObject, IBITResourceR
 
     private void clearStave()
     {
+        beatNodes.Clear();
         foreach (GameObject node in new[] { stringContentNode, contentNode, chordNode, lyricsNode })
         {
             if (node != null)
@@ -461,9 +464,9 @@ public class CCStaveLayer : MonoBehaviour, IBITResourcePlayObject, IBITResourceR
         {
             return;
         }
-        float x = eventData.position.x - contentNode.transform.position.x - cursorOffsetWidth + 0.5f;
+        float x = contentNode.transform.InverseTransformPoint(eventData.position).x + 0.5f;
         int beatIndex = 0;
-        while (beatIndex + 1 < beatRenderArr.Length && beatRenderArr[beatIndex + 1].beatOffsetWidth <= x)
+        while (beatIndex + 1 < beatNodes.Count && beatNodes[beatIndex + 1].localPosition.x <= x)
         {
             beatIndex++;
         }
