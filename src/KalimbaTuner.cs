@@ -1,4 +1,5 @@
 using UnityEngine;
+using UnityEngine.UI;
 using Assets.Scripts.Tuner;
 
 /// <summary>
@@ -15,12 +16,14 @@ public class KalimbaTuner : MonoBehaviour
     public float offsetFre;         // 与标准频率之差（Hz），正为偏高
     public bool isRecording;
 
+    public Text keyText;            // 识别到的键名
+    public Text offsetText;         // 偏离的赫兹数
+
     public void setTunerRule(int instrument, TunerRule[] data, int num)
     {
         ruleArr = data;
         ruleLength = Mathf.Min(num, data.Length);
-        currentIndex = -1;
-        offsetFre = 0;
+        showTone(-1);
     }
 
     public void startTune()
@@ -35,8 +38,7 @@ public class KalimbaTuner : MonoBehaviour
     {
         AudioProcess.AudioProcess.enableTuneCal(0);
         isRecording = false;
-        currentIndex = -1;
-        offsetFre = 0;
+        showTone(-1);
     }
 
     [AOT.MonoPInvokeCallback(typeof(AudioProcess.TuneCallBackDelegate))]
@@ -54,10 +56,22 @@ public class KalimbaTuner : MonoBehaviour
         {
             if (fre >= ruleArr[i].minFre && fre <= ruleArr[i].maxFre)
             {
-                currentIndex = ruleArr[i].pos;
                 offsetFre = fre - ruleArr[i].fre;
+                showTone(ruleArr[i].pos);
                 return;
             }
         }
+    }
+
+    // 显示当前键与偏移，-1 时清空
+    private void showTone(int index)
+    {
+        currentIndex = index;
+        if (index < 0)
+        {
+            offsetFre = 0;
+        }
+        keyText.text = index < 0 ? string.Empty : ruleArr[index].name;
+        offsetText.text = index < 0 ? string.Empty : offsetFre.ToString("+0.0;-0.0;0.0") + "Hz";
     }
 }

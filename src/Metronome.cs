@@ -814,6 +814,10 @@ public class Metronome : MonoBehaviour, IBITResourcePlayObject
             item = itemList[i];
             item.showInit(ratio, (TempoMode)tempoRuleArr[i]);
         }
+        for (int i = len; i < itemList.Count; i++)
+        {
+            itemList[i].hidden();
+        }
         layoutGroup.cellSize = new Vector2(sizeX1, sizeX2);
         layoutGroup.spacing = new Vector2(spacingX, 0);
         layoutGroup.constraintCount = num;

@@ -125,4 +125,38 @@ public class TunerTests : AppTest
         Assert.Equal(4, tunings.value);
         Assert.True(RunUntil(() => InTune(6)));
     }
+
+    [Fact]
+    public void U2_TheKalimbaTunerShowsTheKeyHeardAndItsOffset()
+    {
+        Mic(444);
+        SceneManager.LoadScene("KalimbaTunerScene");
+        KalimbaTuner tuner = null;
+        Assert.True(RunUntil(() => (tuner = Object.FindObjectOfType<KalimbaTuner>()) != null && tuner.offsetText.text == "+4.0Hz"));
+        Assert.Equal("A4", tuner.keyText.text);
+        Assert.Empty(EngineLoop.Errors);
+    }
+
+    // the high E6 is a key of the 17-key kalimba only; a guest who picks 10 keys is asked to log in
+    [Fact]
+    public void U2_TheKalimbaTunerHearsOnlyTheKeysOfTheChosenKalimba()
+    {
+        Mic(1318.5f);
+        SceneManager.LoadScene("KalimbaTunerScene");
+        EngineLoop.Step();
+        KalimbaTuner tuner = Object.FindObjectOfType<KalimbaTuner>();
+        Assert.True(RunUntil(() => tuner.keyText.text == "E6"));
+        Dropdown keys = Object.FindObjectOfType<KalimbaTunerScene>().dropdown;
+        Click(keys.gameObject);
+        Click(keys.transform.Find("Dropdown List").GetChild(1).gameObject);
+        Assert.NotNull(Object.FindObjectOfType<LoginPanel>());
+        Assert.Equal("E6", tuner.keyText.text);
+
+        Singleton<UserHelper>.Instance.SetLoginData(new UserData { uid = 1001, token = "t" });
+        Click(keys.gameObject);
+        Click(keys.transform.Find("Dropdown List").GetChild(1).gameObject);
+        Assert.Equal("", tuner.keyText.text);
+        RunUntil(() => false, 1f);
+        Assert.Equal("", tuner.keyText.text);
+    }
 }
