@@ -232,7 +232,7 @@ public class AssetBundleManager : UnitySingleton<AssetBundleManager>
             indexFileUrl = Singleton<ApplicationData>.Instance.index_file_url;
             assetBundlePrefix = Singleton<ApplicationData>.Instance.assetbundle_url_prefix;
 
-            if (!string.IsNullOrEmpty(serverVersion) && !(Singleton<ApplicationData>.Instance.has_new_version && Singleton<ApplicationData>.Instance.force_update))
+            if (!string.IsNullOrEmpty(serverVersion))
             {
                 if (Singleton<ApplicationData>.Instance.is_open_update)
                 {

@@ -18,8 +18,9 @@ public static class Program
             server = GuitarServer.Start();
             Environment.SetEnvironmentVariable("GUITAR_SERVER", server.Url);
         }
+        AppDomain.CurrentDomain.FirstChanceException += (sender, e) => { if (FromApp(e.Exception)) Print(e.Exception); };
         SceneManager.LoadScene(args.Length > 0 ? args[0] : "AppLaunchScene");
-        EngineLoop.Step();
+        Step();
         string line;
         while ((line = Console.ReadLine()) != null && !EngineLoop.QuitRequested)
         {
@@ -39,7 +40,7 @@ public static class Program
         var clock = System.Diagnostics.Stopwatch.StartNew();
         for (int frame = 1; frame <= (int)Math.Round(seconds / EngineLoop.FrameTime) && !EngineLoop.QuitRequested; frame++)
         {
-            EngineLoop.Step();
+            Step();
             int ahead = (int)(frame * EngineLoop.FrameTime * 1000 - clock.ElapsedMilliseconds);
             if (ahead > 0) System.Threading.Thread.Sleep(ahead);
         }
@@ -77,7 +78,37 @@ public static class Program
         GameObject go = Lookup(path);
         if (go == null) { Console.WriteLine("! no active object " + path); return; }
         if (!action(go)) Console.WriteLine("! nothing took the input on " + path);
+        Step();
+    }
+
+    // The app switches its logging off: each exception that its code throws is printed as it happens ("! " with the message
+    // and its place), and so is each other one that reaches the frame loop from the app's calls.
+    static readonly System.Reflection.Assembly app = typeof(AppLaunchScene).Assembly;
+    static int errorsSeen;
+
+    static bool FromApp(Exception e) { return e.TargetSite?.Module.Assembly == app; }
+
+    static void Step()
+    {
         EngineLoop.Step();
+        for (; errorsSeen < EngineLoop.Errors.Count; errorsSeen++)
+            if (!FromApp(EngineLoop.Errors[errorsSeen])) Print(EngineLoop.Errors[errorsSeen]);
+    }
+
+    static void Print(Exception e)
+    {
+        var frame = new System.Diagnostics.StackTrace(e, true).GetFrames().FirstOrDefault(f => f.GetMethod()?.Module.Assembly == app);
+        string place = "";
+        if (frame != null)
+        {
+            Type type = frame.GetMethod().DeclaringType;
+            string method = frame.GetMethod().Name;
+            for (; type.DeclaringType != null && type.Name.StartsWith("<"); type = type.DeclaringType) if (method == "MoveNext") method = type.Name;
+            if (method.StartsWith("<")) method = method.Substring(1, method.IndexOf('>') - 1); // a lambda's or coroutine's method
+            string file = frame.GetFileName();
+            place = " at " + type.Name + "." + method + (file != null ? " (" + System.IO.Path.GetFileName(file) + ":" + frame.GetFileLineNumber() + ")" : "");
+        }
+        Console.WriteLine("! " + e.GetType().Name + ": " + e.Message + place);
     }
 
     // an active object by its path from a root ("Root/Child/Grandchild"); the last path part alone also matches anywhere
