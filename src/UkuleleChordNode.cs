@@ -1,17 +1,17 @@
 using UnityEngine;
 
 /// <summary>
-/// 尤克里里和弦图（4 弦，弦序从 4 弦到 1 弦）
+/// 尤克里里和弦图（4 弦，弦序同 ChordNode：下标 0 为 1 弦）
 /// </summary>
 public class UkuleleChordNode : ChordNode
 {
     // 测试和弦：C、B7（食指横按 2 品）、高把位的 D
-    private sbyte[] CFretArr = { 0, 0, 0, 3 };
-    private sbyte[] CFingerArr = { -1, -1, -1, 3 };
-    private sbyte[] B7FretArr = { 2, 3, 2, 2 };
-    private sbyte[] B7FingerArr = { 1, 2, 1, 1 };
-    private sbyte[] DFretArr = { 7, 6, 5, 5 };
-    private sbyte[] DFingerArr = { 3, 2, 1, 1 };
+    private sbyte[] CFretArr = { 3, 0, 0, 0 };
+    private sbyte[] CFingerArr = { 3, -1, -1, -1 };
+    private sbyte[] B7FretArr = { 2, 2, 3, 2 };
+    private sbyte[] B7FingerArr = { 1, 1, 2, 1 };
+    private sbyte[] DFretArr = { 5, 5, 6, 7 };
+    private sbyte[] DFingerArr = { 1, 1, 2, 3 };
 
     public UkuleleChordNode(GameObject chordObj, CCStaveSpriteSet spriteSet1)
         : base(chordObj, spriteSet1, 1)

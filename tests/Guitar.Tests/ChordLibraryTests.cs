@@ -6,7 +6,8 @@ using UnityEngine.SceneManagement;
 using Xunit;
 using Object = UnityEngine.Object;
 
-// K1: the chord library (ChordLibraryScene, which no code opens: started by its name as the editor would)
+// K1: the chord library (ChordLibraryScene, which no code opens: started by its name as the editor would);
+// K4: the ChordNode diagrams in their modes, guitar and ukulele (the diagram test scene, also started by its name)
 public class ChordLibraryTests : AppTest
 {
     static T Find<T>() where T : Object { return Object.FindObjectOfType<T>(); }
@@ -102,5 +103,45 @@ public class ChordLibraryTests : AppTest
         EngineLoop.Step();
         Assert.Contains("TurnOnAILight False", guitar.LedCommands); // leaving the library turns the guitar's own light off
         BLEHelper.instance.DisconnectAll();
+    }
+
+    static string Art(GameObject diagram, string path) => diagram.transform.Find(path).GetComponent<UnityEngine.UI.Image>().sprite.name;
+
+    static string[] Points(GameObject diagram) => diagram.transform.Find("chordBorder").GetComponentsInChildren<UnityEngine.UI.Text>()
+        .Where(t => t.transform.parent.name.StartsWith("finger")).Select(t => t.transform.parent.name + ":" + t.text).ToArray();
+
+    [Fact]
+    public void K4_DiagramsDrawGuitarAndUkuleleChordsWithFingersBarresAndMarksInEachMode()
+    {
+        SceneManager.LoadScene("TestAssetBundle");
+        EngineLoop.Step();
+        TestAssetBundle scene = Find<TestAssetBundle>();
+        GameObject guitar = scene.guObj, ukulele = scene.ukObj;
+
+        // guitar #Dm from the sixth fret: a barre of the first finger, four coloured finger points, the first string muted
+        Assert.Equal(new[] { "finger1:1", "finger2:2", "finger3:3", "finger4:4", "finger1:1" }, Points(guitar));
+        Assert.NotNull(guitar.transform.Find("chordBorder/barre1"));
+        Assert.Equal("fret_6", Art(guitar, "fretBase1"));
+        Assert.Equal("chord_x", Art(guitar, "OXContainer/chordOX_1"));
+        Assert.Equal(new[] { "chord_#", "chord_d", "chord_m_l" }, new[] { 0, 1, 2 }.Select(i => Art(guitar, "chordNameObj/name" + i)));
+        Assert.Equal("chord_new_6_4", Art(guitar, "chordBorder"));
+        // ukulele C: three open strings, the ring finger on the first string's third fret
+        Assert.Equal(new[] { "finger3:3" }, Points(ukulele));
+        Assert.Equal(ChordNode.borderW, ((RectTransform)ukulele.transform.Find("chordBorder/finger3")).anchoredPosition.x); // on the first string
+        Assert.Equal("chord_o", Art(ukulele, "OXContainer/chordOX_2"));
+        Assert.Equal("chord_new_4_4", Art(ukulele, "chordBorder"));
+
+        Click(scene.btn1.gameObject); // no fingers: grey points without numbers
+        Assert.All(Points(guitar).Concat(Points(ukulele)), p => Assert.EndsWith(":", p));
+        Click(scene.btn1.gameObject); // the name alone
+        Assert.Equal("#Dm", guitar.transform.Find("OnlyNameText").GetComponent<UnityEngine.UI.Text>().text);
+        Assert.False(guitar.transform.Find("chordBorder").gameObject.activeInHierarchy);
+        Assert.True(ukulele.transform.Find("OnlyNameText").gameObject.activeInHierarchy);
+        Click(scene.btn1.gameObject); // full again
+        Assert.True(guitar.transform.Find("chordBorder").gameObject.activeInHierarchy);
+
+        Click(scene.btn.gameObject); // the next chords: ukulele B7 with a barre on the second fret
+        Assert.NotNull(ukulele.transform.Find("chordBorder/barre1"));
+        Assert.Equal(new[] { "chord_b", "chord_7" }, new[] { 0, 1 }.Select(i => Art(ukulele, "chordNameObj/name" + i)));
     }
 }
