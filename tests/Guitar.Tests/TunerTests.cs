@@ -1,7 +1,5 @@
 using System;
-using System.IO;
 using System.Linq;
-using System.Runtime.InteropServices;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.SceneManagement;
@@ -10,29 +8,9 @@ using Xunit;
 using Object = UnityEngine.Object;
 
 // U1-U2: the tuners hear the microphone (a WAV that the test writes) through the audio engine
-public class TunerTests : AppTest
+public class TunerTests : MicTest
 {
-    [DllImport("libc")] static extern int setenv(string name, string value, int overwrite);
-    [DllImport("libc")] static extern int unsetenv(string name);
-
-    // the microphone stand-in hears a sine of this frequency (0: silence)
-    protected void Mic(float fre, float seconds = 8f)
-    {
-        string path = Path.Combine(dataPath, "mic.wav");
-        Directory.CreateDirectory(dataPath);
-        const int rate = 44100;
-        int n = (int)(rate * seconds);
-        using (var w = new BinaryWriter(File.Create(path)))
-        {
-            w.Write("RIFF".ToCharArray()); w.Write(36 + n * 2); w.Write("WAVEfmt ".ToCharArray());
-            w.Write(16); w.Write((short)1); w.Write((short)1); w.Write(rate); w.Write(rate * 2); w.Write((short)2); w.Write((short)16);
-            w.Write("data".ToCharArray()); w.Write(n * 2);
-            for (int i = 0; i < n; i++) w.Write((short)(16000 * Math.Sin(2 * Math.PI * fre * i / rate)));
-        }
-        setenv("GUITAR_MIC_WAV", path, 1);
-    }
-
-    public override void Dispose() { base.Dispose(); unsetenv("GUITAR_MIC_WAV"); }
+    void Mic(float fre) { Mic(8f, t => Math.Sin(2 * Math.PI * fre * t)); }
 
     static void Click(GameObject go) { Assert.True(UserInput.Click(go), go.name); EngineLoop.Step(); }
     static GameObject At(string path) { return GameObject.Find(path); }

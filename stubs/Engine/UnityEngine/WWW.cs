@@ -47,7 +47,8 @@ namespace UnityEngine
 
         void ReadFile()
         {
-            try { Finish(File.ReadAllBytes(url.StartsWith("file:", StringComparison.OrdinalIgnoreCase) ? new Uri(url).LocalPath : url), null); }
+            // "file:///" + an absolute path (four slashes) names that path, as Unity reads it
+            try { Finish(File.ReadAllBytes(url.StartsWith("file:", StringComparison.OrdinalIgnoreCase) ? new Uri("file:///" + url.Substring(5).TrimStart('/')).LocalPath : url), null); }
             catch (Exception e) { Finish(Array.Empty<byte>(), e.Message); }
         }
 

@@ -1,0 +1,30 @@
+using System;
+using System.IO;
+using System.Runtime.InteropServices;
+
+// Tests whose microphone (the audio engine's stand-in) hears a WAV file that the test writes.
+public abstract class MicTest : AppTest
+{
+    // the native environment, which the engine reads (Environment.SetEnvironmentVariable does not reach it)
+    [DllImport("libc")] static extern int setenv(string name, string value, int overwrite);
+    [DllImport("libc")] static extern int unsetenv(string name);
+
+    // the microphone hears the signal (-1..1 at t seconds) for some seconds
+    protected void Mic(float seconds, Func<double, double> signal)
+    {
+        string path = Path.Combine(dataPath, "mic.wav");
+        Directory.CreateDirectory(dataPath);
+        const int rate = 44100;
+        int n = (int)(rate * seconds);
+        using (var w = new BinaryWriter(File.Create(path)))
+        {
+            w.Write("RIFF".ToCharArray()); w.Write(36 + n * 2); w.Write("WAVEfmt ".ToCharArray());
+            w.Write(16); w.Write((short)1); w.Write((short)1); w.Write(rate); w.Write(rate * 2); w.Write((short)2); w.Write((short)16);
+            w.Write("data".ToCharArray()); w.Write(n * 2);
+            for (int i = 0; i < n; i++) w.Write((short)(16000 * signal((double)i / rate)));
+        }
+        setenv("GUITAR_MIC_WAV", path, 1);
+    }
+
+    public override void Dispose() { base.Dispose(); unsetenv("GUITAR_MIC_WAV"); }
+}
