@@ -42,6 +42,10 @@ public class LoadResourceScene: MonoBehaviour {
 		if (AISceneManager.Instance.currentParamsDict.ContainsKey("redirect"))
         {
             redirectScene = AISceneManager.Instance.currentParamsDict["redirect"];
+            if (UnityURLRouter.Exists())
+            {
+                redirectScene = UnityURLRouter.CurrentRouter().GetSceneName(redirectScene);
+            }
             if (redirectScene == "BITMakerL")
             {
                 if (AISceneManager.Instance.currentParamsDict.ContainsKey("lessonId"))
@@ -203,8 +207,8 @@ public class LoadResourceScene: MonoBehaviour {
                 string demoUrl = (string)jsonData["data"]["url"];
                 string scoreUrl = (string)jsonData["data"]["score"]["url"];
                 string scoreName = (string)jsonData["data"]["name"];
-                string demoPath = Util.URLtoDemoPath(demoUrl, materialId, true);
-                string scorePath = Util.URLtoDemoPath(scoreUrl, materialId, false);
+                string demoPath = Util.URLtoLessonPath(demoUrl, "0", true);
+                string scorePath = Util.URLtoLessonPath(scoreUrl, "0", false);
 
                 _redirectParams.Add("offset_time", offsetTime.ToString());
                 _redirectParams.Add("scoreName", scoreName);
@@ -312,7 +316,7 @@ public class LoadResourceScene: MonoBehaviour {
                             Util.CreateLessonPath(sectionIdJ);
                             string path = Util.lessonPath(sectionIdJ) + "main.json";
                             File.WriteAllText(path, event_data);
-                            if (string.IsNullOrEmpty(downloadUrlJ) && redirectScene != "class/record")
+                            if (string.IsNullOrEmpty(downloadUrlJ) && redirectScene != "BITRecorder")
                             {
                                 Singleton<Tipsmanager>.Instance.ShowTips(TipType.none, gameObject, "课件视频都没有！");
                                 Invoke("BackScene", 2.0f);
@@ -498,7 +502,7 @@ public class LoadResourceScene: MonoBehaviour {
                 string event_data = (string)jsonData["data"]["event_data"];
 
                 _redirectParams.Add("mainVideoPath", demoPath);
-                _redirectParams.Add("event_data", event_data);
+                _redirectParams.Add("eventJSON", event_data);
 
                 this.bitLessonName = ((string)jsonData["data"]["name"]);
 
@@ -540,7 +544,7 @@ public class LoadResourceScene: MonoBehaviour {
                 Util.CreateLessonPath(lessonId);
                 string path = Util.lessonPath(lessonId) + "main.json";
                 File.WriteAllText(path, event_data);
-                if (string.IsNullOrEmpty (downloadUrl)&&redirectScene != "class/record") {
+                if (string.IsNullOrEmpty (downloadUrl)&&redirectScene != "BITRecorder") {
 					Singleton<Tipsmanager>.Instance.ShowTips (TipType.none, gameObject, "课件视频都没有！");
 					Invoke ("BackScene", 2.0f);
 					return;

@@ -275,6 +275,13 @@ public class UnityURLRouter : MonoBehaviour
         
     }
 
+    // URL主机对应的场景名，没有注册的原样返回
+    public string GetSceneName(string host)
+    {
+        string sceneName;
+        return _registedURLRoutersDict.TryGetValue(host, out sceneName) ? sceneName : host;
+    }
+
     // 注册URL主机对应的场景名
     private void _registerUrlRouter(string host, string sceneName)
     {

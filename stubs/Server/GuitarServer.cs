@@ -3,6 +3,7 @@ using System;
 using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
+using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Text;
@@ -150,7 +151,7 @@ public class GuitarServer
             lock (requests) requests.Add(new Request { Method = req.HttpMethod, Path = path, Query = query, Body = body });
 
             string key = Uri.UnescapeDataString(path).Trim('/');
-            byte[] answer = Array.IndexOf(key.Split('/'), "..") >= 0 ? null : Answer(req.HttpMethod, key, body, req.ContentType);
+            byte[] answer = Array.IndexOf(key.Split('/'), "..") >= 0 ? null : Answer(req.HttpMethod, key, body, req.ContentType, query);
             ctx.Response.StatusCode = answer != null ? 200 : 404;
             ctx.Response.ContentType = ContentType(answer != null ? key : "");
             answer ??= Encoding.UTF8.GetBytes("{\"error\":404,\"message\":\"not found: " + path + "\"}");
@@ -168,7 +169,7 @@ public class GuitarServer
         }
     }
 
-    byte[] Answer(string method, string key, string body, string contentType)
+    byte[] Answer(string method, string key, string body, string contentType, string query)
     {
         if (key.StartsWith("files/"))
         {
@@ -179,6 +180,7 @@ public class GuitarServer
         if (key.Length == 0 || !File.Exists(jsonFile))
             return null;
         JsonNode doc = JsonNode.Parse(File.ReadAllText(jsonFile));
+        Select(doc as JsonObject, query, Fields(body, contentType));
         lock (kept)
         {
             if (method == "POST" || method == "PUT" || method == "PATCH")
@@ -231,6 +233,24 @@ public class GuitarServer
         foreach (string name in form.AllKeys)
             if (name != null) fields[name] = form[name];
         return fields;
+    }
+
+    // A list answer ("data": [...]) keeps the items that match the request's parameters (query or posted fields) on the
+    // fields that the items carry; an item's field that is a list matches any of its values.
+    static void Select(JsonObject doc, string query, JsonObject posted)
+    {
+        if (doc?["data"] is not JsonArray items) return;
+        var form = HttpUtility.ParseQueryString(query);
+        foreach (string name in form.AllKeys)
+            if (name != null) posted[name] = form[name];
+        for (int i = items.Count - 1; i >= 0; i--)
+            foreach (var p in posted)
+            {
+                JsonNode field = (items[i] as JsonObject)?[p.Key];
+                string wanted = p.Value?.ToString();
+                var values = field is JsonArray list ? list.Select(v => v?.ToString()) : new[] { field?.ToString() };
+                if (field != null && !values.Contains(wanted)) { items.RemoveAt(i); break; }
+            }
     }
 
     // A posted text takes the type of the value it replaces: "0"/"1"/"true"/"false" for a bool, digits for a number.

@@ -12,11 +12,12 @@ namespace UnityEngine
 {
     public static class StandIn
     {
-        // scenes whose root classes have other names than the scene
+        // scenes (and prefabs) whose root classes have other names than the scene
         public static readonly Dictionary<string, string[]> SceneRoots = new Dictionary<string, string[]>
         {
             ["MainUIScene"] = new[] { "HomeScene", "MainScene" },
             ["TunerLand"] = new[] { "TunerScene" },
+            ["CourseList"] = new[] { "NewStudyPanel" }, ["DownloadListPanle"] = new[] { "DownloadlistPanle" },
         };
 
         // objects of a scene that carry an app class which no field of the scene's root names ("path:Class")
@@ -32,7 +33,8 @@ namespace UnityEngine
         };
 
         // the inspector's persistent calls ("Class.field" = method): a click on the field's object (a list element passes its index),
-        // or the field component's own event, calls the owner's method
+        // or the field component's own event, calls the owner's method; "Class.path" names a button at that path under the owner's
+        // object that no field holds, and "method(value)" passes the value that the inspector sets
         public static readonly Dictionary<string, string> Calls = new Dictionary<string, string>
         {
             ["TabbarNode.items"] = "OnItemClick", ["TabbarNode.tunerButtonObj"] = "OnTunerClick", ["TabbarNode.btButtonObj"] = "OnBluetoothClick",
@@ -41,6 +43,13 @@ namespace UnityEngine
             ["MainScene.UpdateCloseObj"] = "OnUpdateCloseClick", ["IntroPanel.skipButton"] = "skipButtonClick", ["IntroPanel.mediaPlayer"] = "OnVideoEvent",
             ["InstrumentSelectionPanel.instObjs"] = "OnInstrumentButtonClick", ["InstrumentSelectionPanel.enterButton"] = "OnEnterButtonClick",
             ["UserCenterPanel.codeButtonObj"] = "OnCodeButtonClick",
+            ["LoginPanel.getCodeButton"] = "OnGetCodeButtonClick", ["LoginPanel.loginButton"] = "OnLoginButtonClick",
+            ["CourseListPanel.returnBtn"] = "ClickReturn", ["DownloadlistPanle.clearCacheButton"] = "ClearCacheClick",
+            ["MusicLibraryScene.backButton"] = "BackButtonClick", ["MusicLibraryScene.leftTabbarObj/allTab"] = "OnLeftTabClick(0)",
+            ["MusicLibraryScene.leftTabbarObj/easyTab"] = "OnLeftTabClick(1)", ["MusicLibraryScene.leftTabbarObj/mediumTab"] = "OnLeftTabClick(2)",
+            ["MusicLibraryScene.leftTabbarObj/hardTab"] = "OnLeftTabClick(3)", ["PracticeList.backButton"] = "OnBackClick",
+            ["CalibratePanel.buttonObj"] = "OnCalibrateButtonClick", ["CalibratePanel.backButton"] = "OnBackButtonClick",
+            ["ChooseTeacherPanel.chooseButton"] = "OnChooseClick",
         };
 
         // where fields' objects lie under their owner's object when the code relies on it ("Class.field" = parent path)
@@ -49,6 +58,7 @@ namespace UnityEngine
             ("HomeScene", "homeObj", "homePanel"), ("HomeScene", "courseObj", "courseListPanel"), ("HomePanel", "startButton", "buttonText"),
             ("HomePanel", "card1Obj/card1Button", "card1ButtonText"), ("HomePanel", "card2Obj/card2Button", "card2ButtonText"),
             ("MainScene", "UpdatePanelObj", "UpdateCloseObj UpdateButton UpdateDescText"), ("MainScene", "UpdatePanelObj/UpdateButton", "UpdateButtonText"),
+            ("CourseListPanel", "teacherNode", "teacherImag teachernameTxt"), ("NewStudyPanel", "teacherNode", "teacherImag teachernameTxt"),
             ("TipsPanle", "messageGo", "tipsImage tipsTxt waitImage waitTxt"),
             ("TipsPanle", "messageBoxGo", "messageBoxTitleTxt messageBoxMessafeTxt messageConfirmBtn messageCancleBtn"),
             ("TipsPanle", "commonGo", "btnImage confirmBtn closeBtn confirmnameTxt"),
@@ -63,7 +73,7 @@ namespace UnityEngine
         // fields' objects that carry an app class which no code wires ("Class.field" = class)
         public static readonly Dictionary<string, string> Carries = new Dictionary<string, string>
         {
-            ["HomeScene.userCenterObj"] = "UserCenterPanel",
+            ["HomeScene.userCenterObj"] = "UserCenterPanel", ["HomeScene.libraryObj"] = "MusicLibraryScene",
         };
 
         // fields' objects that wait hidden in the scene until the code shows them
@@ -134,8 +144,8 @@ namespace UnityEngine
             if (prefabs.TryGetValue(path, out GameObject prefab) && prefab) return prefab;
             string name = path.Substring(path.LastIndexOf('/') + 1);
             prefab = new GameObject(name) { standIn = true, isAsset = true };
-            Type t = ScriptType(name);
-            if (t != null) prefab.AddComponent(t);
+            foreach (string c in SceneRoots.TryGetValue(name, out string[] names) ? names : new[] { name })
+                if (ScriptType(c) is Type t) prefab.AddComponent(t);
             if (Sprites.TryGetValue(name, out string art))
                 foreach (string part in art.Split(' '))
                 {
@@ -216,7 +226,9 @@ namespace UnityEngine
             for (Type t = c.GetType(); t != null && t != typeof(MonoBehaviour); t = t.BaseType)
                 foreach (var call in Calls.Where(k => k.Key.StartsWith(t.Name + ".")))
                 {
-                    object value = t.GetField(call.Key.Substring(t.Name.Length + 1), BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic)?.GetValue(c);
+                    string member = call.Key.Substring(t.Name.Length + 1);
+                    FieldInfo f = t.GetField(member, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
+                    object value = f != null ? f.GetValue(c) : ButtonAt(c.transform, member);
                     if (value != null) Call(c, value, call.Value);
                 }
         }
@@ -261,9 +273,24 @@ namespace UnityEngine
             return null;
         }
 
+        static GameObject ButtonAt(Transform at, string path)
+        {
+            foreach (string part in path.Split('/'))
+                at = at.Cast<Transform>().FirstOrDefault(child => child.name == part) ?? MakeChild(at, part);
+            if (at.gameObject.GetComponentNoCreate(typeof(UI.Button)) == null) at.gameObject.AddComponent<UI.Button>();
+            return at.gameObject;
+        }
+
         static void Call(Component owner, object value, string method)
         {
-            MethodInfo m = owner.GetType().GetMethod(method);
+            string[] withValue = method.TrimEnd(')').Split('(');
+            MethodInfo m = owner.GetType().GetMethod(withValue[0]);
+            if (withValue.Length > 1)
+            {
+                object set = Convert.ChangeType(withValue[1], m.GetParameters()[0].ParameterType, System.Globalization.CultureInfo.InvariantCulture);
+                ((value as Component)?.gameObject ?? (GameObject)value).GetComponent<UI.Button>().onClick.AddListener(() => EngineLoop.Call(owner, m, new[] { set }));
+                return;
+            }
             IList items = value as IList ?? new[] { value };
             for (int i = 0; i < items.Count; i++)
             {
