@@ -117,6 +117,7 @@ public class LessonDownloadManager : Singleton<LessonDownloadManager>
         if (!isSuccess)
         {
             Debug.Log(string.Format("课程文件下载失败-{0}-{1}", code, apiRequest.url));
+            Singleton<Tipsmanager>.Instance.ShowTips(TipType.none, null, "文件下载失败：" + code);
             if (File.Exists(tmpPath))
                 File.Delete(tmpPath);
             isDownloading = false;

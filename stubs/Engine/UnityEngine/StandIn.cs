@@ -70,10 +70,12 @@ namespace UnityEngine
             ("ChordLibraryScene", "ParamScroll/Viewport", "scrollContent3"),
         }.SelectMany(e => e.fields.Split(' ').Select(f => (key: e.owner + "." + f, e.parent))).ToDictionary(p => p.key, p => p.parent);
 
-        // fields' objects that carry an app class which no code wires ("Class.field" = class)
+        // fields' objects that carry an app class which no code wires ("Class.field" = class, then "-field" for each of its fields
+        // that the scene leaves empty)
         public static readonly Dictionary<string, string> Carries = new Dictionary<string, string>
         {
             ["HomeScene.userCenterObj"] = "UserCenterPanel", ["HomeScene.libraryObj"] = "MusicLibraryScene",
+            ["CourseListPanel.ScrollParentTra"] = "Scroll -spalshPanel",
         };
 
         // fields' objects that wait hidden in the scene until the code shows them
@@ -107,6 +109,7 @@ namespace UnityEngine
         static readonly Dictionary<string, GameObject> prefabs = new Dictionary<string, GameObject>();
         static readonly Dictionary<string, Type> types = new Dictionary<string, Type>();
         static int fillDepth;
+        static string[] leftEmpty = new string[0];
 
         internal static void ResetCaches() { prefabs.Clear(); }
 
@@ -205,7 +208,7 @@ namespace UnityEngine
                 for (Type t = type; t != null && t != typeof(MonoBehaviour); t = t.BaseType)
                     foreach (FieldInfo f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
                     {
-                        if (!Serialized(f) || f.GetValue(c) != null) continue;
+                        if (!Serialized(f) || f.GetValue(c) != null || leftEmpty.Contains(f.Name)) continue;
                         string key = t.Name + "." + f.Name;
                         int count = wire && ListSizes.TryGetValue(key, out int n) ? n : 0;
                         object value = DefaultFor(f.FieldType, f.Name, c, wire, count);
@@ -317,7 +320,12 @@ namespace UnityEngine
             foreach (GameObject go in owner.gameObject.Walk(true))
                 if (go != owner.gameObject && go.name == fieldName) return Hide(go.transform, owner, fieldName);
             Transform made = MakeChild(Layout.TryGetValue(key, out string parent) ? owner.transform.Find(parent) : owner.transform, fieldName);
-            if (Carries.TryGetValue(key, out string carried)) made.gameObject.AddComponent(ScriptType(carried));
+            if (Carries.TryGetValue(key, out string carried))
+            {
+                leftEmpty = carried.Split(' ').Skip(1).Select(f => f.TrimStart('-')).ToArray();
+                made.gameObject.AddComponent(ScriptType(carried.Split(' ')[0]));
+                leftEmpty = new string[0];
+            }
             return Hide(made, owner, fieldName);
         }
 
