@@ -12,15 +12,11 @@ using Object = UnityEngine.Object;
 // C: the course tab, lesson lists and downloads, the loader scene, practices, the music library, demo play and the pass-course tool
 public class CourseTests : AppTest
 {
-    static T Find<T>() where T : Object { return Object.FindObjectOfType<T>(); }
-    static string Toast => Find<TipsPanle>()?.tipsTxt.text;
     static string Active() { return SceneManager.GetActiveScene().name; }
     static void Click(GameObject go) { Assert.True(UserInput.Click(go), go.name); EngineLoop.Step(); }
     static string[] Texts<T>(Func<T, Text> text) where T : Component { return Object.FindObjectsOfType<T>().Select(i => text(i).text).ToArray(); }
     string LessonFile(string lessonId, string name) { return Path.Combine(dataPath, "lessons", lessonId, name); }
-    readonly int before = server.Requests.Count;
-    System.Collections.Generic.IEnumerable<GuitarServer.Request> Requests => server.Requests.Skip(before); // this test's
-    int Asked(string path) { return Requests.Count(r => r.Path == path); }
+    int Asked(string path) { return server.Requests.Count(r => r.Path == path); }
 
     // the app started as on a phone, for a user who chose the instrument and saw the intro before; the course tab open
     static HomeScene CourseTab(InstrumentType instrument, bool loggedIn = true, int tab = 1)
@@ -64,7 +60,7 @@ public class CourseTests : AppTest
         Assert.True(RunUntil(() => cards[1].transform.localScale.x > 0.99f)); // the carousel centres the lesson after the completed ones
         Assert.Equal(0.78f, cards[2].transform.localScale.x, 2);
         Assert.False(panel.buyTipsBtn.gameObject.activeSelf); // a guitar tutorial not bought: no practice button
-        Assert.Equal(1, Requests.Count(r => r.Path == "/v3/teachers/102136805/tutorial_course" && r.Query == "instrument_type=guitar"));
+        Assert.Equal(1, server.Requests.Count(r => r.Path == "/v3/teachers/102136805/tutorial_course" && r.Query == "instrument_type=guitar"));
 
         Assert.True(UserInput.Drag(cards[1].clickBtn.gameObject, new Vector2(-120, 0))); // a swipe to the left: the next card
         Assert.True(RunUntil(() => cards[2].transform.localScale.x > 0.99f));
@@ -102,7 +98,7 @@ public class CourseTests : AppTest
         CourseTab(instrument, tab: tab);
         Assert.True(RunUntil(() => Texts<HightCourseItem>(i => i.coursenameTxt).Length > 0));
         Assert.Equal(names.Split(' '), Object.FindObjectsOfType<HightCourseItem>().OrderBy(c => c.name).Select(c => c.coursenameTxt.text));
-        Assert.Contains(Requests, r => r.Path == "/v3/courses/" && r.Query == query);
+        Assert.Contains(server.Requests, r => r.Path == "/v3/courses/" && r.Query == query);
     }
 
     [Fact]
@@ -164,7 +160,7 @@ public class CourseTests : AppTest
         Assert.True(RunUntil(() => study.titleTxt.text == "新手入门"));
         Assert.True(RunUntil(() => Texts<CourseItem>(c => c.courcenameTxt).Last() == "第四课")); // the cards fill in one a frame
         Assert.Equal(new[] { "第一课", "第二课", "第三课", "第四课" }, Object.FindObjectsOfType<CourseItem>().OrderBy(c => c.name).Select(c => c.courcenameTxt.text));
-        Assert.Contains(Requests, r => r.Path == "/v3/students/my_tutorial_course" && r.Query == "instrument_type=guitar");
+        Assert.Contains(server.Requests, r => r.Path == "/v3/students/my_tutorial_course" && r.Query == "instrument_type=guitar");
 
         router.BackScene();
         router.Open("unity://beginnerClass?instrument_type=guitar&studyType=1&courseid=0");
@@ -179,16 +175,22 @@ public class CourseTests : AppTest
         Assert.Equal(2, Object.FindObjectsOfType<HightCourseItem>().Length);
     }
 
+    // the guitar tutorial's lesson card tapped, then the download list opened while it downloads
+    static DownloadcourseItem StartDownload(CourseItem lesson)
+    {
+        Open(lesson);
+        Assert.True(RunUntil(() => LessonDownloadManager.Instance.isDownloading));
+        Click(Find<CourseListPanel>().donwlistButton.gameObject);
+        return Find<DownloadcourseItem>();
+    }
+
     [Fact]
     public void C3_ALessonDownloadsItsMissingFilesWithProgressThenOpensTheLessonPlayer()
     {
-        HomeScene home = CourseTab(InstrumentType.guitar);
+        CourseTab(InstrumentType.guitar);
         CourseItem lesson = Cards(4)[1];
-        Open(lesson);
-        Assert.True(RunUntil(() => LessonDownloadManager.Instance.isDownloading));
+        DownloadcourseItem row = StartDownload(lesson);
         Assert.True(lesson.downloadIcon.activeSelf);
-        Click(home.courseListPanel.donwlistButton.gameObject);
-        DownloadcourseItem row = Find<DownloadcourseItem>();
         Assert.Equal("第二课 第一个和弦", row.coursenameTxt.text);
         Assert.True(RunUntil(() => !LessonDownloadManager.Instance.isDownloading));
         Assert.Equal("100%", row.progressTxt.text);
@@ -198,23 +200,19 @@ public class CourseTests : AppTest
         Assert.True(((System.Collections.IDictionary)JsonMapper.ToObject(File.ReadAllText(Path.Combine(dataPath, "lessons", "downloaded.json")))).Contains("13"));
         Assert.False(lesson.downloadIcon.activeSelf);
 
-        int downloads = Requests.Count(r => r.Path.StartsWith("/files/"));
+        int downloads = server.Requests.Count(r => r.Path.StartsWith("/files/"));
         Open(lesson); // all there: the lesson player
         Assert.True(RunUntil(() => UnityURLRouter.CurrentRouter().GetCurrentURL() == "unity://class/play?mode=play&lessonId=13"));
         Assert.Equal("/lessons/13/lesson13.mp4", LessonData.Instance.video_url);
         Assert.Equal("第二课 第一个和弦", LessonData.Instance.lessonName);
-        Assert.Equal(downloads, Requests.Count(r => r.Path.StartsWith("/files/")));
+        Assert.Equal(downloads, server.Requests.Count(r => r.Path.StartsWith("/files/")));
     }
 
     [Fact]
     public void C3_ADownloadCanBeCancelledAndTheCacheCleared()
     {
-        HomeScene home = CourseTab(InstrumentType.guitar);
-        CourseItem lesson = Cards(4)[1];
-        Open(lesson);
-        Assert.True(RunUntil(() => LessonDownloadManager.Instance.isDownloading));
-        Click(home.courseListPanel.donwlistButton.gameObject);
-        DownloadcourseItem row = Find<DownloadcourseItem>();
+        CourseTab(InstrumentType.guitar);
+        DownloadcourseItem row = StartDownload(Cards(4)[1]);
         Click(row.cancaleBtn.gameObject);
         Assert.False(LessonDownloadManager.Instance.isDownloading);
         Assert.False(row.gameObject.activeSelf);
@@ -284,7 +282,7 @@ public class CourseTests : AppTest
         Assert.StartsWith("ralvebex 1", File.ReadAllText(score));
         Assert.True(File.Exists(StavePracticeData.Instance.mp3_url1) && File.Exists(StavePracticeData.Instance.mp3_url2));
         Assert.Equal(new[] { "童年", "罗大佑" }, new[] { Singleton<ResultData>.Instance.staveName, Singleton<ResultData>.Instance.singer });
-        Assert.Contains(Requests, r => r.Method == "POST" && r.Path == "/v1/score/1002");
+        Assert.Contains(server.Requests, r => r.Method == "POST" && r.Path == "/v1/score/1002");
     }
 
     [Fact]
@@ -356,7 +354,7 @@ public class CourseTests : AppTest
 
         Click(library.leftTabbarObj.transform.Find("hardTab").gameObject);
         Assert.True(RunUntil(() => Texts<MusicItem>(i => i.titleText).SequenceEqual(new[] { "旅行的意义" })));
-        Assert.Contains(Requests, r => r.Path == "/v2/music_library" && r.Body.Contains("diff=3") && r.Body.Contains("instrument_type=guitar"));
+        Assert.Contains(server.Requests, r => r.Path == "/v2/music_library" && r.Body.Contains("diff=3") && r.Body.Contains("instrument_type=guitar"));
 
         Click(Find<MusicItem>().clickButton.gameObject);
         Assert.Equal("unity://loadresource?redirect=GameScene&scoreId=1003", UnityURLRouter.CurrentRouter().GetCurrentURL());
@@ -391,6 +389,6 @@ public class CourseTests : AppTest
         Click(tool.doPassBtn.gameObject);
         Assert.True(RunUntil(() => tool.statusText.text.EndsWith("已完成所有课程\r\n")));
         Assert.Contains("已找到lesson:第三课ID：24", tool.statusText.text);
-        Assert.Equal(new[] { "22", "23", "24" }, Requests.Where(r => r.Path.StartsWith("/v3/students/complete_lesson/")).Select(r => r.Path.Split('/').Last()));
+        Assert.Equal(new[] { "22", "23", "24" }, server.Requests.Where(r => r.Path.StartsWith("/v3/students/complete_lesson/")).Select(r => r.Path.Split('/').Last()));
     }
 }
