@@ -49,6 +49,7 @@ public abstract class AppTest : IDisposable
     {
         RunUntil(() => false, 0.3f); // the answers still on their way reach this test's screen, not the next one's
         Environment.SetEnvironmentVariable("GUITAR_SERVER", server.Url);
+        AudioProcess.AudioProcess.free(); // the audio engine's microphone stops with the app
         EngineLoop.Reset();
         try { Directory.Delete(dataPath, true); } catch (IOException) { }
     }

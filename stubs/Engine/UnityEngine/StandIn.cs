@@ -78,10 +78,11 @@ namespace UnityEngine
             ["CourseListPanel.ScrollParentTra"] = "Scroll -spalshPanel",
         };
 
-        // fields' objects that wait hidden in the scene until the code shows them
+        // fields' objects (or "parent/child" objects that the code finds by name) that wait hidden in the scene until the code shows them
         public static readonly HashSet<string> Hidden = new HashSet<string>
         {
             "HomeScene.courseObj", "HomeScene.libraryObj", "HomeScene.userCenterObj", "MainScene.LoginPanelObj", "MainScene.UpdatePanelObj",
+            "bgImg/SelectedFlagImg",
         };
 
         // inspector settings of a field's component ("Class.field.member" = value)
@@ -168,6 +169,7 @@ namespace UnityEngine
         {
             GameObject go = new GameObject(name) { standIn = true, sceneHandle = parent.gameObject.sceneHandle };
             go.transform.SetParentRaw(parent);
+            if (Hidden.Contains(parent.name + "/" + name)) go.SetActiveRaw(false);
             if (go.activeInHierarchy) go.ActiveChanged(true);
             return go.transform;
         }
