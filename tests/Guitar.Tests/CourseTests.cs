@@ -392,3 +392,40 @@ public class CourseTests : AppTest
         Assert.Equal(new[] { "22", "23", "24" }, server.Requests.Where(r => r.Path.StartsWith("/v3/students/complete_lesson/")).Select(r => r.Path.Split('/').Last()));
     }
 }
+
+// C7: the latency calibration panel plays its test sound and measures when the microphone hears it come back
+public class CalibrateTests : MicTest
+{
+    [Theory]
+    [InlineData(true)]
+    [InlineData(false)]
+    public void C7_CalibrationRecordsTheDelayOfTheSoundThatComesBackOrAsksAgain(bool heard)
+    {
+        Mic(4, t => heard && t > 1 ? Math.Sin(2 * Math.PI * 440 * t) : 0);
+        Application.platform = RuntimePlatform.Android;
+        new GameObject("Canvas", typeof(Canvas));
+        bool entered = false;
+        CalibratePanel.OpenPanel(() => entered = true);
+        CalibratePanel panel = Find<CalibratePanel>();
+        Assert.True(RunUntil(() => File.Exists(Path.Combine(dataPath, "mp3", "test.mp3")))); // the test sound copied out of the app
+        Assert.False(CalibratePanel.wasCalibrated());
+
+        Assert.True(UserInput.Click(panel.buttonObj));
+        Assert.Equal("正在校准，请稍等片刻...", panel.descText.text);
+        Assert.True(RunUntil(() => panel.descText.text != "正在校准，请稍等片刻...", 8));
+        if (!heard)
+        {
+            Assert.Equal("校准失败，请重试...", panel.descText.text);
+            Assert.True(panel.buttonObj.activeSelf);
+            Assert.False(CalibratePanel.wasCalibrated());
+            return;
+        }
+        Assert.Equal("校准完成，正在进入...", panel.descText.text);
+        float delay = Singleton<ApplicationData>.Instance.android_audio_delay;
+        Assert.InRange(delay, 1f, 1000f);
+        Assert.True(CalibratePanel.wasCalibrated());
+        EngineLoop.Run(5.1f);
+        Assert.True(entered);
+        Assert.True(panel == null);
+    }
+}
