@@ -376,7 +376,9 @@ public class ChordScroll : MonoBehaviour, IBITResourceChordObject, IBITResourceR
 
 	public void initAudioWarp (int[] turnArr, int capo, int key)
 	{
+		instance = this;
 		AudioProcess.AudioProcess.setChordCallBack (audioCallBackWithValid);
+		AudioProcess.AudioProcess.setChordInfor (turnArr, capo, key);
 		AudioProcess.AudioProcess.enableChordCal (0);
   }
 

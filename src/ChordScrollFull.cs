@@ -42,6 +42,7 @@ public class ChordScrollFull : MonoBehaviour
     {
         instance = this;
         AudioProcess.AudioProcess.setChordCallBack(audioCallBackWithValid);
+        AudioProcess.AudioProcess.setChordInfor(turnArr, capo, key);
         AudioProcess.AudioProcess.enableChordCal(0);
     }
 

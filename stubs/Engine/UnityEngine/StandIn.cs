@@ -107,6 +107,9 @@ namespace UnityEngine
             ["BITSpriteSet"] = "bit_play bit_pause bit_stave_play bit_stave_pause bit_stave_record bit_stave_recording",
         };
 
+        // prefabs whose root is a UI image, which the code looks for only after it has scaled them (a world sprite otherwise)
+        public static readonly HashSet<string> UIPrefabs = new HashSet<string> { "ChordNew", "UkuleleChordNew" };
+
         static readonly Dictionary<string, GameObject> prefabs = new Dictionary<string, GameObject>();
         static readonly Dictionary<string, Type> types = new Dictionary<string, Type>();
         static int fillDepth;
@@ -150,6 +153,7 @@ namespace UnityEngine
             prefab = new GameObject(name) { standIn = true, isAsset = true };
             foreach (string c in SceneRoots.TryGetValue(name, out string[] names) ? names : new[] { name })
                 if (ScriptType(c) is Type t) prefab.AddComponent(t);
+            if (UIPrefabs.Contains(name)) SceneComponent(prefab, typeof(UI.Image));
             if (Sprites.TryGetValue(name, out string art))
                 foreach (string part in art.Split(' '))
                 {

@@ -1,0 +1,98 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using BIT;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+
+// K3: chord practice, recognised from the microphone (a WAV of strummed chords that the test makes)
+public class ChordPracticeTests : MicTest
+{
+    static readonly int[] Ukulele = { 69, 64, 60, 67 }; // from the first string
+    static readonly sbyte[] C = { 3, 0, 0, 0 }, Am = { 0, 0, 0, 2 };
+
+    static RALVEBEXParse.ChordInfor Chord(string name, sbyte[] frets, int finger) => // -1: no finger (open string)
+        new RALVEBEXParse.ChordInfor { name = name, baseFret = 1, fretArr = frets, fingerArr = frets.Select(f => (sbyte)(f > 0 ? finger : -1)).ToArray() };
+
+    static ChordGroupData Group() => new ChordGroupData
+    {
+        type = 1, stringNum = 4, tunerInfo = new TunerInfo { values = Ukulele }, chordInforArr = new[] { Chord("C", C, 3), Chord("Am", Am, 2) }
+    };
+
+    // the microphone hears each chord strummed (its strings' notes) for 0.7 s of every second
+    void Strums(params sbyte[][] chords)
+    {
+        double[][] fres = chords.Select(frets => frets.Select((f, s) => f < 0 ? 0 : 440 * Math.Pow(2, (Ukulele[s] + f - 69) / 12.0)).Where(f => f > 0).ToArray()).ToArray();
+        Mic(chords.Length, t => t % 1 >= 0.7 ? 0 : 0.375 * fres[(int)t].Sum(f => Math.Sin(2 * Math.PI * f * t)) / fres[(int)t].Length);
+    }
+
+    static Text Progress(ChordPractice p, string name) => p.transform.Find("ProgressTextArea/" + name).GetComponent<Text>();
+
+    public override void Dispose()
+    {
+        AudioProcess.AudioProcess.free();
+        base.Dispose();
+    }
+
+    static void LessonAudio()
+    {
+        AudioProcess.AudioProcess.create(32000, 16 + 2 + 1, 0); // the lesson's audio engine
+        AudioProcess.AudioProcess.audioInit();
+        AudioProcess.AudioProcess.start();
+        AudioProcess.AudioProcess.startChordTune();
+    }
+
+    [Fact]
+    public void K3_LessonChordStepCountsTheRoundsHeardAndPassesAtTheLessonsTarget()
+    {
+        Strums(C, Am, Am, C, Am);
+        LessonAudio();
+        GameObject lesson = new GameObject("lesson");
+        BITBranchTimelineLayer layer = BITBranchTimelineLayer.Create();
+        var results = new List<(bool needPass, bool passed)>();
+        var step = new BITEvent { obj = new BITEvent_BranchTimeline { ruleArr = new[] { 1, 2, 0 } } }; // locked, twice
+        layer.ShowSubObject(lesson, null, new BITResource { id = 7, type = ResourceType.ResourceType_Chord, data = Group() }, step,
+            (needPass, passed, click) => results.Add((needPass, passed)));
+        layer.BranchPlay();
+        ChordPractice practice = layer.getChord();
+        Assert.Equal(("0", "/2"), (Progress(practice, "CurrentValueText").text, Progress(practice, "TotalValueText").text));
+
+        Assert.True(RunUntil(() => Progress(practice, "CurrentValueText").text == "1", 8)); // C then Am heard
+        GameObject result = practice.transform.Find("resultPanel").gameObject;
+        Assert.False(result.activeSelf); // the Am alone did not start a round: C again first
+        Assert.True(RunUntil(() => result.activeSelf, 8));
+        Assert.Equal("2", Progress(practice, "CurrentValueText").text);
+        Assert.False(practice.transform.Find("ChordScrollFull").gameObject.activeSelf);
+        Assert.True(RunUntil(() => results.Count > 0, 7)); // "往下学" counts down, then the lesson goes on
+        Assert.Equal((true, true), results[0]);
+    }
+
+    [Fact]
+    public void LessonChordStripLightsTheChordTheLessonPointsAtAndMarksItWhenHeard()
+    {
+        Strums(Am, C, C);
+        LessonAudio();
+        BLEHelper.instance.ConnectToDevice(BLEHelper.instance.DevicesInRange[0]);
+        Assert.True(RunUntil(() => BLEHelper.instance.isConnected));
+        var marks = new List<(int index, int status)>();
+        var strip = (ChordScroll)BITResourceObjectFactory.CreateObject(ResourceType.ResourceType_Chord);
+        strip.registerSetIndexCallback((o, index, status) => marks.Add((index, status)));
+        strip.Show(new GameObject("lesson"), new BITResource { id = 8, type = ResourceType.ResourceType_Chord, data = Group() }, BITShowMode.BITShowMode_Branch);
+        EngineLoop.Step();
+        GameObject c = strip.transform.Find("Viewport/Content/Chord0").gameObject;
+        Assert.Equal("chord_c", c.transform.Find("chordNameObj/name0").GetComponent<Image>().sprite.name);
+
+        strip.DoEvent(new BITEvent { type = BITEventType.BITEventType_SetIndex, obj = new BITEvent_SetIndex { index = 0, beatIndex = -1 } }, 0);
+        strip.setRecognizeEnable(true); // the lesson's recognise event
+        Assert.StartsWith("TurnOnLight 4 frets=[3,0,0,0]", BLEHelper.instance.connectedDevice.LedCommands.Last());
+        Assert.Equal((0, -1), marks.Last());
+        Assert.False(c.transform.Find("matchFlag").gameObject.activeSelf);
+        Assert.True(RunUntil(() => marks.Contains((0, 1)), 6)); // the Am first: no mark; then the C
+        Assert.DoesNotContain(marks.Take(marks.IndexOf((0, 1))), m => m.status == 1);
+        Assert.True(c.transform.Find("matchFlag").gameObject.activeSelf);
+        Assert.True(c.transform.Find("chordBorder/string4").gameObject.activeSelf); // every string sounded
+        BLEHelper.instance.DisconnectAll();
+    }
+}
