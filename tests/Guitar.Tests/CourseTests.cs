@@ -127,6 +127,7 @@ public class CourseTests : AppTest
     [Fact]
     public void C1_AUkuleleStudentChoosesATeacherAndItsBoughtCourseOffersThePractices()
     {
+        server.Set("v3/teachers/501/tutorial_course", "{\"purchased\":true}"); // bought: only a test's own call says so
         HomeScene home = CourseTab(InstrumentType.ukulele);
         CourseListPanel panel = home.courseListPanel;
         Cards(2);
