@@ -42,16 +42,30 @@ public class GuitarServer
         ("v3/lessons/{id}", "event_data", "v3/lessons/{id}"), ("v3/push_control", "push_control", "v3/push_control"),
     };
 
-    // Endpoints that answer from what was posted: (server, posted fields, the data file's answer) → the answer.
+    // Endpoints that answer from what was sent ({id}: any one path part): (server, the request's fields, the data file's answer) → the answer
+    // (called with the server's lock held).
     static readonly Dictionary<string, Func<GuitarServer, JsonObject, JsonNode, JsonNode>> Handlers = new Dictionary<string, Func<GuitarServer, JsonObject, JsonNode, JsonNode>>
     {
         ["v3/exchange"] = (server, fields, refusal) => server.codes.TryGetValue(fields["code"]?.ToString() ?? "", out string title)
             ? JsonNode.Parse("{\"error\":0,\"message\":\"\",\"data\":{\"error_code\":0,\"message\":\"激活成功\",\"title\":" + JsonValue.Create(title).ToJsonString() + "}}")
             : refusal,
+        // a played score's place among the other players' scores of that practice or song ("scores" of the data file)
+        ["v3/students/play_score/{id}"] = (server, fields, doc) => Ranked(doc, fields, "ranking"),
+        ["v2/score/playresult"] = (server, fields, doc) => Ranked(doc, fields, "totrank"),
+        // a song's guide ("guides" of the data file by score id, else its error) with the student's bookmark; a bookmark click turns it over
+        ["v3/score/guide"] = (server, fields, doc) => doc["guides"]?[fields["score_id"]?.ToString() ?? ""] is JsonObject guide
+            ? new JsonObject { ["error"] = 0, ["message"] = "", ["data"] = server.Bookmarked(guide, fields) } : doc,
+        ["v3/favor/click"] = (server, fields, doc) =>
+        {
+            if (!server.bookmarks.Remove(fields["score_id"]?.ToString() ?? "")) server.bookmarks.Add(fields["score_id"]?.ToString());
+            doc["data"] = server.Bookmarked(new JsonObject(), fields);
+            return doc;
+        },
     };
 
     readonly Dictionary<string, JsonObject> kept = new Dictionary<string, JsonObject>(); // read path → fields
     readonly Dictionary<string, string> codes = new Dictionary<string, string>();        // activation code → the course it unlocks
+    readonly HashSet<string> bookmarks = new HashSet<string>();                          // the scores that the student bookmarked
 
     public string Url { get; }
 
@@ -71,7 +85,7 @@ public class GuitarServer
     public void Reset()
     {
         lock (requests) requests.Clear();
-        lock (kept) { kept.Clear(); codes.Clear(); }
+        lock (kept) { kept.Clear(); codes.Clear(); bookmarks.Clear(); }
     }
 
     /// <summary>A test's own setting: the answers of the path hold these fields (a JSON object) in their "data".</summary>
@@ -180,20 +194,24 @@ public class GuitarServer
         if (key.Length == 0 || !File.Exists(jsonFile))
             return null;
         JsonNode doc = JsonNode.Parse(File.ReadAllText(jsonFile));
-        Select(doc as JsonObject, query, Fields(body, contentType));
+        JsonObject fields = Fields(body, contentType);
+        var form = HttpUtility.ParseQueryString(query);
+        foreach (string name in form.AllKeys)
+            if (name != null) fields[name] = form[name];
+        Select(doc as JsonObject, fields);
         lock (kept)
         {
             if (method == "POST" || method == "PUT" || method == "PATCH")
             {
-                JsonObject fields = Fields(body, contentType);
                 foreach (var save in Saves)
                 {
                     string read = ReadPath(save.post, save.read, key);
                     if (read == null || !fields.ContainsKey(save.fields)) continue;
                     Keep(read, new JsonObject { [save.fields] = fields[save.fields]?.DeepClone() });
                 }
-                if (Handlers.TryGetValue(key, out var handler)) return Encoding.UTF8.GetBytes(handler(this, fields, doc).ToJsonString(Out));
             }
+            var handler = Handlers.FirstOrDefault(h => ReadPath(h.Key, h.Key, key) != null).Value;
+            if (handler != null) return Encoding.UTF8.GetBytes(handler(this, fields, doc).ToJsonString(Out));
             if (kept.TryGetValue(key, out var k))
                 Merge(doc is JsonObject o && o["data"] is JsonObject d ? d : doc as JsonObject, k);
         }
@@ -237,12 +255,9 @@ public class GuitarServer
 
     // A list answer ("data": [...]) keeps the items that match the request's parameters (query or posted fields) on the
     // fields that the items carry; an item's field that is a list matches any of its values.
-    static void Select(JsonObject doc, string query, JsonObject posted)
+    static void Select(JsonObject doc, JsonObject posted)
     {
         if (doc?["data"] is not JsonArray items) return;
-        var form = HttpUtility.ParseQueryString(query);
-        foreach (string name in form.AllKeys)
-            if (name != null) posted[name] = form[name];
         for (int i = items.Count - 1; i >= 0; i--)
             foreach (var p in posted)
             {
@@ -251,6 +266,22 @@ public class GuitarServer
                 var values = field is JsonArray list ? list.Select(v => v?.ToString()) : new[] { field?.ToString() };
                 if (field != null && !values.Contains(wanted)) { items.RemoveAt(i); break; }
             }
+    }
+
+    // the answer with its "data" field named place: 1 + the number of the data file's "scores" above the sent score
+    static JsonNode Ranked(JsonNode doc, JsonObject fields, string place)
+    {
+        int score = int.TryParse(fields["score"]?.ToString(), out int s) ? s : 0;
+        doc["data"][place] = 1 + (doc["scores"]?.AsArray().Count(other => other.GetValue<int>() > score) ?? 0);
+        doc.AsObject().Remove("scores");
+        return doc;
+    }
+
+    JsonObject Bookmarked(JsonObject data, JsonObject fields)
+    {
+        var answer = (JsonObject)data.DeepClone();
+        answer["collection"] = bookmarks.Contains(fields["score_id"]?.ToString() ?? "") ? 1 : 0;
+        return answer;
     }
 
     // A posted text takes the type of the value it replaces: "0"/"1"/"true"/"false" for a bool, digits for a number.
