@@ -558,6 +558,7 @@ public class CCStaveLayer : MonoBehaviour, IBITResourcePlayObject, IBITResourceR
         if (gameMode == GameMode.GameMode_Score)
         {
             GameScore.GameScoreClass.resetData();
+            Singleton<PlayData>.Instance.play_beats_status_arr.Clear();
         }
     }
 
@@ -938,9 +939,11 @@ public class CCStaveLayer : MonoBehaviour, IBITResourcePlayObject, IBITResourceR
     #endregion
 
     #region 识别与计分
+    //曲谱层自己建的识别引擎：节拍交给它识别
     public void initAudioWarp()
     {
         instance = this;
+        enableAudioProcess = true;
         AudioProcess.AudioProcess.resetAudioSession();
         AudioProcess.AudioProcess.create(32000, 3, 0);
         AudioProcess.AudioProcess.audioInit();
@@ -997,6 +1000,7 @@ public class CCStaveLayer : MonoBehaviour, IBITResourcePlayObject, IBITResourceR
         {
             int result = status == 1 ? 20 : status == 4 ? 40 : (status == 2 || status == 3 || status == 5) ? 60 : 0;
             GameScore.GameScoreClass.update(result);
+            Singleton<PlayData>.Instance.play_beats_status_arr.Add(status);
         }
         if (staveDataCallback != null)
         {

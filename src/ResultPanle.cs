@@ -198,11 +198,12 @@ public class ResultPanle : MonoBehaviour
         this.gameObject.GetComponent<RectTransform>().offsetMin = new Vector2(0, 0);
         typeint = Singleton<ResultData>.Instance.resultTypeInt;
         bool isclosebtn = typeint == 0;
-        scoreparentTrans.localPosition = scorepositionArr[typeint];
-        LevelParentTrans.localPosition = levelpositionArr[typeint];
-        LineTrans.localPosition = linepositonArr[typeint];
+        int layout = Mathf.Min(typeint, 1); // 课后练习（2）和无规则的通关练习（3）按独立弹奏的布局
+        scoreparentTrans.localPosition = scorepositionArr[layout];
+        LevelParentTrans.localPosition = levelpositionArr[layout];
+        LineTrans.localPosition = linepositonArr[layout];
         LineTrans.gameObject.SetActive(false);
-        nextBtn.transform.GetChild(0).GetComponent<Text>().text = nextbtnstrArr[typeint];
+        nextBtn.transform.GetChild(0).GetComponent<Text>().text = nextbtnstrArr[layout];
         if (typeint == 1)
         {
             closeBtn.gameObject.SetActive(true);

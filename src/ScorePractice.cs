@@ -90,7 +90,7 @@ public class ScorePractice : MonoBehaviour {
 			if (!string.IsNullOrEmpty(scoreId)&& string.IsNullOrEmpty(jsonStr)) {
 				getData ();
 			} else {
-				initFromJson (jssss.text);
+				initFromJson (string.IsNullOrEmpty(jsonStr) ? jssss.text : jsonStr);
 			}
 		}
        

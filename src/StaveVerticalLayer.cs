@@ -1463,6 +1463,7 @@ using AOT;
 
 	public void startAudioProcess()
 	{
+		enableAudioProcess = true;
 		AudioProcess.AudioProcess.audioCallBackWith (audioCallBack, 1); //1为使用java给的回调
 		AudioProcess.AudioProcess.enableRecognize (1);
 

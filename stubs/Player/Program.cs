@@ -19,8 +19,14 @@ public static class Program
             Environment.SetEnvironmentVariable("GUITAR_SERVER", server.Url);
         }
         AppDomain.CurrentDomain.FirstChanceException += (sender, e) => { if (FromApp(e.Exception)) Print(e.Exception); };
-        SceneManager.LoadScene(args.Length > 0 ? args[0] : "AppLaunchScene");
+        string start = args.Length > 0 ? args[0] : "AppLaunchScene";
+        SceneManager.LoadScene(start.StartsWith("unity://") ? "Default" : start);
         Step();
+        if (start.StartsWith("unity://")) // a route that the phone's native app opens in the app (UnityURLRouter)
+        {
+            UnitySingleton<AISceneManager>.Instance.Init();
+            new GameObject("UnityURLRouter").AddComponent<UnityURLRouter>().Open(start);
+        }
         string line;
         while ((line = Console.ReadLine()) != null && !EngineLoop.QuitRequested)
         {

@@ -30,6 +30,16 @@ public abstract class AppTest : IDisposable
     }
 
     protected static T Find<T>() where T : UnityEngine.Object { return UnityEngine.Object.FindObjectOfType<T>(); }
+    protected static string Active() { return UnityEngine.SceneManagement.SceneManager.GetActiveScene().name; }
+
+    // the router of the app, as the phone's native app starts it, to open scenes by their routes
+    protected static UnityURLRouter Router()
+    {
+        UnityEngine.SceneManagement.SceneManager.LoadScene("Default");
+        EngineLoop.Step();
+        UnitySingleton<AISceneManager>.Instance.Init();
+        return new GameObject("UnityURLRouter").AddComponent<UnityURLRouter>();
+    }
     protected static string Toast => Find<TipsPanle>()?.tipsTxt.text; // the toast on the screen
 
     // runs frames until the condition holds or the (real) time is up; true when it held
@@ -49,7 +59,6 @@ public abstract class AppTest : IDisposable
     {
         RunUntil(() => false, 0.3f); // the answers still on their way reach this test's screen, not the next one's
         Environment.SetEnvironmentVariable("GUITAR_SERVER", server.Url);
-        AudioProcess.AudioProcess.free(); // the audio engine's microphone stops with the app
         EngineLoop.Reset();
         try { Directory.Delete(dataPath, true); } catch (IOException) { }
     }

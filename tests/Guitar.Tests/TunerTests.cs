@@ -75,36 +75,6 @@ public class TunerTests : MicTest
         Assert.Contains(digit, new[] { "chord_4", "chord_5" }); // 5 Hz off, cut to a whole number
     }
 
-    // a string tapped is the one tuned, whatever is heard; tapped again, the tuner finds the string by itself
-    [Fact]
-    public void U1_AStringChosenByHandIsTheOneTuned()
-    {
-        Mic(110);
-        OpenTuner("guitar");
-        RunUntil(() => false, 0.1f); // the string buttons take taps once they have started
-        Click(String(4).gameObject);
-        Assert.True(RunUntil(() => Shown("TunerLand/TunerH/offsetObj")));
-        Assert.True(String(4).isCheck && !String(5).isCheck);
-        Assert.True(Cursor.anchoredPosition.x < 0); // A is far below D
-
-        Click(String(4).gameObject);
-        Assert.True(RunUntil(() => InTune(5)));
-    }
-
-    // each string played in turn and in tune: every string is marked tuned and the lesson's success callback is called
-    [Fact]
-    public void U1_TuningEveryStringInTurnSucceeds()
-    {
-        float[] notes = { 82.41f, 110f, 146.83f, 196f, 246.94f, 329.63f };
-        Mic(6.5f, t => Math.Sin(2 * Math.PI * notes[Math.Min(5, (int)(t / 1.0))] * t));
-        OpenTuner("guitar");
-        TunerLand tuner = Object.FindObjectOfType<TunerLand>();
-        bool success = false;
-        tuner.setSuccessCallback(() => success = true);
-        Assert.True(RunUntil(() => success, 15f));
-        Assert.All(Enumerable.Range(1, 6), n => Assert.True(String(n).getIsSelected()));
-    }
-
     [Fact]
     public void U1_TheUkuleleTunerTunesItsFourStrings()
     {

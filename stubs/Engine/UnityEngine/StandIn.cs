@@ -16,25 +16,27 @@ namespace UnityEngine
         public static readonly Dictionary<string, string[]> SceneRoots = new Dictionary<string, string[]>
         {
             ["MainUIScene"] = new[] { "HomeScene", "MainScene" },
-            ["TunerLand"] = new[] { "TunerScene" },
+            ["TunerLand"] = new[] { "TunerScene" }, ["StaveVertical"] = new[] { "StaveVerticalScene" },
             ["CourseList"] = new[] { "NewStudyPanel" }, ["DownloadListPanle"] = new[] { "DownloadlistPanle" },
+            ["ResultRankPanel"] = new[] { "ResultPanle" },
         };
 
-        // objects of a scene that carry an app class which no field of the scene's root names ("path:Class")
+        // objects of a scene that carry an app class under a name of their own ("path:Class"; a field of the root of that class holds it)
         public static readonly Dictionary<string, string[]> SceneObjects = new Dictionary<string, string[]>
         {
-            ["ChordLibraryScene"] = new[] { "Guide:ChordLibraryGuide" },
+            ["ChordLibraryScene"] = new[] { "Guide:ChordLibraryGuide" }, ["StavePractice"] = new[] { "StaveGuide:StaveGuide", "BITVideoPlayer:BITVideoPlayer" },
         };
 
         // inspector lists and arrays ("Class.field") that a scene fills with that many objects, which the code indexes
         public static readonly Dictionary<string, int> ListSizes = new Dictionary<string, int>
         {
             ["TabbarNode.items"] = 5, ["TabbarNode.bgImages"] = 2, ["HomeScene.backgroundImages"] = 3, ["InstrumentSelectionPanel.instObjs"] = 2, ["ChordNodeItem.oxImages"] = 2, ["ChordNodeItem.buttonImages"] = 4,
+            ["StaveVerticalScene._buttonImages"] = 2,
         };
 
         // the inspector's persistent calls ("Class.field" = method): a click on the field's object (a list element passes its index),
         // or the field component's own event, calls the owner's method; "Class.path" names a button at that path under the owner's
-        // object that no field holds, and "method(value)" passes the value that the inspector sets
+        // object that no field holds ("Class.path:Type": that component's own event), and "method(value)" passes the value that the inspector sets
         public static readonly Dictionary<string, string> Calls = new Dictionary<string, string>
         {
             ["TabbarNode.items"] = "OnItemClick", ["TabbarNode.tunerButtonObj"] = "OnTunerClick", ["TabbarNode.btButtonObj"] = "OnBluetoothClick",
@@ -50,6 +52,35 @@ namespace UnityEngine
             ["MusicLibraryScene.leftTabbarObj/hardTab"] = "OnLeftTabClick(3)", ["PracticeList.backButton"] = "OnBackClick",
             ["CalibratePanel.buttonObj"] = "OnCalibrateButtonClick", ["CalibratePanel.backButton"] = "OnBackButtonClick",
             ["ChooseTeacherPanel.chooseButton"] = "OnChooseClick",
+            ["StavePractice.playButton"] = "OnPlayButtonClick", ["StavePractice._verticalModeButton"] = "OnStaveVerticalClick",
+            ["StavePractice.controlContentNode/topContentNode/backButton"] = "OnBackButtonClick(False)",
+            ["StavePractice.controlContentNode/topContentNode/rePlayButton"] = "OnReplayButtonClick",
+            ["StavePractice.controlContentNode/topContentNode/videoRecordButton"] = "OnVideoRecordButtonClick",
+            ["StavePractice.controlContentNode/topContentNode/modeChangeButton"] = "OnModeChangeButtonClick",
+            ["StavePractice.controlContentNode/topContentNode/cycleButton"] = "OnCycleButtonClick",
+            ["StavePractice.controlContentNode/topContentNode/moreButton"] = "OnMoreSettingButtonClick",
+            ["StavePractice.controlContentNode/topContentNode/tunerButton"] = "OnTunerButtonClick",
+            ["StavePractice.controlContentNode/topContentNode/bluetoothButton"] = "OnBluetoothButtonClick",
+            ["StavePractice.controlContentNode/topContentNode/expandButton"] = "OnExpandButtonClick",
+            ["StavePractice.controlContentNode/settingContentNode/modeSettingPanel/lianxiButton"] = "OnModeLianxiButtonClick",
+            ["StavePractice.controlContentNode/settingContentNode/modeSettingPanel/scoreButton"] = "OnModeScoreButtonClick",
+            ["StavePractice.controlContentNode/settingContentNode/modeSettingPanel/listenButton"] = "OnModeListenButtonClick",
+            ["StavePractice.controlContentNode/settingContentNode/modeSettingPanel/gameButton"] = "OnModeGameButtonClick",
+            ["StavePractice.controlContentNode/settingContentNode/modeSettingPanel/passTipsPanel/okButton"] = "OnPassTipsOKButtonClick",
+            ["StavePractice.controlContentNode/settingContentNode/moreSettingPanel/speedSlider:Slider"] = "OnSpeedSliderValueChange",
+            ["StavePractice.controlContentNode/settingContentNode/moreSettingPanel/metronomeButton"] = "OnMetronomeButtonClick",
+            ["StavePractice.controlContentNode/settingContentNode/moreSettingPanel/bgAudioButton"] = "OnBgAudioButtonClick",
+            ["StavePractice.controlContentNode/settingContentNode/cycleSettingPanel/cycleToggle:Toggle"] = "OnCycleEnableValueChanged",
+            ["StavePractice.controlContentNode/settingContentNode/cycleSettingPanel/cycleStartNumberInput:NumberInput"] = "OnCycleBeginNumberChanged",
+            ["StavePractice.controlContentNode/settingContentNode/cycleSettingPanel/cycleEndNumberInput:NumberInput"] = "OnCycleEndNumberChanged",
+            ["ChordAlertPanel.closeButton"] = "OnClickClose",
+            ["StaveVerticalScene._playButton"] = "OnPlayButtonClick", ["StaveVerticalScene.resetButtonObj"] = "OnResetButtonClick",
+            ["StaveVerticalScene._speedSlider"] = "OnSpeedValueChange", ["StaveVerticalScene._topPanel/backButton"] = "OnBackButtonClick",
+            ["StaveVerticalScene._topPanel/speedButton"] = "OnSpeedButtonClick", ["StaveVerticalScene._topPanel/shareButton"] = "OnShareButtonClick",
+            ["StaveVerticalScene._speedPanel/originalSpeedButton"] = "OnOriginalSpeedClick", ["StaveVerticalScene._sharePanel/closeButton"] = "OnCloseSharePanelClick",
+            ["StaveVerticalScene._sharePanel/wechatButton"] = "OnShareClick(1)", ["StaveVerticalScene._sharePanel/timelineButton"] = "OnShareClick(2)",
+            ["StaveVerticalScene._sharePanel/qqButton"] = "OnShareClick(3)", ["StaveVerticalScene._sharePanel/qzoneButton"] = "OnShareClick(4)",
+            ["StaveVerticalScene._sharePanel/weiboButton"] = "OnShareClick(5)", ["TestScene.testButton"] = "TestButtonClick",
         };
 
         // where fields' objects lie under their owner's object when the code relies on it ("Class.field" = parent path)
@@ -67,8 +98,15 @@ namespace UnityEngine
             ("TipsPanle", "commonGo/QAGo", "buyQaTitleTxt buyQanumTxt buyQapriceTxt"), ("TipsPanle", "commonGo/overQAGo", "QaovernumTxt QaovertimeTxt"),
             ("TipsPanle", "commonGo/buycourseGo", "good1Btn good2Btn good1confirmImage good2confirmImage good1des good2des good1price good2price buycoursetotalTxt"),
             ("ChordLibraryScene", "BaseScroll/Viewport", "scrollContent1"), ("ChordLibraryScene", "RuleScroll/Viewport", "scrollContent2"),
-            ("ChordLibraryScene", "ParamScroll/Viewport", "scrollContent3"),
+            ("ChordLibraryScene", "ParamScroll/Viewport", "scrollContent3"), ("StaveVerticalLayer", "scrollViewObj", "scrollContentObj"),
+            ("ResultPanle", "teacherNode", "helpBtn sendBtn teacherAvatarImage"),
         }.SelectMany(e => e.fields.Split(' ').Select(f => (key: e.owner + "." + f, e.parent))).ToDictionary(p => p.key, p => p.parent);
+
+        // fields' objects that the scene names otherwise ("Class.field" = name)
+        public static readonly Dictionary<string, string> Names = new Dictionary<string, string>
+        {
+            ["ScorePractice.practiceMenuObj"] = "PracticeMenuPanel",
+        };
 
         // fields' objects that carry an app class which no code wires ("Class.field" = class, then "-field" for each of its fields
         // that the scene leaves empty)
@@ -78,17 +116,25 @@ namespace UnityEngine
             ["CourseListPanel.ScrollParentTra"] = "Scroll -spalshPanel",
         };
 
-        // fields' objects (or "parent/child" objects that the code finds by name) that wait hidden in the scene until the code shows them
+        // fields' objects ("Class.field") and objects at a path from a scene's root ("Scene/a/b") that wait hidden in the scene until
+        // the code shows them
         public static readonly HashSet<string> Hidden = new HashSet<string>
         {
             "HomeScene.courseObj", "HomeScene.libraryObj", "HomeScene.userCenterObj", "MainScene.LoginPanelObj", "MainScene.UpdatePanelObj",
-            "bgImg/SelectedFlagImg",
+            "StavePractice._chordAlertPanel", "StavePractice/vipVideoNode", "StavePractice/videoRecordDisplayBg", "StavePractice/videoRecordDispalyNode",
+            "StavePractice/controlContentNode/settingContentNode/modeSettingPanel", "StavePractice/controlContentNode/settingContentNode/moreSettingPanel",
+            "StavePractice/controlContentNode/settingContentNode/cycleSettingPanel", "StavePractice/controlContentNode/settingContentNode/modeSettingPanel/passTipsPanel",
+            "StaveVerticalScene._speedPanel", "StaveVerticalScene._shareTempPannel", "StaveVerticalScene._sharePanel", "StaveGuide.modeChangeCloneObj",
+            "StaveGuide.cycleButtonCloneObj", "StaveGuide.moreButtonCloneObj", "StaveGuide.modeChangeTipsObj", "StaveGuide.cycleButtonTipsObj", "StaveGuide.moreButtonTipsObj",
+            "ScorePractice.practiceGamePanel", "ScorePractice.practiceResultPanel",
         };
 
-        // inspector settings of a field's component ("Class.field.member" = value)
+        // inspector settings of a field's component ("Class.field.member" = value; "Class.path:Type.member" for a component that Calls names)
         public static readonly Dictionary<string, object> Values = new Dictionary<string, object>
         {
             ["IntroPanel.mediaPlayer.m_VideoPath"] = System.IO.Path.Combine(Application.streamingAssetsPath, "Video", "intro.mp4"),
+            ["StavePractice.controlContentNode/settingContentNode/moreSettingPanel/speedSlider:Slider.minValue"] = 0.5f,
+            ["StaveVerticalScene._speedSlider.minValue"] = 0.5f,
         };
 
         // the art that a prefab holds as sprites of its named children, which the code looks up by name ("x{0-9}": x0 ... x9)
@@ -136,13 +182,13 @@ namespace UnityEngine
             string[] classes = SceneRoots.TryGetValue(sceneName, out string[] names) ? names : new[] { sceneName };
             GameObject root = new GameObject(sceneName) { standIn = true, sceneHandle = scene };
             root.SetActiveRaw(false);
+            foreach (string held in SceneObjects.TryGetValue(sceneName, out string[] objects) ? objects : new string[0])
+                MakeChild(root.transform, held.Split(':')[0]).gameObject.AddComponent(ScriptType(held.Split(':')[1]));
             foreach (string c in classes)
             {
                 Type t = ScriptType(c);
                 if (t != null) root.AddComponent(t);
             }
-            foreach (string held in SceneObjects.TryGetValue(sceneName, out string[] objects) ? objects : new string[0])
-                MakeChild(root.transform, held.Split(':')[0]).gameObject.AddComponent(ScriptType(held.Split(':')[1]));
             root.SetActive(true);
         }
 
@@ -173,7 +219,9 @@ namespace UnityEngine
         {
             GameObject go = new GameObject(name) { standIn = true, sceneHandle = parent.gameObject.sceneHandle };
             go.transform.SetParentRaw(parent);
-            if (Hidden.Contains(parent.name + "/" + name)) go.SetActiveRaw(false);
+            string path = name;
+            for (Transform t = parent; t != null; t = t.parent) path = t.gameObject.name + "/" + path;
+            if (Hidden.Contains(path)) go.SetActiveRaw(false);
             if (go.activeInHierarchy) go.ActiveChanged(true);
             return go.transform;
         }
@@ -220,9 +268,7 @@ namespace UnityEngine
                         object value = DefaultFor(f.FieldType, f.Name, c, wire, count);
                         if (value == null) continue;
                         f.SetValue(c, value);
-                        if (!wire) continue;
-                        foreach (var v in Values.Where(v => v.Key.StartsWith(key + ".")))
-                            value.GetType().GetField(v.Key.Substring(key.Length + 1)).SetValue(value, v.Value);
+                        if (wire) SetValues(key, value);
                     }
             }
             finally { fillDepth--; }
@@ -238,8 +284,20 @@ namespace UnityEngine
                     string member = call.Key.Substring(t.Name.Length + 1);
                     FieldInfo f = t.GetField(member, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
                     object value = f != null ? f.GetValue(c) : ButtonAt(c.transform, member);
+                    if (f == null) SetValues(call.Key, value);
                     if (value != null) Call(c, value, call.Value);
                 }
+        }
+
+        static void SetValues(string key, object target)
+        {
+            const BindingFlags any = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic;
+            foreach (var v in Values.Where(v => v.Key.StartsWith(key + ".")))
+            {
+                string member = v.Key.Substring(key.Length + 1);
+                if (target.GetType().GetField(member, any) is FieldInfo f) f.SetValue(target, v.Value);
+                else target.GetType().GetProperty(member, any).SetValue(target, v.Value);
+            }
         }
 
         static object DefaultFor(Type ft, string fieldName, Component owner, bool wire, int count = 0)
@@ -282,12 +340,14 @@ namespace UnityEngine
             return null;
         }
 
-        static GameObject ButtonAt(Transform at, string path)
+        static object ButtonAt(Transform at, string path)
         {
-            foreach (string part in path.Split('/'))
+            string[] typed = path.Split(':');
+            foreach (string part in typed[0].Split('/'))
                 at = at.Cast<Transform>().FirstOrDefault(child => child.name == part) ?? MakeChild(at, part);
-            if (at.gameObject.GetComponentNoCreate(typeof(UI.Button)) == null) at.gameObject.AddComponent<UI.Button>();
-            return at.gameObject;
+            Type type = typed.Length > 1 ? ScriptType(typed[1]) : typeof(UI.Button);
+            Component held = at.gameObject.GetComponentNoCreate(type) ?? SceneComponent(at.gameObject, type);
+            return typed.Length > 1 ? held : at.gameObject;
         }
 
         static void Call(Component owner, object value, string method)
@@ -304,7 +364,8 @@ namespace UnityEngine
             for (int i = 0; i < items.Count; i++)
             {
                 Component target = items[i] as Component;
-                object evt = target?.GetType().GetProperties().FirstOrDefault(p => typeof(Events.UnityEventBase).IsAssignableFrom(p.PropertyType))?.GetValue(target);
+                object evt = target?.GetType().GetProperties().FirstOrDefault(p => typeof(Events.UnityEventBase).IsAssignableFrom(p.PropertyType))?.GetValue(target)
+                    ?? target?.GetType().GetFields().FirstOrDefault(p => typeof(Events.UnityEventBase).IsAssignableFrom(p.FieldType))?.GetValue(target);
                 if (evt == null) evt = (target != null ? target.gameObject : (GameObject)items[i]).GetComponent<UI.Button>().onClick;
                 int index = i;
                 if (evt is Events.UnityEvent click && m.GetParameters().Length == 1)
@@ -323,9 +384,10 @@ namespace UnityEngine
         static Transform ChildFor(Component owner, string fieldName)
         {
             string key = owner.GetType().Name + "." + fieldName;
+            string name = Names.TryGetValue(key, out string named) ? named : fieldName;
             foreach (GameObject go in owner.gameObject.Walk(true))
-                if (go != owner.gameObject && go.name == fieldName) return Hide(go.transform, owner, fieldName);
-            Transform made = MakeChild(Layout.TryGetValue(key, out string parent) ? owner.transform.Find(parent) : owner.transform, fieldName);
+                if (go != owner.gameObject && go.name == name) return Hide(go.transform, owner, fieldName);
+            Transform made = MakeChild(Layout.TryGetValue(key, out string parent) ? owner.transform.Find(parent) : owner.transform, name);
             if (Carries.TryGetValue(key, out string carried))
             {
                 leftEmpty = carried.Split(' ').Skip(1).Select(f => f.TrimStart('-')).ToArray();
