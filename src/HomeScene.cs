@@ -93,6 +93,7 @@ public class HomeScene : MonoBehaviour
 		Singleton<EventManager>.Instance.LoginEvent += new EventHandler (onLoginSuccess);
 		Singleton<EventManager>.Instance.LogoutEvent += new EventHandler (onLogoutSuccess);
 		Singleton<EventManager>.Instance.InstrumentChangedEvent += new EventHandler (onInstrumentChanged);
+		Singleton<EventManager>.Instance.Register (AIEventType.ChangeViewFromHomePanel.ToString (), onChangeView);
 
 		tabbarNode.onTabbarItemChanged.AddListener (onTabbarItemChanged);
 		curContentNode = homeObj;
@@ -353,6 +354,24 @@ public class HomeScene : MonoBehaviour
 			case TabbarNode.TabbarType.MusicLibrary:
 			case TabbarNode.TabbarType.UserCenter:
 				backgroundImage.sprite = backgroundImages [2];
+				break;
+		}
+	}
+
+	// 消息跳转（NativeBridgeHelper.msgJumpTo）：必修课、亲子课、选修课（可带课程 id）
+	void onChangeView (object[] param)
+	{
+		int courseid;
+		switch ((string)param [0]) {
+			case "RequiredCourse":
+				tabbarNode.OnItemClick (1);
+				break;
+			case "BabyParadise":
+				tabbarNode.OnItemClick (2);
+				break;
+			case "ElectiveCourse":
+				Singleton<StudentData>.Instance.courseid = int.TryParse (param [1] as string, out courseid) ? courseid : 0;
+				tabbarNode.ClickItem (3);
 				break;
 		}
 	}

@@ -44,10 +44,12 @@ public class PanelManager : Singleton<PanelManager>
         return null;
     }
 
-    // param 是给 Lua 面板的初始化数据；C# 面板自己读取所需数据，不用它
+    // param 是面板的初始化数据（如 Lua 面板的 LuaTable），交给面板的 Init(param)；没有 Init 的面板自己读取所需数据
     public void ShowPanel(string name, Transform parent, object param = null, Action<GameObject> onShow = null)
     {
         GameObject panel = Show(name, parent);
+        if (param != null)
+            panel.SendMessage("Init", param, SendMessageOptions.DontRequireReceiver);
         if (onShow != null)
             onShow(panel);
     }

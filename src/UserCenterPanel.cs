@@ -227,6 +227,7 @@ public class UserCenterPanel : MonoBehaviour
     public void OnChooseAvatarButtonClick()
     {
         AudioHelper.PlayOpenSound();
+        NativeBridgeHelper.Instance.onImagePickedCallback = onImagePicked;
         NativeBridgeHelper.OpenPhotoLibrary(Singleton<UserHelper>.Instance.UID);
     }
 

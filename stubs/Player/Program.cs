@@ -75,6 +75,12 @@ public static class Program
                     Act(p[0], go => UserInput.Drag(go, delta));
                     break;
                 }
+            case "send":
+                {
+                    string[] p = rest.Split(new[] { ' ' }, 3);
+                    Act(p[0], go => { go.SendMessage(p[1], p.Length > 2 ? p[2] : null); return true; });
+                    break;
+                }
             default: Console.WriteLine("! unknown command: " + words[0]); break;
         }
     }

@@ -1,4 +1,5 @@
-// Stand-in for the app's server: an HTTP server on 127.0.0.1 answering from ServerData/ files and from the app's own saves.
+// Stand-in for the app's server: an HTTP server on 127.0.0.1 answering from ServerData/ files, from the app's own saves and
+// from its records (Accounts.cs, Shop.cs).
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -14,9 +15,9 @@ using System.Threading.Tasks;
 using System.Web;
 
 // GET /a/b → data/a/b.json, with the fields that the app's own saves (Saves) or a test (Set) keep for that path in its "data";
-// POST/PUT /a/b → the same after keeping the saved fields, or the answer of its handler (Handlers) when it has one;
+// POST/PUT /a/b → the same after keeping the saved fields; a path with a handler (Handlers) answers from it, whatever the method;
 // GET /files/... → the bytes of data/files/...; anything else → 404.
-public class GuitarServer
+public partial class GuitarServer
 {
     public class Request
     {
@@ -24,6 +25,8 @@ public class GuitarServer
         public string Path { get; init; }
         public string Query { get; init; }
         public string Body { get; init; }
+        public byte[] Data { get; init; }  // the body's bytes (an uploaded file)
+        public string Uid { get; init; }   // the "uid" header: the user the app has logged in
         public override string ToString() => Method + " " + Path + (Query.Length > 0 ? "?" + Query : "");
     }
 
@@ -38,29 +41,38 @@ public class GuitarServer
     // ({id}: any one path part, the same in both). Never a purchase or activation state.
     static readonly (string post, string fields, string read)[] Saves =
     {
-        ("v1/user/modify", "nickname", "v3/me"), ("v1/user/modify", "nickname", "v1/login"),
         ("v3/lessons/{id}", "event_data", "v3/lessons/{id}"), ("v3/push_control", "push_control", "v3/push_control"),
     };
 
-    // Endpoints that answer from what was sent ({id}: any one path part): (server, the request's fields, the data file's answer) → the answer
-    // (called with the server's lock held).
-    static readonly Dictionary<string, Func<GuitarServer, JsonObject, JsonNode, JsonNode>> Handlers = new Dictionary<string, Func<GuitarServer, JsonObject, JsonNode, JsonNode>>
+    // Endpoints that answer from the request ({id}: any one path part): (server, the request, its fields (posted and the query's),
+    // the data file's answer) → the answer (called with the server's lock held).
+    static readonly Dictionary<string, Func<GuitarServer, Request, JsonObject, JsonNode, JsonNode>> Handlers = new Dictionary<string, Func<GuitarServer, Request, JsonObject, JsonNode, JsonNode>>
     {
-        ["v3/exchange"] = (server, fields, refusal) => server.codes.TryGetValue(fields["code"]?.ToString() ?? "", out string title)
+        ["v3/exchange"] = (server, request, fields, refusal) => server.codes.TryGetValue(fields["code"]?.ToString() ?? "", out string title)
             ? JsonNode.Parse("{\"error\":0,\"message\":\"\",\"data\":{\"error_code\":0,\"message\":\"激活成功\",\"title\":" + JsonValue.Create(title).ToJsonString() + "}}")
             : refusal,
         // a played score's place among the other players' scores of that practice or song ("scores" of the data file)
-        ["v3/students/play_score/{id}"] = (server, fields, doc) => Ranked(doc, fields, "ranking"),
-        ["v2/score/playresult"] = (server, fields, doc) => Ranked(doc, fields, "totrank"),
+        ["v3/students/play_score/{id}"] = (server, request, fields, doc) => Ranked(doc, fields, "ranking"),
+        ["v2/score/playresult"] = (server, request, fields, doc) => Ranked(doc, fields, "totrank"),
         // a song's guide ("guides" of the data file by score id, else its error) with the student's bookmark; a bookmark click turns it over
-        ["v3/score/guide"] = (server, fields, doc) => doc["guides"]?[fields["score_id"]?.ToString() ?? ""] is JsonObject guide
+        ["v3/score/guide"] = (server, request, fields, doc) => doc["guides"]?[fields["score_id"]?.ToString() ?? ""] is JsonObject guide
             ? new JsonObject { ["error"] = 0, ["message"] = "", ["data"] = server.Bookmarked(guide, fields) } : doc,
-        ["v3/favor/click"] = (server, fields, doc) =>
+        ["v3/favor/click"] = (server, request, fields, doc) =>
         {
             if (!server.bookmarks.Remove(fields["score_id"]?.ToString() ?? "")) server.bookmarks.Add(fields["score_id"]?.ToString());
             doc["data"] = server.Bookmarked(new JsonObject(), fields);
             return doc;
         },
+        ["v3/ucsms"] = (server, request, fields, sent) => server.SendCode(fields, sent, "SMS"),
+        ["v3/ucsms_voice"] = (server, request, fields, sent) => server.SendCode(fields, sent, "voice call"),
+        ["shop_login"] = (server, request, fields, refusal) => server.CodeLogin(fields, refusal),
+        ["v1/login"] = (server, request, fields, refusal) => server.PasswordLogin(fields, refusal),
+        ["v3/me"] = (server, request, fields, me) => server.Profile(request, me),
+        ["v1/user/modify"] = (server, request, fields, done) => server.Modify(request, fields, done),
+        ["v1/user/avatar"] = (server, request, fields, done) => server.Upload(request, done),
+        ["shop/info"] = (server, request, fields, missing) => GoodsInfo(fields, missing),
+        ["v3/check_valid"] = (server, request, fields, refusal) => CheckDiscount(fields, refusal),
+        ["api/payment"] = (server, request, fields, refusal) => server.Charge(fields, refusal),
     };
 
     readonly Dictionary<string, JsonObject> kept = new Dictionary<string, JsonObject>(); // read path → fields
@@ -85,7 +97,7 @@ public class GuitarServer
     public void Reset()
     {
         lock (requests) requests.Clear();
-        lock (kept) { kept.Clear(); codes.Clear(); bookmarks.Clear(); }
+        lock (kept) { kept.Clear(); codes.Clear(); bookmarks.Clear(); ResetRecords(); }
     }
 
     /// <summary>A test's own setting: the answers of the path hold these fields (a JSON object) in their "data".</summary>
@@ -157,15 +169,18 @@ public class GuitarServer
         try
         {
             var req = ctx.Request;
-            string body;
-            using (var reader = new StreamReader(req.InputStream, req.ContentEncoding ?? Encoding.UTF8))
-                body = reader.ReadToEnd();
+            var data = new MemoryStream();
+            req.InputStream.CopyTo(data);
             string path = req.Url.AbsolutePath;
-            string query = req.Url.Query.TrimStart('?');
-            lock (requests) requests.Add(new Request { Method = req.HttpMethod, Path = path, Query = query, Body = body });
+            var request = new Request
+            {
+                Method = req.HttpMethod, Path = path, Query = req.Url.Query.TrimStart('?'), Data = data.ToArray(), Uid = req.Headers["uid"],
+                Body = (req.ContentEncoding ?? Encoding.UTF8).GetString(data.ToArray()),
+            };
+            lock (requests) requests.Add(request);
 
             string key = Uri.UnescapeDataString(path).Trim('/');
-            byte[] answer = Array.IndexOf(key.Split('/'), "..") >= 0 ? null : Answer(req.HttpMethod, key, body, req.ContentType, query);
+            byte[] answer = Array.IndexOf(key.Split('/'), "..") >= 0 ? null : Answer(request, key, req.ContentType);
             ctx.Response.StatusCode = answer != null ? 200 : 404;
             ctx.Response.ContentType = ContentType(answer != null ? key : "");
             answer ??= Encoding.UTF8.GetBytes("{\"error\":404,\"message\":\"not found: " + path + "\"}");
@@ -183,35 +198,35 @@ public class GuitarServer
         }
     }
 
-    byte[] Answer(string method, string key, string body, string contentType, string query)
+    byte[] Answer(Request request, string key, string contentType)
     {
+        string method = request.Method;
         if (key.StartsWith("files/"))
         {
             string file = Path.Combine(dataDir, key);
+            lock (kept) if (method == "GET" && uploads.TryGetValue(key, out byte[] uploaded)) return uploaded;
             return method == "GET" && File.Exists(file) ? File.ReadAllBytes(file) : null;
         }
         string jsonFile = Path.Combine(dataDir, key + ".json");
         if (key.Length == 0 || !File.Exists(jsonFile))
             return null;
         JsonNode doc = JsonNode.Parse(File.ReadAllText(jsonFile));
-        JsonObject fields = Fields(body, contentType);
-        var form = HttpUtility.ParseQueryString(query);
+        JsonObject fields = Fields(request.Body, contentType);
+        var form = HttpUtility.ParseQueryString(request.Query);
         foreach (string name in form.AllKeys)
             if (name != null) fields[name] = form[name];
         Select(doc as JsonObject, fields);
         lock (kept)
         {
             if (method == "POST" || method == "PUT" || method == "PATCH")
-            {
                 foreach (var save in Saves)
                 {
                     string read = ReadPath(save.post, save.read, key);
                     if (read == null || !fields.ContainsKey(save.fields)) continue;
                     Keep(read, new JsonObject { [save.fields] = fields[save.fields]?.DeepClone() });
                 }
-            }
             var handler = Handlers.FirstOrDefault(h => ReadPath(h.Key, h.Key, key) != null).Value;
-            if (handler != null) return Encoding.UTF8.GetBytes(handler(this, fields, doc).ToJsonString(Out));
+            if (handler != null) doc = handler(this, request, fields, doc);
             if (kept.TryGetValue(key, out var k))
                 Merge(doc is JsonObject o && o["data"] is JsonObject d ? d : doc as JsonObject, k);
         }

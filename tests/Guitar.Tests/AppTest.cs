@@ -23,6 +23,12 @@ public abstract class AppTest : IDisposable
     protected AppTest()
     {
         server.Reset(); // the server's answers come from its data files again
+        Restart();
+    }
+
+    // the app started afresh on the same phone: a new engine and app over the same persistent data
+    protected void Restart()
+    {
         EngineLoop.Reset(dataPath);
         foreach (Type t in typeof(Singleton<>).Assembly.GetTypes()) // a fresh app: no singleton left from another test
             if (t.IsClass && !t.IsAbstract && !t.ContainsGenericParameters && t.GetConstructor(Type.EmptyTypes) != null)

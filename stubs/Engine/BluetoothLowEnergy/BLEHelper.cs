@@ -1,5 +1,5 @@
 // Stand-in for the app's Bluetooth LE guitar plug-in (BLEHelper, BLEDevice, BLEDefine): a simulated radio on the frame loop with
-// one guitar in range; scans find it, it connects, reports its battery and records the LED commands it takes.
+// two guitars in range; scans find them, it connects, reports its battery and records the LED commands it takes.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -33,7 +33,7 @@ public class BLEHelper
     public const float InitializeTime = 0.2f, DiscoverTime = 1f, ConnectTime = 0.5f;
 
     // devices the radio can reach
-    public readonly List<BLEDevice> DevicesInRange = new List<BLEDevice> { new BLEDevice("iGuitar-0001", "C4:7F:51:00:00:01", 8) };
+    public readonly List<BLEDevice> DevicesInRange = new List<BLEDevice> { new BLEDevice("iGuitar-0001", "C4:7F:51:00:00:01", 8), new BLEDevice("iGuitar-0002", "C4:7F:51:00:00:02", 3) };
 
     public event Action onInitialize;
     public event Action<BLEDevice> onDeviceDiscoved;

@@ -168,6 +168,7 @@ namespace UnityEngine
             Screen.ResetState();
             Input.ResetState();
             Application.platform = RuntimePlatform.WindowsEditor;
+            AndroidHost.Reset();
         }
     }
 }

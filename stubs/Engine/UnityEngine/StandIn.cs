@@ -32,6 +32,7 @@ namespace UnityEngine
         {
             ["TabbarNode.items"] = 5, ["TabbarNode.bgImages"] = 2, ["HomeScene.backgroundImages"] = 3, ["InstrumentSelectionPanel.instObjs"] = 2, ["ChordNodeItem.oxImages"] = 2, ["ChordNodeItem.buttonImages"] = 4,
             ["StaveVerticalScene._buttonImages"] = 2,
+            ["SharePanel.platformButtons"] = 5,
         };
 
         // the inspector's persistent calls ("Class.field" = method): a click on the field's object (a list element passes its index),
@@ -81,6 +82,24 @@ namespace UnityEngine
             ["StaveVerticalScene._sharePanel/wechatButton"] = "OnShareClick(1)", ["StaveVerticalScene._sharePanel/timelineButton"] = "OnShareClick(2)",
             ["StaveVerticalScene._sharePanel/qqButton"] = "OnShareClick(3)", ["StaveVerticalScene._sharePanel/qzoneButton"] = "OnShareClick(4)",
             ["StaveVerticalScene._sharePanel/weiboButton"] = "OnShareClick(5)", ["TestScene.testButton"] = "TestButtonClick",
+            ["LoginPanel.signUpButton"] = "OnSignUpButtonClick", ["LoginPanel.loginNode/closeButton"] = "OnCloseButtonClick",
+            ["UserCenterPanel.editButton"] = "OnEditButtonClick", ["UserCenterPanel.settingButton"] = "OnSettingButtonClick",
+            ["UserCenterPanel.buttonMessageObj"] = "OnMessageButtonClick", ["UserCenterPanel.editAvatarImage"] = "OnChooseAvatarButtonClick",
+            ["UserCenterPanel.editProfilePanelObj/editProfileAlertObj/submitButton"] = "OnSubmitEditButtonClick",
+            ["UserCenterPanel.editProfilePanelObj/editProfileAlertObj/closeButton"] = "OnCloseEditButtonClick",
+            ["SettingPanel.soundObj"] = "OnSoundButtonClick", ["SettingPanel.messageObj"] = "OnMessageButtonClick", ["SettingPanel.audioObj"] = "OnAudioDelayClick",
+            ["SettingPanel.cacheObj"] = "OnClearCacheButtonClick", ["SettingPanel.exitObj"] = "OnLogoutButtonClick", ["SettingPanel.backButton"] = "OnBackButtonClick",
+            ["SettingPanel.aboutButton"] = "OnAboutClick", ["SettingPanel.policyButton"] = "OnPolicyClick", ["SettingPanel.proxyButton"] = "OnProxyButtonClick",
+            ["UserInfoPanel.logoutButton"] = "OnLogoutClick", ["UserInfoPanel.aboutButton"] = "OnAboutClick", ["UserInfoPanel.policyButton"] = "OnPolicyClick",
+            ["UserInfoPanel.closeButton"] = "OnCloseClick", ["InputPanel.panelObj/okButton"] = "OnOKClick", ["InputPanel.panelObj/closeButton"] = "OnCloseClick",
+            ["NewStudentPanel.panelObj/closeButton"] = "OnCloseButtonClick", ["ChooseTeacherPanel.moreButton"] = "OnMoreClick",
+            ["ChooseTeacherPanel.morePanel/backButton"] = "OnMoreBackClick", ["GetHelpPanel.chatButtonText"] = "OnChatButtonClick",
+            ["GetHelpPanel.alertObj/closeButton"] = "OnCloseButtonClick", ["GoPayPanel.alipayButton"] = "OnGoAlipayClick", ["GoPayPanel.wxpayButton"] = "OnGoWXPaylick",
+            ["GoPayPanel.closeButton"] = "OnCloseButtonClick", ["GoPayPanel.moreBtnObj"] = "OnMoreButtonClick", ["GoPayPanel.codeButtonObj"] = "OnCodeButtonClick",
+            ["DiplomaPanel.backButton"] = "OnBackButtonClick", ["DiplomaPanel.shareButton"] = "OnShareButtonClick",
+            ["SharePanel.platformButtons"] = "OnShareClick", ["SharePanel.closeButton"] = "OnCloseClick",
+            ["ProxyPanel.okButton"] = "OnOkClick", ["ProxyPanel.cancelButton"] = "CancelProxyClick", ["ProxyPanel.chatButton"] = "OnChatClick",
+            ["ProxyPanel.bleButton"] = "OnBLEClick", ["ProxyPanel.logButton"] = "OnLogEnableClick", ["ProxyPanel.closeButton"] = "OnCloseClick",
         };
 
         // where fields' objects lie under their owner's object when the code relies on it ("Class.field" = parent path)
@@ -100,6 +119,11 @@ namespace UnityEngine
             ("ChordLibraryScene", "BaseScroll/Viewport", "scrollContent1"), ("ChordLibraryScene", "RuleScroll/Viewport", "scrollContent2"),
             ("ChordLibraryScene", "ParamScroll/Viewport", "scrollContent3"), ("StaveVerticalLayer", "scrollViewObj", "scrollContentObj"),
             ("ResultPanle", "teacherNode", "helpBtn sendBtn teacherAvatarImage"),
+            ("UserCenterPanel", "editProfilePanelObj", "editProfileAlertObj"), ("UserCenterPanel", "editProfilePanelObj/editProfileAlertObj", "editAvatarImage editNicknameInput"),
+            ("SettingPanel", "scrollContentObj", "accoutObj wechatObj1 wechatObj2 messageObj audioObj switchObj cacheObj soundObj exitObj"),
+            ("SettingPanel", "scrollContentObj/accoutObj", "valueTextAccount"), ("SettingPanel", "scrollContentObj/wechatObj1", "valueTextWechat1"),
+            ("SettingPanel", "scrollContentObj/wechatObj2", "valueTextWechat2"), ("SettingPanel", "scrollContentObj/messageObj", "messageBtnText"),
+            ("SettingPanel", "scrollContentObj/soundObj", "notifyBtnText"), ("SettingPanel", "scrollContentObj/switchObj", "instrumentText"),
         }.SelectMany(e => e.fields.Split(' ').Select(f => (key: e.owner + "." + f, e.parent))).ToDictionary(p => p.key, p => p.parent);
 
         // fields' objects that the scene names otherwise ("Class.field" = name)
@@ -127,6 +151,7 @@ namespace UnityEngine
             "StaveVerticalScene._speedPanel", "StaveVerticalScene._shareTempPannel", "StaveVerticalScene._sharePanel", "StaveGuide.modeChangeCloneObj",
             "StaveGuide.cycleButtonCloneObj", "StaveGuide.moreButtonCloneObj", "StaveGuide.modeChangeTipsObj", "StaveGuide.cycleButtonTipsObj", "StaveGuide.moreButtonTipsObj",
             "ScorePractice.practiceGamePanel", "ScorePractice.practiceResultPanel",
+            "UserCenterPanel.settingPanel", "UserCenterPanel.editProfilePanelObj",
         };
 
         // inspector settings of a field's component ("Class.field.member" = value; "Class.path:Type.member" for a component that Calls names)
