@@ -47,6 +47,7 @@ public abstract class AppTest : IDisposable
         return new GameObject("UnityURLRouter").AddComponent<UnityURLRouter>();
     }
     protected static string Toast => Find<TipsPanle>()?.tipsTxt.text; // the toast on the screen
+    protected static void Click(UnityEngine.GameObject go) { Xunit.Assert.True(UnityEngine.EventSystems.UserInput.Click(go), go.name); EngineLoop.Step(); }
 
     // runs frames until the condition holds or the (real) time is up; true when it held
     protected static bool RunUntil(Func<bool> condition, float seconds = 10f)

@@ -10,8 +10,6 @@ using Object = UnityEngine.Object;
 // K4: the ChordNode diagrams in their modes, guitar and ukulele (the diagram test scene, also started by its name)
 public class ChordLibraryTests : AppTest
 {
-    static T Find<T>() where T : Object { return Object.FindObjectOfType<T>(); }
-    static void Click(GameObject go) { Assert.True(UserInput.Click(go), go.name); EngineLoop.Step(); }
 
     static ChordLibraryScene Open(InstrumentType instrument)
     {

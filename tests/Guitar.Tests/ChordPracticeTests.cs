@@ -4,14 +4,16 @@ using System.IO;
 using System.Linq;
 using BIT;
 using UnityEngine;
+using UnityEngine.SceneManagement;
 using UnityEngine.UI;
+using Object = UnityEngine.Object;
 using Xunit;
 
 // K3: chord practice, recognised from the microphone (a WAV of strummed chords that the test makes)
 public class ChordPracticeTests : MicTest
 {
     static readonly int[] Ukulele = { 69, 64, 60, 67 }; // from the first string
-    static readonly sbyte[] C = { 3, 0, 0, 0 }, Am = { 0, 0, 0, 2 };
+    static readonly sbyte[] C = { 3, 0, 0, 0 }, Am = { 0, 0, 0, 2 }, F = { 0, 1, 0, 2 }, G = { 2, 3, 2, 0 };
 
     static RALVEBEXParse.ChordInfor Chord(string name, sbyte[] frets, int finger) => // -1: no finger (open string)
         new RALVEBEXParse.ChordInfor { name = name, baseFret = 1, fretArr = frets, fingerArr = frets.Select(f => (sbyte)(f > 0 ? finger : -1)).ToArray() };
@@ -36,6 +38,36 @@ public class ChordPracticeTests : MicTest
         base.Dispose();
     }
 
+    [Fact]
+    public void K3_ChordPracticeFromThePracticeListMovesOnWithEachChordHeardAndCountsTheRound()
+    {
+        Strums(G, C, Am, F, G, C); // G out of turn first
+        SceneManager.LoadScene("Default");
+        EngineLoop.Step();
+        UnitySingleton<AISceneManager>.Instance.Init();
+        new GameObject("UnityURLRouter").AddComponent<UnityURLRouter>().Open("unity://class/practiceList?courseId=43");
+        Assert.True(RunUntil(() => Object.FindObjectsOfType<PracticeCellItem>().Length == 2));
+        Click(Object.FindObjectsOfType<PracticeCellItem>().Single(c => c.titleText.text == "2. 四个和弦练习").gameObject);
+        Assert.True(RunUntil(() => Find<ChordPractice>() != null));
+        ChordPractice practice = Find<ChordPractice>();
+        EngineLoop.Step();
+
+        Transform strip = practice.transform.Find("ChordScrollFull/Content");
+        Assert.Equal(new[] { "C", "Am", "F", "G" }, Enumerable.Range(0, 4).Select(i => strip.Find("Chord" + i).Find("OnlyNameText").GetComponent<Text>().text));
+        Assert.Equal(ChordNode.borderW, ((RectTransform)strip.Find("Chord0/chordBorder/finger3")).anchoredPosition.x); // C: third fret of the first string
+        Assert.True(strip.Find("Chord0/chordBox").gameObject.activeSelf); // the chord to play
+        Assert.Equal(("0", "/10"), (Progress(practice, "CurrentValueText").text, Progress(practice, "TotalValueText").text));
+        Assert.True(practice.transform.Find("ActionBar").gameObject.activeSelf);
+
+        Assert.True(RunUntil(() => strip.Find("Chord1/chordBox").gameObject.activeSelf, 6)); // the C heard; the G before it was not its turn
+        Assert.True(RunUntil(() => Progress(practice, "CurrentValueText").text == "1", 8)); // C Am F G: one round
+        Assert.True(strip.Find("Chord0/chordBox").gameObject.activeSelf); // the next round starts again at C
+        Assert.False(practice.transform.Find("resultPanel").gameObject.activeSelf); // ten rounds to pass
+
+        Click(practice.transform.Find("ActionBar/Back").gameObject);
+        Assert.True(RunUntil(() => Find<ChordPractice>() == null && Find<PracticeList>() != null));
+    }
+
     static void LessonAudio()
     {
         AudioProcess.AudioProcess.create(32000, 16 + 2 + 1, 0); // the lesson's audio engine
@@ -48,13 +80,13 @@ public class ChordPracticeTests : MicTest
     public void K3_LessonChordStepCountsTheRoundsHeardAndPassesAtTheLessonsTarget()
     {
         Strums(C, Am, Am, C, Am);
-        LessonAudio();
         GameObject lesson = new GameObject("lesson");
         BITBranchTimelineLayer layer = BITBranchTimelineLayer.Create();
         var results = new List<(bool needPass, bool passed)>();
         var step = new BITEvent { obj = new BITEvent_BranchTimeline { ruleArr = new[] { 1, 2, 0 } } }; // locked, twice
         layer.ShowSubObject(lesson, null, new BITResource { id = 7, type = ResourceType.ResourceType_Chord, data = Group() }, step,
             (needPass, passed, click) => results.Add((needPass, passed)));
+        LessonAudio();
         layer.BranchPlay();
         ChordPractice practice = layer.getChord();
         Assert.Equal(("0", "/2"), (Progress(practice, "CurrentValueText").text, Progress(practice, "TotalValueText").text));
