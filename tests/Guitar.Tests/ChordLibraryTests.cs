@@ -37,7 +37,7 @@ public class ChordLibraryTests : AppTest
     static GameObject Cell(GameObject content, string name) => content.transform.Find(name).gameObject;
 
     [Fact]
-    public void K1_PickRootTypeAndExtensionsShowsTheComputedVoicingsAndPlaysTheTappedOne()
+    public void K1_PickRootTypeAndExtensionsShowsTheComputedVoicingsAndSelectsTheTappedOne()
     {
         ChordLibraryScene scene = Open(InstrumentType.guitar);
         ChordLibraryGuide guide = Find<ChordLibraryGuide>();
