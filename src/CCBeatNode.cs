@@ -973,7 +973,7 @@ public class CCBeatNode : CCNode
 		gameObject.setPosition(new Vector2(x2, y2));
 		gameObject.setScale(x, y);
 		gameObject.setColor(color);
-		gameObject.setAlpha(0.4f);
+		gameObject.setOpacity(0.4f);
 		this.gameObject.addChild(gameObject);
 	}
 

@@ -834,7 +834,7 @@ public class ChordNode  {
     public void clearUI()
     {
 		if (this.chordBorderObj != null) {
-			this.chordBorderObj.removeChildByTag("dync");
+			this.chordBorderObj.removeChildrenByTag("dync");
 		}
 		this.matchFlag.setVisible(false);
         wrongFlag.setVisible(false);

@@ -597,12 +597,12 @@ public class Metronome : MonoBehaviour, IBITResourcePlayObject
 
             if (i == selected)
             {
-                GameObjectPanelExtend.setAlpha(syncItemList[i], 1f);
+                GameObjectPanelExtend.setOpacity(syncItemList[i], 1f);
                 GameObjectPanelExtend.setSpriteWithoutChangeSize(syncIcon.gameObject, sp);
             }
             else
             {
-                GameObjectPanelExtend.setAlpha(syncItemList[i], 0.64f);
+                GameObjectPanelExtend.setOpacity(syncItemList[i], 0.64f);
             }
 
         }
@@ -635,11 +635,11 @@ public class Metronome : MonoBehaviour, IBITResourcePlayObject
             if (i == index)
             {
                 sp = syncIconList[i].sprite;
-                GameObjectPanelExtend.setAlpha(syncItemList[i], 1f);
+                GameObjectPanelExtend.setOpacity(syncItemList[i], 1f);
             }
             else
             {
-                GameObjectPanelExtend.setAlpha(syncItemList[i], 0.64f);
+                GameObjectPanelExtend.setOpacity(syncItemList[i], 0.64f);
             }
         }
 
@@ -739,11 +739,11 @@ public class Metronome : MonoBehaviour, IBITResourcePlayObject
             GameObjectPanelExtend.setText(GameObjectPanelExtend.getChildByName(item, "Text"), txt);
             if (txt.Equals(numerator + "/" + denominator))
             {
-                GameObjectPanelExtend.setAlpha(item, 0.96f);
+                GameObjectPanelExtend.setOpacity(item, 0.96f);
             }
             else
             {
-                GameObjectPanelExtend.setAlpha(item, 0.64f);
+                GameObjectPanelExtend.setOpacity(item, 0.64f);
             }
             presetObjList.Add(item);
             ClickListener.Get(item).onClick = onPresetTsItemClick;
@@ -1383,7 +1383,7 @@ public class Metronome : MonoBehaviour, IBITResourcePlayObject
         GameObjectPanelExtend.setVisible(tpContainerObj, true);
         GameObjectPanelExtend.setVisible(tsPresetObj, false);
         GameObjectPanelExtend.setVisible(playObj, true);
-        GameObjectPanelExtend.setAlpha(this.gameObject, 0.96f);
+        GameObjectPanelExtend.setOpacity(this.gameObject, 0.96f);
         if (int.TryParse(gIndex, out index))
         {
             numStr = presetTsArr[index];
@@ -1394,11 +1394,11 @@ public class Metronome : MonoBehaviour, IBITResourcePlayObject
                 tmp = presetObjList[i];
                 if (numStr.Equals(numerator + "/" + denominator))
                 {
-                    GameObjectPanelExtend.setAlpha(tmp, 0.96f);
+                    GameObjectPanelExtend.setOpacity(tmp, 0.96f);
                 }
                 else
                 {
-                    GameObjectPanelExtend.setAlpha(tmp, 0.64f);
+                    GameObjectPanelExtend.setOpacity(tmp, 0.64f);
                 }
             }
         }

@@ -292,7 +292,7 @@ namespace UtilExtend
             }
         }
 
-        public static void setSprite(this GameObject gameObj, Sprite sprite, bool setNativeSize = true)
+        public static void setSprite(this GameObject gameObj, Sprite sprite, bool isClone = true)
         {
             SpriteRenderer sr = gameObj.GetComponent<SpriteRenderer>();
             if (sr != null)
@@ -305,7 +305,7 @@ namespace UtilExtend
                 if (img != null)
                 {
                     img.sprite = sprite;
-                    if (sprite != null && setNativeSize)
+                    if (sprite != null && isClone)
                     {
                         img.SetNativeSize();
                     }
@@ -765,7 +765,10 @@ namespace UtilExtend
         #region Visible
         public static void setVisible(this GameObject gameObj, bool visible)
         {
-            gameObj.SetActive(visible);
+            if (gameObj != null)
+            {
+                gameObj.SetActive(visible);
+            }
         }
 
         public static bool isVisible(this GameObject gameObj)
@@ -804,7 +807,7 @@ namespace UtilExtend
         #endregion
 
         #region Clone and Destory
-        public static T clone<T>(this T obj, bool clear = false, string objName = "") where T : UnityEngine.Object
+        public static T clone<T>(this T obj, bool isClone = false, string objName = "") where T : UnityEngine.Object
         {
             UnityEngine.Object cloneObj;
             Transform trans = null;
@@ -824,7 +827,7 @@ namespace UtilExtend
 
 
             GameObject go = cloneObj as GameObject;
-            if (clear && go != null)
+            if (isClone && go != null)
             {
                 trans = go.transform;
                 trans.localEulerAngles = new Vector3(0, 0, 0);
