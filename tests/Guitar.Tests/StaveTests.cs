@@ -4,6 +4,7 @@ using RALVEBEXParse;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
+using UtilExtend;
 using Xunit;
 
 // R2: the stave that CCStaveLayer builds from a parsed score through the CC* nodes (placeholder sprites): measures,
