@@ -574,9 +574,14 @@ public class CCStaveLayer : MonoBehaviour, IBITResourcePlayObject, IBITResourceR
         return totalTime > 0 ? _curPlayTime / totalTime : 0f;
     }
 
+    //循环播放时只在循环的小节里
     public void setPlayProgress(float progress)
     {
         _curPlayTime = Mathf.Clamp01(progress) * totalTime;
+        if (cycleEnable && (_curPlayTime < cycleStartTime || _curPlayTime >= cycleEndTime))
+        {
+            _curPlayTime = cycleStartTime;
+        }
         updateBeatIndex();
     }
 

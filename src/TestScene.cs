@@ -86,6 +86,7 @@ public class TestScene : MonoBehaviour
 	{
 		TopicInfor topicInfor = smcManager.getTopicInfor (3);
 		playEndTime = smcManager.playMidi (topicInfor);
+		playEndTime += smcManager.getCurPlayTime (); // 播放长度加上开始的时间
 	}
 
 	void Update()

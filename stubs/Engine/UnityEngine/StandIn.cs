@@ -118,7 +118,7 @@ namespace UnityEngine
             ("TipsPanle", "commonGo/buycourseGo", "good1Btn good2Btn good1confirmImage good2confirmImage good1des good2des good1price good2price buycoursetotalTxt"),
             ("ChordLibraryScene", "BaseScroll/Viewport", "scrollContent1"), ("ChordLibraryScene", "RuleScroll/Viewport", "scrollContent2"),
             ("ChordLibraryScene", "ParamScroll/Viewport", "scrollContent3"), ("StaveVerticalLayer", "scrollViewObj", "scrollContentObj"),
-            ("ResultPanle", "teacherNode", "helpBtn sendBtn teacherAvatarImage"),
+            ("ResultPanle", "teacherNode", "helpBtn sendBtn teacherAvatarImage"), ("ScorePractice", "PracticeMenuPanel/center", "currentScrollViewMgr"),
             ("UserCenterPanel", "editProfilePanelObj", "editProfileAlertObj"), ("UserCenterPanel", "editProfilePanelObj/editProfileAlertObj", "editAvatarImage editNicknameInput"),
             ("SettingPanel", "scrollContentObj", "accoutObj wechatObj1 wechatObj2 messageObj audioObj switchObj cacheObj soundObj exitObj"),
             ("SettingPanel", "scrollContentObj/accoutObj", "valueTextAccount"), ("SettingPanel", "scrollContentObj/wechatObj1", "valueTextWechat1"),
@@ -159,7 +159,7 @@ namespace UnityEngine
         {
             ["IntroPanel.mediaPlayer.m_VideoPath"] = System.IO.Path.Combine(Application.streamingAssetsPath, "Video", "intro.mp4"),
             ["StavePractice.controlContentNode/settingContentNode/moreSettingPanel/speedSlider:Slider.minValue"] = 0.5f,
-            ["StaveVerticalScene._speedSlider.minValue"] = 0.5f,
+            ["StaveVerticalScene._speedSlider.minValue"] = 0.5f, ["StaveVerticalScene._speedSlider.value"] = 1f,
         };
 
         // the art that a prefab holds as sprites of its named children, which the code looks up by name ("x{0-9}": x0 ... x9)
@@ -347,12 +347,13 @@ namespace UnityEngine
                 if (typeof(Component).IsAssignableFrom(ft))
                 {
                     if (ft.IsAbstract) return null;
-                    // a scene wires its own instance of an app class where it holds one
-                    if (typeof(MonoBehaviour).IsAssignableFrom(ft) && ft.Assembly != typeof(StandIn).Assembly)
+                    // a scene wires its own instance of an app class where it holds one (not one placed apart in Layout, nor one that another field holds)
+                    if (typeof(MonoBehaviour).IsAssignableFrom(ft) && ft.Assembly != typeof(StandIn).Assembly && !Layout.ContainsKey(owner.GetType().Name + "." + fieldName))
                     {
                         Component existing = owner.transform.root.gameObject.GetComponentInChildren(ft, true)
                             ?? GameObject.AllInScenes().Select(g => g.GetComponentNoCreate(ft)).FirstOrDefault(x => x != null);
-                        if (existing != null) return existing;
+                        const BindingFlags any = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic;
+                        if (existing != null && !owner.GetType().GetFields(any).Any(f => f.GetValue(owner) == (object)existing)) return existing; // one a field
                     }
                     GameObject child = ChildFor(owner, fieldName).gameObject;
                     return child.GetComponentNoCreate(ft) ?? SceneComponent(child, ft); // the scene wired one: the object holds it
