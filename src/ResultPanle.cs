@@ -403,6 +403,7 @@ public class ResultPanle : MonoBehaviour
     private void SetIcon(Image image, string str, int i)
     {
         string st = str + "@2x";
+        Singleton<PanelManager>.Instance.overrideSprite(image, st);
         var off = (i - midInt) * 60;
         image.transform.localPosition = new Vector2(off, 0);
     }

@@ -18,13 +18,15 @@ namespace UnityEngine
             ["MainUIScene"] = new[] { "HomeScene", "MainScene" },
             ["TunerLand"] = new[] { "TunerScene" }, ["StaveVertical"] = new[] { "StaveVerticalScene" },
             ["CourseList"] = new[] { "NewStudyPanel" }, ["DownloadListPanle"] = new[] { "DownloadlistPanle" },
+            ["GameScene"] = new[] { "GameManager", "UIManager" },
             ["ResultRankPanel"] = new[] { "ResultPanle" },
         };
 
-        // objects of a scene that carry an app class under a name of their own ("path:Class"; a field of the root of that class holds it)
+        // objects of a scene or prefab that carry an app class under a name of their own ("path:Class"; a field of the root of that class holds it)
         public static readonly Dictionary<string, string[]> SceneObjects = new Dictionary<string, string[]>
         {
             ["ChordLibraryScene"] = new[] { "Guide:ChordLibraryGuide" }, ["StavePractice"] = new[] { "StaveGuide:StaveGuide", "BITVideoPlayer:BITVideoPlayer" },
+            ["AIGamePractice"] = new[] { "ObjectPool:AIObjectPool", "GameObjectPool:AIGameObjectPool", "LyricsPool:LyricsPool" },
         };
 
         // inspector lists and arrays ("Class.field") that a scene fills with that many objects, which the code indexes
@@ -33,11 +35,16 @@ namespace UnityEngine
             ["TabbarNode.items"] = 5, ["TabbarNode.bgImages"] = 2, ["HomeScene.backgroundImages"] = 3, ["InstrumentSelectionPanel.instObjs"] = 2, ["ChordNodeItem.oxImages"] = 2, ["ChordNodeItem.buttonImages"] = 4,
             ["StaveVerticalScene._buttonImages"] = 2,
             ["SharePanel.platformButtons"] = 5,
+            ["GameManager.chordBgSpriteArr"] = 6, ["GameManager.fingerNumArr"] = 6, ["GameManager.lachuIconArr"] = 4, ["GameManager.hpsArr"] = 3,
+            ["GameManager.nodeNumArr"] = 11, ["GameManager.stopBtnArr"] = 4, ["GameManager.startBtnArr"] = 4,
+            ["AIGameManager.sprites"] = 3, ["AIGameManager.fretSprite"] = 10, ["AIGameManager.strokeOrArrpeggioBodySprite"] = 2, ["AIGameManager.XOSprite"] = 2,
+            ["AIGameManager.fretNumSprite"] = 5,
         };
 
         // the inspector's persistent calls ("Class.field" = method): a click on the field's object (a list element passes its index),
         // or the field component's own event, calls the owner's method; "Class.path" names a button at that path under the owner's
-        // object that no field holds ("Class.path:Type": that component's own event), and "method(value)" passes the value that the inspector sets
+        // object that no field holds ("Class.path:Type": that component's own event), and "method(value)" passes the value that the inspector sets;
+        // "Event:method" (an EventTriggerType) is an event trigger entry on the field's object
         public static readonly Dictionary<string, string> Calls = new Dictionary<string, string>
         {
             ["TabbarNode.items"] = "OnItemClick", ["TabbarNode.tunerButtonObj"] = "OnTunerClick", ["TabbarNode.btButtonObj"] = "OnBluetoothClick",
@@ -100,6 +107,9 @@ namespace UnityEngine
             ["SharePanel.platformButtons"] = "OnShareClick", ["SharePanel.closeButton"] = "OnCloseClick",
             ["ProxyPanel.okButton"] = "OnOkClick", ["ProxyPanel.cancelButton"] = "CancelProxyClick", ["ProxyPanel.chatButton"] = "OnChatClick",
             ["ProxyPanel.bleButton"] = "OnBLEClick", ["ProxyPanel.logButton"] = "OnLogEnableClick", ["ProxyPanel.closeButton"] = "OnCloseClick",
+            ["UIManager.StartbuttonImage"] = "OnClickStopButtonHandler", ["UIManager.stopButtonChildImage"] = "OnClickStopButtonHandler",
+            ["UIManager.PlayTypeButton"] = "OnPlayTrackClick", ["UIManager.speedControlSlider"] = "OnSpeedControlSliderValueChanged PointerUp:OnEndSpeedControl",
+            ["UIManager.progressControlSlider"] = "Drag:OnSliderDrag PointerClick:OnSliderClick EndDrag:OnSliderEndDrag",
         };
 
         // where fields' objects lie under their owner's object when the code relies on it ("Class.field" = parent path)
@@ -160,6 +170,7 @@ namespace UnityEngine
             ["IntroPanel.mediaPlayer.m_VideoPath"] = System.IO.Path.Combine(Application.streamingAssetsPath, "Video", "intro.mp4"),
             ["StavePractice.controlContentNode/settingContentNode/moreSettingPanel/speedSlider:Slider.minValue"] = 0.5f,
             ["StaveVerticalScene._speedSlider.minValue"] = 0.5f, ["StaveVerticalScene._speedSlider.value"] = 1f,
+            ["UIManager.speedControlSlider.minValue"] = 5f, ["UIManager.speedControlSlider.maxValue"] = 15f,
         };
 
         // the art that a prefab holds as sprites of its named children, which the code looks up by name ("x{0-9}": x0 ... x9)
@@ -207,8 +218,7 @@ namespace UnityEngine
             string[] classes = SceneRoots.TryGetValue(sceneName, out string[] names) ? names : new[] { sceneName };
             GameObject root = new GameObject(sceneName) { standIn = true, sceneHandle = scene };
             root.SetActiveRaw(false);
-            foreach (string held in SceneObjects.TryGetValue(sceneName, out string[] objects) ? objects : new string[0])
-                MakeChild(root.transform, held.Split(':')[0]).gameObject.AddComponent(ScriptType(held.Split(':')[1]));
+            Hold(root, sceneName);
             foreach (string c in classes)
             {
                 Type t = ScriptType(c);
@@ -217,11 +227,18 @@ namespace UnityEngine
             root.SetActive(true);
         }
 
+        static void Hold(GameObject root, string name)
+        {
+            foreach (string held in SceneObjects.TryGetValue(name, out string[] objects) ? objects : new string[0])
+                MakeChild(root.transform, held.Split(':')[0]).gameObject.AddComponent(ScriptType(held.Split(':')[1]));
+        }
+
         internal static GameObject Prefab(string path)
         {
             if (prefabs.TryGetValue(path, out GameObject prefab) && prefab) return prefab;
             string name = path.Substring(path.LastIndexOf('/') + 1);
             prefab = new GameObject(name) { standIn = true, isAsset = true };
+            Hold(prefab, name);
             foreach (string c in SceneRoots.TryGetValue(name, out string[] names) ? names : new[] { name })
                 if (ScriptType(c) is Type t) prefab.AddComponent(t);
             if (UIPrefabs.Contains(name)) SceneComponent(prefab, typeof(UI.Image));
@@ -287,8 +304,8 @@ namespace UnityEngine
                 for (Type t = type; t != null && t != typeof(MonoBehaviour); t = t.BaseType)
                     foreach (FieldInfo f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
                     {
-                        if (!Serialized(f) || f.GetValue(c) != null || leftEmpty.Contains(f.Name)) continue;
                         string key = t.Name + "." + f.Name;
+                        if (!Serialized(f) || f.GetValue(c) != null && !(wire && ListSizes.ContainsKey(key)) || leftEmpty.Contains(f.Name)) continue; // the scene's list replaces the code's
                         int count = wire && ListSizes.TryGetValue(key, out int n) ? n : 0;
                         object value = DefaultFor(f.FieldType, f.Name, c, wire, count);
                         if (value == null) continue;
@@ -376,7 +393,20 @@ namespace UnityEngine
             return typed.Length > 1 ? held : at.gameObject;
         }
 
-        static void Call(Component owner, object value, string method)
+        static void Call(Component owner, object value, string methods)
+        {
+            foreach (string method in methods.Split(' '))
+            {
+                string[] trigger = method.Split(':');
+                if (trigger.Length == 1) { CallOne(owner, value, method); continue; }
+                MethodInfo handler = owner.GetType().GetMethod(trigger[1]);
+                var entry = new EventSystems.EventTrigger.Entry { eventID = Enum.Parse<EventSystems.EventTriggerType>(trigger[0]) };
+                entry.callback.AddListener(data => EngineLoop.Call(owner, handler, null));
+                ((value as Component)?.gameObject ?? (GameObject)value).GetComponent<EventSystems.EventTrigger>().triggers.Add(entry);
+            }
+        }
+
+        static void CallOne(Component owner, object value, string method)
         {
             string[] withValue = method.TrimEnd(')').Split('(');
             MethodInfo m = owner.GetType().GetMethod(withValue[0]);
@@ -399,6 +429,8 @@ namespace UnityEngine
                     var withIndex = (Action<int>)Delegate.CreateDelegate(typeof(Action<int>), owner, m);
                     click.AddListener(() => withIndex(index));
                 }
+                else if (evt is Events.UnityEvent<float> changed && m.GetParameters().Length == 0)
+                    changed.AddListener(v => EngineLoop.Call(owner, m, null)); // a dynamic event calls a method that takes no value
                 else
                 {
                     MethodInfo add = evt.GetType().GetMethod("AddListener");

@@ -17,7 +17,12 @@ namespace UnityEngine
         public Transform parent { get { return parentValue; } set { SetParent(value, true); } }
         public Transform root { get { Transform t = this; while (t.parentValue != null) t = t.parentValue; return t; } }
         public int childCount { get { return children.Count; } }
-        public Transform GetChild(int index) { return children[index]; }
+        // in a scene or prefab made by the stand-in, a child that the code reaches by its place is made as Find makes one by name
+        public Transform GetChild(int index)
+        {
+            while (gameObject.standIn && index >= children.Count && index >= 0) StandIn.MakeChild(this, gameObject.name + "Child" + children.Count);
+            return children[index];
+        }
         public IEnumerator GetEnumerator() { return children.ToArray().GetEnumerator(); }
         public int GetSiblingIndex() { return parentValue != null ? parentValue.children.IndexOf(this) : 0; }
         public void SetSiblingIndex(int index)
