@@ -134,6 +134,7 @@ namespace UnityEngine
             ("SettingPanel", "scrollContentObj/accoutObj", "valueTextAccount"), ("SettingPanel", "scrollContentObj/wechatObj1", "valueTextWechat1"),
             ("SettingPanel", "scrollContentObj/wechatObj2", "valueTextWechat2"), ("SettingPanel", "scrollContentObj/messageObj", "messageBtnText"),
             ("SettingPanel", "scrollContentObj/soundObj", "notifyBtnText"), ("SettingPanel", "scrollContentObj/switchObj", "instrumentText"),
+            ("GameManager", "prefabRootTran", "beatRenderPrefabRootTran measureRenderPrefabRootTran chordRenderPrefabRootTran ballTran"),
         }.SelectMany(e => e.fields.Split(' ').Select(f => (key: e.owner + "." + f, e.parent))).ToDictionary(p => p.key, p => p.parent);
 
         // fields' objects that the scene names otherwise ("Class.field" = name)
