@@ -83,7 +83,7 @@ public class AccountTests : AppTest
         LoginPanel login = LoginFromTheTabBar(Home());
         Type(login.phoneInputField, "13912345678");
         Click(login.getCodeButton.gameObject);
-        Assert.True(RunUntil(() => server.SentCode("13912345678") != null));
+        Assert.True(RunUntil(() => server.SentCode("13912345678") != null && login.getCodeText.text.StartsWith("重新发送")));
         EngineLoop.Run(61f);
         Assert.Equal("获取验证码", login.getCodeText.text);
 
