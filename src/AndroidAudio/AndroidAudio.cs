@@ -8,6 +8,8 @@ namespace AndroidAudio
     {
         private static int PCM_TYPE = 3;
         private static int CHORD_TYPE = 4;
+        // 交给原生库的调音回调要一直被引用，防止被 GC 回收
+        private static Delegate tunerCallback;
         /// <summary>
         /// 注册音准识别回调
         /// </summary>
@@ -17,7 +19,8 @@ namespace AndroidAudio
         public static void registerTunerCallBack<T>(T hander, int mode) {
 
             IntPtr ptr = IntPtr.Zero;
-            ptr = Marshal.GetFunctionPointerForDelegate(hander as Delegate);
+            tunerCallback = hander as Delegate;
+            ptr = Marshal.GetFunctionPointerForDelegate(tunerCallback);
             AndroidAudio_Internal.registerTunerCallback(ptr, mode);
         }
 

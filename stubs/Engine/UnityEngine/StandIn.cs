@@ -20,6 +20,8 @@ namespace UnityEngine
             ["CourseList"] = new[] { "NewStudyPanel" }, ["DownloadListPanle"] = new[] { "DownloadlistPanle" },
             ["GameScene"] = new[] { "GameManager", "UIManager" },
             ["ResultRankPanel"] = new[] { "ResultPanle" },
+            ["SpalshPanel"] = new[] { "SpalshPanel", "Scroll" },
+            ["BLETest"] = new[] { "BluePanel" }, ["StaveLayer"] = new[] { "CCStaveLayer" },
         };
 
         // objects of a scene or prefab that carry an app class under a name of their own ("path:Class"; a field of the root of that class holds it)
@@ -110,6 +112,11 @@ namespace UnityEngine
             ["UIManager.StartbuttonImage"] = "OnClickStopButtonHandler", ["UIManager.stopButtonChildImage"] = "OnClickStopButtonHandler",
             ["UIManager.PlayTypeButton"] = "OnPlayTrackClick", ["UIManager.speedControlSlider"] = "OnSpeedControlSliderValueChanged PointerUp:OnEndSpeedControl",
             ["UIManager.progressControlSlider"] = "Drag:OnSliderDrag PointerClick:OnSliderClick EndDrag:OnSliderEndDrag",
+            ["SpalshPanel.contentNode/enterButton"] = "OnEnterClick",
+            ["testVideo.startButton"] = "OnStart", ["testVideo.pauseButton"] = "OnPause", ["testVideo.endButton"] = "OnEnd",
+            ["testVideo.resumeButton"] = "OnResume", ["testVideo.clearButton"] = "OnClear", ["testVideo.changeButton"] = "OnChange",
+            ["AVProTest.mediaPlayer"] = "OnVideoEvent", ["AVProTest.playButton"] = "play", ["AVProTest.pauseButton"] = "pause",
+            ["AVProTest.seekButton"] = "seek", ["AVProTest.slider:Slider"] = "onSliderValueChange",
         };
 
         // where fields' objects lie under their owner's object when the code relies on it ("Class.field" = parent path)
@@ -141,6 +148,7 @@ namespace UnityEngine
         public static readonly Dictionary<string, string> Names = new Dictionary<string, string>
         {
             ["ScorePractice.practiceMenuObj"] = "PracticeMenuPanel",
+            ["testVideo.clearButton"] = "clear", ["testVideo.changeButton"] = "change",
         };
 
         // fields' objects that carry an app class which no code wires ("Class.field" = class, then "-field" for each of its fields
@@ -281,6 +289,7 @@ namespace UnityEngine
         {
             if (type == null || type.IsAbstract || !typeof(Object).IsAssignableFrom(type)) return null;
             if (typeof(Component).IsAssignableFrom(type) || type == typeof(GameObject)) return null;
+            if (type.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, Type.EmptyTypes) == null) return null; // made by the code (a web-cam texture), not art
             Object o = (Object)Activator.CreateInstance(type, true);
             o.name = name;
             return o;
