@@ -244,6 +244,7 @@ public class AIGameManager : MonoBehaviour
         AnalysisData(ralvebexPath);
         ralvebexHeadTime = RALVEBEXParse.RALVEBEXParse.getHeadMeasureTime(musicScoreRender, 1);
         audioEvent = default(AudioProcess.AudioEvent);
+        initAudioWarp();
         startAudioProcess();
         addAudioTrackName(bgMusicPth);
 

@@ -20,8 +20,9 @@ namespace BIT
         ResourceType_Metronome = 10,
         ResourceType_TipsText = 11,
         ResourceType_Ex = 12,
-        ResourceType_Quiz = 13,
-        ResourceType_AIGamePractice = 14,
+        // 课件下载（LoadResourceScene）按这两个数值取文件：15 选择题（url 里的题目 JSON），16 AI 游戏（与 7 同样的曲谱、伴奏、视频）
+        ResourceType_Quiz = 15,
+        ResourceType_AIGamePractice = 16,
     }
 
     // 事件类型，数值即 .bit 文件 events[].type

@@ -26,5 +26,19 @@ public abstract class MicTest : AppTest
         setenv("GUITAR_MIC_WAV", path, 1);
     }
 
+    // frames at the phone's pace, so that the game's clock and the microphone's (real time) agree
+    protected static bool RunPaced(Func<bool> condition, float seconds)
+    {
+        var clock = System.Diagnostics.Stopwatch.StartNew();
+        for (int frame = 1; frame * UnityEngine.EngineLoop.FrameTime < seconds; frame++)
+        {
+            if (condition()) return true;
+            UnityEngine.EngineLoop.Step();
+            int ahead = (int)(frame * UnityEngine.EngineLoop.FrameTime * 1000 - clock.ElapsedMilliseconds);
+            if (ahead > 0) System.Threading.Thread.Sleep(ahead);
+        }
+        return condition();
+    }
+
     public override void Dispose() { base.Dispose(); unsetenv("GUITAR_MIC_WAV"); }
 }
