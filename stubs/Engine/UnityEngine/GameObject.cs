@@ -190,7 +190,7 @@ namespace UnityEngine
             bool rootOnly = name.StartsWith("/");
             foreach (GameObject go in AllInScenes())
             {
-                if (!go.activeInHierarchy || go.name != parts[0]) continue;
+                if (!go.activeInHierarchy || go.name != parts[0] || StandIn.OfAnotherScene(go)) continue;
                 if (rootOnly && go.transform.parent != null) continue;
                 Transform t = go.transform;
                 for (int i = 1; i < parts.Length && t != null; i++) t = t.FindActiveChild(parts[i]);

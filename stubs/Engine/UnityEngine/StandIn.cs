@@ -113,6 +113,8 @@ namespace UnityEngine
             ["UIManager.PlayTypeButton"] = "OnPlayTrackClick", ["UIManager.speedControlSlider"] = "OnSpeedControlSliderValueChanged PointerUp:OnEndSpeedControl",
             ["UIManager.progressControlSlider"] = "Drag:OnSliderDrag PointerClick:OnSliderClick EndDrag:OnSliderEndDrag",
             ["SpalshPanel.contentNode/enterButton"] = "OnEnterClick",
+            ["MIDITest.staveButton"] = "OnStaveClick", ["MIDITest.recordButton"] = "OnRecordClick", ["MIDITest.makerButton"] = "OnMakerClick",
+            ["MIDITest.playButton"] = "OnPlayClick", ["MIDITest.editDemoButton"] = "OnEditDemoClick",
             ["testVideo.startButton"] = "OnStart", ["testVideo.pauseButton"] = "OnPause", ["testVideo.endButton"] = "OnEnd",
             ["testVideo.resumeButton"] = "OnResume", ["testVideo.clearButton"] = "OnClear", ["testVideo.changeButton"] = "OnChange",
             ["AVProTest.mediaPlayer"] = "OnVideoEvent", ["AVProTest.playButton"] = "play", ["AVProTest.pauseButton"] = "pause",
@@ -233,7 +235,18 @@ namespace UnityEngine
                 Type t = ScriptType(c);
                 if (t != null) root.AddComponent(t);
             }
-            root.SetActive(true);
+            Scene? outer = making;
+            making = scene;
+            try { root.SetActive(true); }
+            finally { making = outer; }
+        }
+
+        // the scene whose root wakes up now: what its code looks up by name is its own (or a lasting object), not another scene's
+        static Scene? making;
+
+        internal static bool OfAnotherScene(GameObject go)
+        {
+            return making is Scene s && go.scene != s && go.scene != SceneManager.DontDestroyScene;
         }
 
         static void Hold(GameObject root, string name)
@@ -279,8 +292,8 @@ namespace UnityEngine
 
         internal static GameObject MakeSceneObject(string[] path)
         {
-            GameObject root = GameObject.AllInScenes().FirstOrDefault(g => g.transform.parent == null && g.name == path[0] && g.activeInHierarchy);
-            if (root == null) root = new GameObject(path[0]) { standIn = true };
+            GameObject root = GameObject.AllInScenes().FirstOrDefault(g => g.transform.parent == null && g.name == path[0] && g.activeInHierarchy && !OfAnotherScene(g));
+            if (root == null) root = new GameObject(path[0]) { standIn = true, sceneHandle = making ?? SceneManager.GetActiveScene() };
             root.standIn = true;
             return path.Length == 1 ? root : root.transform.Find(string.Join("/", path.Skip(1))).gameObject;
         }
