@@ -94,6 +94,7 @@ public class HomeScene : MonoBehaviour
 		Singleton<EventManager>.Instance.LogoutEvent += new EventHandler (onLogoutSuccess);
 		Singleton<EventManager>.Instance.InstrumentChangedEvent += new EventHandler (onInstrumentChanged);
 		Singleton<EventManager>.Instance.Register (AIEventType.ChangeViewFromHomePanel.ToString (), onChangeView);
+		Singleton<EventManager>.Instance.Register ("ExecuteChangeInstrument", onExecuteChangeInstrument);
 
 		tabbarNode.onTabbarItemChanged.AddListener (onTabbarItemChanged);
 		curContentNode = homeObj;
@@ -374,6 +375,13 @@ public class HomeScene : MonoBehaviour
 				tabbarNode.ClickItem (3);
 				break;
 		}
+	}
+
+	// 消息所属的乐器与当前不同时切换乐器
+	void onExecuteChangeInstrument (object[] param)
+	{
+		Singleton<ApplicationData>.Instance.instrumentType = (InstrumentType)(int)param [0];
+		Singleton<EventManager>.Instance.DispatchInstrumentChangedEvent ();
 	}
 
 	void onLoginSuccess (object sender, EventArgs e)

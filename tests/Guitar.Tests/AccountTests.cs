@@ -9,8 +9,6 @@ using Xunit;
 // A1, A2: logging in from the home screen, the session kept on the phone; the user centre, its profile edits and its settings
 public class AccountTests : AppTest
 {
-    static void Click(GameObject go) { Assert.True(UserInput.Click(go), go.name); EngineLoop.Step(); }
-    static void Click(Component c, string path) { Click(c.transform.Find(path).gameObject); }
     static void Type(InputField field, string text) { UserInput.Type(field.gameObject, text); }
     static string Message => Find<TipsPanle>()?.messageBoxMessafeTxt.text;
 
@@ -126,9 +124,12 @@ public class AccountTests : AppTest
     [Fact]
     public void A2_TheProfileEditsAreKeptByTheServerAndReadBack()
     {
-        UserCenterPanel centre = UserCentre(Home(new UserData { uid = 10002, token = "t", telphone = "13900002222" }));
+        HomeScene home = Home(new UserData { uid = 10002, token = "t", telphone = "13900002222" });
+        UserCenterPanel centre = UserCentre(home);
         Assert.True(RunUntil(() => centre.titleText.text == "小林，你好！"));
-        Assert.Equal(new[] { "已坚持学习 3 天", "25", "320" }, new[] { centre.descText, centre.text1, centre.text2 }.Select(t => t.text));
+        Click(home.tabbarNode.items[0]);
+        UserCentre(home); // (again: the stand-in's answer may come before the panel's first Start, which writes "0")
+        Assert.True(RunUntil(() => new[] { centre.descText, centre.text1, centre.text2 }.Select(t => t.text).SequenceEqual(new[] { "已坚持学习 3 天", "25", "320" })));
 
         Click(centre, "editButton");
         Assert.Equal("小林", centre.editNicknameInput.text);

@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using UnityEngine;
+using UnityEngine.EventSystems;
 using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
@@ -36,6 +37,15 @@ public abstract class AppTest : IDisposable
     }
 
     protected static T Find<T>() where T : UnityEngine.Object { return UnityEngine.Object.FindObjectOfType<T>(); }
+    protected static void Click(Component c, string path) { Click(c.transform.Find(path).gameObject); } // a tap on the object at that path
+
+    // a course card off centre scrolls to the centre first; a tap on the centred card opens it
+    protected static void Open(CourseItem card)
+    {
+        Click(card.clickBtn.gameObject);
+        RunUntil(() => card.transform.localScale.x >= 0.9f, 2);
+        Click(card.clickBtn.gameObject);
+    }
     protected static string Active() { return UnityEngine.SceneManagement.SceneManager.GetActiveScene().name; }
 
     // the router of the app, as the phone's native app starts it, to open scenes by their routes

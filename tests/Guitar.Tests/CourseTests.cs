@@ -13,7 +13,6 @@ using Object = UnityEngine.Object;
 public class CourseTests : AppTest
 {
     static string Active() { return SceneManager.GetActiveScene().name; }
-    static void Click(GameObject go) { Assert.True(UserInput.Click(go), go.name); EngineLoop.Step(); }
     static string[] Texts<T>(Func<T, Text> text) where T : Component { return Object.FindObjectsOfType<T>().Select(i => text(i).text).ToArray(); }
     string LessonFile(string lessonId, string name) { return Path.Combine(dataPath, "lessons", lessonId, name); }
     int Asked(string path) { return server.Requests.Count(r => r.Path == path); }
@@ -37,13 +36,6 @@ public class CourseTests : AppTest
         return Object.FindObjectsOfType<CourseItem>().OrderBy(c => c.name).ToArray();
     }
 
-    // a card off centre first scrolls to the centre; a tap on the centred card opens it
-    static void Open(CourseItem card)
-    {
-        Click(card.clickBtn.gameObject);
-        RunUntil(() => card.transform.localScale.x >= 0.9f, 2);
-        Click(card.clickBtn.gameObject);
-    }
 
     [Fact]
     public void C1_TheTutorialTabShowsTheTeachersLessonsWithTheirStatesAndKeepsTheAnswer()

@@ -11,7 +11,6 @@ using Object = UnityEngine.Object;
 public class HomeTests : AppTest
 {
     static ApplicationData App => Singleton<ApplicationData>.Instance;
-    static void Click(GameObject go) { Assert.True(UserInput.Click(go), go.name); EngineLoop.Step(); }
 
     // a user who has chosen the guitar and seen the intro before
     static HomeScene Returning(bool loggedIn, string serverUrl = null, InstrumentType instrument = InstrumentType.guitar)

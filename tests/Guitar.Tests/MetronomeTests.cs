@@ -11,7 +11,6 @@ using Object = UnityEngine.Object;
 // U3: the metronome as a lesson resource and as its own screen
 public class MetronomeTests : AppTest
 {
-    static void Click(GameObject go) { Assert.True(UserInput.Click(go), go.name); EngineLoop.Step(); }
     static void Type(GameObject go, string text) { Assert.True(UserInput.Type(go, text), go.name); EngineLoop.Step(); }
 
     // the times (s) at which the metronome's click changes to the sound of the given accent (3 strong, 2 second, 1 weak), over some seconds

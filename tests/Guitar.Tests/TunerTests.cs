@@ -12,7 +12,6 @@ public class TunerTests : MicTest
 {
     void Mic(float fre) { Mic(8f, t => Math.Sin(2 * Math.PI * fre * t)); }
 
-    static void Click(GameObject go) { Assert.True(UserInput.Click(go), go.name); EngineLoop.Step(); }
     static GameObject At(string path) { return GameObject.Find(path); }
     static StringButton String(int n) { return At("TunerLand/TunerH/instrumentModel/StringName" + n).GetComponent<StringButton>(); }
     static bool Shown(string path) { return At(path) != null && At(path).activeInHierarchy; }

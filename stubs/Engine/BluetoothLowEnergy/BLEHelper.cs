@@ -99,6 +99,16 @@ public class BLEHelper
 
     public void DisconnectAll() { connectedDevice = null; }
 
+    // a fresh app (EngineLoop.Reset): the plug-in forgets its listeners, its connection and what it was doing
+    internal void Reset()
+    {
+        onInitialize = null; onDeviceDiscoved = null; onDeviceConnected = null; onDeviceConnectFailed = null; onBatteryLevelUpdate = null; onDevicePlayButtonPressed = null;
+        isInitialized = false;
+        connectedDevice = null;
+        pending.Clear();
+        scan = null;
+    }
+
     internal void RaisePlayButton() { onDevicePlayButtonPressed?.Invoke(); }
 
     void Send(string command)

@@ -169,6 +169,7 @@ namespace UnityEngine
             Input.ResetState();
             Application.platform = RuntimePlatform.WindowsEditor;
             AndroidHost.Reset();
+            BLEHelper.instance.Reset();
         }
     }
 }

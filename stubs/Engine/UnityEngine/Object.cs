@@ -55,7 +55,14 @@ namespace UnityEngine
         }
 
         public static T FindObjectOfType<T>() where T : Object { return (T)FindObjectOfType(typeof(T)); }
-        public static Object FindObjectOfType(Type type) { return FindObjectsOfType(type).FirstOrDefault(); }
+        public static Object FindObjectOfType(Type type)
+        {
+            Object found = FindObjectsOfType(type).FirstOrDefault();
+            if (found != null || type != typeof(Canvas)) return found;
+            // a UI scene always has its canvas, so the stand-in makes the scene's "Canvas" when the scene lacks it (as Camera.main)
+            GameObject canvas = StandIn.MakeSceneObject(new[] { "Canvas" });
+            return canvas.GetComponentNoCreate(typeof(Canvas)) ?? canvas.AddComponent<Canvas>();
+        }
         public static T[] FindObjectsOfType<T>() where T : Object { return FindObjectsOfType(typeof(T)).Cast<T>().ToArray(); }
         public static Object[] FindObjectsOfType(Type type)
         {

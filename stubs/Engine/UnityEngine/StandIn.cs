@@ -24,11 +24,13 @@ namespace UnityEngine
             ["BLETest"] = new[] { "BluePanel" }, ["StaveLayer"] = new[] { "CCStaveLayer" },
         };
 
-        // objects of a scene or prefab that carry an app class under a name of their own ("path:Class"; a field of the root of that class holds it)
+        // objects of a scene or prefab that carry an app class under a name of their own ("path:Class"; a field of the root of that class holds it;
+        // "/Name:Class" a root object of its own beside the scene's root)
         public static readonly Dictionary<string, string[]> SceneObjects = new Dictionary<string, string[]>
         {
             ["ChordLibraryScene"] = new[] { "Guide:ChordLibraryGuide" }, ["StavePractice"] = new[] { "StaveGuide:StaveGuide", "BITVideoPlayer:BITVideoPlayer" },
             ["AIGamePractice"] = new[] { "ObjectPool:AIObjectPool", "GameObjectPool:AIGameObjectPool", "LyricsPool:LyricsPool" },
+            ["CourseList"] = new[] { "/SelectTeacherPanle:SelectTeacherPanle" },
         };
 
         // inspector lists and arrays ("Class.field") that a scene fills with that many objects, which the code indexes
@@ -36,7 +38,7 @@ namespace UnityEngine
         {
             ["TabbarNode.items"] = 5, ["TabbarNode.bgImages"] = 2, ["HomeScene.backgroundImages"] = 3, ["InstrumentSelectionPanel.instObjs"] = 2, ["ChordNodeItem.oxImages"] = 2, ["ChordNodeItem.buttonImages"] = 4,
             ["StaveVerticalScene._buttonImages"] = 2,
-            ["SharePanel.platformButtons"] = 5,
+            ["SharePanel.platformButtons"] = 5, ["SelectTeacherPanle.starArr"] = 5,
             ["GameManager.chordBgSpriteArr"] = 6, ["GameManager.fingerNumArr"] = 6, ["GameManager.lachuIconArr"] = 4, ["GameManager.hpsArr"] = 3,
             ["GameManager.nodeNumArr"] = 11, ["GameManager.stopBtnArr"] = 4, ["GameManager.startBtnArr"] = 4,
             ["AIGameManager.sprites"] = 3, ["AIGameManager.fretSprite"] = 10, ["AIGameManager.strokeOrArrpeggioBodySprite"] = 2, ["AIGameManager.XOSprite"] = 2,
@@ -138,6 +140,7 @@ namespace UnityEngine
             ("ChordLibraryScene", "BaseScroll/Viewport", "scrollContent1"), ("ChordLibraryScene", "RuleScroll/Viewport", "scrollContent2"),
             ("ChordLibraryScene", "ParamScroll/Viewport", "scrollContent3"), ("StaveVerticalLayer", "scrollViewObj", "scrollContentObj"),
             ("ResultPanle", "teacherNode", "helpBtn sendBtn teacherAvatarImage"), ("ScorePractice", "PracticeMenuPanel/center", "currentScrollViewMgr"),
+            ("LessonSharePanel", "LeftObj", "leftButtonText"), ("LessonSharePanel", "rightObj", "rightButtonText"),
             ("UserCenterPanel", "editProfilePanelObj", "editProfileAlertObj"), ("UserCenterPanel", "editProfilePanelObj/editProfileAlertObj", "editAvatarImage editNicknameInput"),
             ("SettingPanel", "scrollContentObj", "accoutObj wechatObj1 wechatObj2 messageObj audioObj switchObj cacheObj soundObj exitObj"),
             ("SettingPanel", "scrollContentObj/accoutObj", "valueTextAccount"), ("SettingPanel", "scrollContentObj/wechatObj1", "valueTextWechat1"),
@@ -251,8 +254,9 @@ namespace UnityEngine
 
         static void Hold(GameObject root, string name)
         {
-            foreach (string held in SceneObjects.TryGetValue(name, out string[] objects) ? objects : new string[0])
-                MakeChild(root.transform, held.Split(':')[0]).gameObject.AddComponent(ScriptType(held.Split(':')[1]));
+            foreach (string[] held in (SceneObjects.TryGetValue(name, out string[] objects) ? objects : new string[0]).Select(o => o.Split(':')))
+                (held[0].StartsWith("/") ? new GameObject(held[0].Substring(1)) { standIn = true, sceneHandle = root.sceneHandle }.transform
+                    : MakeChild(root.transform, held[0])).gameObject.AddComponent(ScriptType(held[1]));
         }
 
         internal static GameObject Prefab(string path)
