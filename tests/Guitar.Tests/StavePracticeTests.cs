@@ -221,7 +221,7 @@ public class StavePracticeTests : MicTest
         Click("StaveVertical/_topPanel/shareButton");
         Assert.True(Shown("StaveVertical/_sharePanel") && Shown("StaveVertical/_topPanel") && !Shown("StaveVertical/_shareTempPannel"));
         Assert.True(File.Exists(Path.Combine(dataPath, "share.png")));
-        Assert.True(RunUntil(() => GameObject.Find("StaveVertical/_shareImage").GetComponent<Image>().sprite.texture.width == Screen.width));
+        Assert.True(RunUntil(() => GameObject.Find("StaveVertical/_sharePanel/_shareImage").GetComponent<Image>().sprite.texture.width == Screen.width));
         Click("StaveVertical/_sharePanel/wechatButton");
         Click("StaveVertical/_sharePanel/closeButton");
         Assert.False(Shown("StaveVertical/_sharePanel"));

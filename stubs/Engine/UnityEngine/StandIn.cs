@@ -141,6 +141,7 @@ namespace UnityEngine
             ("ChordLibraryScene", "ParamScroll/Viewport", "scrollContent3"), ("StaveVerticalLayer", "scrollViewObj", "scrollContentObj"),
             ("ResultPanle", "teacherNode", "helpBtn sendBtn teacherAvatarImage"), ("ScorePractice", "PracticeMenuPanel/center", "currentScrollViewMgr"),
             ("LessonSharePanel", "LeftObj", "leftButtonText"), ("LessonSharePanel", "rightObj", "rightButtonText"),
+            ("StaveVerticalScene", "_sharePanel", "_shareImage"),
             ("UserCenterPanel", "editProfilePanelObj", "editProfileAlertObj"), ("UserCenterPanel", "editProfilePanelObj/editProfileAlertObj", "editAvatarImage editNicknameInput"),
             ("SettingPanel", "scrollContentObj", "accoutObj wechatObj1 wechatObj2 messageObj audioObj switchObj cacheObj soundObj exitObj"),
             ("SettingPanel", "scrollContentObj/accoutObj", "valueTextAccount"), ("SettingPanel", "scrollContentObj/wechatObj1", "valueTextWechat1"),
