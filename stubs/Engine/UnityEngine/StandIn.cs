@@ -163,6 +163,7 @@ namespace UnityEngine
         {
             ["HomeScene.userCenterObj"] = "UserCenterPanel", ["HomeScene.libraryObj"] = "MusicLibraryScene",
             ["CourseListPanel.ScrollParentTra"] = "Scroll -spalshPanel",
+            ["PracticeGamePanel.chordScrollViewMgr"] = "ChordScrollViewMgr -currentCheckItem",
         };
 
         // fields' objects ("Class.field") and objects at a path from a scene's root ("Scene/a/b") that wait hidden in the scene until
