@@ -12,7 +12,8 @@ using Engine = AudioProcess.AudioProcess;
 public class RecognitionTests : MicTest
 {
     static readonly int[] C = { 2, 1, 3, 0, 4, 2, 5, 3 };               // (string from 1, fret): C4 G3 E3 C3
-    static readonly int[] G = { 1, 3, 2, 0, 3, 0, 4, 0, 5, 2, 6, 3 };   // G4 B3 G3 D3 B2 G2
+    static readonly int[] Few = { 2, 1, 4, 0, 5, 2 };                    // C4 D3 B2: one note of the strum
+    static readonly int[] D = { 1, 2, 2, 3, 3, 2, 4, 0 };               // F#4 D4 A3 D3: none of it
     static readonly Dictionary<int, int> heard = new Dictionary<int, int>();
 
     [AOT.MonoPInvokeCallback(typeof(CallBackDelegate))]
@@ -42,7 +43,7 @@ public class RecognitionTests : MicTest
         Engine.audioDispatch(e);
     }
 
-    // on time 5, early 2, late 3 (all notes), some notes 1, nothing heard 0; with and without the SFFT reference frequencies
+    // on time 5, early 2, late 3 (all notes), some notes 1, none of its notes or nothing heard 0; with and without the SFFT reference frequencies
     [Theory]
     [InlineData(false)]
     [InlineData(true)]
@@ -58,10 +59,11 @@ public class RecognitionTests : MicTest
         Beat(1, 1000, C);  // the strum
         Beat(2, 1080, C);  // the strum comes 80 ms early
         Beat(3, 700, C);   // the strum comes 300 ms late
-        Beat(4, 1000, G);  // another chord: one of its notes sounds
-        try { Assert.True(RunUntil(() => heard.Count == 5)); }
+        Beat(4, 1000, Few); // one of its notes sounds
+        Beat(5, 1000, D);   // the strum sounds, but none of its notes
+        try { Assert.True(RunUntil(() => heard.Count == 6)); }
         finally { Engine.pause(); Engine.free(); }
-        Assert.Equal(new[] { 0, 5, 2, 3, 1 }, Enumerable.Range(0, 5).Select(i => heard[i]));
+        Assert.Equal(new[] { 0, 5, 2, 3, 1, 0 }, Enumerable.Range(0, 6).Select(i => heard[i]));
     }
 
     // the chord callback as ChordScroll and the chord games read it: each string's strength (above 2: it sounds) and the chord's status

@@ -252,7 +252,7 @@ static void judgeBeat(const Beat *b)
     int offset = onset >= 0 ? (int)((from + onset) * 1000 / rate - (b->startMs + 100)) : 0;
     if (len > block && rms(frame, len) >= SILENCE_RMS) {
         int heard = noteLevels(frame, len, b->fres, b->count, levels);
-        status = heard == b->count ? timedStatus(5, offset) : 2 * heard >= b->count ? 4 : 1;
+        status = heard == b->count ? timedStatus(5, offset) : 2 * heard >= b->count ? 4 : heard > 0 ? 1 : 0;
     }
     Result r = {R_BEAT};
     r.i1 = status; r.i2 = b->index; r.i3 = onset >= 0; r.i4 = offset;
