@@ -39,6 +39,7 @@ public class ServiceTests : AppTest
         Assert.Equal(new[] { "Dorsavio", "已有1024人选择", "尤克里里老师，亲子课与入门课。" }, new[] { choose.nickname, choose.peopleNumText, choose.descText }.Select(t => t.text));
         Assert.True(dorsavio.selectedGo.activeSelf);
 
+        Assert.False(choose.morePanel.activeSelf);
         Click(choose, "moreButton");
         Assert.True(choose.morePanel.activeSelf);
         Assert.EndsWith("/files/videos/teacher_intro.mp4", choose.mediaPlayer.m_VideoPath);

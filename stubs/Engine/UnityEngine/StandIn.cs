@@ -142,6 +142,7 @@ namespace UnityEngine
             ("ResultPanle", "teacherNode", "helpBtn sendBtn teacherAvatarImage"), ("ScorePractice", "PracticeMenuPanel/center", "currentScrollViewMgr"),
             ("LessonSharePanel", "LeftObj", "leftButtonText"), ("LessonSharePanel", "rightObj", "rightButtonText"),
             ("StaveVerticalScene", "_sharePanel", "_shareImage"),
+            ("ChooseTeacherPanel", "morePanel", "titleText moreTeacherAvatar moreNicknameText morePeopleNumText moreDescText moreDescScrollContentObj mediaPlayer playUI"),
             ("UserCenterPanel", "editProfilePanelObj", "editProfileAlertObj"), ("UserCenterPanel", "editProfilePanelObj/editProfileAlertObj", "editAvatarImage editNicknameInput"),
             ("SettingPanel", "scrollContentObj", "accoutObj wechatObj1 wechatObj2 messageObj audioObj switchObj cacheObj soundObj exitObj"),
             ("SettingPanel", "scrollContentObj/accoutObj", "valueTextAccount"), ("SettingPanel", "scrollContentObj/wechatObj1", "valueTextWechat1"),
@@ -177,7 +178,7 @@ namespace UnityEngine
             "StaveVerticalScene._speedPanel", "StaveVerticalScene._shareTempPannel", "StaveVerticalScene._sharePanel", "StaveGuide.modeChangeCloneObj",
             "StaveGuide.cycleButtonCloneObj", "StaveGuide.moreButtonCloneObj", "StaveGuide.modeChangeTipsObj", "StaveGuide.cycleButtonTipsObj", "StaveGuide.moreButtonTipsObj",
             "ScorePractice.practiceGamePanel", "ScorePractice.practiceResultPanel",
-            "UserCenterPanel.settingPanel", "UserCenterPanel.editProfilePanelObj",
+            "UserCenterPanel.settingPanel", "UserCenterPanel.editProfilePanelObj", "ChooseTeacherPanel.morePanel",
         };
 
         // inspector settings of a field's component ("Class.field.member" = value; "Class.path:Type.member" for a component that Calls names)
