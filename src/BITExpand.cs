@@ -211,7 +211,7 @@ public class BITExpand : MonoBehaviour, IBITResourceObject
         UnitySingleton<AISceneManager>.Instance.Open("LoadResourceScene", "redirect=StavePractice&scoreId=" + scoreId);
     }
 
-    private void goLesson(string lessonId)
+    public static void goLesson(string lessonId)
     {
         UnitySingleton<AISceneManager>.Instance.BackScene();
         UnitySingleton<AISceneManager>.Instance.Open("LoadResourceScene", "redirect=BITPlayer&mode=play&lessonId=" + lessonId);

@@ -330,6 +330,10 @@ public class BITVideoPlayer : MonoBehaviour, IBITResourcePlayObject
     public void OnVideoEvent(MediaPlayer mp, MediaPlayerEvent.EventType et, ErrorCode errorCode)
     {
         Debug.Log("On BITVideoPlayer VideoEvent: " + et.ToString());
+        if (et == MediaPlayerEvent.EventType.FinishedPlaying && endCallback != null)
+        {
+            endCallback(this);
+        }
     }
 
 }

@@ -4,7 +4,7 @@ using UnityEngine;
 using XLua;
 
 /// <summary>
-/// Lua 管理：持有唯一的 LuaEnv；Init 依次执行资源列表里的 lua 脚本（先找解压目录，再找 StreamingAssets），完成后回调
+/// Lua 管理：持有唯一的 LuaEnv；Init 依次执行资源列表里的 lua 包（lua/*.bundle，内容即 lua 代码；先找解压目录，再找 StreamingAssets），完成后回调
 /// </summary>
 public class LuaManager : UnitySingleton<LuaManager>
 {
@@ -22,8 +22,6 @@ public class LuaManager : UnitySingleton<LuaManager>
         LuaEnv env = GetLuaEnv();
         foreach (string name in luaFiles)
         {
-            if (!name.EndsWith(".lua"))
-                continue;
             string path = UtilTools.AssetBundleLocalExtractPath + name;
             if (!File.Exists(path))
                 path = Application.streamingAssetsPath + "/" + name;

@@ -265,6 +265,9 @@ public class TransferPanel : MonoBehaviour
     /// </summary>
     void onPracticeEnd()
     {
+        if (branchLayer != null)
+            branchLayer.BranchPause();
+
         GameObjectPanelExtend.setVisible(gameObject, true);
         GameObjectPanelExtend.setVisible(loadingObj, true);
         GameObjectPanelExtend.setVisible(leftObj, false);

@@ -18,7 +18,7 @@ public class CourseTests : AppTest
     int Asked(string path) { return server.Requests.Count(r => r.Path == path); }
 
     // the app started as on a phone, for a user who chose the instrument and saw the intro before; the course tab open
-    static HomeScene CourseTab(InstrumentType instrument, bool loggedIn = true, int tab = 1)
+    internal static HomeScene CourseTab(InstrumentType instrument, bool loggedIn = true, int tab = 1)
     {
         Singleton<ApplicationData>.Instance.instrumentType = instrument;
         PlayerPrefs.SetInt("IntroVideo" + Application.version, 1);
@@ -30,7 +30,7 @@ public class CourseTests : AppTest
         return home;
     }
 
-    static CourseItem[] Cards(int count)
+    internal static CourseItem[] Cards(int count)
     {
         Assert.True(RunUntil(() => Object.FindObjectsOfType<CourseItem>().Length == count));
         return Object.FindObjectsOfType<CourseItem>().OrderBy(c => c.name).ToArray();

@@ -37,7 +37,6 @@ namespace UnityEngine
         public static void Step()
         {
             Time.Advance(FrameTime);
-            while (posted.TryDequeue(out Action a)) Guard(a);
             SceneManagement.SceneManager.ProcessPending();
 
             MonoBehaviour[] list = behaviours.ToArray();
@@ -47,6 +46,8 @@ namespace UnityEngine
                 mb.started = true;
                 CallMessage(mb, "Start");
             }
+            // hand-backs to the frame thread (Loom, the network's callbacks) run in the update, after the new scripts' Start
+            while (posted.TryDequeue(out Action a)) Guard(a);
             foreach (MonoBehaviour mb in list)
                 if (!mb.destroyed && mb.started && mb.isActiveAndEnabled) CallMessage(mb, "Update");
             foreach (MonoBehaviour mb in list)

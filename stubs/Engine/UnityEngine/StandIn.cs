@@ -12,7 +12,7 @@ namespace UnityEngine
 {
     public static class StandIn
     {
-        // scenes (and prefabs) whose root classes have other names than the scene
+        // scenes (and prefabs, by path or name) whose root classes have other names than the scene
         public static readonly Dictionary<string, string[]> SceneRoots = new Dictionary<string, string[]>
         {
             ["MainUIScene"] = new[] { "HomeScene", "MainScene" },
@@ -22,6 +22,7 @@ namespace UnityEngine
             ["ResultRankPanel"] = new[] { "ResultPanle" },
             ["SpalshPanel"] = new[] { "SpalshPanel", "Scroll" },
             ["BLETest"] = new[] { "BluePanel" }, ["StaveLayer"] = new[] { "CCStaveLayer" },
+            ["BranchTimelineLayer"] = new[] { "BITBranchTimelineLayer" }, ["Prefabs/Tuner/TunerLand"] = new[] { "TunerLand" },
         };
 
         // objects of a scene or prefab that carry an app class under a name of their own ("path:Class"; a field of the root of that class holds it;
@@ -149,13 +150,15 @@ namespace UnityEngine
             ("SettingPanel", "scrollContentObj/wechatObj2", "valueTextWechat2"), ("SettingPanel", "scrollContentObj/messageObj", "messageBtnText"),
             ("SettingPanel", "scrollContentObj/soundObj", "notifyBtnText"), ("SettingPanel", "scrollContentObj/switchObj", "instrumentText"),
             ("GameManager", "prefabRootTran", "beatRenderPrefabRootTran measureRenderPrefabRootTran chordRenderPrefabRootTran ballTran"),
+            ("LessonResultPanel", "LeftObj", "leftButtonText"), ("LessonResultPanel", "rightObj", "rightButtonText"),
         }.SelectMany(e => e.fields.Split(' ').Select(f => (key: e.owner + "." + f, e.parent))).ToDictionary(p => p.key, p => p.parent);
 
-        // fields' objects that the scene names otherwise ("Class.field" = name)
+        // fields' objects that the scene names otherwise ("Class.field" = name; another field's object when its component lies there)
         public static readonly Dictionary<string, string> Names = new Dictionary<string, string>
         {
             ["ScorePractice.practiceMenuObj"] = "PracticeMenuPanel",
             ["testVideo.clearButton"] = "clear", ["testVideo.changeButton"] = "change",
+            ["TipsText.text"] = "textObj", ["TipsText.img"] = "imgObj",
         };
 
         // fields' objects that carry an app class which no code wires ("Class.field" = class, then "-field" for each of its fields
@@ -163,7 +166,7 @@ namespace UnityEngine
         public static readonly Dictionary<string, string> Carries = new Dictionary<string, string>
         {
             ["HomeScene.userCenterObj"] = "UserCenterPanel", ["HomeScene.libraryObj"] = "MusicLibraryScene",
-            ["CourseListPanel.ScrollParentTra"] = "Scroll -spalshPanel",
+            ["CourseListPanel.ScrollParentTra"] = "Scroll -spalshPanel", ["BITPlayer.transferPanel"] = "TransferPanel -branchLayer -stavePractice",
             ["PracticeGamePanel.chordScrollViewMgr"] = "ChordScrollViewMgr -currentCheckItem",
         };
 
@@ -179,6 +182,7 @@ namespace UnityEngine
             "StaveGuide.cycleButtonCloneObj", "StaveGuide.moreButtonCloneObj", "StaveGuide.modeChangeTipsObj", "StaveGuide.cycleButtonTipsObj", "StaveGuide.moreButtonTipsObj",
             "ScorePractice.practiceGamePanel", "ScorePractice.practiceResultPanel",
             "UserCenterPanel.settingPanel", "UserCenterPanel.editProfilePanelObj", "ChooseTeacherPanel.morePanel",
+            "BITPlayer.transferPanel", "BITPlayer.lessonResultPanel",
         };
 
         // inspector settings of a field's component ("Class.field.member" = value; "Class.path:Type.member" for a component that Calls names)
@@ -268,7 +272,7 @@ namespace UnityEngine
             string name = path.Substring(path.LastIndexOf('/') + 1);
             prefab = new GameObject(name) { standIn = true, isAsset = true };
             Hold(prefab, name);
-            foreach (string c in SceneRoots.TryGetValue(name, out string[] names) ? names : new[] { name })
+            foreach (string c in SceneRoots.TryGetValue(path, out string[] names) || SceneRoots.TryGetValue(name, out names) ? names : new[] { name })
                 if (ScriptType(c) is Type t) prefab.AddComponent(t);
             if (UIPrefabs.Contains(name)) SceneComponent(prefab, typeof(UI.Image));
             if (Sprites.TryGetValue(name, out string art))
