@@ -135,7 +135,7 @@ public class LessonTests : MicTest
         Click(Quiz("question2/item3"));
 
         Assert.True(RunUntil(() => Scores().Count == 2));
-        Assert.Equal("material_id=5&material_type=13&is_pass=1&intersection_id=27&instrument_type=0&lesson_id=27"
+        Assert.Equal("material_id=5&material_type=15&is_pass=1&intersection_id=27&instrument_type=0&lesson_id=27"
             + "&result={\"id\":2701,\"answers\":[{\"id\":1,\"answer\":2,\"tries\":2},{\"id\":2,\"answer\":3,\"tries\":1}]}&is_repeat=0&is_finish=1",
             Uri.UnescapeDataString(Scores()[1].Query));
         Assert.Null(Find<LuaBehaviour>());

@@ -37,17 +37,13 @@ namespace UnityEngine
         public static void Step()
         {
             Time.Advance(FrameTime);
-            SceneManagement.SceneManager.ProcessPending();
-
-            MonoBehaviour[] list = behaviours.ToArray();
-            foreach (MonoBehaviour mb in list)
-            {
-                if (mb.destroyed || mb.started || !mb.awoken || !mb.isActiveAndEnabled) continue;
-                mb.started = true;
-                CallMessage(mb, "Start");
-            }
-            // hand-backs to the frame thread (Loom, the network's callbacks) run in the update, after the new scripts' Start
+            // the scripts enabled since the last frame start before the hand-backs to the frame thread (Loom, the network's
+            // callbacks) run in the update; the scripts that those enable start before the updates too
+            StartNew();
             while (posted.TryDequeue(out Action a)) Guard(a);
+            SceneManagement.SceneManager.ProcessPending();
+            StartNew();
+            MonoBehaviour[] list = behaviours.ToArray();
             foreach (MonoBehaviour mb in list)
                 if (!mb.destroyed && mb.started && mb.isActiveAndEnabled) CallMessage(mb, "Update");
             foreach (MonoBehaviour mb in list)
@@ -67,6 +63,16 @@ namespace UnityEngine
                 if (!mb.destroyed && mb.started && mb.isActiveAndEnabled) CallMessage(mb, "LateUpdate");
             RunCoroutines(true);
             DestroyDue();
+        }
+
+        static void StartNew()
+        {
+            foreach (MonoBehaviour mb in behaviours.ToArray())
+            {
+                if (mb.destroyed || mb.started || !mb.awoken || !mb.isActiveAndEnabled) continue;
+                mb.started = true;
+                CallMessage(mb, "Start");
+            }
         }
 
         static void RunCoroutines(bool endOfFrame)
