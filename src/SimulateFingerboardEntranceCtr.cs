@@ -242,6 +242,7 @@ public class SimulateFingerboardEntranceCtr : MonoBehaviour
 
 	public void Show ()
 	{
+		UnitySingleton<SimulateFingerboardData>.Instance.canAddChordInfor = true;
 		if (!isShow) {
 			gameObject.SetActive (true);
 			rectTransform.DOComplete ();
@@ -253,6 +254,7 @@ public class SimulateFingerboardEntranceCtr : MonoBehaviour
 
 	public void Hide ()
 	{
+		UnitySingleton<SimulateFingerboardData>.Instance.canAddChordInfor = false;
 		if (isShow) {
 			rectTransform.DOComplete ();		
 			rectTransform.DOAnchorPosY (0, 0.5f).SetAutoKill ().OnComplete (() => {
@@ -260,6 +262,16 @@ public class SimulateFingerboardEntranceCtr : MonoBehaviour
 				isShow = false;
 			});
 		}
+	}
+
+	/// <summary>
+	/// 选择练习方式（固定节奏 / 自由练习），进入模拟指板
+	/// </summary>
+	public void OnSelectModeClick (int mode)
+	{
+		selectModePanel.SetActive (false);
+		UnitySingleton<SimulateFingerboardData>.Instance.currentType = (SimulateFingerboardType)mode;
+		UnitySingleton<AISceneManager>.Instance.Open ("SimulateFingerboardScene");
 	}
 
 	void OnDestroy ()

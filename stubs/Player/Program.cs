@@ -62,6 +62,8 @@ public static class Program
             case "scene": Console.WriteLine("scene: " + SceneManager.GetActiveScene().name); break;
             case "dump": Dump(rest); break;
             case "click": Act(rest, go => UserInput.Click(go)); break;
+            case "hold": Act(rest, go => UserInput.Hold(go)); break;
+            case "lift": Act(rest, go => UserInput.Lift(go)); break;
             case "type":
                 {
                     string[] p = rest.Split(new[] { ' ' }, 2);
@@ -135,9 +137,13 @@ public static class Program
         return Roots().SelectMany(r => r.GetComponentsInChildren<Transform>()).Select(t => Match(t, parts, 0)).FirstOrDefault(t => t != null)?.gameObject;
     }
 
+    // a part "name[n]": the n-th (from 0) of the active objects of that name beside each other
     static Transform Match(Transform t, string[] parts, int i)
     {
-        if (!t.gameObject.activeInHierarchy || t.name != parts[i]) return null;
+        string[] indexed = parts[i].TrimEnd(']').Split('[');
+        if (!t.gameObject.activeInHierarchy || t.name != indexed[0]) return null;
+        if (indexed.Length > 1 && (t.parent == null ? 0 : t.parent.Cast<Transform>().Where(c => c.gameObject.activeInHierarchy && c.name == t.name).ToList().IndexOf(t))
+            != int.Parse(indexed[1])) return null;
         if (i == parts.Length - 1) return t;
         foreach (Transform c in t) { Transform found = Match(c, parts, i + 1); if (found != null) return found; }
         return null;

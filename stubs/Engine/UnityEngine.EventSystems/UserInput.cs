@@ -1,4 +1,4 @@
-// The user's touches (stand-in API, not Unity's): click, type and drag on an object, sent to its handlers as Unity's input module would.
+// The user's touches (stand-in API, not Unity's): click, type, drag, hold and lift on an object, sent to its handlers as Unity's input module would.
 using System;
 using System.Collections.Generic;
 using UnityEngine.UI;
@@ -34,6 +34,25 @@ namespace UnityEngine.EventSystems
             if (pressed != null) Execute<IPointerUpHandler>(pressed, h => h.OnPointerUp(data));
             if (dragged != null) Execute<IEndDragHandler>(dragged, h => h.OnEndDrag(data));
             return pressed != null || dragged != null;
+        }
+
+        // a finger put down on the object and held there (several fingers at once: a chord held on a fingerboard)
+        public static bool Hold(GameObject go)
+        {
+            if (go == null || !go.activeInHierarchy) return false;
+            Press(go, out GameObject pressed);
+            return pressed != null;
+        }
+
+        // the held finger lifted from the object
+        public static bool Lift(GameObject go)
+        {
+            GameObject pressed = go == null || !go.activeInHierarchy ? null : Nearest<IPointerUpHandler>(go);
+            if (pressed == null) return false;
+            Vector3 p = go.transform.position;
+            var data = new PointerEventData(EventSystem.current) { position = new Vector2(p.x, p.y), pressPosition = new Vector2(p.x, p.y) };
+            Execute<IPointerUpHandler>(pressed, h => h.OnPointerUp(data));
+            return true;
         }
 
         // the field's text becomes the typed text (onValueChanged), then editing ends (onEndEdit)

@@ -1,4 +1,5 @@
-// Stand-in for Unity's UI ScrollRect: dragging moves the content (kept inside the view unless unrestricted) and raises onValueChanged.
+// Stand-in for Unity's UI ScrollRect: dragging moves the content (kept inside the view unless unrestricted) and raises onValueChanged,
+// as does content that the code moves.
 using System;
 using UnityEngine.Events;
 using UnityEngine.EventSystems;
@@ -68,7 +69,19 @@ namespace UnityEngine.UI
         {
             if (pos == content.anchoredPosition) return;
             content.anchoredPosition = pos;
+            m_Seen = pos;
             m_OnValueChanged.Invoke(normalizedPosition);
+        }
+
+        // as in Unity, content that the code moves also raises onValueChanged, at the end of the frame
+        Vector2? m_Seen;
+        void LateUpdate()
+        {
+            if (content == null) return;
+            Vector2 pos = content.anchoredPosition;
+            bool moved = m_Seen.HasValue && m_Seen.Value != pos;
+            m_Seen = pos;
+            if (moved) m_OnValueChanged.Invoke(normalizedPosition);
         }
 
         // how far the content reaches beyond the view

@@ -121,8 +121,9 @@ namespace UnityEngine
                 Component c = go.GetComponentNoCreate(type);
                 if (c != null) return c;
             }
-            // a stand-in object holds what the prefab would have held
-            return standIn && activeInHierarchy ? GetComponent(type) : null;
+            // a stand-in object holds what the prefab would have held, on a child when it cannot hold it itself (a second Graphic)
+            if (!standIn || !activeInHierarchy) return null;
+            return GetComponent(type) ?? StandIn.MakeChild(transform, type.Name).gameObject.GetComponent(type);
         }
         public T[] GetComponentsInChildren<T>() { return GetComponentsInChildren<T>(false); }
         public T[] GetComponentsInChildren<T>(bool includeInactive)

@@ -29,7 +29,7 @@ namespace UnityEngine
         // "/Name:Class" a root object of its own beside the scene's root)
         public static readonly Dictionary<string, string[]> SceneObjects = new Dictionary<string, string[]>
         {
-            ["ChordLibraryScene"] = new[] { "Guide:ChordLibraryGuide" }, ["StavePractice"] = new[] { "StaveGuide:StaveGuide", "BITVideoPlayer:BITVideoPlayer" },
+            ["ChordLibraryScene"] = new[] { "Guide:ChordLibraryGuide", "SimulateFingerboard:SimulateFingerboardEntranceCtr" }, ["StavePractice"] = new[] { "StaveGuide:StaveGuide", "BITVideoPlayer:BITVideoPlayer" },
             ["AIGamePractice"] = new[] { "ObjectPool:AIObjectPool", "GameObjectPool:AIGameObjectPool", "LyricsPool:LyricsPool" },
             ["CourseList"] = new[] { "/SelectTeacherPanle:SelectTeacherPanle" },
         };
@@ -44,12 +44,17 @@ namespace UnityEngine
             ["GameManager.nodeNumArr"] = 11, ["GameManager.stopBtnArr"] = 4, ["GameManager.startBtnArr"] = 4,
             ["AIGameManager.sprites"] = 3, ["AIGameManager.fretSprite"] = 10, ["AIGameManager.strokeOrArrpeggioBodySprite"] = 2, ["AIGameManager.XOSprite"] = 2,
             ["AIGameManager.fretNumSprite"] = 5,
+            ["SimulateFingerboardScene.stringImgArr"] = 6, ["SimulateFingerboardScene.gt_stringArr"] = 4, ["SimulateFingerboardScene.uk_stringArr"] = 4,
+            ["SimulateFingerboardScene.gt_PointColor"] = 4, ["SimulateFingerboardScene.uk_PointColor"] = 4, ["SimulateFingerboardScene.gt_SFChordColors"] = 5,
+            ["SimulateFingerboardScene.uk_SFChordColors"] = 5, ["SimulateFingerboardScene.checkLightColors"] = 3, ["SimulateFingerboardScene.checkResultColors"] = 3,
+            ["SimulateResultPanel.color"] = 3,
         };
 
         // the inspector's persistent calls ("Class.field" = method): a click on the field's object (a list element passes its index),
         // or the field component's own event, calls the owner's method; "Class.path" names a button at that path under the owner's
         // object that no field holds ("Class.path:Type": that component's own event), and "method(value)" passes the value that the inspector sets;
-        // "Event:method" (an EventTriggerType) is an event trigger entry on the field's object
+        // "Event:method" (an EventTriggerType) is an event trigger entry on the field's object; "Class.method" calls the method of that app class's
+        // object in the owner's scene
         public static readonly Dictionary<string, string> Calls = new Dictionary<string, string>
         {
             ["TabbarNode.items"] = "OnItemClick", ["TabbarNode.tunerButtonObj"] = "OnTunerClick", ["TabbarNode.btButtonObj"] = "OnBluetoothClick",
@@ -112,6 +117,9 @@ namespace UnityEngine
             ["SharePanel.platformButtons"] = "OnShareClick", ["SharePanel.closeButton"] = "OnCloseClick",
             ["ProxyPanel.okButton"] = "OnOkClick", ["ProxyPanel.cancelButton"] = "CancelProxyClick", ["ProxyPanel.chatButton"] = "OnChatClick",
             ["ProxyPanel.bleButton"] = "OnBLEClick", ["ProxyPanel.logButton"] = "OnLogEnableClick", ["ProxyPanel.closeButton"] = "OnCloseClick",
+            ["ChordLibraryScene.simulateButton"] = "SimulateFingerboardEntranceCtr.Show",
+            ["SimulateFingerboardEntranceCtr.selectModePanel/fixationButton"] = "OnSelectModeClick(0)",
+            ["SimulateFingerboardEntranceCtr.selectModePanel/freedomButton"] = "OnSelectModeClick(1)",
             ["UIManager.StartbuttonImage"] = "OnClickStopButtonHandler", ["UIManager.stopButtonChildImage"] = "OnClickStopButtonHandler",
             ["UIManager.PlayTypeButton"] = "OnPlayTrackClick", ["UIManager.speedControlSlider"] = "OnSpeedControlSliderValueChanged PointerUp:OnEndSpeedControl",
             ["UIManager.progressControlSlider"] = "Drag:OnSliderDrag PointerClick:OnSliderClick EndDrag:OnSliderEndDrag",
@@ -149,6 +157,7 @@ namespace UnityEngine
             ("SettingPanel", "scrollContentObj/accoutObj", "valueTextAccount"), ("SettingPanel", "scrollContentObj/wechatObj1", "valueTextWechat1"),
             ("SettingPanel", "scrollContentObj/wechatObj2", "valueTextWechat2"), ("SettingPanel", "scrollContentObj/messageObj", "messageBtnText"),
             ("SettingPanel", "scrollContentObj/soundObj", "notifyBtnText"), ("SettingPanel", "scrollContentObj/switchObj", "instrumentText"),
+            ("ChordLibraryScene", "", "uiWrapContent"), ("SimulateFingerboardEntranceCtr", "", "warp"), ("SimulateFingerboardScene", "cutTimePanel", "cutTimeLb"), ("SimulateFingerboardScene", "pbScrollRect/Viewport", "pbContentTrans"),
             ("GameManager", "prefabRootTran", "beatRenderPrefabRootTran measureRenderPrefabRootTran chordRenderPrefabRootTran ballTran"),
             ("LessonResultPanel", "LeftObj", "leftButtonText"), ("LessonResultPanel", "rightObj", "rightButtonText"),
         }.SelectMany(e => e.fields.Split(' ').Select(f => (key: e.owner + "." + f, e.parent))).ToDictionary(p => p.key, p => p.parent);
@@ -156,7 +165,7 @@ namespace UnityEngine
         // fields' objects that the scene names otherwise ("Class.field" = name; another field's object when its component lies there)
         public static readonly Dictionary<string, string> Names = new Dictionary<string, string>
         {
-            ["ScorePractice.practiceMenuObj"] = "PracticeMenuPanel",
+            ["ScorePractice.practiceMenuObj"] = "PracticeMenuPanel", ["SimulateFingerboardScene.pbContentTrans"] = "Content",
             ["testVideo.clearButton"] = "clear", ["testVideo.changeButton"] = "change",
             ["TipsText.text"] = "textObj", ["TipsText.img"] = "imgObj",
         };
@@ -174,7 +183,7 @@ namespace UnityEngine
         // the code shows them
         public static readonly HashSet<string> Hidden = new HashSet<string>
         {
-            "HomeScene.courseObj", "HomeScene.libraryObj", "HomeScene.userCenterObj", "MainScene.LoginPanelObj", "MainScene.UpdatePanelObj",
+            "SimulateFingerboardEntranceCtr.selectModePanel", "HomeScene.courseObj", "HomeScene.libraryObj", "HomeScene.userCenterObj", "MainScene.LoginPanelObj", "MainScene.UpdatePanelObj",
             "StavePractice._chordAlertPanel", "StavePractice/vipVideoNode", "StavePractice/videoRecordDisplayBg", "StavePractice/videoRecordDispalyNode",
             "StavePractice/controlContentNode/settingContentNode/modeSettingPanel", "StavePractice/controlContentNode/settingContentNode/moreSettingPanel",
             "StavePractice/controlContentNode/settingContentNode/cycleSettingPanel", "StavePractice/controlContentNode/settingContentNode/modeSettingPanel/passTipsPanel",
@@ -442,6 +451,12 @@ namespace UnityEngine
 
         static void CallOne(Component owner, object value, string method)
         {
+            int dot = method.IndexOf('.');
+            if (dot > 0 && (method.IndexOf('(') < 0 || dot < method.IndexOf('('))) // the method of another object of the scene
+            {
+                owner = owner.transform.root.gameObject.GetComponentInChildren(ScriptType(method.Substring(0, dot)), true);
+                method = method.Substring(dot + 1);
+            }
             string[] withValue = method.TrimEnd(')').Split('(');
             MethodInfo m = owner.GetType().GetMethod(withValue[0]);
             if (withValue.Length > 1)
