@@ -22,6 +22,7 @@ public class BITPlayer : MonoBehaviour
     BITEvent[] events;
     Dictionary<int, BITResource> resources;
     BITBranchTimelineLayer branchLayer;
+    StavePractice stavePractice;
     BITShowMode showMode = BITShowMode.BITShowMode_Player;
 
     int nextIndex;          // 下一个要派发的事件
@@ -71,6 +72,9 @@ public class BITPlayer : MonoBehaviour
         branchLayer = BITBranchTimelineLayer.Create();
         transferPanel.setBranchObj(branchLayer);
         transferPanel.setPracticeBranchCallback(onPracticeBranch);
+        stavePractice = StavePractice.Create();
+        transferPanel.setStaveObj(stavePractice);
+        transferPanel.setPracticeStaveCallback(onPracticeStave);
         transferPanel.regsiterCallback(onBackClick, onPracticeFinish);
 
         backButton.onClick.AddListener(onBackClick);
@@ -78,10 +82,11 @@ public class BITPlayer : MonoBehaviour
         GameObjectPanelExtend.setSprite(playButton.gameObject, Singleton<BITSpriteSet>.Instance.bit_pause);
         progressSlider.onValueChanged.AddListener(onProgressChanged);
 
-        // 课程里调音练习听的音频引擎
-        AudioProcess.AudioProcess.create(32000f, 2, 0);
+        // 课程里调音、和弦、曲谱练习听的音频引擎
+        AudioProcess.AudioProcess.create(32000f, 16 + 2 + 1, 0);
         AudioProcess.AudioProcess.start();
         AudioProcess.AudioProcess.startTune();
+        AudioProcess.AudioProcess.startChordTune();
 
         mediaPlayer.Events.AddListener(OnVideoEvent);
         mediaPlayer.OpenVideoFromFile(MediaPlayer.FileLocation.AbsolutePathOrURL, videoPath, true);
@@ -196,9 +201,21 @@ public class BITPlayer : MonoBehaviour
         branchLayer.BranchPlay();
     }
 
-    // 练习界面返回：要求通过却没通过的练习重新开始，课程停在这里；不要求通过的直接继续
+    // 曲谱练习：用课程里的曲谱层，按这一步的过关条件（锁定、次数、评级）评分
+    void onPracticeStave(BITResource res)
+    {
+        stavePractice.ShowAsBranchTimeline(contentNode, (CCStaveLayer)res.obj, res, events[branchIndex], onBranchBack, Singleton<LessonData>.Instance.getCurrentLessonId(), true);
+        stavePractice.BranchPlay();
+    }
+
+    // 练习界面返回：要求通过却没通过的练习重新开始，课程停在这里；不要求通过的直接继续；
+    // 已报成绩的练习由过渡界面接着走（和弦练习通过后自己的"往下学"倒计时也会回到这里）
     void onBranchBack(bool needPass, bool passed, bool timelineClick)
     {
+        if (transferPanel.gameObject.activeSelf)
+        {
+            return;
+        }
         if (needPass && !passed)
         {
             transferPanel.showResouce(Singleton<ApplicationData>.Instance.instrumentType, resources[events[branchIndex].resourceId]);

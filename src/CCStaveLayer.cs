@@ -962,6 +962,11 @@ public class CCStaveLayer : MonoBehaviour, IBITResourcePlayObject, IBITResourceR
     {
         recognizeEnable = enable;
         instance = this;
+        if (enable)
+        {
+            //课程里的曲谱用课程的识别引擎：节拍结果回到这一层
+            AudioProcess.AudioProcess.audioCallBackWith(audioCallBack, 1);
+        }
         AudioProcess.AudioProcess.enableRecognize(enable ? 1 : 0);
     }
 
