@@ -1,3 +1,4 @@
+using System.Collections;
 using System.Collections.Generic;
 using System.IO;
 using BIT;
@@ -194,21 +195,27 @@ public class BITPlayer : MonoBehaviour
         transferPanel.showResouce(Singleton<ApplicationData>.Instance.instrumentType, resources[events[index].resourceId], isLast);
     }
 
-    // 过渡界面开始（或再来一遍）当前的练习
+    // 过渡界面开始（或再来一遍）当前的练习：练习界面出来后（下一帧，它的 Start 已走过）开始
     void onPracticeBranch(BITResource res)
     {
         branchLayer.ShowSubObject(contentNode, res.obj, res, events[branchIndex], onBranchBack);
+        StartCoroutine(branchPlay());
+    }
+
+    IEnumerator branchPlay()
+    {
+        yield return null;
         branchLayer.BranchPlay();
     }
 
-    // 曲谱练习：用课程里的曲谱层，按这一步的过关条件（锁定、次数、评级）评分
+    // 曲谱练习：用课程里的曲谱层，按这一步的过关条件（锁定、次数、评级）评分；再来一遍和往下学都经过渡界面
     void onPracticeStave(BITResource res)
     {
-        stavePractice.ShowAsBranchTimeline(contentNode, (CCStaveLayer)res.obj, res, events[branchIndex], onBranchBack, Singleton<LessonData>.Instance.getCurrentLessonId(), true);
+        stavePractice.ShowAsBranchTimeline(contentNode, (CCStaveLayer)res.obj, res, events[branchIndex], null, Singleton<LessonData>.Instance.getCurrentLessonId(), true);
         stavePractice.BranchPlay();
     }
 
-    // 练习界面返回：要求通过却没通过的练习重新开始，课程停在这里；不要求通过的直接继续；
+    // 练习界面返回：要求通过却没通过的练习重新开始，课程停在这里；别的继续（AI 游戏通过后从这里继续）；
     // 已报成绩的练习由过渡界面接着走（和弦练习通过后自己的"往下学"倒计时也会回到这里）
     void onBranchBack(bool needPass, bool passed, bool timelineClick)
     {
@@ -220,7 +227,7 @@ public class BITPlayer : MonoBehaviour
         {
             transferPanel.showResouce(Singleton<ApplicationData>.Instance.instrumentType, resources[events[branchIndex].resourceId]);
         }
-        else if (!passed)
+        else
         {
             onPracticeFinish();
         }

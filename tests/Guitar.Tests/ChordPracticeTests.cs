@@ -23,13 +23,6 @@ public class ChordPracticeTests : MicTest
         type = 1, stringNum = 4, tunerInfo = new TunerInfo { values = Ukulele }, chordInforArr = new[] { Chord("C", C, 3), Chord("Am", Am, 2) }
     };
 
-    // the microphone hears each chord strummed (its strings' notes) for 0.7 s of every second
-    void Strums(params sbyte[][] chords)
-    {
-        double[][] fres = chords.Select(frets => frets.Select((f, s) => f < 0 ? 0 : 440 * Math.Pow(2, (Ukulele[s] + f - 69) / 12.0)).Where(f => f > 0).ToArray()).ToArray();
-        Mic(chords.Length, t => t % 1 >= 0.7 ? 0 : 0.375 * fres[(int)t].Sum(f => Math.Sin(2 * Math.PI * f * t)) / fres[(int)t].Length);
-    }
-
     static Text Progress(ChordPractice p, string name) => p.transform.Find("ProgressTextArea/" + name).GetComponent<Text>();
 
     public override void Dispose()
@@ -41,7 +34,7 @@ public class ChordPracticeTests : MicTest
     [Fact]
     public void K3_ChordPracticeFromThePracticeListMovesOnWithEachChordHeardAndCountsTheRound()
     {
-        Strums(G, C, Am, F, G, C); // G out of turn first
+        Strums(Ukulele, G, C, Am, F, G, C); // G out of turn first
         SceneManager.LoadScene("Default");
         EngineLoop.Step();
         UnitySingleton<AISceneManager>.Instance.Init();
@@ -79,7 +72,7 @@ public class ChordPracticeTests : MicTest
     [Fact]
     public void K3_LessonChordStepCountsTheRoundsHeardAndPassesAtTheLessonsTarget()
     {
-        Strums(C, Am, Am, C, Am);
+        Strums(Ukulele, C, Am, Am, C, Am);
         GameObject lesson = new GameObject("lesson");
         BITBranchTimelineLayer layer = BITBranchTimelineLayer.Create();
         var results = new List<(bool needPass, bool passed)>();
@@ -104,7 +97,7 @@ public class ChordPracticeTests : MicTest
     [Fact]
     public void LessonChordStripLightsTheChordTheLessonPointsAtAndMarksItWhenHeard()
     {
-        Strums(Am, C, C);
+        Strums(Ukulele, Am, C, C);
         LessonAudio();
         BLEHelper.instance.ConnectToDevice(BLEHelper.instance.DevicesInRange[0]);
         Assert.True(RunUntil(() => BLEHelper.instance.isConnected));

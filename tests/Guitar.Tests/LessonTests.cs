@@ -135,6 +135,7 @@ public class LessonTests : MicTest
         Click(Quiz("question2/item3"));
 
         Assert.True(RunUntil(() => Scores().Count == 2));
+        Assert.False(player.mediaPlayer.Control.IsPlaying()); // the transfer panel goes on, not the quiz's own end
         Assert.Equal("material_id=5&material_type=15&is_pass=1&intersection_id=27&instrument_type=0&lesson_id=27"
             + "&result={\"id\":2701,\"answers\":[{\"id\":1,\"answer\":2,\"tries\":2},{\"id\":2,\"answer\":3,\"tries\":1}]}&is_repeat=0&is_finish=1",
             Uri.UnescapeDataString(Scores()[1].Query));
@@ -246,6 +247,91 @@ public class LessonTests : MicTest
         Click(player.playButton.gameObject);
         Assert.True(RunUntil(() => !Shown<BITExpand>())); // hidden at 1.5 s
         Assert.Equal(0, PlayerPrefs.GetInt("preViewMode"));
+        Assert.Empty(EngineLoop.Errors);
+    }
+
+    // lesson 28: a score step at 2 s (the open A string, palm-muted; passed once at level A), a chord step at 6 s (C and G, twice in
+    // turn), the teacher's video at 8 s (5 s long) and an AI game step at 11 s (once at level E); the microphone as the test writes it
+    static ResultPanle Result() => Find<ResultPanle>();
+    static readonly int[] Guitar = { 64, 59, 55, 50, 45, 40 };
+    void OpenA(float seconds) => Mic(seconds, t => 0.5 * Math.Sin(2 * Math.PI * 110 * t)); // the open A string, on and on
+
+    // nothing played: the score's result offers no going on, and another go plays the score again; the lesson waits at the step
+    [Fact]
+    public void L3_AScoreStepNotPassedHoldsTheLessonAndPlaysAgain()
+    {
+        BITPlayer player = Load("28");
+        Assert.True(RunPaced(() => Result() != null, 20));
+        Assert.Equal("通关条件需1次达到A级，已完成0/1次", Result().tipTxt.text);
+        Assert.False(Result().nextBtn.gameObject.activeSelf);
+        Assert.Contains(server.Requests, r => r.Path == "/v3/students/play_score/2801" && r.Query == "score=0&score_level=F&lesson_id=28");
+        Assert.Contains("material_id=2801&material_type=6", Scores().Single().Query);
+        Assert.False(player.transferPanel.gameObject.activeSelf);
+
+        Click(Result().againBtn.gameObject);
+        Assert.Null(Result());
+        Assert.True(RunPaced(() => On<CCStaveLayer>().curPlayTime > 1, 5)); // the score again, after its countdown
+        Assert.Equal(2000, Ms(player), 50f);
+        Assert.False(player.lessonResultPanel.gameObject.activeSelf);
+    }
+
+    [Fact]
+    public void L3_AScoreStepPlayedRightPassesAndTheLessonGoesOn()
+    {
+        OpenA(30);
+        BITPlayer player = Load("28");
+        Assert.True(RunPaced(() => Result() != null, 20));
+        Assert.Equal("通关条件需1次达到A级，已完成1/1次", Result().tipTxt.text);
+        Assert.Equal("5", Result().rankTxt.text); // among the step's other players
+        Assert.Contains("&score_level=S%2B&is_repeat=0&is_finish=0", Scores().Single().Query);
+
+        Click(Result().nextBtn.gameObject); // 往下学
+        Assert.False(Shown<StavePractice>());
+        Assert.Equal("做得好，接着往下学吧！", player.transferPanel.descText.text);
+        Assert.True(RunPaced(() => Ms(player) > 2500, 8)); // after the transfer's countdown
+        Assert.False(player.transferPanel.gameObject.activeSelf);
+    }
+
+    // the chord step heard (C, G, C, G) posts its score; the lesson goes on to the teacher's video, which plays to its end, and on
+    [Fact]
+    public void L3_AChordStepPassedAndTheTeachersVideoStepGoOn()
+    {
+        sbyte[] c = { 0, 1, 0, 2, 3, -1 }, g = { 3, 0, 0, 0, 2, 3 };
+        Strums(Guitar, c, g, c, g, c, g, c, g, c, g);
+        BITPlayer player = Load("28");
+        Assert.True(RunPaced(() => Ms(player) > 100, 5));
+        Seek(player, 5f / 15); // past the score step
+        Assert.True(RunPaced(() => Shown<ChordPractice>(), 5));
+        Assert.Equal(6000, Ms(player), 50f);
+
+        Assert.True(RunPaced(() => Scores().Count == 1, 15));
+        Assert.Equal("material_id=2802&material_type=4&is_pass=1&intersection_id=28&instrument_type=1&lesson_id=28&is_repeat=0&is_finish=0", Scores()[0].Query);
+        Assert.True(RunPaced(() => Shown<BITVideoPlayer>(), 10));
+        Assert.Equal(8000, Ms(player), 50f);
+        BITVideoPlayer video = On<BITVideoPlayer>();
+        Assert.False(Shown<ChordPractice>() || player.transferPanel.gameObject.activeSelf);
+        Assert.True(RunPaced(() => !video.isShowing(), 6));
+        Assert.True(RunPaced(() => Shown<AIGamePractice>(), 5)); // the next step, at 11 s
+        Assert.Equal(11000, Ms(player), 50f);
+    }
+
+    // the AI game step played right passes, and the lesson goes on to its end (the steps dragged over count as not passed)
+    [Fact]
+    public void L3_AnAIGameStepPassedGoesOnToTheLessonsEnd()
+    {
+        OpenA(40);
+        BITPlayer player = Load("28");
+        Assert.True(RunPaced(() => Ms(player) > 100, 5));
+        Seek(player, 10.5f / 15);
+        Assert.True(RunPaced(() => Shown<AIGamePractice>(), 5));
+        Assert.True(RunPaced(() => Result() != null, 30));
+        Assert.Equal("通关条件需1次达到E级，已完成1/1次", Result().tipTxt.text);
+
+        Click(Result().nextBtn.gameObject);
+        Assert.False(Shown<AIGamePractice>());
+        LessonResultPanel result = player.lessonResultPanel;
+        Assert.True(RunPaced(() => result.gameObject.activeSelf, 8));
+        Assert.Equal("本节课中你还有未过关的练习哦，努力练习再挑战一次吧！", result.desText.text);
         Assert.Empty(EngineLoop.Errors);
     }
 }

@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Linq;
 using System.Runtime.InteropServices;
 
 // Tests whose microphone (the audio engine's stand-in) hears a WAV file that the test writes.
@@ -24,6 +25,13 @@ public abstract class MicTest : AppTest
             for (int i = 0; i < n; i++) w.Write((short)(16000 * signal((double)i / rate)));
         }
         setenv("GUITAR_MIC_WAV", path, 1);
+    }
+
+    // the microphone hears each chord strummed (its strings' notes under the tuning, from the first string) for 0.7 s of every second
+    protected void Strums(int[] tuning, params sbyte[][] chords)
+    {
+        double[][] fres = chords.Select(frets => frets.Select((f, s) => f < 0 ? 0 : 440 * Math.Pow(2, (tuning[s] + f - 69) / 12.0)).Where(f => f > 0).ToArray()).ToArray();
+        Mic(chords.Length, t => t % 1 >= 0.7 ? 0 : 0.375 * fres[(int)t].Sum(f => Math.Sin(2 * Math.PI * f * t)) / fres[(int)t].Length);
     }
 
     // frames at the phone's pace, so that the game's clock and the microphone's (real time) agree
