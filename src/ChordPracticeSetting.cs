@@ -1,53 +1,34 @@
-using UnityEngine;
+using System.Linq;
 using BIT;
 
 // 编辑器里和弦资源“稳步练习”的设置面板：是否必须通过、练习次数、是否接着录练习区间
-public class ChordPracticeSetting : MonoBehaviour
+public class ChordPracticeSetting : PracticeSettingPanel
 {
     public delegate void SettingCallback(int resKey, int lockMode, int times, int voffMode);
 
-    // 大于 0 表示必须通过
-    public int lockMode;
     public int times = 1;
-    public int voffMode;
 
-    private int resKey;
     private SettingCallback settingCallback;
-    private Callback closeCallback;
 
     public void setChordPracticeSettingCallback(SettingCallback callback)
     {
         settingCallback = callback;
     }
 
-    public void setCloseCallback(Callback callback)
-    {
-        closeCallback = callback;
-    }
-
+    // 标题：和弦组名和它的和弦
     public void show(int resKey, BITResource res)
     {
-        this.resKey = resKey;
-        gameObject.SetActive(true);
+        ChordGroupData data = (ChordGroupData)res.data;
+        showPanel(resKey, res.name + "：" + string.Join(" ", data.chordInforArr.Select(chord => chord.name)));
+        getStepper("TimesStepper").init(1, 99, times, 1);
     }
 
-    // 确定
-    public void OnOkClick()
+    protected override void onSettingDone()
     {
-        gameObject.SetActive(false);
+        times = getStepper("TimesStepper").getCurrenValue();
         if (settingCallback != null)
         {
             settingCallback(resKey, lockMode, times, voffMode);
-        }
-    }
-
-    // 关闭
-    public void OnCloseClick()
-    {
-        gameObject.SetActive(false);
-        if (closeCallback != null)
-        {
-            closeCallback();
         }
     }
 }

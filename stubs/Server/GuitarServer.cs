@@ -41,7 +41,8 @@ public partial class GuitarServer
     // ({id}: any one path part, the same in both). Never a purchase or activation state.
     static readonly (string post, string fields, string read)[] Saves =
     {
-        ("v3/lessons/{id}", "event_data", "v3/lessons/{id}"), ("v3/push_control", "push_control", "v3/push_control"),
+        ("v3/lessons/{id}", "event_data", "v3/lessons/{id}"), ("v3/materials/{id}", "offset_time", "v3/materials/{id}"),
+        ("v3/push_control", "push_control", "v3/push_control"),
     };
 
     // Endpoints that answer from the request ({id}: any one path part): (server, the request, its fields (posted and the query's),

@@ -10,9 +10,10 @@ public class NavigationTests : AppTest
 {
     static string Active() { return SceneManager.GetActiveScene().name; }
 
+    // (the stave's sprite set, made while the tuner loads, is kept hidden by the app)
     static bool AllActive(string scene, bool active)
     {
-        return SceneManager.GetSceneByName(scene).GetRootGameObjects().All(go => go.activeSelf == active);
+        return SceneManager.GetSceneByName(scene).GetRootGameObjects().Where(go => go.name != "StaveSpriteSet").All(go => go.activeSelf == active);
     }
 
     // the scene managers as AppLaunchScene joins them, over a first scene that stands for the one the routes start from

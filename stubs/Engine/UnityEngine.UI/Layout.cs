@@ -1,4 +1,5 @@
-// Stand-in for Unity's layout components (layout groups, CanvasScaler) and RectOffset: they hold their settings; no layout is computed.
+// Stand-in for Unity's layout components (layout groups, CanvasScaler) and RectOffset: they hold their settings; a row or column group
+// lays its children out, a grid computes nothing.
 using UnityEngine.EventSystems;
 
 namespace UnityEngine
@@ -22,14 +23,30 @@ namespace UnityEngine.UI
         public RectOffset padding { get { return m_Padding; } set { m_Padding = value; } }
     }
 
+    // lays its active children out in a row or column from its upper left corner, each at its own size, at the end of the frame
     public abstract class HorizontalOrVerticalLayoutGroup : LayoutGroup
     {
         float m_Spacing;
         public float spacing { get { return m_Spacing; } set { m_Spacing = value; } }
+
+        protected abstract bool vertical { get; }
+
+        void LateUpdate()
+        {
+            float along = vertical ? padding.top : padding.left;
+            foreach (Transform child in transform)
+            {
+                if (!child.gameObject.activeSelf || !(child is RectTransform r)) continue;
+                Vector2 size = r.rect.size;
+                r.anchoredPosition = vertical ? new Vector2(padding.left + size.x * r.pivot.x, -(along + size.y * (1 - r.pivot.y)))
+                    : new Vector2(along + size.x * r.pivot.x, -(padding.top + size.y * (1 - r.pivot.y)));
+                along += (vertical ? size.y : size.x) + spacing;
+            }
+        }
     }
 
-    public class HorizontalLayoutGroup : HorizontalOrVerticalLayoutGroup { }
-    public class VerticalLayoutGroup : HorizontalOrVerticalLayoutGroup { }
+    public class HorizontalLayoutGroup : HorizontalOrVerticalLayoutGroup { protected override bool vertical { get { return false; } } }
+    public class VerticalLayoutGroup : HorizontalOrVerticalLayoutGroup { protected override bool vertical { get { return true; } } }
 
     public class GridLayoutGroup : LayoutGroup
     {

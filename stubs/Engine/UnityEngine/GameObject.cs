@@ -25,7 +25,7 @@ namespace UnityEngine
             transformValue = new RectTransform();
             transformValue.gameObject = this;
             this.components.Add(transformValue);
-            sceneHandle = SceneManager.GetActiveScene();
+            sceneHandle = StandIn.Making ?? SceneManager.GetActiveScene(); // made while a scene loads (its scripts wake up): that scene's
             all.Add(this);
             foreach (Type t in components) AddComponent(t);
         }

@@ -31,7 +31,7 @@ namespace UnityEngine
         {
             ["ChordLibraryScene"] = new[] { "Guide:ChordLibraryGuide", "SimulateFingerboard:SimulateFingerboardEntranceCtr" }, ["StavePractice"] = new[] { "StaveGuide:StaveGuide", "BITVideoPlayer:BITVideoPlayer" },
             ["AIGamePractice"] = new[] { "ObjectPool:AIObjectPool", "GameObjectPool:AIGameObjectPool", "LyricsPool:LyricsPool" },
-            ["CourseList"] = new[] { "/SelectTeacherPanle:SelectTeacherPanle" },
+            ["CourseList"] = new[] { "/SelectTeacherPanle:SelectTeacherPanle" }, ["TextItem"] = new[] { "NameText:Text" },
         };
 
         // inspector lists and arrays ("Class.field") that a scene fills with that many objects, which the code indexes
@@ -192,15 +192,25 @@ namespace UnityEngine
             "ScorePractice.practiceGamePanel", "ScorePractice.practiceResultPanel",
             "UserCenterPanel.settingPanel", "UserCenterPanel.editProfilePanelObj", "ChooseTeacherPanel.morePanel",
             "BITPlayer.transferPanel", "BITPlayer.lessonResultPanel",
+            "BITMakerL/ControlLayer/ResScroll", "BITMakerL/ControlLayer/PracticeResScroll", "BITMakerL/ControlLayer/Button", "BITMakerL/ControlLayer/CoverUI",
+            "BITMakerL/ControlLayer/StaveVideoTimer", "BITMakerL/ControlLayer/DemoVideoRecordRadioButton", "BITMakerL/ControlLayer/RecognizeSetting",
+            "BITMakerL/ControlLayer/TunerPracticeSetting", "BITMakerL/ControlLayer/StavePracticeSetting", "BITMakerL/ControlLayer/ChordPracticeSetting",
+            "BITMakerL/ControlLayer/DemoVideoMenu", "BITMakerL/ControlLayer/SaveUI", "BITMakerL/ToastContainer", "BITMakerL/VideoLayer/VideoRecordDisplayNode",
         };
 
-        // inspector settings of a field's component ("Class.field.member" = value; "Class.path:Type.member" for a component that Calls names)
+        // inspector settings of a field's component ("Class.field.member" = value; "Class.path:Type.member" for a component that Calls names;
+        // "Scene/path:Type.member" for a component of the object at that path of a scene, e.g. a layer's place on the screen)
         public static readonly Dictionary<string, object> Values = new Dictionary<string, object>
         {
             ["IntroPanel.mediaPlayer.m_VideoPath"] = System.IO.Path.Combine(Application.streamingAssetsPath, "Video", "intro.mp4"),
             ["StavePractice.controlContentNode/settingContentNode/moreSettingPanel/speedSlider:Slider.minValue"] = 0.5f,
             ["StaveVerticalScene._speedSlider.minValue"] = 0.5f, ["StaveVerticalScene._speedSlider.value"] = 1f,
             ["UIManager.speedControlSlider.minValue"] = 5f, ["UIManager.speedControlSlider.maxValue"] = 15f,
+            // the editor's control layer covers the screen from its upper left corner (the lists are hit by the screen's y)
+            ["BITMakerL/ControlLayer:RectTransform.pivot"] = new Vector2(0f, 1f), ["BITMakerL/ControlLayer:RectTransform.anchoredPosition"] = new Vector2(0f, 720f),
+            ["BITMakerL/ControlLayer:RectTransform.sizeDelta"] = new Vector2(1280f, 720f),
+            ["BITMakerL/ControlLayer/VideoControl/VideoSeekSlider/Handle Slide Area:RectTransform.sizeDelta"] = new Vector2(1000f, 40f), // the timeline's length
+            ["TextItem/NameText:RectTransform.anchoredPosition"] = new Vector2(20f, -20f), // a resource row's name, in its upper left part
         };
 
         // the art that a prefab holds as sprites of its named children, which the code looks up by name ("x{0-9}": x0 ... x9)
@@ -262,6 +272,7 @@ namespace UnityEngine
 
         // the scene whose root wakes up now: what its code looks up by name is its own (or a lasting object), not another scene's
         static Scene? making;
+        internal static Scene? Making { get { return making; } }
 
         internal static bool OfAnotherScene(GameObject go)
         {
@@ -306,6 +317,8 @@ namespace UnityEngine
             string path = name;
             for (Transform t = parent; t != null; t = t.parent) path = t.gameObject.name + "/" + path;
             if (Hidden.Contains(path)) go.SetActiveRaw(false);
+            foreach (string typed in Values.Keys.Where(k => k.StartsWith(path + ":")).Select(k => k.Substring(0, k.LastIndexOf('.'))).Distinct().ToArray())
+                SetValues(typed, typed.EndsWith(":RectTransform") ? go.transform : go.GetComponent(ScriptType(typed.Substring(path.Length + 1))));
             if (go.activeInHierarchy) go.ActiveChanged(true);
             return go.transform;
         }
