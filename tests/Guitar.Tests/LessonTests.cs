@@ -26,7 +26,7 @@ public class LessonTests : MicTest
     List<GuitarServer.Request> Scores() { return server.Requests.Where(r => r.Path == "/v3/students/practice_score").ToList(); }
 
     // the lesson downloaded by the loader, as a route opens it
-    static BITPlayer Load(string lessonId, bool started = false)
+    internal static BITPlayer Load(string lessonId, bool started = false)
     {
         if (!started) Router();
         UnityURLRouter.CurrentRouter().Open("unity://loadresource?redirect=class/play&mode=play&lessonId=" + lessonId);
@@ -35,7 +35,7 @@ public class LessonTests : MicTest
     }
 
     // the user drags the progress bar to that share of the video
-    static void Seek(BITPlayer player, float share)
+    internal static void Seek(BITPlayer player, float share)
     {
         float width = ((RectTransform)player.progressSlider.transform).rect.width;
         Assert.True(UserInput.Drag(player.progressSlider.gameObject, new Vector2((share - player.progressSlider.value) * width, 0)));
