@@ -73,8 +73,6 @@ public class BITPlayer : MonoBehaviour
         branchLayer = BITBranchTimelineLayer.Create();
         transferPanel.setBranchObj(branchLayer);
         transferPanel.setPracticeBranchCallback(onPracticeBranch);
-        stavePractice = StavePractice.Create();
-        transferPanel.setStaveObj(stavePractice);
         transferPanel.setPracticeStaveCallback(onPracticeStave);
         transferPanel.regsiterCallback(onBackClick, onPracticeFinish);
 
@@ -211,6 +209,11 @@ public class BITPlayer : MonoBehaviour
     // 曲谱练习：用课程里的曲谱层，按这一步的过关条件（锁定、次数、评级）评分；再来一遍和往下学都经过渡界面
     void onPracticeStave(BITResource res)
     {
+        if (stavePractice == null)
+        {
+            stavePractice = StavePractice.Create();
+            transferPanel.setStaveObj(stavePractice);
+        }
         stavePractice.ShowAsBranchTimeline(contentNode, (CCStaveLayer)res.obj, res, events[branchIndex], null, Singleton<LessonData>.Instance.getCurrentLessonId(), true);
         stavePractice.BranchPlay();
     }

@@ -167,6 +167,7 @@ public class LessonTests : MicTest
         Assert.Equal("第二课 第一个和弦", LessonData.Instance.lessonName);
         Assert.True(RunUntil(() => Shown<TipsText>()));
         Assert.Contains(server.Requests, r => r.Path == "/v3/lessons/13");
+        Assert.Empty(EngineLoop.Errors); // the lesson left behind goes without a fault
     }
 
     // the progress bar dragged across events: each resource as the timeline leaves it at that time; a practice dragged over
