@@ -920,9 +920,23 @@ public class CCStaveLayer : MonoBehaviour, IBITResourcePlayObject, IBITResourceR
             itemOperate.addToItem(gameObject, ResourceType.ResourceType_Stave, new Vector2(1, 0), new Vector2(1, 1), new Vector2(0, 0));
             ClickListener.Get(itemOperate.removeObj).onClick = onRemoveClick;
             ClickListener.Get(itemOperate.recognizeObj).onClick = onRecognizeClick;
+            ClickListener.Get(itemOperate.playObj).onClick = onPlayClick;
         }
         removeCallback = callback;
         recognizeClickCallback = callback1;
+    }
+
+    //操作条的播放按钮（编辑器里）：停着就从当前位置走，走着就停
+    private void onPlayClick(GameObject obj)
+    {
+        if (isRunning || countdownLeft >= 0)
+        {
+            Pause();
+        }
+        else
+        {
+            Play(false);
+        }
     }
 
     private void onRemoveClick(GameObject obj)

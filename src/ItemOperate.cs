@@ -56,7 +56,7 @@ public class ItemOperate : MonoBehaviour
             || type == ResourceType.ResourceType_Stave || type == ResourceType.ResourceType_VideoStaveInternal
             || type == ResourceType.ResourceType_VideoStaveExternal;
         bool canPlay = type == ResourceType.ResourceType_Video || type == ResourceType.ResourceType_Audio
-            || type == ResourceType.ResourceType_Metronome;
+            || type == ResourceType.ResourceType_Metronome || type == ResourceType.ResourceType_Stave;
         removeObj.setVisible(true);
         recognizeObj.setVisible(canRecognize);
         playObj.setVisible(canPlay);

@@ -196,6 +196,10 @@ namespace UnityEngine
             "BITMakerL/ControlLayer/StaveVideoTimer", "BITMakerL/ControlLayer/DemoVideoRecordRadioButton", "BITMakerL/ControlLayer/RecognizeSetting",
             "BITMakerL/ControlLayer/TunerPracticeSetting", "BITMakerL/ControlLayer/StavePracticeSetting", "BITMakerL/ControlLayer/ChordPracticeSetting",
             "BITMakerL/ControlLayer/DemoVideoMenu", "BITMakerL/ControlLayer/SaveUI", "BITMakerL/ToastContainer", "BITMakerL/VideoLayer/VideoRecordDisplayNode",
+            "BITRecorder/ControlLayer/ResScroll", "BITRecorder/ControlLayer/PracticeResScroll", "BITRecorder/ControlLayer/Button", "BITRecorder/ControlLayer/CoverUI",
+            "BITRecorder/ControlLayer/DemoVideoMenu", "BITRecorder/ControlLayer/DemoVideoRecordRadioButton", "BITRecorder/ControlLayer/RecognizeSetting",
+            "BITRecorder/ControlLayer/TunerPracticeSetting", "BITRecorder/ControlLayer/StavePracticeSetting", "BITRecorder/ControlLayer/ChordPracticeSetting",
+            "BITRecorder/ControlLayer/SaveUI", "BITRecorder/VideoLayer/displayNode",
         };
 
         // inspector settings of a field's component ("Class.field.member" = value; "Class.path:Type.member" for a component that Calls names;
@@ -206,11 +210,14 @@ namespace UnityEngine
             ["StavePractice.controlContentNode/settingContentNode/moreSettingPanel/speedSlider:Slider.minValue"] = 0.5f,
             ["StaveVerticalScene._speedSlider.minValue"] = 0.5f, ["StaveVerticalScene._speedSlider.value"] = 1f,
             ["UIManager.speedControlSlider.minValue"] = 5f, ["UIManager.speedControlSlider.maxValue"] = 15f,
-            // the editor's control layer covers the screen from its upper left corner (the lists are hit by the screen's y)
+            // the editor's and the recorder's control layers cover the screen from its upper left corner (the lists are hit by the screen's y)
             ["BITMakerL/ControlLayer:RectTransform.pivot"] = new Vector2(0f, 1f), ["BITMakerL/ControlLayer:RectTransform.anchoredPosition"] = new Vector2(0f, 720f),
             ["BITMakerL/ControlLayer:RectTransform.sizeDelta"] = new Vector2(1280f, 720f),
+            ["BITRecorder/ControlLayer:RectTransform.pivot"] = new Vector2(0f, 1f), ["BITRecorder/ControlLayer:RectTransform.anchoredPosition"] = new Vector2(0f, 720f),
+            ["BITRecorder/ControlLayer:RectTransform.sizeDelta"] = new Vector2(1280f, 720f),
+            ["BITRecorder/ControlLayer/TimeLineBar:RectTransform.sizeDelta"] = new Vector2(1000f, 40f),
             ["BITMakerL/ControlLayer/VideoControl/VideoSeekSlider/Handle Slide Area:RectTransform.sizeDelta"] = new Vector2(1000f, 40f), // the timeline's length
-            ["TextItem/NameText:RectTransform.anchoredPosition"] = new Vector2(20f, -20f), // a resource row's name, in its upper left part
+            ["TextItem/NameText:RectTransform.anchoredPosition"] = new Vector2(20f, -10f), // a resource row's name, from its upper left corner
         };
 
         // the art that a prefab holds as sprites of its named children, which the code looks up by name ("x{0-9}": x0 ... x9)
