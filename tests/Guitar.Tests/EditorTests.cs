@@ -35,8 +35,8 @@ public class EditorTests : AppTest
         Assert.True(UnityEngine.EventSystems.UserInput.Type(editor.transform.Find("ControlLayer/VideoControl/VideoSeekSlider/AdjustTime(Clone)/InputField").gameObject, time));
         EngineLoop.Step();
     }
-    static JSONNode Saved(string path) { return JSON.Parse(HttpUtility(server.Requests.Last(r => r.Method == "PUT" && r.Path == path).Body)); }
-    static string HttpUtility(string form) { return System.Web.HttpUtility.ParseQueryString(form)["event_data"] ?? System.Web.HttpUtility.ParseQueryString(form)["offset_time"]; }
+    // the lesson's events that the editor last saved to the server
+    static JSONNode Saved(string path) { return JSON.Parse(System.Web.HttpUtility.ParseQueryString(server.Requests.Last(r => r.Method == "PUT" && r.Path == path).Body)["event_data"]); }
 
     [Fact]
     public void E1_E2_EventsRecordedOverTheVideoAreSavedAndComeBackAndThePreviewPlaysThem()
@@ -99,5 +99,146 @@ public class EditorTests : AppTest
         RunUntil(() => false, 0.5f);
         Assert.InRange(player.mediaPlayer.Control.GetCurrentTimeMs(), hidden, hidden + 100); // stopped at the practice
         Assert.Null(Shown());
+    }
+
+    // a resource of a kind already shown is refused where it would be shown too; a practice that stops its explaining
+    // where other events lie is refused; a mark removed takes its resource's events up to their hiding, or a practice and its end
+    [Fact]
+    public void E1_ConflictsAreRefusedAndRemovedMarksTakeTheirEvents()
+    {
+        BITMakerL editor = Editor("lessonId=10001");
+        Text toast = editor.transform.Find("ToastContainer/Text").GetComponent<Text>();
+        Tap(editor, "VideoControl/VideoPlayRadioButton");
+        Tap(editor, "VideoControl/VideoPlayRadioButton");
+        Go(editor, "00:02:000"); // the image is shown from 1 s to 4 s
+        Tap(editor, "Menu/MenuItemAddRes");
+        Pick(editor, "ResScroll", 102);
+        Assert.Equal("该时间点无法添加该类型的资源，存在冲突！", toast.text);
+        Assert.True(editor.transform.Find("ControlLayer/Menu").gameObject.activeSelf); // nothing added
+
+        Go(editor, "00:08:000"); // the chords from 8 s, hidden at once (10 ms later: events while paused follow each other by 10 ms)
+        Tap(editor, "Menu/MenuItemAddRes");
+        Pick(editor, "ResScroll", 102);
+        Click(Find<ChordScroll>().transform.Find("ItemOperate(Clone)/removeObj").gameObject);
+        Go(editor, "00:05:000"); // the score practice at 5 s: three times at level B, must pass, then the teacher explains on
+        Tap(editor, "Menu/MenuItemAddPractice");
+        Pick(editor, "PracticeResScroll", 104);
+        StavePracticeSetting setting = Find<StavePracticeSetting>();
+        Assert.Equal("小星星：little_star.ralvebex", setting.transform.Find("NameText").GetComponent<Text>().text);
+        Assert.Equal("S+", setting.transform.Find("LevelStepper/InputField").GetComponent<InputField>().text);
+        Click(setting.transform.Find("TimesStepper/IncreaseBtn").gameObject);
+        Click(setting.transform.Find("TimesStepper/IncreaseBtn").gameObject);
+        Assert.True(UnityEngine.EventSystems.UserInput.Type(setting.transform.Find("LevelStepper/InputField").gameObject, "B"));
+        Click(setting.transform.Find("LockToggle").gameObject);
+        Click(setting.transform.Find("VoffToggle").gameObject);
+        Click(setting.transform.Find("OkButton").gameObject);
+        GameObject stop = editor.transform.Find("ControlLayer/Button").gameObject; // stop explaining
+        Assert.True(stop.activeInHierarchy);
+        Go(editor, "00:09:000"); // past the chords' events: refused
+        Click(stop);
+        Assert.Equal("无法在该时间点进行该操作，存在冲突！", toast.text);
+        Assert.True(stop.activeInHierarchy);
+        Go(editor, "00:06:000");
+        Click(stop);
+        Assert.False(stop.activeInHierarchy);
+        Assert.Equal(new[] { 1000, 5000, 8000 }, Marks(editor));
+
+        Tap(editor, "Menu/MenuItemSave");
+        Tap(editor, "SaveUI/Save");
+        Assert.True(RunUntil(() => Toast == "保存成功!"));
+        BITEvent[] events = BITParse.BITParse.ParseEvents(Saved("/v3/lessons/10001").ToString(), out var resources);
+        Assert.Equal(new[] { "Show 101 1000", "Hidden 101 4000", "BranchTimeline 104 5000", "BranchTimeline 104 6000", "Show 102 8000", "Hidden 102 8010" },
+            events.Select(e => e.type.ToString().Substring(13) + " " + e.resourceId + " " + e.absoluteTime));
+        Assert.Equal(new[] { 1, 3, 4 }, ((BITEvent_BranchTimeline)events[2].obj).ruleArr); // must pass, 3 times, level B
+        Assert.Equal(BITEventType.BITEventType_Recognize, ((BITEvent_BranchTimeline)events[3].obj).subType);
+
+        // the practice's mark: its detail, then removed with the end of its explaining; the chords' mark: shown and hidden removed
+        Transform marks = editor.transform.Find("ControlLayer/VideoControl/VideoSeekSlider/Handle Slide Area");
+        Click(marks.Find("5000").gameObject);
+        Transform detail = editor.transform.Find("ControlLayer/VideoControl/VideoSeekSlider/EventDetail(Clone)");
+        Assert.Equal("2. 小星星", detail.Find("NameText").GetComponent<Text>().text);
+        Assert.Equal("00:05:000", detail.Find("TimeText").GetComponent<Text>().text);
+        Click(detail.Find("RemoveButton").gameObject);
+        Click(marks.Find("8000").gameObject);
+        Click(detail.Find("RemoveButton").gameObject);
+        Assert.Equal(new[] { 1000 }, Marks(editor));
+        Tap(editor, "Menu/MenuItemSave");
+        Tap(editor, "SaveUI/Save");
+        Assert.True(RunUntil(() => server.Requests.Count(r => r.Method == "PUT") == 2));
+        events = BITParse.BITParse.ParseEvents(Saved("/v3/lessons/10001").ToString(), out resources);
+        Assert.Equal(new[] { 101, 101 }, events.Select(e => e.resourceId));
+    }
+
+    // the recorder on its own resources (no lesson): events timed by the clock while it records; a practice's mark removed;
+    // the recording saved into out.json
+    [Fact]
+    public void E1_E2_TheRecorderRecordsOnItsClockAndSavesOutJson()
+    {
+        Router().Open("unity://class/record");
+        Assert.True(RunUntil(() => Find<BITRecorder>() != null && Find<BITRecorder>().transform.Find("ControlLayer/ResScroll/Viewport/Content").childCount == 7));
+        BITRecorder recorder = Find<BITRecorder>();
+        Tap(recorder, "RecordRadioButton");
+        RunUntil(() => false, 0.2f);
+        Tap(recorder, "Menu/MenuItemAddRes");
+        Pick(recorder, "ResScroll", 10002); // the chords
+        RunUntil(() => false, 0.2f);
+        Tap(recorder, "Menu/MenuItemAddPractice");
+        Pick(recorder, "PracticeResScroll", 10002); // a chord practice, twice
+        ChordPracticeSetting chord = Find<ChordPracticeSetting>();
+        Assert.Equal("吉他和弦组：A D E7 A D E7", chord.transform.Find("NameText").GetComponent<Text>().text);
+        Click(chord.transform.Find("TimesStepper/IncreaseBtn").gameObject);
+        Click(chord.transform.Find("OkButton").gameObject);
+        RunUntil(() => false, 0.2f);
+        Tap(recorder, "Menu/MenuItemAddPractice");
+        Pick(recorder, "PracticeResScroll", 10001); // a tuner practice, on all strings
+        Click(Find<TunerPracticeSetting>().transform.Find("OkButton").gameObject);
+        Tap(recorder, "RecordRadioButton"); // paused: the marks can be opened
+        Transform bar = recorder.transform.Find("ControlLayer/TimeLineBar");
+        Transform[] marks = bar.Cast<Transform>().Where(t => t.name != "EventDetail(Clone)").ToArray();
+        Assert.Equal(3, marks.Length);
+        Click(marks[2].gameObject);
+        Transform detail = bar.Find("EventDetail(Clone)");
+        Assert.Equal("3. 标准吉他调音器", detail.Find("NameText").GetComponent<Text>().text);
+        Click(detail.Find("RemoveButton").gameObject);
+        Assert.Equal(2, bar.Cast<Transform>().Count(t => t.gameObject.activeSelf && t.name != "EventDetail(Clone)"));
+
+        Tap(recorder, "Menu/MenuItemSave");
+        Tap(recorder, "SaveUI/Save");
+        BITEvent[] events = BITParse.BITParse.ParseEvents(File.ReadAllText(Path.Combine(dataPath, "out.json")), out var resources);
+        Assert.Equal(new[] { "Show 10002", "BranchTimeline 10002" }, events.Select(e => e.type.ToString().Substring(13) + " " + e.resourceId));
+        Assert.InRange(events[0].absoluteTime, 200, 2000);
+        Assert.InRange(events[1].absoluteTime - events[0].absoluteTime, 200, 2000);
+        Assert.Equal(new[] { 0, 2, 0 }, ((BITEvent_BranchTimeline)events[1].obj).ruleArr);
+    }
+
+    // a material (demo 1636, its score and video): the video's offset is where the score starts playing; saved to the material
+    // (a lesson is not edited: its save is refused with a tip) and handed to the editor when it opens the material again
+    [Fact]
+    public void E2_AMaterialsOffsetIsWhereItsScoreStarts()
+    {
+        BITMakerL editor = Editor("materialId=1636");
+        Assert.Equal("1. 小星星示范", editor.transform.Find("ControlLayer/ResScroll/Viewport/Content/0/NameText").GetComponent<Text>().text);
+        Tap(editor, "VideoControl/VideoPlayRadioButton");
+        Tap(editor, "VideoControl/VideoPlayRadioButton");
+        Go(editor, "00:01:500");
+        Tap(editor, "Menu/MenuItemAddRes");
+        Pick(editor, "ResScroll", 0);
+        CCStaveLayer stave = Find<CCStaveLayer>();
+        Click(stave.transform.Find("ItemOperate(Clone)/playObj").gameObject); // the score starts with the video
+        Assert.True(RunUntil(() => Ms(editor) >= 2500));
+        Click(stave.transform.Find("ItemOperate(Clone)/playObj").gameObject);
+        Click(stave.transform.Find("ItemOperate(Clone)/removeObj").gameObject);
+        Tap(editor, "Menu/MenuItemSave");
+        Tap(editor, "SaveUI/Save");
+        Assert.True(RunUntil(() => server.Requests.Any(r => r.Method == "PUT")));
+        Assert.Equal("lessonId 为空", Toast);
+        GuitarServer.Request put = server.Requests.Single(r => r.Method == "PUT");
+        Assert.Equal("/v3/materials/1636", put.Path);
+        Assert.Equal("1501", System.Web.HttpUtility.ParseQueryString(put.Body)["offset_time"]); // the play a millisecond after the show
+
+        Tap(editor, "Menu/MenuItemSave");
+        Tap(editor, "SaveUI/Quit");
+        Editor("materialId=1636");
+        Assert.Equal("1501", UnityURLRouter.CurrentRouter().GetCurrentParams("offset_time"));
     }
 }
