@@ -45,6 +45,12 @@ public class BITPlayer : MonoBehaviour
             PlayerPrefs.SetInt("preViewMode", 0);
             showMode = BITShowMode.BITShowMode_Preview;
         }
+        else if (json == null && scenes.GetParams("lessonPath") != null)
+        {
+            // 开发者启动器（MIDITest）打开的本地课时：lessonPath 目录里的 main.json 和 videoPath 的视频
+            videoPath = scenes.GetParams("videoPath");
+            json = File.ReadAllText(scenes.GetParams("lessonPath") + "/main.json");
+        }
         else if (json == null)
         {
             // 课程列表打开的已下载课时：课时目录里的 main.json 和视频

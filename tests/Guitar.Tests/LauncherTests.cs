@@ -31,5 +31,14 @@ public class LauncherTests : AppTest
         Assert.NotNull(lesson);
         Assert.Equal("LessonsList", lesson.scene.name);
         Assert.Equal("第10课,弹唱《生日快乐歌》", lesson.GetComponent<UnityEngine.UI.Text>().text);
+
+        // the developer's lesson kept in the persistent data plays in the lesson player
+        string dir = System.IO.Path.Combine(Application.persistentDataPath, "lessons", "10019");
+        System.IO.Directory.CreateDirectory(dir);
+        System.IO.File.Copy(System.IO.Path.Combine(Application.streamingAssetsPath, "mp4", "class.mp4"), System.IO.Path.Combine(dir, "lqg7YOtKs83FGEM-K_eBMLxHeF8G.mp4"));
+        System.IO.File.WriteAllText(System.IO.Path.Combine(dir, "main.json"), "{\"resources\": [{\"id\": 1, \"type\": 11, \"data\": {\"tips_text\": \"生日快乐\", \"tips_color\": \"#FFFFFF\", \"tips_bg_color\": \"#00000080\", \"tips_width\": 400, \"tips_hight\": 80, \"tips_size\": 32, \"tips_posx\": 0.5, \"tips_posy\": 0.2}}], \"events\": [{\"time\": 200, \"type\": 0, \"resourceId\": 1}]}");
+        Click(lesson);
+        Assert.True(RunUntil(() => Active() == "BITPlayer"));
+        Assert.True(RunUntil(() => Object.FindObjectOfType<TipsText>()?.textObj.GetComponent<UnityEngine.UI.Text>().text == "生日快乐"));
     }
 }
