@@ -892,6 +892,10 @@ public class BITMakerL : MonoBehaviour, ICanvasRaycastFilter
         if (!string.IsNullOrEmpty(lessonId))
         {
             putEventData();
+            if (savedDemoVideoDict != null && savedDemoVideoDict.Count > 0)
+            {
+                getQiniuTokens();
+            }
 
 
             string base64EventStr = System.Convert.ToBase64String(
@@ -1791,6 +1795,11 @@ public class BITMakerL : MonoBehaviour, ICanvasRaycastFilter
     /// </summary>
     public void gobackMaster()
     {
+        if (isDemoVideoRecordMode)
+        {
+            //录好的示范视频，保存时上传
+            savedDemoVideoDict[demoResId] = "/" + lessonId + "/" + demoVideoName;
+        }
         this.resetVideoDisplayUI(false, ResourceType.ResourceType_VideoStaveInternal);
 
         if (isRecording)

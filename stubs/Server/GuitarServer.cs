@@ -74,11 +74,24 @@ public partial class GuitarServer
         ["shop/info"] = (server, request, fields, missing) => GoodsInfo(fields, missing),
         ["v3/check_valid"] = (server, request, fields, refusal) => CheckDiscount(fields, refusal),
         ["api/payment"] = (server, request, fields, refusal) => server.Charge(fields, refusal),
+        // keys and tokens for uploading files to the cloud storage: as many as the request's count, each key new
+        ["v3/uploads/token"] = (server, request, fields, doc) =>
+        {
+            var list = new JsonArray();
+            for (int i = 0; i < (int.TryParse(fields["count"]?.ToString(), out int count) ? count : 1); i++)
+            {
+                string key = "videos/upload_" + ++server.uploadKeys + ".mp4";
+                list.Add(new JsonObject { ["key"] = key, ["token"] = "token:" + Convert.ToBase64String(Encoding.UTF8.GetBytes(key)) });
+            }
+            doc["data"] = list;
+            return doc;
+        },
     };
 
     readonly Dictionary<string, JsonObject> kept = new Dictionary<string, JsonObject>(); // read path → fields
     readonly Dictionary<string, string> codes = new Dictionary<string, string>();        // activation code → the course it unlocks
     readonly HashSet<string> bookmarks = new HashSet<string>();                          // the scores that the student bookmarked
+    int uploadKeys;                                                                      // upload keys handed out
 
     public string Url { get; }
 

@@ -241,4 +241,117 @@ public class EditorTests : AppTest
         Editor("materialId=1636");
         Assert.Equal("1501", UnityURLRouter.CurrentRouter().GetCurrentParams("offset_time"));
     }
+
+    // a demo of the score recorded in the editor (the camera writes its video; the stand-in camera writes none, so the test does)
+    // is uploaded when the lesson is saved: keys and tokens from the server, the file through the Qiniu uploader in blocks
+    [Fact]
+    public void E3_ARecordedDemoVideoIsUploadedWhenTheLessonIsSaved()
+    {
+        var log = new System.Collections.Generic.List<string>();
+        Application.LogCallback keep = (text, stack, type) => { lock (log) log.Add(text); };
+        Application.logMessageReceived += keep;
+        try { Demo(log); }
+        finally { Application.logMessageReceived -= keep; }
+    }
+
+    void Demo(System.Collections.Generic.List<string> log)
+    {
+        BITMakerL editor = Editor("lessonId=10001");
+        Tap(editor, "VideoControl/VideoPlayRadioButton");
+        Tap(editor, "VideoControl/VideoPlayRadioButton");
+        Go(editor, "00:03:000");
+        Tap(editor, "Menu/MenuItemAddRes");
+        Pick(editor, "ResScroll", 105); // the demo to record
+        CCStaveLayer stave = Find<CCStaveLayer>();
+        Click(stave.transform.Find("ItemOperate(Clone)/playObj").gameObject); // the demo starts: its own clock
+        Transform timer = editor.transform.Find("ControlLayer/StaveVideoTimer");
+        Assert.True(editor.transform.Find("ControlLayer/DemoVideoMenu").gameObject.activeSelf);
+        RunUntil(() => false, 0.3f);
+        Assert.NotEqual("00:00:000", timer.GetComponent<Text>().text);
+        string video = Path.Combine(dataPath, "10001", "demoVideo3000.mp4");
+        Directory.CreateDirectory(Path.GetDirectoryName(video));
+        File.WriteAllBytes(video, new byte[12 * 1024 * 1024]); // over the uploader's 10 MB: in 4 MB blocks
+        Tap(editor, "DemoVideoMenu/MenuItemBack");
+        Assert.False(timer.gameObject.activeSelf);
+
+        Tap(editor, "Menu/MenuItemSave");
+        Tap(editor, "SaveUI/Save");
+        Assert.True(RunUntil(() => { lock (log) return log.Any(l => l.StartsWith("result.Text=")); }));
+        Assert.Contains(server.Requests, r => r.Method == "PUT" && r.Path == "/v3/uploads/token" && r.Query == "count=1");
+        lock (log)
+        {
+            Assert.Contains("result.Text={\"hash\":\"lgyN-G0y-rMbIgJL6DNBSmBN5_sp\",\"key\":\"videos/upload_1.mp4\"}", log); // Qiniu's etag of three blocks
+            Assert.Equal(3, log.Count(l => l.StartsWith("Deserialize str2 : {\"Ctx\"") && l.Contains("\"Checksum\""))); // each block's answer, as the app's helper reads it
+        }
+    }
+
+    // the uploader as the editor makes it: a resumable upload reports each block and leaves no record behind; a file that is
+    // not there, or an upload without a token, is refused
+    [Fact]
+    public void E3_TheUploaderReportsItsBlocksAndRefusesMissingFilesAndTokens()
+    {
+        string file = Path.Combine(dataPath, "demo.mp4");
+        Directory.CreateDirectory(dataPath);
+        File.WriteAllBytes(file, new byte[9 * 1024 * 1024]);
+        var progress = new System.Collections.Generic.List<float>();
+        QiniuHelper.ResultCode? code = null;
+        string answer = null;
+        void Upload(string path, string token, bool resumable)
+        {
+            code = null;
+            QiniuHelper.Create().UploadFile(path, "videos/demo.mp4", token, (sent, total, share) => progress.Add(share), (c, text) => { code = c; answer = text; }, resumable);
+            Assert.True(RunUntil(() => code != null));
+        }
+        Upload(file, "token:demo", true);
+        Assert.Equal(QiniuHelper.ResultCode.OK, code);
+        Assert.Contains("\"key\":\"videos/demo.mp4\"", answer);
+        Assert.Equal(new[] { 4f / 9, 8f / 9, 1f }, progress);
+        Assert.False(File.Exists(Path.Combine(dataPath, "qnrecord.tmp")));
+
+        Upload(Path.Combine(dataPath, "none.mp4"), "token:demo", false);
+        Assert.Equal(-1, (int)code);
+        Upload(file, "", false);
+        Assert.Equal(QiniuHelper.ResultCode.AUTHENTICATION_FAILED, code);
+    }
+
+    // the LED panel (opened by no code: by its name) with a guitar connected: each tapped string and fret turns on or off and
+    // the guitar lights the ones on; done hides the panel
+    [Fact]
+    public void E3_TheLedPanelLightsTheTappedFretsOnTheGuitar()
+    {
+        BLEDevice guitar = BLEHelper.instance.DevicesInRange[0];
+        BLEHelper.instance.ConnectToDevice(guitar);
+        Assert.True(RunUntil(() => BLEHelper.instance.isConnected));
+        UnityEngine.SceneManagement.SceneManager.LoadScene("BLEMessageSetting");
+        Assert.True(RunUntil(() => Find<BLEMessageSetting>() != null));
+        BLEMessageSetting panel = Find<BLEMessageSetting>();
+        Assert.Equal("设备已连接", panel.StatusText.text);
+        foreach (string beat in new[] { "1-2", "3-4", "1-2", "2-1" }) Click(panel.beatContainerObj.transform.Find(beat).gameObject);
+        Assert.Equal(new[] { "[1,2]", "[1,2,3,4]", "[3,4]", "[3,4,2,1]" }, guitar.LedCommands.Select(c => c.Split(' ')[2]));
+        Assert.Equal(Color.white, panel.beatContainerObj.transform.Find("3-4").GetComponent<Image>().color);
+        Assert.Equal(Color.grey, panel.beatContainerObj.transform.Find("1-2").GetComponent<Image>().color);
+        Click(panel.confirmObj);
+        Assert.False(panel.gameObject.activeSelf);
+    }
+
+    // the demo editor (by its name, on a screen size that the app's start has set): the slider takes the video to its time,
+    // a tapped beat takes the stave to its own
+    [Fact]
+    public void E3_TheDemoEditorTakesTheVideoAndTheStaveToTheirTimes()
+    {
+        ScreenResolution.width = 1280;
+        UnityEngine.SceneManagement.SceneManager.LoadScene("BITDemoEditor");
+        Assert.True(RunUntil(() => Find<BITDemoEditor>() != null && Find<CCStaveLayer>() != null && Find<BITDemoEditor>()._mediaPlayer.Info.GetDurationMs() > 0));
+        BITDemoEditor demo = Find<BITDemoEditor>();
+        Slider slider = demo.transform.Find("Slider").GetComponent<Slider>();
+        float width = ((RectTransform)slider.transform).rect.width;
+        Assert.True(UnityEngine.EventSystems.UserInput.Drag(slider.gameObject, new Vector2(width / 2, 0)));
+        EngineLoop.Step();
+        Assert.Equal("00:45:000", demo._timeText.text); // half of the 90 s video
+        Assert.Equal(45000, demo._mediaPlayer.Control.GetCurrentTimeMs(), 1);
+        CCStaveLayer stave = Find<CCStaveLayer>();
+        GameObject beat = stave.contentNode.transform.Cast<Transform>().First(t => t.name == "ccNode-b-12").gameObject;
+        Click(beat);
+        Assert.Equal(stave.getBeatIndexOffsetTime(12), stave.curPlayTime);
+    }
 }

@@ -1,10 +1,13 @@
 // Stand-in for the Qiniu cloud-storage SDK: the uploaders read the local file in chunks in the calling thread, report progress
 // and answer as the service does (200 with {"hash","key"}, the hash being Qiniu's etag of the content); nothing leaves the machine.
+// A chunked upload reads each block's answer ({"ctx","checksum","offset","host"}) and keeps its record file (the blocks done,
+// from which an upload resumes) through the JSON helpers that the app installs (JsonHelper).
 using System;
 using System.IO;
 using System.Security.Cryptography;
 using Qiniu.Http;
 using Qiniu.IO.Model;
+using Qiniu.JSON;
 
 namespace Qiniu.Common
 {
@@ -34,6 +37,24 @@ namespace Qiniu.IO.Model
     public enum ChunkUnit { U4096K = 4096 }
 
     public delegate void UploadProgressHandler(long uploadedBytes, long totalBytes);
+
+    // a block's answer: its context, checksum and the bytes of the file up to its end
+    public class ResumeContext
+    {
+        public string Ctx { get; set; }
+        public string Checksum { get; set; }
+        public long Offset { get; set; }
+        public string Host { get; set; }
+    }
+
+    // the record file of a chunked upload: the blocks done so far and their contexts
+    public class ResumeInfo
+    {
+        public long FileSize { get; set; }
+        public int BlockIndex { get; set; }
+        public int BlockCount { get; set; }
+        public string[] Contexts { get; set; }
+    }
 }
 
 namespace Qiniu.IO
@@ -51,7 +72,7 @@ namespace Qiniu.IO
         public HttpResult UploadFile(string localFile, string saveKey, string token)
         {
             long size = File.Exists(localFile) ? new FileInfo(localFile).Length : 0;
-            return Uploader.Upload(localFile, saveKey, token, size > putThreshold ? Uploader.BlockSize : Math.Max(size, 1), progress);
+            return Uploader.Upload(localFile, saveKey, token, size > putThreshold ? Uploader.BlockSize : Math.Max(size, 1), progress, size > putThreshold, null);
         }
     }
 
@@ -63,7 +84,7 @@ namespace Qiniu.IO
 
         public HttpResult UploadFile(string localFile, string saveKey, string token, string recordFile, UploadProgressHandler progress)
         {
-            return Uploader.Upload(localFile, saveKey, token, (long)chunkUnit * 1024, progress);
+            return Uploader.Upload(localFile, saveKey, token, (long)chunkUnit * 1024, progress, true, recordFile);
         }
     }
 
@@ -71,18 +92,49 @@ namespace Qiniu.IO
     {
         internal const int BlockSize = 4 * 1024 * 1024;
 
-        internal static HttpResult Upload(string localFile, string saveKey, string token, long chunk, UploadProgressHandler progress)
+        internal static HttpResult Upload(string localFile, string saveKey, string token, long chunk, UploadProgressHandler progress, bool chunked, string recordFile)
         {
             if (string.IsNullOrEmpty(localFile) || !File.Exists(localFile))
                 return new HttpResult { Code = -1, Text = "", RefText = "file not found: " + localFile };
             if (string.IsNullOrEmpty(token))
                 return new HttpResult { Code = 401, Text = "{\"error\":\"bad token\"}", RefText = "bad token" };
             byte[] data = File.ReadAllBytes(localFile);
+            if (chunked) return UploadBlocks(data, saveKey, chunk, progress, recordFile);
             for (long sent = Math.Min(chunk, data.Length); ; sent = Math.Min(sent + chunk, data.Length))
             {
                 progress?.Invoke(sent, data.Length);
                 if (sent >= data.Length) break;
             }
+            return Done(data, saveKey);
+        }
+
+        // block by block from where the record file says the upload stopped; each block's answer read, the record kept after it
+        static HttpResult UploadBlocks(byte[] data, string saveKey, long chunk, UploadProgressHandler progress, string recordFile)
+        {
+            int count = (int)Math.Max(1, (data.Length + chunk - 1) / chunk);
+            ResumeInfo info = null;
+            if (recordFile != null && File.Exists(recordFile) && JsonHelper.JsonDeserializer.Deserialize(File.ReadAllText(recordFile), out info) && info.FileSize != data.Length)
+                info = null;
+            info ??= new ResumeInfo { FileSize = data.Length, BlockCount = count, Contexts = new string[count] };
+            using (SHA1 sha1 = SHA1.Create())
+                for (; info.BlockIndex < count; info.BlockIndex++)
+                {
+                    int start = (int)(info.BlockIndex * chunk), length = (int)Math.Min(chunk, data.Length - start);
+                    string sum = Convert.ToBase64String(sha1.ComputeHash(data, start, length));
+                    string answer = "{\"ctx\":\"" + sum + ":" + info.BlockIndex + "\",\"checksum\":\"" + sum + "\",\"offset\":" + (start + length) + ",\"host\":\"http://upload.qiniup.com\"}";
+                    if (!JsonHelper.JsonDeserializer.Deserialize(answer, out ResumeContext context) || context.Offset != start + length)
+                        return new HttpResult { Code = 599, Text = "", RefText = "bad block answer: " + answer };
+                    info.Contexts[info.BlockIndex] = context.Ctx;
+                    if (recordFile != null) File.WriteAllText(recordFile, JsonHelper.JsonSerializer.Serialize(new ResumeInfo
+                        { FileSize = info.FileSize, BlockIndex = info.BlockIndex + 1, BlockCount = count, Contexts = info.Contexts }));
+                    progress?.Invoke(context.Offset, data.Length);
+                }
+            if (recordFile != null) File.Delete(recordFile);
+            return Done(data, saveKey);
+        }
+
+        static HttpResult Done(byte[] data, string saveKey)
+        {
             string hash = Etag(data);
             string key = saveKey ?? hash;
             return new HttpResult { Code = 200, Text = "{\"hash\":\"" + hash + "\",\"key\":\"" + key.Replace("\\", "\\\\").Replace("\"", "\\\"") + "\"}", RefText = "" };

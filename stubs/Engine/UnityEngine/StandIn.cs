@@ -32,6 +32,8 @@ namespace UnityEngine
             ["ChordLibraryScene"] = new[] { "Guide:ChordLibraryGuide", "SimulateFingerboard:SimulateFingerboardEntranceCtr" }, ["StavePractice"] = new[] { "StaveGuide:StaveGuide", "BITVideoPlayer:BITVideoPlayer" },
             ["AIGamePractice"] = new[] { "ObjectPool:AIObjectPool", "GameObjectPool:AIGameObjectPool", "LyricsPool:LyricsPool" },
             ["CourseList"] = new[] { "/SelectTeacherPanle:SelectTeacherPanle" }, ["TextItem"] = new[] { "NameText:Text" },
+            // the LED panel's buttons, one a string and fret ("string-fret") of the ukulele's four strings and first four frets
+            ["BLEMessageSetting"] = Enumerable.Range(0, 16).Select(i => "beatContainerObj/" + (i / 4 + 1) + "-" + (i % 4 + 1) + ":Image").ToArray(),
         };
 
         // inspector lists and arrays ("Class.field") that a scene fills with that many objects, which the code indexes
@@ -130,6 +132,7 @@ namespace UnityEngine
             ["testVideo.resumeButton"] = "OnResume", ["testVideo.clearButton"] = "OnClear", ["testVideo.changeButton"] = "OnChange",
             ["AVProTest.mediaPlayer"] = "OnVideoEvent", ["AVProTest.playButton"] = "play", ["AVProTest.pauseButton"] = "pause",
             ["AVProTest.seekButton"] = "seek", ["AVProTest.slider:Slider"] = "onSliderValueChange",
+            ["BITDemoEditor.Slider:Slider"] = "OnSliderValueChanged", ["BITDemoEditor.OkButton"] = "OnOkButtonClick",
         };
 
         // where fields' objects lie under their owner's object when the code relies on it ("Class.field" = parent path)
@@ -290,7 +293,15 @@ namespace UnityEngine
         {
             foreach (string[] held in (SceneObjects.TryGetValue(name, out string[] objects) ? objects : new string[0]).Select(o => o.Split(':')))
                 (held[0].StartsWith("/") ? new GameObject(held[0].Substring(1)) { standIn = true, sceneHandle = root.sceneHandle }.transform
-                    : MakeChild(root.transform, held[0])).gameObject.AddComponent(ScriptType(held[1]));
+                    : MakePath(root.transform, held[0])).gameObject.AddComponent(ScriptType(held[1]));
+        }
+
+        // the object at a path under another, made where missing
+        static Transform MakePath(Transform at, string path)
+        {
+            foreach (string part in path.Split('/'))
+                at = at.Cast<Transform>().FirstOrDefault(child => child.name == part) ?? MakeChild(at, part);
+            return at;
         }
 
         internal static GameObject Prefab(string path)
@@ -449,8 +460,7 @@ namespace UnityEngine
         static object ButtonAt(Transform at, string path)
         {
             string[] typed = path.Split(':');
-            foreach (string part in typed[0].Split('/'))
-                at = at.Cast<Transform>().FirstOrDefault(child => child.name == part) ?? MakeChild(at, part);
+            at = MakePath(at, typed[0]);
             Type type = typed.Length > 1 ? ScriptType(typed[1]) : typeof(UI.Button);
             Component held = at.gameObject.GetComponentNoCreate(type) ?? SceneComponent(at.gameObject, type);
             return typed.Length > 1 ? held : at.gameObject;
