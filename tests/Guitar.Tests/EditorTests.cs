@@ -326,8 +326,10 @@ public class EditorTests : AppTest
         Assert.True(RunUntil(() => Find<BLEMessageSetting>() != null));
         BLEMessageSetting panel = Find<BLEMessageSetting>();
         Assert.Equal("设备已连接", panel.StatusText.text);
+        int before = guitar.LedCommands.Count;
         foreach (string beat in new[] { "1-2", "3-4", "1-2", "2-1" }) Click(panel.beatContainerObj.transform.Find(beat).gameObject);
-        Assert.Equal(new[] { "[1,2]", "[1,2,3,4]", "[3,4]", "[3,4,2,1]" }, guitar.LedCommands.Select(c => c.Split(' ')[2]));
+        Assert.Equal(new[] { "TurnOnLight 4 [1,2]", "TurnOnLight 4 [1,2,3,4]", "TurnOnLight 4 [3,4]", "TurnOnLight 4 [3,4,2,1]" },
+            guitar.LedCommands.Skip(before).Select(c => string.Join(" ", c.Split(' ').Take(3))));
         Assert.Equal(Color.white, panel.beatContainerObj.transform.Find("3-4").GetComponent<Image>().color);
         Assert.Equal(Color.grey, panel.beatContainerObj.transform.Find("1-2").GetComponent<Image>().color);
         Click(panel.confirmObj);
