@@ -2092,7 +2092,7 @@ public class BITMakerL : MonoBehaviour, ICanvasRaycastFilter
         }
         else
         {
-            PlayerPrefs.SetString("recordPath", videoRecordPath);
+            PlayerPrefs.SetString("recordPath", videoPath);
             PlayerPrefs.SetString("bitJSON", currentSavedJson);
             PlayerPrefs.SetInt("preViewMode", 1);
             if (audioListener != null)

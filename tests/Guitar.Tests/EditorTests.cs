@@ -54,6 +54,9 @@ public class EditorTests : AppTest
         ChordScroll chords = Find<ChordScroll>();
         Assert.True(chords.gameObject.activeInHierarchy);
         Assert.False(editor.transform.Find("ControlLayer/Menu").gameObject.activeSelf);
+        Click(chords.transform.Find("ItemOperate(Clone)/recognizeObj").gameObject);
+        Tap(editor, "RecognizeSetting/StudentRecognize"); // the student's playing is recognised from here
+        Assert.True(editor.transform.Find("ControlLayer/VideoControl/VideoSeekSlider/LockAreaImg").gameObject.activeSelf); // locked since the show
         Tap(editor, "VideoControl/VideoPlayRadioButton");
         Assert.True(RunUntil(() => Ms(editor) >= 7000));
         Click(chords.transform.Find("ItemOperate(Clone)/removeObj").gameObject); // hidden at 7 s: the video stops
@@ -74,9 +77,10 @@ public class EditorTests : AppTest
         Assert.True(RunUntil(() => Toast == "保存成功!"));
         JSONNode saved = Saved("/v3/lessons/10001");
         BITEvent[] events = BITParse.BITParse.ParseEvents(saved.ToString(), out var resources);
-        Assert.Equal(new[] { "Show 101 1000", "Hidden 101 4000", "Show 102 5000", "Hidden 102 " + hidden, "BranchTimeline 103 " + (hidden + 1) },
+        Assert.Equal(new[] { "Show 101 1000", "Hidden 101 4000", "Show 102 5000", "Recognize 102 5010", "Hidden 102 " + hidden, "BranchTimeline 103 " + (hidden + 1) },
             events.Select(e => e.type.ToString().Substring(13) + " " + e.resourceId + " " + e.absoluteTime));
-        BITEvent_BranchTimeline practice = (BITEvent_BranchTimeline)events[4].obj;
+        Assert.Equal(1, ((BITEvent_SetRecognize)events[3].obj).isTurn);
+        BITEvent_BranchTimeline practice = (BITEvent_BranchTimeline)events[5].obj;
         Assert.Equal(new[] { 0, 0, 0, 0, 1, 0 }, practice.ruleArr);
         Assert.Equal(1, practice.limitTime);
 
@@ -355,5 +359,34 @@ public class EditorTests : AppTest
         GameObject beat = stave.contentNode.transform.Cast<Transform>().First(t => t.name == "ccNode-b-12").gameObject;
         Click(beat);
         Assert.Equal(stave.getBeatIndexOffsetTime(12), stave.curPlayTime);
+    }
+
+    // the editor opened without a route (the camera test's next scene): its built-in resources over the developers' video;
+    // its preview hands the lesson player the video and the events through the saved settings, and the player plays them
+    [Fact]
+    public void E2_WithoutARouteThePreviewGoesThroughTheSettings()
+    {
+        UnityEngine.SceneManagement.SceneManager.LoadScene("TestA");
+        Assert.True(RunUntil(() => Find<TestA>() != null));
+        Click(Find<TestA>(), "GoNextScene");
+        Assert.True(RunUntil(() => Find<BITMakerL>() != null && Find<BITMakerL>().transform.Find("ControlLayer/ResScroll/Viewport/Content").childCount == 7));
+        BITMakerL editor = Find<BITMakerL>();
+        Tap(editor, "VideoControl/VideoPlayRadioButton");
+        Tap(editor, "VideoControl/VideoPlayRadioButton");
+        Go(editor, "00:02:000");
+        Tap(editor, "Menu/MenuItemAddRes");
+        Pick(editor, "ResScroll", 10004); // the text about the ukulele, at 2 s
+        ScrollText text = Find<ScrollText>();
+        Tap(editor, "VideoControl/VideoPlayRadioButton");
+        Assert.True(RunUntil(() => Ms(editor) >= 3000));
+        Click(text.transform.Find("ItemOperate(Clone)/removeObj").gameObject);
+        Tap(editor, "Menu/MenuItemPreView");
+
+        Assert.Equal(Application.streamingAssetsPath + "/mp4/class.mp4", PlayerPrefs.GetString("recordPath"));
+        Assert.True(RunUntil(() => Find<BITPlayer>() != null));
+        BITPlayer player = Find<BITPlayer>();
+        Assert.True(RunUntil(() => Object.FindObjectsOfType<ScrollText>().Any(t => t.transform.IsChildOf(player.contentNode.transform)), 5));
+        Assert.InRange(player.mediaPlayer.Control.GetCurrentTimeMs(), 2000, 2100);
+        Assert.Equal(0, PlayerPrefs.GetInt("preViewMode")); // taken
     }
 }
