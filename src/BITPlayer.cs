@@ -156,7 +156,10 @@ public class BITPlayer : MonoBehaviour
                 res.obj.PlaybackData(evt, time, isPlay);
                 break;
             case BITEventType.BITEventType_BranchTimeline:
-                startBranch(index);
+                if (isPractice(evt))
+                {
+                    startBranch(index);
+                }
                 break;
             default:
                 res.obj.DoEvent(evt, time);
@@ -181,7 +184,7 @@ public class BITPlayer : MonoBehaviour
             {
                 dispatch(nextIndex, time, !userPaused);
             }
-            else if (nextIndex >= reached)
+            else if (nextIndex >= reached && isPractice(events[nextIndex]))
             {
                 skipped = true;
             }
@@ -191,11 +194,17 @@ public class BITPlayer : MonoBehaviour
 
     #region 练习
 
+    // 练习的开始；其后的“讲解结束”标记（subType 为识别）属于同一个练习
+    static bool isPractice(BITEvent e)
+    {
+        return e.type == BITEventType.BITEventType_BranchTimeline && ((BITEvent_BranchTimeline)e.obj).subType != BITEventType.BITEventType_Recognize;
+    }
+
     void startBranch(int index)
     {
         branchIndex = index;
         mediaPlayer.Pause();
-        bool isLast = index == System.Array.FindLastIndex(events, e => e.type == BITEventType.BITEventType_BranchTimeline);
+        bool isLast = index == System.Array.FindLastIndex(events, isPractice);
         transferPanel.showResouce(Singleton<ApplicationData>.Instance.instrumentType, resources[events[index].resourceId], isLast);
     }
 
