@@ -20,13 +20,10 @@ public static class Program
         }
         AppDomain.CurrentDomain.FirstChanceException += (sender, e) => { if (FromApp(e.Exception)) Print(e.Exception); };
         string start = args.Length > 0 ? args[0] : "AppLaunchScene";
-        SceneManager.LoadScene(start.StartsWith("unity://") ? "Default" : start);
+        // a route is what the phone's native app opens in the running app (UnityURLRouter), once the start has reached the home screen
+        route = start.StartsWith("unity://") ? start : null;
+        SceneManager.LoadScene(route != null ? "AppLaunchScene" : start);
         Step();
-        if (start.StartsWith("unity://")) // a route that the phone's native app opens in the app (UnityURLRouter)
-        {
-            UnitySingleton<AISceneManager>.Instance.Init();
-            new GameObject("UnityURLRouter").AddComponent<UnityURLRouter>().Open(start);
-        }
         string line;
         while ((line = Console.ReadLine()) != null && !EngineLoop.QuitRequested)
         {
@@ -102,9 +99,16 @@ public static class Program
 
     static bool FromApp(Exception e) { return e.TargetSite?.Module.Assembly == app; }
 
+    static string route;
+
     static void Step()
     {
         EngineLoop.Step();
+        if (route != null && SceneManager.GetActiveScene().name == "MainUIScene" && UnityURLRouter.Exists())
+        {
+            UnityURLRouter.CurrentRouter().Open(route);
+            route = null;
+        }
         for (; errorsSeen < EngineLoop.Errors.Count; errorsSeen++)
             if (!FromApp(EngineLoop.Errors[errorsSeen])) Print(EngineLoop.Errors[errorsSeen]);
     }
