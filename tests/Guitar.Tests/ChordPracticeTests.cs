@@ -90,8 +90,8 @@ public class ChordPracticeTests : MicTest
         Assert.True(RunUntil(() => result.activeSelf, 8));
         Assert.Equal("2", Progress(practice, "CurrentValueText").text);
         Assert.False(practice.transform.Find("ChordScrollFull").gameObject.activeSelf);
-        Assert.True(RunUntil(() => results.Count > 0, 7)); // "往下学" counts down, then the lesson goes on
-        Assert.Equal((true, true), results[0]);
+        Click(result.transform.Find("nextButton").gameObject); // "往下学" (else it counts down): the lesson goes on
+        Assert.Equal((true, true), results.Single());
     }
 
     [Fact]

@@ -94,6 +94,7 @@ namespace UnityEngine
             ["StavePractice.controlContentNode/settingContentNode/cycleSettingPanel/cycleStartNumberInput:NumberInput"] = "OnCycleBeginNumberChanged",
             ["StavePractice.controlContentNode/settingContentNode/cycleSettingPanel/cycleEndNumberInput:NumberInput"] = "OnCycleEndNumberChanged",
             ["ChordAlertPanel.closeButton"] = "OnClickClose",
+            ["ChordPractice.resultPanel/againButton"] = "OnPlayAgainClick", ["ChordPractice.resultPanel/nextButton"] = "OnPlayNextClick",
             ["StaveVerticalScene._playButton"] = "OnPlayButtonClick", ["StaveVerticalScene.resetButtonObj"] = "OnResetButtonClick",
             ["StaveVerticalScene._speedSlider"] = "OnSpeedValueChange", ["StaveVerticalScene._topPanel/backButton"] = "OnBackButtonClick",
             ["StaveVerticalScene._topPanel/speedButton"] = "OnSpeedButtonClick", ["StaveVerticalScene._topPanel/shareButton"] = "OnShareButtonClick",
