@@ -10,7 +10,7 @@ using Xunit;
 using Object = UnityEngine.Object;
 
 // C: the course tab, lesson lists and downloads, the loader scene, practices, the music library, demo play and the pass-course tool
-public class CourseTests : AppTest
+public class CourseTests : MicTest
 {
     static string Active() { return SceneManager.GetActiveScene().name; }
     static string[] Texts<T>(Func<T, Text> text) where T : Component { return Object.FindObjectsOfType<T>().Select(i => text(i).text).ToArray(); }
@@ -366,6 +366,22 @@ public class CourseTests : AppTest
         Click(Find<DemoPlayPanel>().transform.Find("CloseButton").gameObject);
         EngineLoop.Step();
         Assert.Null(Find<DemoPlayPanel>());
+    }
+
+    // the latency calibration (opened by no code: by its name) copies its click from the streaming assets, plays it and keeps
+    // the delay until the microphone hears it
+    [Fact]
+    public void C7_TheCalibrationHearsItsClickAndKeepsTheDelay()
+    {
+        Mic(5, t => t >= 1 && t < 1.2 ? 0.5 * Math.Sin(2 * Math.PI * 1000 * t) : 0);
+        SceneManager.LoadScene("CalibratePanel");
+        EngineLoop.Step();
+        CalibratePanel panel = Find<CalibratePanel>();
+        Assert.True(RunUntil(() => File.Exists(Path.Combine(dataPath, "mp3", "test.mp3"))));
+        Click(panel.buttonObj);
+        Assert.Equal("正在校准，请稍等片刻...", panel.descText.text);
+        Assert.True(RunPaced(() => panel.descText.text == "校准完成，正在进入...", 5));
+        Assert.InRange(Singleton<ApplicationData>.Instance.android_audio_delay, 300f, 1000f);
     }
 
     [Fact]
