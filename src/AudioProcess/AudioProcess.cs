@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq.Expressions;
 using System.Runtime.InteropServices;
 
 namespace AudioProcess
@@ -162,6 +163,7 @@ namespace AudioProcess
                 setChordCallBack(onChordToneLocal);
                 return;
             }
+            handler = guarded(handler);
             if (handler == null)
             {
                 callbacks.Remove(mode);
@@ -191,8 +193,8 @@ namespace AudioProcess
 
         public static void setChordCallBack(ChordToneCallBackDelegate callBack)
         {
-            chordToneCallback = callBack;
-            audioProcess_setChordToneCallback(callBack == null ? IntPtr.Zero : Marshal.GetFunctionPointerForDelegate(callBack));
+            chordToneCallback = (ChordToneCallBackDelegate)guarded(callBack);
+            audioProcess_setChordToneCallback(callBack == null ? IntPtr.Zero : Marshal.GetFunctionPointerForDelegate(chordToneCallback));
         }
 
         [AOT.MonoPInvokeCallback(typeof(ChordToneCallBackDelegate))]
@@ -206,10 +208,24 @@ namespace AudioProcess
             }
         }
 
+        // 原生库调用的回调：托管异常穿不过原生栈帧（进程会中止），在回调边上记下，如 Unity 记下原生回调中的异常，帧循环照常
+        private static Delegate guarded(Delegate handler)
+        {
+            if (handler == null)
+            {
+                return null;
+            }
+            ParameterExpression[] args = Array.ConvertAll(handler.GetType().GetMethod("Invoke").GetParameters(), p => Expression.Parameter(p.ParameterType, p.Name));
+            ParameterExpression e = Expression.Parameter(typeof(Exception), "e");
+            Expression body = Expression.TryCatch(Expression.Invoke(Expression.Constant(handler), args),
+                Expression.Catch(e, Expression.Call(typeof(UnityEngine.Debug).GetMethod("LogException", new[] { typeof(Exception) }), e)));
+            return Expression.Lambda(handler.GetType(), body, args).Compile();
+        }
+
         public static void setRecordVolumeCallback(RecordVolumeDelegate callBack)
         {
-            recordVolumeCallback = callBack;
-            audioProcess_setRecordVolumeCallback(callBack == null ? IntPtr.Zero : Marshal.GetFunctionPointerForDelegate(callBack));
+            recordVolumeCallback = (RecordVolumeDelegate)guarded(callBack);
+            audioProcess_setRecordVolumeCallback(callBack == null ? IntPtr.Zero : Marshal.GetFunctionPointerForDelegate(recordVolumeCallback));
         }
 
         /// <summary>

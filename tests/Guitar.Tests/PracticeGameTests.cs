@@ -53,4 +53,20 @@ public class PracticeGameTests : MicTest
         Assert.True(GameObject.Find("ScorePractice/PracticeMenuPanel").activeInHierarchy);
         Assert.Empty(EngineLoop.Errors);
     }
+
+    // all the song's chords sounding at once: the first level passes at once, and the exceptions that the level's code throws in
+    // the recognition callbacks after it (its next chord past the strip's end) are logged while the game goes on to the timed level
+    [Fact]
+    public void G3_AllChordsSoundingPassTheFirstLevelAndTheGameGoesOn()
+    {
+        int[] all = C_Am_F_G.SelectMany(c => c).Distinct().ToArray();
+        Mic(40, t => Strum(all, t));
+        OpenGuide();
+        Assert.True(RunPaced(() => Result != null, 10));
+        Assert.Equal("successSp", Result.transform.Find("center/simpleResultImg").GetComponent<Image>().sprite.name);
+        PracticeResultPanel result = Result;
+        Click(result.transform.Find("buttom/again").gameObject); // 下一关
+        Assert.True(RunPaced(() => result.gameObject.activeSelf, 35));
+        Assert.Equal("successSp", result.transform.Find("center/simpleResultImg").GetComponent<Image>().sprite.name);
+    }
 }
