@@ -19,6 +19,23 @@ public class LauncherTests : AppTest
         Assert.Equal("test2.ralvebex", UnityURLRouter.CurrentRouter().GetCurrentParams("ralvebexName"));
     }
 
+    // the scene's game toggle, turned on before a score is tapped, opens the score in the tab game; a route typed in the field opens
+    [Fact]
+    public void LauncherOpensAScoreInTheGameAndATypedRoute()
+    {
+        Router().Open("unity://ralvebexList");
+        Assert.True(RunUntil(() => Active() == "MIDITest" && GameObject.Find("mainScrollView/Viewport/Content/songbie.ralvebex") != null));
+        Click(GameObject.Find("gameToggle"));
+        Click(GameObject.Find("mainScrollView/Viewport/Content/songbie.ralvebex"));
+        Assert.True(RunUntil(() => Active() == "GameScene" && GameManager.Instance != null, 20));
+
+        UnityURLRouter.CurrentRouter().Open("unity://ralvebexList");
+        Assert.True(RunUntil(() => Active() == "MIDITest"));
+        Assert.True(UnityEngine.EventSystems.UserInput.Type(GameObject.Find("UrlInputField"), "unity://tool/tuner"));
+        Click(GameObject.Find("goButton"));
+        Assert.True(RunUntil(() => Active() == "TunerLand"));
+    }
+
     // its Stop button opens the lesson list, which lists in its own scene the lesson kept on this machine
     [Fact]
     public void LauncherOpensTheLessonList()

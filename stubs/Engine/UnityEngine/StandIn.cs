@@ -31,7 +31,7 @@ namespace UnityEngine
         {
             ["ChordLibraryScene"] = new[] { "Guide:ChordLibraryGuide", "SimulateFingerboard:SimulateFingerboardEntranceCtr" }, ["StavePractice"] = new[] { "StaveGuide:StaveGuide", "BITVideoPlayer:BITVideoPlayer" },
             ["AIGamePractice"] = new[] { "ObjectPool:AIObjectPool", "GameObjectPool:AIGameObjectPool", "LyricsPool:LyricsPool" },
-            ["CourseList"] = new[] { "/SelectTeacherPanle:SelectTeacherPanle" }, ["TextItem"] = new[] { "NameText:Text" },
+            ["CourseList"] = new[] { "/SelectTeacherPanle:SelectTeacherPanle" }, ["MIDITest"] = new[] { "/gameToggle:Toggle", "/UrlInputField:InputField" }, ["TextItem"] = new[] { "NameText:Text" },
             // the LED panel's buttons, one a string and fret ("string-fret") of the ukulele's four strings and first four frets
             ["BLEMessageSetting"] = Enumerable.Range(0, 16).Select(i => "beatContainerObj/" + (i / 4 + 1) + "-" + (i % 4 + 1) + ":Image").ToArray(),
         };
