@@ -174,7 +174,7 @@ public class EditorTests : AppTest
     }
 
     // the recorder on its own resources (no lesson): events timed by the clock while it records; a practice's mark removed;
-    // the recording saved into out.json
+    // the recording saved into out.json; its preview without the camera's video
     [Fact]
     public void E1_E2_TheRecorderRecordsOnItsClockAndSavesOutJson()
     {
@@ -213,6 +213,11 @@ public class EditorTests : AppTest
         Assert.InRange(events[0].absoluteTime, 200, 2000);
         Assert.InRange(events[1].absoluteTime - events[0].absoluteTime, 200, 2000);
         Assert.Equal(new[] { 0, 2, 0 }, ((BITEvent_BranchTimeline)events[1].obj).ruleArr);
+
+        Tap(recorder, "Menu/MenuItemSave");
+        Tap(recorder, "SaveUI/Preview"); // the camera wrote no video: the player says so and goes back
+        Assert.True(RunUntil(() => Toast == "课件视频都没有！"));
+        Assert.True(RunUntil(() => UnityEngine.SceneManagement.SceneManager.GetActiveScene().name == "BITRecorder"));
     }
 
     // a material (demo 1636, its score and video): the video's offset is where the score starts playing; saved to the material

@@ -144,6 +144,7 @@ namespace RenderHeads.Media.AVProVideo
                     if (loading) return;
                     if (failed)
                     {
+                        if (stage++ == 0) return; // the failure reaches the events a frame after the open, as the opening thread reports it
                         opened = false;
                         player.Fire(MediaPlayerEvent.EventType.Error, ErrorCode.LoadFailed);
                         return;
