@@ -54,13 +54,16 @@ public class PracticeGameTests : MicTest
         Assert.Empty(EngineLoop.Errors);
     }
 
-    // all the song's chords sounding at once: the first level passes at once, and the exceptions that the level's code throws in
-    // the recognition callbacks after it (its next chord past the strip's end) are logged while the game goes on to the timed level
+    // all the song's chords sounding at once: each level passes up to the last. The exceptions that the first level's code throws
+    // in the recognition callbacks as the second level starts are logged while the game goes on: the first level's strip keeps
+    // stepping after its result, its last step ends after the second level's start and moves that level's check on to the second
+    // chord, whose cell the stand-in's narrow strip has not laid out. The third level judges each chord as it crosses the strip's
+    // judge line, which the code measures in world units of 100 pixels
     [Fact]
-    public void G3_AllChordsSoundingPassTheFirstLevelAndTheGameGoesOn()
+    public void G3_AllChordsSoundingPassEachLevel()
     {
         int[] all = C_Am_F_G.SelectMany(c => c).Distinct().ToArray();
-        Mic(40, t => Strum(all, t));
+        Mic(75, t => Strum(all, t));
         OpenGuide();
         Assert.True(RunPaced(() => Result != null, 10));
         Assert.Equal("successSp", Result.transform.Find("center/simpleResultImg").GetComponent<Image>().sprite.name);
@@ -68,5 +71,14 @@ public class PracticeGameTests : MicTest
         Click(result.transform.Find("buttom/again").gameObject); // 下一关
         Assert.True(RunPaced(() => result.gameObject.activeSelf, 35));
         Assert.Equal("successSp", result.transform.Find("center/simpleResultImg").GetComponent<Image>().sprite.name);
+
+        Click(result.transform.Find("buttom/again").gameObject); // 下一关: the chords scroll by at the song's tempo
+        Assert.True(RunPaced(() => result.gameObject.activeSelf, 30));
+        Assert.Equal("successSp", result.transform.Find("center/normalResult/titleImg").GetComponent<Image>().sprite.name);
+        string[] rows = result.GetComponentsInChildren<Text>().Where(t => t.name == "leftLb").Select(t => t.text).ToArray();
+        Assert.Contains(rows, r => r == "F 和弦准确率" || r == "G 和弦准确率"); // judged past the first two (one can be lost: a judgement
+        // that comes back after its chord's time counts for the next chord)
+        Click(result.transform.Find("buttom/again").gameObject); // 下一关
+        Assert.Equal("第四关", TextAt(Panel + "cuttimepanel/title"));
     }
 }

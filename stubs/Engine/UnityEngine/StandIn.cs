@@ -222,6 +222,8 @@ namespace UnityEngine
             ["BITRecorder/ControlLayer/TimeLineBar:RectTransform.sizeDelta"] = new Vector2(1000f, 40f),
             ["BITMakerL/ControlLayer/VideoControl/VideoSeekSlider/Handle Slide Area:RectTransform.sizeDelta"] = new Vector2(1000f, 40f), // the timeline's length
             ["TextItem/NameText:RectTransform.anchoredPosition"] = new Vector2(20f, -10f), // a resource row's name, from its upper left corner
+            ["ScorePractice/practiceGamePanel:RectTransform.localScale"] = new Vector3(0.01f, 0.01f, 0.01f), // 100 px a world unit, as the chord strip's judge line measures
+            ["ScorePractice/practiceResultPanel/center/normalResult/detailedBg/Scroll View:RectTransform.sizeDelta"] = new Vector2(600f, 400f), // the rows of all the song's chords
         };
 
         // the art that a prefab holds as sprites of its named children, which the code looks up by name ("x{0-9}": x0 ... x9)
