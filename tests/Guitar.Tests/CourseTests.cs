@@ -12,7 +12,6 @@ using Object = UnityEngine.Object;
 // C: the course tab, lesson lists and downloads, the loader scene, practices, the music library, demo play and the pass-course tool
 public class CourseTests : MicTest
 {
-    static string Active() { return SceneManager.GetActiveScene().name; }
     static string[] Texts<T>(Func<T, Text> text) where T : Component { return Object.FindObjectsOfType<T>().Select(i => text(i).text).ToArray(); }
     string LessonFile(string lessonId, string name) { return Path.Combine(dataPath, "lessons", lessonId, name); }
     int Asked(string path) { return server.Requests.Count(r => r.Path == path); }
@@ -237,14 +236,6 @@ public class CourseTests : MicTest
     }
 
     // C4: the loader as the routes open it (redirect by route host or scene name)
-    static UnityURLRouter Router()
-    {
-        SceneManager.LoadScene("Default");
-        EngineLoop.Step();
-        UnitySingleton<AISceneManager>.Instance.Init();
-        return new GameObject("UnityURLRouter").AddComponent<UnityURLRouter>();
-    }
-
     [Fact]
     public void C4_TheLoaderDownloadsALessonWithItsProgressAndHandsItsFilesOnToThePlayer()
     {

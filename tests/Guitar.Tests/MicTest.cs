@@ -35,7 +35,7 @@ public abstract class MicTest : AppTest
     }
 
     // frames at the phone's pace, so that the game's clock and the microphone's (real time) agree
-    protected static bool RunPaced(Func<bool> condition, float seconds)
+    protected static bool RunPaced(Func<bool> condition, float seconds = 10f)
     {
         var clock = System.Diagnostics.Stopwatch.StartNew();
         for (int frame = 1; frame * UnityEngine.EngineLoop.FrameTime < seconds; frame++)

@@ -8,8 +8,6 @@ using Xunit;
 // S3: unity://host?query routes open scenes additively with their parameters; back pops the scene stack
 public class NavigationTests : AppTest
 {
-    static string Active() { return SceneManager.GetActiveScene().name; }
-
     // (the stave's sprite set, made while the tuner loads, is kept hidden by the app)
     static bool AllActive(string scene, bool active)
     {

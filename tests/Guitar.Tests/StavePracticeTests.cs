@@ -1,8 +1,6 @@
 using System;
-using System.Diagnostics;
 using System.IO;
 using System.Linq;
-using System.Threading;
 using SimpleJSON;
 using UnityEngine;
 using UnityEngine.EventSystems;
@@ -20,19 +18,6 @@ public class StavePracticeTests : MicTest
     static bool Shown(string path) { return GameObject.Find(path) != null && GameObject.Find(path).activeInHierarchy; }
     GuitarServer.Request Sent(string path) { return server.Requests.LastOrDefault(r => r.Path == path); }
 
-    // frames at the phone's pace: the stave's clock and the microphone's (real time) go together
-    static bool RunPaced(Func<bool> condition, float seconds = 10f)
-    {
-        var clock = Stopwatch.StartNew();
-        for (int frame = 1; clock.Elapsed.TotalSeconds < seconds; frame++)
-        {
-            if (condition()) return true;
-            EngineLoop.Step();
-            int ahead = (int)(frame * EngineLoop.FrameTime * 1000 - clock.ElapsedMilliseconds);
-            if (ahead > 0) Thread.Sleep(ahead);
-        }
-        return condition();
-    }
 
     // a short song at 240 a minute (a quarter: 0.25 s): E4, a rest, C4, A3 and a closing rest, on the guitar's first three strings
     const string Song = "ralvebex 1\ntitle 短歌\ntempo 240\ntrack Guitar\ninstrument 25\nstrings 6\n"
