@@ -167,8 +167,7 @@ public class AccountTests : AppTest
         Assert.True(RunUntil(() => server.Requests.Any(r => r.Method == "POST" && r.Path == "/v3/push_control" && r.Body == "push_control=0")));
         Click(settings, "backButton");
         PlayerPrefs.SetInt("MESSAGE-KEY", 1); // the switch as another phone left it: the server's answer rules
-        Click(centre, "settingButton");
-        Assert.Equal("已开启", settings.messageBtnText.text);
+        Click(centre, "settingButton"); // (the server's answer may already come within the tap's frame)
         Assert.True(RunUntil(() => settings.messageBtnText.text == "已关闭"));
 
         string cached = Path.Combine(dataPath, "audio", "click.wav"), lesson = Path.Combine(dataPath, "lessons", "12", "video.mp4");

@@ -123,13 +123,6 @@ public class HomeTests : AppTest
         Assert.True(EngineLoop.QuitRequested);
     }
 
-    // the URL router that the app's launch scene makes
-    static UnityURLRouter Router()
-    {
-        UnitySingleton<AISceneManager>.Instance.Init();
-        return new GameObject("UnityURLRouter").AddComponent<UnityURLRouter>();
-    }
-
     [Fact]
     public void H2_TheBannerCardsAndProgressComeFromTheServerAndTheirButtonsSwitchTabs()
     {
