@@ -179,6 +179,12 @@ public class StavePracticeTests : MicTest
     public void P2_TheVerticalStavePlaysJudgesSeeksAndSharesItsScreen()
     {
         OpenSong();
+        Singleton<UserHelper>.Instance.LogOut(); // a guest is asked to log in, over the practice
+        Click("StavePractice/_verticalModeButton");
+        Assert.Equal("登录后才可使用竖版曲谱哦～", Toast);
+        Assert.Same(Find<StavePractice>().transform.parent, Find<LoginPanel>().transform.parent);
+        Assert.Equal("StavePractice", Active());
+        Singleton<UserHelper>.Instance.SetLoginData(new UserData { uid = 1001, token = "t" });
         Click("StavePractice/_verticalModeButton");
         const string cells = "StaveVertical/_staveLayer/scrollViewObj/scrollContentObj/";
         Assert.True(RunUntil(() => Active() == "StaveVertical" && GameObject.Find(cells + "staveVerticalCell-0") != null, 15));

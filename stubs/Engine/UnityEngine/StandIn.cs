@@ -25,6 +25,10 @@ namespace UnityEngine
             ["BranchTimelineLayer"] = new[] { "BITBranchTimelineLayer" }, ["Prefabs/Tuner/TunerLand"] = new[] { "TunerLand" },
         };
 
+        // scenes whose root class stands under a root object `Canvas` of the scene, which its code reaches as its parent; the tables'
+        // paths start below that object (it holds no UI component: the class's stave holds meshes)
+        public static readonly HashSet<string> UnderCanvas = new HashSet<string> { "StavePractice" };
+
         // objects of a scene or prefab that carry an app class under a name of their own ("path:Class"; a field of the root of that class holds it;
         // "/Name:Class" a root object of its own beside the scene's root)
         public static readonly Dictionary<string, string[]> SceneObjects = new Dictionary<string, string[]>
@@ -271,6 +275,8 @@ namespace UnityEngine
             string[] classes = SceneRoots.TryGetValue(sceneName, out string[] names) ? names : new[] { sceneName };
             GameObject root = new GameObject(sceneName) { standIn = true, sceneHandle = scene };
             root.SetActiveRaw(false);
+            if (UnderCanvas.Contains(sceneName))
+                root.transform.SetParentRaw(new GameObject("Canvas") { sceneHandle = scene }.transform); // (holds nothing the code asks of it)
             Hold(root, sceneName);
             foreach (string c in classes)
             {
@@ -336,7 +342,7 @@ namespace UnityEngine
             GameObject go = new GameObject(name) { standIn = true, sceneHandle = parent.gameObject.sceneHandle };
             go.transform.SetParentRaw(parent);
             string path = name;
-            for (Transform t = parent; t != null; t = t.parent) path = t.gameObject.name + "/" + path;
+            for (Transform t = parent; t != null && !(t.parent == null && t.gameObject.name == "Canvas"); t = t.parent) path = t.gameObject.name + "/" + path;
             if (Hidden.Contains(path)) go.SetActiveRaw(false);
             foreach (string typed in Values.Keys.Where(k => k.StartsWith(path + ":")).Select(k => k.Substring(0, k.LastIndexOf('.'))).Distinct().ToArray())
                 SetValues(typed, typed.EndsWith(":RectTransform") ? go.transform : go.GetComponent(ScriptType(typed.Substring(path.Length + 1))));
@@ -346,7 +352,8 @@ namespace UnityEngine
 
         internal static GameObject MakeSceneObject(string[] path)
         {
-            GameObject root = GameObject.AllInScenes().FirstOrDefault(g => g.transform.parent == null && g.name == path[0] && g.activeInHierarchy && !OfAnotherScene(g));
+            GameObject root = GameObject.AllInScenes().FirstOrDefault(g => (g.transform.parent == null || g.transform.parent.parent == null && g.transform.parent.name == "Canvas")
+                && g.name == path[0] && g.activeInHierarchy && !OfAnotherScene(g));
             if (root == null) root = new GameObject(path[0]) { standIn = true, sceneHandle = making ?? SceneManager.GetActiveScene() };
             root.standIn = true;
             return path.Length == 1 ? root : root.transform.Find(string.Join("/", path.Skip(1))).gameObject;
