@@ -14,15 +14,6 @@ public class NavigationTests : AppTest
         return SceneManager.GetSceneByName(scene).GetRootGameObjects().Where(go => go.name != "StaveSpriteSet").All(go => go.activeSelf == active);
     }
 
-    // the scene managers as AppLaunchScene joins them, over a first scene that stands for the one the routes start from
-    static void StartRouter()
-    {
-        SceneManager.LoadScene("Default");
-        EngineLoop.Step();
-        UnitySingleton<AISceneManager>.Instance.Init();
-        new GameObject("UnityURLRouter").AddComponent<UnityURLRouter>();
-    }
-
     // S3: the home screen's tuner button opens unity://tool/tuner with the instrument; back returns to the home screen
     [Fact]
     public void TunerRouteFromHomeThenBack()
@@ -52,7 +43,7 @@ public class NavigationTests : AppTest
     [InlineData("tool/tuner?instrument_type=guitar", "Default")]
     public void UrlHostOpensItsSceneWithTheQuery(string url, string scene)
     {
-        StartRouter();
+        Router();
         UnityURLRouter.CurrentRouter().Open(url);
         RunUntil(() => Active() != "Default", 0.5f);
 
@@ -68,7 +59,7 @@ public class NavigationTests : AppTest
     [Fact]
     public void BackAtTheBottomOfTheStack()
     {
-        StartRouter();
+        Router();
         UnityURLRouter.CurrentRouter().Open("unity://tool/tuner");
         Assert.True(RunUntil(() => Active() == "TunerLand"));
 

@@ -342,7 +342,7 @@ namespace UnityEngine
             GameObject go = new GameObject(name) { standIn = true, sceneHandle = parent.gameObject.sceneHandle };
             go.transform.SetParentRaw(parent);
             string path = name;
-            for (Transform t = parent; t != null && !(t.parent == null && t.gameObject.name == "Canvas"); t = t.parent) path = t.gameObject.name + "/" + path;
+            for (Transform t = parent; t != null && !RootCanvas(t); t = t.parent) path = t.gameObject.name + "/" + path;
             if (Hidden.Contains(path)) go.SetActiveRaw(false);
             foreach (string typed in Values.Keys.Where(k => k.StartsWith(path + ":")).Select(k => k.Substring(0, k.LastIndexOf('.'))).Distinct().ToArray())
                 SetValues(typed, typed.EndsWith(":RectTransform") ? go.transform : go.GetComponent(ScriptType(typed.Substring(path.Length + 1))));
@@ -350,10 +350,12 @@ namespace UnityEngine
             return go.transform;
         }
 
+        // a scene's root object `Canvas` (UnderCanvas, or a canvas made on demand): the tables' paths start below it
+        static bool RootCanvas(Transform t) { return t.parent == null && t.gameObject.name == "Canvas"; }
+
         internal static GameObject MakeSceneObject(string[] path)
         {
-            GameObject root = GameObject.AllInScenes().FirstOrDefault(g => (g.transform.parent == null || g.transform.parent.parent == null && g.transform.parent.name == "Canvas")
-                && g.name == path[0] && g.activeInHierarchy && !OfAnotherScene(g));
+            GameObject root = GameObject.AllInScenes().FirstOrDefault(g => (g.transform.parent == null || RootCanvas(g.transform.parent)) && g.name == path[0] && g.activeInHierarchy && !OfAnotherScene(g));
             if (root == null) root = new GameObject(path[0]) { standIn = true, sceneHandle = making ?? SceneManager.GetActiveScene() };
             root.standIn = true;
             return path.Length == 1 ? root : root.transform.Find(string.Join("/", path.Skip(1))).gameObject;
