@@ -1,5 +1,5 @@
 // The server stand-in's accounts: the users of records/users.json, the SMS and voice codes that it sends and then checks,
-// the password check, and the profile edits and avatar uploads that it keeps (until Reset).
+// the password check, and the profile edits and avatar uploads that it keeps (across its starts: State.cs).
 using System;
 using System.Collections.Generic;
 using System.IO;

@@ -1,5 +1,5 @@
 // Stand-in for the app's server: an HTTP server on 127.0.0.1 answering from ServerData/ files, from the app's own saves and
-// from its records (Accounts.cs, Shop.cs).
+// from its records (Accounts.cs, Shop.cs), keeping what it was told across its starts (State.cs).
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -105,19 +105,20 @@ public partial class GuitarServer
         this.dataDir = dataDir;
         Url = "http://127.0.0.1:" + port;
         listener.Prefixes.Add(Url + "/");
+        LoadState();
     }
 
-    /// <summary>Starts from the data files again: forgets the requests, the saves and what tests set or registered.</summary>
+    /// <summary>Starts from the data files again: forgets the requests, what it was told (also at its next start) and what tests set or registered.</summary>
     public void Reset()
     {
         lock (requests) requests.Clear();
-        lock (kept) { kept.Clear(); codes.Clear(); bookmarks.Clear(); ResetRecords(); }
+        lock (kept) { kept.Clear(); codes.Clear(); bookmarks.Clear(); ResetRecords(); ForgetState(); }
     }
 
     /// <summary>A test's own setting: the answers of the path hold these fields (a JSON object) in their "data".</summary>
     public void Set(string path, string fields)
     {
-        lock (kept) Keep(path.Trim('/'), JsonNode.Parse(fields).AsObject());
+        lock (kept) Keep(kept, path.Trim('/'), JsonNode.Parse(fields).AsObject());
     }
 
     /// <summary>A test's own activation code: the exchange accepts it for the course of that title.</summary>
@@ -237,12 +238,16 @@ public partial class GuitarServer
                 {
                     string read = ReadPath(save.post, save.read, key);
                     if (read == null || !fields.ContainsKey(save.fields)) continue;
-                    Keep(read, new JsonObject { [save.fields] = fields[save.fields]?.DeepClone() });
+                    var value = new JsonObject { [save.fields] = fields[save.fields]?.DeepClone() };
+                    Keep(kept, read, value);
+                    Keep(saved, read, value);
                 }
             var handler = Handlers.FirstOrDefault(h => ReadPath(h.Key, h.Key, key) != null).Value;
             if (handler != null) doc = handler(this, request, fields, doc);
+            ForInstrument((doc as JsonObject)?["data"] as JsonObject, fields);
             if (kept.TryGetValue(key, out var k))
                 Merge(doc is JsonObject o && o["data"] is JsonObject d ? d : doc as JsonObject, k);
+            SaveState();
         }
         return Encoding.UTF8.GetBytes(doc.ToJsonString(Out));
     }
@@ -259,9 +264,9 @@ public partial class GuitarServer
         return read.Replace("{id}", id);
     }
 
-    void Keep(string key, JsonObject fields)
+    static void Keep(Dictionary<string, JsonObject> into, string key, JsonObject fields)
     {
-        if (!kept.TryGetValue(key, out var to)) kept[key] = to = new JsonObject();
+        if (!into.TryGetValue(key, out var to)) into[key] = to = new JsonObject();
         foreach (var f in fields)
             to[f.Key] = f.Value?.DeepClone();
     }
@@ -295,6 +300,16 @@ public partial class GuitarServer
                 var values = field is JsonArray list ? list.Select(v => v?.ToString()) : new[] { field?.ToString() };
                 if (field != null && !values.Contains(wanted)) { items.RemoveAt(i); break; }
             }
+    }
+
+    // An answer that differs by instrument holds in its data's "instruments" the fields of each instrument_type that the app
+    // sends ("ukulele", "1") where they differ from its own (the guitar's).
+    static void ForInstrument(JsonObject data, JsonObject fields)
+    {
+        if (data?["instruments"] is not JsonObject instruments) return;
+        data.Remove("instruments");
+        if (instruments[fields["instrument_type"]?.ToString() ?? ""] is JsonObject own)
+            foreach (var f in own) data[f.Key] = f.Value?.DeepClone();
     }
 
     // the answer with its "data" field named place: 1 + the number of the data file's "scores" above the sent score

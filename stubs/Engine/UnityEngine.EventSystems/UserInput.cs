@@ -101,7 +101,8 @@ namespace UnityEngine.EventSystems
         static void Execute<T>(GameObject go, Action<T> call)
         {
             foreach (T h in Handlers<T>(go))
-                if (Takes((Component)(object)h)) call(h);
+                if (Takes((Component)(object)h))
+                    try { call(h); } catch (Exception e) { EngineLoop.Report(e); } // logged, and the other handlers and the frame go on (as in Unity)
         }
     }
 }

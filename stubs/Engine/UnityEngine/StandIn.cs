@@ -227,6 +227,13 @@ namespace UnityEngine
             ["BITMakerL/ControlLayer/VideoControl/VideoSeekSlider/Handle Slide Area:RectTransform.sizeDelta"] = new Vector2(1000f, 40f), // the timeline's length
             ["TextItem/NameText:RectTransform.anchoredPosition"] = new Vector2(20f, -10f), // a resource row's name, from its upper left corner
             ["ScorePractice/practiceGamePanel:RectTransform.localScale"] = new Vector3(0.01f, 0.01f, 0.01f), // 100 px a world unit, as the chord strip's judge line measures
+            // the song guide's chord strip spans the landscape screen, the song's chords side by side (the practice panel's strip stays
+            // narrow: the app ends its timed levels when the strip has scrolled to its end, before a wide strip's last chords reach the judge line)
+            ["ScorePractice/PracticeMenuPanel/center/currentScrollViewMgr:RectTransform.sizeDelta"] = new Vector2(1280f, 100f),
+            // the chord group strip holds the group's chords side by side; the fingerboard's result lists its chords in rows, five in view
+            // (the panel shows its arrows from six on)
+            ["ChordLibraryScene/SimulateFingerboard/warp:RectTransform.sizeDelta"] = new Vector2(1000f, 100f),
+            ["SimulateResultPanel.warp.cellHeight"] = 60f, ["SimulateFingerboardScene/resultPanel/warp:RectTransform.sizeDelta"] = new Vector2(400f, 300f),
             ["ScorePractice/practiceResultPanel/center/normalResult/detailedBg/Scroll View:RectTransform.sizeDelta"] = new Vector2(600f, 400f), // the rows of all the song's chords
         };
 
@@ -450,11 +457,13 @@ namespace UnityEngine
                 if (typeof(Component).IsAssignableFrom(ft))
                 {
                     if (ft.IsAbstract) return null;
-                    // a scene wires its own instance of an app class where it holds one (not one placed apart in Layout, nor one that another field holds)
+                    // a scene wires its own instance of an app class where it holds one (not one placed apart in Layout, nor one that another field holds,
+                    // nor one of another scene)
                     if (typeof(MonoBehaviour).IsAssignableFrom(ft) && ft.Assembly != typeof(StandIn).Assembly && !Layout.ContainsKey(owner.GetType().Name + "." + fieldName))
                     {
                         Component existing = owner.transform.root.gameObject.GetComponentInChildren(ft, true)
-                            ?? GameObject.AllInScenes().Select(g => g.GetComponentNoCreate(ft)).FirstOrDefault(x => x != null);
+                            ?? GameObject.AllInScenes().Where(g => g.scene == owner.gameObject.scene || g.scene == SceneManager.DontDestroyScene)
+                                .Select(g => g.GetComponentNoCreate(ft)).FirstOrDefault(x => x != null);
                         const BindingFlags any = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic;
                         if (existing != null && !owner.GetType().GetFields(any).Any(f => f.GetValue(owner) == (object)existing)) return existing; // one a field
                     }

@@ -466,7 +466,8 @@ float *audioProcess_setChordFreArr(int *dataArr, int length)
     return chordFres;
 }
 
-/* a beat to judge once its time has been heard: its notes ((string from 1, fret) pairs under its tuning, or the SFFT reference frequencies) */
+/* a beat to judge once its time has been heard: its notes ((string from 1, fret) pairs under its tuning, or the SFFT reference frequencies),
+   transposed by the track's key (adKey semitones) */
 void audioProcess_dispatch(AudioEvent *e)
 {
     Beat b = {0};
@@ -482,6 +483,7 @@ void audioProcess_dispatch(AudioEvent *e)
             if (open > 0) b.fres[b.count++] = midiFre(open + e->soundArr[i + 1]);
         }
     }
+    for (int i = 0; i < b.count; i++) b.fres[i] *= powf(2.0f, e->adKey / 12.0f);
     pthread_mutex_lock(&lock);
     if (beatCount < MAX_BEATS) beats[beatCount++] = b;
     pthread_mutex_unlock(&lock);
