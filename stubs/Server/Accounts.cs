@@ -37,7 +37,6 @@ public partial class GuitarServer
 
     JsonObject User(Func<JsonNode, bool> match)
     {
-        if (users == null) ResetRecords();
         return users.FirstOrDefault(u => match(u)) as JsonObject;
     }
 

@@ -247,7 +247,7 @@ public partial class GuitarServer
             ForInstrument((doc as JsonObject)?["data"] as JsonObject, fields);
             if (kept.TryGetValue(key, out var k))
                 Merge(doc is JsonObject o && o["data"] is JsonObject d ? d : doc as JsonObject, k);
-            SaveState();
+            if (handler != null || method != "GET") SaveState(); // only a handler or a save changes what the server was told
         }
         return Encoding.UTF8.GetBytes(doc.ToJsonString(Out));
     }

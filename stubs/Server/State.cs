@@ -18,7 +18,8 @@ public partial class GuitarServer
     {
         ResetRecords();
         if (!File.Exists(StateFile)) return;
-        JsonNode state = JsonNode.Parse(File.ReadAllText(StateFile));
+        written = File.ReadAllText(StateFile);
+        JsonNode state = JsonNode.Parse(written);
         users = state["users"].DeepClone().AsArray();
         foreach (var s in state["saves"].AsObject())
         {
@@ -28,7 +29,6 @@ public partial class GuitarServer
         foreach (JsonNode b in state["bookmarks"].AsArray()) bookmarks.Add(b.ToString());
         foreach (var u in state["uploads"].AsObject()) uploads[u.Key] = Convert.FromBase64String(u.Value.ToString());
         uploadKeys = (int)state["uploadKeys"];
-        written = state.ToJsonString();
     }
 
     // written when it has changed (called with the server's lock held)
@@ -36,7 +36,7 @@ public partial class GuitarServer
     {
         string state = new JsonObject
         {
-            ["users"] = (users ?? Record("users.json")).DeepClone(),
+            ["users"] = users.DeepClone(),
             ["saves"] = new JsonObject(saved.Select(s => KeyValuePair.Create(s.Key, s.Value.DeepClone()))),
             ["bookmarks"] = new JsonArray(bookmarks.Select(b => (JsonNode)b).ToArray()),
             ["uploads"] = new JsonObject(uploads.Select(u => KeyValuePair.Create(u.Key, (JsonNode)Convert.ToBase64String(u.Value)))),
