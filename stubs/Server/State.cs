@@ -52,6 +52,7 @@ public partial class GuitarServer
     void ForgetState()
     {
         saved.Clear();
+        uploadKeys = 0;
         written = null;
         if (File.Exists(StateFile)) File.Delete(StateFile);
     }
