@@ -100,6 +100,9 @@ public class BridgeTests : AppTest
         Click(centre, "settingButton");
         Click(centre.settingPanel, "proxyButton");
         ProxyPanel proxy = Find<ProxyPanel>();
+        // the screens' own requests (the two starts, the profile and its avatar, the push switch) go out before the proxy is set
+        Assert.True(RunUntil(() => server.Requests.Count(r => r.Path == "/v3/start") == 2
+            && new[] { "/v3/me", "/files/images/avatar.png", "/v3/push_control" }.All(p => server.Requests.Any(r => r.Path == p))));
         var probe = new TcpListener(IPAddress.Loopback, 0); // a port where no proxy answers
         probe.Start();
         int port = ((IPEndPoint)probe.LocalEndpoint).Port;

@@ -68,7 +68,8 @@ public class StavePracticeTests : MicTest
         Click("StavePractice/playButton"); // nothing played: every beat wrong
         Assert.Equal("bit_stave_pause", GameObject.Find("StavePractice/playButton").GetComponent<Image>().sprite.name);
         Assert.False(Shown("StavePractice/controlContentNode"));
-        Assert.True(RunUntil(() => Object.FindObjectOfType<ResultPanle>() != null, 15));
+        // at the phone's pace, so that the audio engine judges every beat: a bar of countdown, the head bar, three bars at 80 a minute
+        Assert.True(RunPaced(() => Object.FindObjectOfType<ResultPanle>() != null, 20));
         Assert.Equal("6", Object.FindObjectOfType<ResultPanle>().rankTxt.text); // below the practice's five other scores
         Assert.Equal("score=0&score_level=F&lesson_id=46", Sent("/v3/students/play_score/4601").Query);
         Assert.Equal("0", TextAt("StavePractice/scoreContentNode/scoreText").text);
