@@ -102,7 +102,7 @@ namespace UnityEngine.EventSystems
         {
             foreach (T h in Handlers<T>(go))
                 if (Takes((Component)(object)h))
-                    try { call(h); } catch (Exception e) { EngineLoop.Report(e); } // logged, and the other handlers and the frame go on (as in Unity)
+                    EngineLoop.Guard(() => call(h)); // logged, and the other handlers and the frame go on (as in Unity)
         }
     }
 }

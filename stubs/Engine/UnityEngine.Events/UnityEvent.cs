@@ -20,7 +20,6 @@ namespace UnityEngine.Events
         // a copy, so that a listener may add or remove listeners while the event runs
         protected Delegate[] Calls() { return calls.ToArray(); }
         public void RemoveAllListeners() { calls.Clear(); }
-        protected static void Run(Action call) { try { call(); } catch (Exception e) { EngineLoop.Report(e); } }
     }
 
     [Serializable]
@@ -28,7 +27,7 @@ namespace UnityEngine.Events
     {
         public void AddListener(UnityAction call) { AddCall(call); }
         public void RemoveListener(UnityAction call) { RemoveCall(call); }
-        public void Invoke() { foreach (Delegate d in Calls()) Run(() => ((UnityAction)d)()); }
+        public void Invoke() { foreach (Delegate d in Calls()) EngineLoop.Guard(() => ((UnityAction)d)()); }
     }
 
     [Serializable]
@@ -36,7 +35,7 @@ namespace UnityEngine.Events
     {
         public void AddListener(UnityAction<T0> call) { AddCall(call); }
         public void RemoveListener(UnityAction<T0> call) { RemoveCall(call); }
-        public void Invoke(T0 arg0) { foreach (Delegate d in Calls()) Run(() => ((UnityAction<T0>)d)(arg0)); }
+        public void Invoke(T0 arg0) { foreach (Delegate d in Calls()) EngineLoop.Guard(() => ((UnityAction<T0>)d)(arg0)); }
     }
 
     [Serializable]
@@ -44,7 +43,7 @@ namespace UnityEngine.Events
     {
         public void AddListener(UnityAction<T0, T1> call) { AddCall(call); }
         public void RemoveListener(UnityAction<T0, T1> call) { RemoveCall(call); }
-        public void Invoke(T0 arg0, T1 arg1) { foreach (Delegate d in Calls()) Run(() => ((UnityAction<T0, T1>)d)(arg0, arg1)); }
+        public void Invoke(T0 arg0, T1 arg1) { foreach (Delegate d in Calls()) EngineLoop.Guard(() => ((UnityAction<T0, T1>)d)(arg0, arg1)); }
     }
 
     [Serializable]
@@ -52,6 +51,6 @@ namespace UnityEngine.Events
     {
         public void AddListener(UnityAction<T0, T1, T2> call) { AddCall(call); }
         public void RemoveListener(UnityAction<T0, T1, T2> call) { RemoveCall(call); }
-        public void Invoke(T0 arg0, T1 arg1, T2 arg2) { foreach (Delegate d in Calls()) Run(() => ((UnityAction<T0, T1, T2>)d)(arg0, arg1, arg2)); }
+        public void Invoke(T0 arg0, T1 arg1, T2 arg2) { foreach (Delegate d in Calls()) EngineLoop.Guard(() => ((UnityAction<T0, T1, T2>)d)(arg0, arg1, arg2)); }
     }
 }
