@@ -39,11 +39,14 @@ public abstract class AppTest : IDisposable
     protected static T Find<T>() where T : UnityEngine.Object { return UnityEngine.Object.FindObjectOfType<T>(); }
     protected static void Click(Component c, string path) { Click(c.transform.Find(path).gameObject); } // a tap on the object at that path
 
-    // a course card off centre scrolls to the centre first; a tap on the centred card opens it
+    // a course card off centre (scale below 0.9) is tapped to scroll it to the centre first; a tap on the centred card opens it
     protected static void Open(CourseItem card)
     {
-        Click(card.clickBtn.gameObject);
-        RunUntil(() => card.transform.localScale.x >= 0.9f, 2);
+        if (card.transform.localScale.x < 0.9f)
+        {
+            Click(card.clickBtn.gameObject);
+            Xunit.Assert.True(RunUntil(() => card.transform.localScale.x >= 0.9f));
+        }
         Click(card.clickBtn.gameObject);
     }
     protected static string Active() { return UnityEngine.SceneManagement.SceneManager.GetActiveScene().name; }

@@ -67,6 +67,7 @@ public class BridgeTests : AppTest
 
         bridge.SendMessage("onMessageClick", "0-11"); // a push message of the beginner course
         Assert.True(home.courseObj.activeSelf && !home.homeObj.activeSelf);
+        CourseTests.Cards(4); // its lessons, before the next message's course (the answers may come in either order)
         bridge.SendMessage("onMessageClick", "2-21"); // of an advanced course
         Assert.Equal(21, Singleton<StudentData>.Instance.courseid);
         Assert.Equal(2, Singleton<StudentData>.Instance.studyType); // the advanced tab

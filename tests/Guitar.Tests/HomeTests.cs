@@ -77,7 +77,7 @@ public class HomeTests : AppTest
             Assert.True(RunUntil(() => main.UpdatePanelObj.activeSelf));
             Assert.Equal("2.0 新功能", main.UpdateDescText.text);
             Assert.False(main.UpdateCloseObj.activeSelf);
-            Assert.True(App.has_new_version && App.force_update);
+            Assert.True(RunUntil(() => App.has_new_version && App.force_update)); // the home screen's own /v3/start answer, which may come later
 
             Click(main.UpdateButton.gameObject);
             Assert.Equal("正在更新...", main.UpdateButtonText.text);
@@ -136,6 +136,7 @@ public class HomeTests : AppTest
         Click(panel.buttonText.gameObject); // "立即开始": the beginner course tab
         Assert.True(home.courseObj.activeSelf);
         Assert.False(home.homeObj.activeSelf);
+        CourseTests.Cards(4); // the tab's answer (the tutorial course, 11) is in before the advanced card sets 21
         Click(home.tabbarNode.items[0]);
         Click(panel.card2ButtonText.gameObject); // the advanced course card: course 21 in the advanced tab
         Assert.Equal(21, Singleton<StudentData>.Instance.courseid);

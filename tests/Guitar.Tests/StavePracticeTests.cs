@@ -74,6 +74,7 @@ public class StavePracticeTests : MicTest
         Assert.Equal("score=0&score_level=F&lesson_id=46", Sent("/v3/students/play_score/4601").Query);
         Assert.Equal("0", TextAt("StavePractice/scoreContentNode/scoreText").text);
         Assert.Equal("bit_stave_play", GameObject.Find("StavePractice/playButton").GetComponent<Image>().sprite.name);
+        Assert.True(RunUntil(() => Sent("/v3/data_statistics") != null)); // sent in the same frame as the score
         Assert.Contains("\"play_level\":\"F\"", Sent("/v3/data_statistics").Body);
     }
 
@@ -246,12 +247,14 @@ public class StavePracticeTests : MicTest
         Assert.True(RunUntil(() => Active() == "ScorePractice"));
         Click(menu + "bottom/gameMD");
         Assert.True(RunUntil(() => UnitySingleton<AISceneManager>.Instance.GetParams("redirect") == "GameScene"));
+        Assert.True(RunUntil(() => Active() == "GameScene", 15)); // the loader's end, before the guide is opened again
 
         router.Open("unity://loadresource?redirect=ScorePractice&scoreId=1001"); // the bookmark kept
         Assert.True(RunUntil(() => Active() == "ScorePractice" && GameObject.Find(menu + "bottom/selectIcon").GetComponent<Image>().sprite.name == "collectSp"));
         router.Open("unity://loadresource?redirect=ScorePractice&scoreId=1002"); // no chords to preview: the loader loads the game's song
         Assert.True(RunUntil(() => server.Requests.Any(r => r.Path == "/v1/score/1002")));
         Assert.Equal("score_id=1002&instrument_type=0", Sent("/v3/score/guide").Query);
+        Assert.True(RunUntil(() => Active() == "GameScene", 15));
     }
 
     // P3: the practice's first-use guide: the vertical stave's button, then the mode, repeat and more buttons, once
