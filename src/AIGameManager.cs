@@ -629,7 +629,7 @@ public class AIGameManager : MonoBehaviour
     {
         GameObject beatItem = Resources.Load("AIGame/Prefabs/BeatItem") as GameObject;
         int beatLength = musicScoreRender.trackRenderArr[trackIndex].beatWidthArr.Length;
-        for (int i = 0; i < AIObjectPool.objectPoolinstance.maxPoolNum - 30; i++)
+        for (int i = 0; i < AIObjectPool.objectPoolinstance.maxPoolNum - 30 && i < beatLength; i++)
         {
             GameObject beat = AIObjectPool.GetInstance.GetObj(beatItem, beatParent.transform);
             beat.name = "Beat"+i;
@@ -901,8 +901,8 @@ public class AIGameManager : MonoBehaviour
     private void ShowStrokeOrArrpeggioFret(int beatIndex)
     {
         //扫弦中点击点和一拍中某一个note重合
-        int flag = 1;
-        if (musicScoreRender.trackRenderArr[trackIndex].chordRenderArr[choreIndex].fretArr != null)
+        int flag = 0;
+        if (musicScoreRender.trackRenderArr[trackIndex].chordRenderArr != null && choreIndex < musicScoreRender.trackRenderArr[trackIndex].chordRenderArr.Length && musicScoreRender.trackRenderArr[trackIndex].chordRenderArr[choreIndex].fretArr != null)
         {
             for (int i = 0; i < musicScoreRender.trackRenderArr[trackIndex].beatRenderArr[beatIndex].noteRenderArr.Length && i < musicScoreRender.trackRenderArr[trackIndex].chordRenderArr[choreIndex].fretArr.Length; i++)
             {
