@@ -118,7 +118,7 @@ public class AIGamePractice : MonoBehaviour, IBITResourceObject
         branchTimeline.subType = BITEventType.BITEventType_Play;
         bitEvent.obj = branchTimeline;
 
-        ShowAsBranchTimeline(parent, staveResource, bitEvent, backCallback, true);
+        ShowAsBranchTimeline(parent, staveResource, bitEvent, backCallback, isPassPractice);
     }
     public void ShowAsBranchTimeline(GameObject parent, BITResource staveResource, BITEvent bitEvent, OnBranchBackCallBack backCallback, bool isPassPractice = false)
     {
