@@ -43,7 +43,6 @@ public class AIObjectPool : MonoBehaviour {
         {
             instance = GameObject.Instantiate(obj) as GameObject;
             SetObjectParent(instance, parentTrans);
-             RecycleObject(instance);
             return instance;
         }
       
