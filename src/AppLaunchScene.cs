@@ -121,6 +121,9 @@ public class AppLaunchScene : MonoBehaviour
     void onErr(int err, string desc)
     {
         UnityEngine.Debug.Log("LoadAssetError___________" +desc +" code "+err);
+        //解压失败（-1）时修复才结束；服务器的错误在修复进行中也会来
+        if (err < 0)
+            repairIng = false;
 
         GameObjectPanelExtend.setVisible(progressbarObj, false);
 
@@ -163,6 +166,7 @@ public class AppLaunchScene : MonoBehaviour
         }
         else
         {
+            repairIng = false;
             loadText.text = "加载资源失败，请点击修复客户端";
             GameObjectPanelExtend.setVisible(progressbarObj, false);
             GameObjectPanelExtend.setVisible(repairObj, true);
