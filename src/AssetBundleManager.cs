@@ -489,13 +489,25 @@ public class AssetBundleManager : UnitySingleton<AssetBundleManager>
             {
                 retryTime = 0;
                 if (string.IsNullOrEmpty(responseText))
+                {
+                    serverErr = true;
+                    if (errCallback != null)
+                    {
+                        errCallback(0, "获取更新信息失败");
+                    }
                     return;
+                }
 
                 JSONNode jsonData = JSON.Parse(responseText);
 
                 if (jsonData == null || jsonData["data"] == null || jsonData["data"].IsNull)
                 {
                     Debug.Log("ERROR：数据异常！");
+                    serverErr = true;
+                    if (errCallback != null)
+                    {
+                        errCallback(0, "获取更新信息失败" + responseText);
+                    }
                     return;
                 }
 
