@@ -38,7 +38,7 @@ public class AudioHelper : MonoBehaviour {
 
     public void PlayMp3(string mp3Url)
     {
-        if (_audioSource.clip != null)
+        if (_audioSource.clip != null && !cachedAudioClip.ContainsValue(_audioSource.clip))
         {
             Destroy(_audioSource.clip);
         }
