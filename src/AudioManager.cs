@@ -44,7 +44,7 @@ public class AudioManager : UnitySingleton<AudioManager>
 
     public void PlayMp3(string mp3Url)
     {
-        if (_audioSource.clip != null)
+        if (_audioSource.clip != null && !cachedAudioClip.ContainsValue(_audioSource.clip))
         {
             Destroy(_audioSource.clip);
         }
@@ -74,7 +74,7 @@ public class AudioManager : UnitySingleton<AudioManager>
     /// <param name="mp3Url"></param>
     public void PlayAnswerMdMp3(string mp3Url)
     {
-        if (_audioSource.clip != null)
+        if (_audioSource.clip != null && !cachedAudioClip.ContainsValue(_audioSource.clip))
         {
             Destroy(_audioSource.clip);
         }
