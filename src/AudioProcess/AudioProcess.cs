@@ -208,18 +208,22 @@ namespace AudioProcess
             }
         }
 
-        // 原生库调用的回调：托管异常穿不过原生栈帧（进程会中止），在回调边上记下，如 Unity 记下原生回调中的异常，帧循环照常
+        // 原生库调用的回调：托管异常穿不过原生栈帧（进程会中止），可即时编译时在回调边上记下，如 Unity 记下原生回调中的异常，帧循环照常；IL2CPP 下直接使用原回调
         private static Delegate guarded(Delegate handler)
         {
             if (handler == null)
             {
                 return null;
             }
+#if ENABLE_IL2CPP
+            return handler;
+#else
             ParameterExpression[] args = Array.ConvertAll(handler.GetType().GetMethod("Invoke").GetParameters(), p => Expression.Parameter(p.ParameterType, p.Name));
             ParameterExpression e = Expression.Parameter(typeof(Exception), "e");
             Expression body = Expression.TryCatch(Expression.Invoke(Expression.Constant(handler), args),
                 Expression.Catch(e, Expression.Call(typeof(UnityEngine.Debug).GetMethod("LogException", new[] { typeof(Exception) }), e)));
             return Expression.Lambda(handler.GetType(), body, args).Compile();
+#endif
         }
 
         public static void setRecordVolumeCallback(RecordVolumeDelegate callBack)
