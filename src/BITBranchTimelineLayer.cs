@@ -138,6 +138,9 @@ public class BITBranchTimelineLayer : MonoBehaviour
         this.onBranchBackCallBack = backCallback;
         this.subResourceType = subResource.type;
         this.branchEvent = (BITEvent_BranchTimeline)bitEvent.obj;
+        tunerVideoDisplayUI.setVisible(false);
+        rightHelpBtnObj.setVisible(false);
+        rightNextBtnObj.setVisible(false);
         isTeacherPlay = false;
 
         needPass = false;
