@@ -63,6 +63,10 @@ public class BITExpand : MonoBehaviour, IBITResourceObject
         ClickListener.Get(closeObj).onClickAction = onDisplayClose;
         ClickListener.Get(displayImg.gameObject).onClickAction = onImageClick;
         ClickListener.Get(displayUI.gameObject).onClickAction = onVideoClick;
+        if (mediaPlayer != null)
+        {
+            mediaPlayer.Events.AddListener(OnVideoEvent);
+        }
 
     }
 
