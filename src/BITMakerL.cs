@@ -2809,7 +2809,7 @@ public class BITMakerL : MonoBehaviour, ICanvasRaycastFilter
                     break;
             }
 
-            if(isLast)
+            if(isLast && len > 0)
             {
                  lastEvent = recordingEventList[len-1];
                  isSameEventType = lastEvent.type == type;
