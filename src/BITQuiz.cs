@@ -102,6 +102,7 @@ public class BITQuiz : MonoBehaviour, IBITResourceObject
 
     public void Show(GameObject parent, BITResource bitResource, BITShowMode mode)
     {
+        _curBITResource = bitResource;
         SampleData data = (SampleData)bitResource.data;
         string url = data.url;
         Singleton<AnswerModule>.Instance.onAnswerOverCall = onResultCallback;
