@@ -929,6 +929,13 @@ public class BITRecorder : MonoBehaviour
         recognizeMode = NONE_REC;
         studentRecognizeMode = NONE_REC;
         currentEditMode = 0;
+
+        isSaved = false;
+        if (fileStream != null)
+        {
+            fileStream.Dispose();
+        }
+        fileStream = new FileStream(outJsonPath, FileMode.Create);
     }
 
     public void clearAllItem(int mode)
@@ -2583,7 +2590,13 @@ public class BITRecorder : MonoBehaviour
         if (resObjectsMap.TryGetValue(resType, out resourceObject) && resourceObject.isShowing())
         {
             ((IBITResourceRecognizeObject)resourceObject).setRecognizeMode(isTurnOn ? 1 : 2);
-            absTime = getAbsTimesAndOffTime(out timeOff);
+            if (isRecording)
+            {
+                absTime = getAbsTimesAndOffTime(out timeOff);
+            }
+            else {
+                absTime = lastTimeLine;
+            }
             int resKey = resourceObject.GetBITResource().id;
             BITEvent_SetRecognize eventPlay = new BITEvent_SetRecognize();
             eventPlay.isTurn = isTurnOn ? 0 : 1;

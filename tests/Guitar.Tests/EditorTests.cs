@@ -220,6 +220,30 @@ public class EditorTests : AppTest
         Assert.True(RunUntil(() => UnityEngine.SceneManagement.SceneManager.GetActiveScene().name == "BITRecorder"));
     }
 
+    // a recording restarted after a save is saved anew, over the first one
+    [Fact]
+    public void E1_E2_ARestartedRecordingIsSavedAnew()
+    {
+        Router().Open("unity://class/record");
+        Assert.True(RunUntil(() => Find<BITRecorder>() != null && Find<BITRecorder>().transform.Find("ControlLayer/ResScroll/Viewport/Content").childCount == 7));
+        BITRecorder recorder = Find<BITRecorder>();
+        void RecordAndSave(int id)
+        {
+            Tap(recorder, "RecordRadioButton");
+            RunUntil(() => false, 0.2f);
+            Tap(recorder, "Menu/MenuItemAddRes");
+            Pick(recorder, "ResScroll", id);
+            Tap(recorder, "RecordRadioButton");
+            Tap(recorder, "Menu/MenuItemSave");
+            Tap(recorder, "SaveUI/Save");
+        }
+        RecordAndSave(10002);
+        Tap(recorder, "Menu/MenuItemRestart");
+        RecordAndSave(10000);
+        BITEvent[] events = BITParse.BITParse.ParseEvents(File.ReadAllText(Path.Combine(dataPath, "out.json")), out var resources);
+        Assert.Equal(new[] { "Show 10000" }, events.Select(e => e.type.ToString().Substring(13) + " " + e.resourceId));
+    }
+
     // a material (demo 1636, its score and video): the video's offset is where the score starts playing; saved to the material
     // (a lesson is not edited: its save is refused with a tip) and handed to the editor when it opens the material again
     [Fact]
