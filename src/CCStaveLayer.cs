@@ -564,9 +564,21 @@ public class CCStaveLayer : MonoBehaviour, IBITResourcePlayObject, IBITResourceR
 
     public void setSpeed(float playSpeed)
     {
+        bool wasOriginalSpeed = speed == 1f;
         speed = playSpeed;
         MidiPlayer.setSpeed(playSpeed);
         updateMIDITracks();
+        if (isRunning && hasBackAudioFile && wasOriginalSpeed != (speed == 1f))
+        {
+            if (speed == 1f)
+            {
+                playBackAudio();
+            }
+            else
+            {
+                AudioProcess.AudioProcess.stopAllTracks();
+            }
+        }
     }
 
     public float getPlayProgress()
@@ -601,6 +613,10 @@ public class CCStaveLayer : MonoBehaviour, IBITResourcePlayObject, IBITResourceR
         }
         playBackAudio();
         playMIDI();
+        if (beatRenderArr.Length > 0)
+        {
+            dispatchBeat(beatRenderArr[curBeatIndex]);
+        }
         if (playAfterCountdownCallback != null)
         {
             playAfterCountdownCallback(this, speed, (int)BITPlayMode.BITPlayMode_FreePlay, getPlayProgress(), 0);
@@ -629,6 +645,10 @@ public class CCStaveLayer : MonoBehaviour, IBITResourcePlayObject, IBITResourceR
             updateBeatIndex();
             playBackAudio();
             playMIDI();
+            if (beatRenderArr.Length > 0)
+            {
+                dispatchBeat(beatRenderArr[curBeatIndex]);
+            }
             return;
         }
         while (curBeatIndex + 1 < beatRenderArr.Length && beatRenderArr[curBeatIndex + 1].beatOffsetTime <= _curPlayTime)
