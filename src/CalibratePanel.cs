@@ -12,10 +12,11 @@ public class CalibratePanel : MonoBehaviour
 	public Callback okCallback;
   public Text descText;
   public GameObject buttonObj;
-  string audioPath = Application.persistentDataPath + "/mp3/test.mp3";
+  string audioPath;
 
   void Start()
   {
+    audioPath = Application.persistentDataPath + "/mp3/test.mp3";
     AndroidCallbackHelper.instance.delayTimeCallback = onDelayTimeCallback; 
     AudioProcess.AudioProcess.create (32000, 1, 1);
     AudioProcess.AudioProcess.start ();
