@@ -12,6 +12,7 @@ public class Camera2 : MonoBehaviour {
     void Start()
     {
         frameTexture = new Texture2D(Screen.width, Screen.height, TextureFormat.RGB24, false, false);
+        folder1 = Application.persistentDataPath;
     }
     // Update is called once per frame
    void Update () {
