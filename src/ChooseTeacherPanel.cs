@@ -144,7 +144,7 @@ public class ChooseTeacherPanel : MonoBehaviour
                 findLastUserId = true;
             }
         }
-        if (!findLastUserId) {
+        if (!findLastUserId && titemList.Count > 0) {
             curTeacherItem = titemList[0];
             curTeacherItem.setSelected(true);
             refreshTeacherData(curTeacherItem.data);
