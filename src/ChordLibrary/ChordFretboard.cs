@@ -113,7 +113,7 @@ namespace ChordLibrary
 
         public static void free()
         {
-            ChordLibrary_Internal.chordFretboard_exec(chordFretboardPtr);
+            ChordLibrary_Internal.chordFretboard_free(chordFretboardPtr);
         }
     }   
 }

@@ -50,6 +50,9 @@ namespace ChordLibrary
         public static extern void chordFretboard_debug(IntPtr ptr, int flag);
 
         [DllImport(PluginName)]
+        public static extern void chordFretboard_free(IntPtr ptr);
+
+        [DllImport(PluginName)]
         public static extern int chordRecognize_new(ref IntPtr ptr);
 
         [DllImport(PluginName)]

@@ -365,6 +365,18 @@ void chordFretboard_debug(ChordFretboard *fb, int flag)
 	fflush(stdout);
 }
 
+void chordFretboard_free(ChordFretboard *fb)
+{
+	if (!fb) return;
+	clearResults(fb);
+	free(fb->chordArr);
+	free(fb->fingerArr);
+	free(fb->nameArr);
+	free(fb->coefArr);
+	free(fb->transformArr);
+	free(fb);
+}
+
 /* ---- the difficulty classes ---- */
 
 enum { SIMPLE, MIDDLE, HIGH, COMPLEX, CLASSES };
