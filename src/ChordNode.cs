@@ -187,11 +187,11 @@ public class ChordNode  {
         {
             fretBaseObj0.setVisible(true);
         }
-        else  if (baseFret> 0)
+        else  if (baseFret> 1)
         {
             fretBaseObj1.setVisible(true);
         }
-        fretBaseObj0.setVisible(true);
+        fretBaseObj0.setVisible(baseFret > 9);
         chordNameObj.setVisible(true);
         chordBorderObj.setVisible(true);
         oxContainerObj.setVisible(true);
@@ -772,7 +772,15 @@ public class ChordNode  {
         string childName = string.Empty;
         GameObject fingerObj = null;
         GameObject textObj = null;
-        GameObject[] dynObjs = GameObject.FindGameObjectsWithTag("dync");
+        List<GameObject> dynList = new List<GameObject>();
+        foreach (Transform child in chordBorderObj.transform)
+        {
+            if (child.CompareTag("dync"))
+            {
+                dynList.Add(child.gameObject);
+            }
+        }
+        GameObject[] dynObjs = dynList.ToArray();
         len = dynObjs.Length;
         for (int i = 0; i < len; i++)
         {
