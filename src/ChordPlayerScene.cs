@@ -257,6 +257,7 @@ public class ChordPlayerScene : MonoBehaviour {
         Debug.Log("click_________________start");
         as0.Pause();
         bUserChange = true;
+        if (startTime == 0) startTime = GuiUtil.currentMillisecond();
         PlayBackEvent evnt = new PlayBackEvent();
         evnt.targetName = "slider";
         evnt.dataValue = slider.value + string.Empty;
@@ -276,7 +277,7 @@ public class ChordPlayerScene : MonoBehaviour {
 
         //根据播放器的长度和位置确定当前的下载比例
         double seekTime = 0;
-        seekTime = ac.length * percent;
+        seekTime = ac != null ? ac.length * percent : 0;
         as0.time = (float)seekTime;
         bUserChange = false;
         float ff =  (percent - 0.5f) / (0.5f/3);
@@ -357,7 +358,7 @@ public class ChordPlayerScene : MonoBehaviour {
                 ulong sTime = GuiUtil.currentMillisecond() - pbTime;
                 ulong absTimeOff = 0;
                 ulong.TryParse(evnt.absTimeOff, out absTimeOff);
-                sTime = absTimeOff - sTime;
+                sTime = absTimeOff > sTime ? absTimeOff - sTime : 0;
                 yield return new WaitForSeconds((float)sTime / 1000);
                 as0.Pause();
             }
