@@ -652,6 +652,7 @@ public class ChordScroll : MonoBehaviour, IBITResourceChordObject, IBITResourceR
 			ContentObj.removeAllChildren ();
 		}
 		chordCount = 0;
+		currentChordIndex = -1;
 		chordObjs.Clear ();
 		chordNodes.Clear ();
 	}
