@@ -101,6 +101,7 @@ public class CourseItem : ItemBase
     public void ResetDownloadStatus()
     {
         string cId = courcedata.id.ToString();
+        downloadIcon.transform.DOKill();
 
         if (LessonDownloadManager.Instance.isDownloading && LessonDownloadManager.Instance.lessonId == cId)
         {
