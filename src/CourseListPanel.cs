@@ -698,12 +698,16 @@ public class CourseListPanel : MonoBehaviour
             string avatar_url = jsonData["data"]["user"]["avatar_url"].ToString();
             int userid = (int)jsonData["data"]["user"]["id"];
             int userStuCount = (int)jsonData["data"]["user"]["students_count"];
-            string voice_a_url = jsonData["data"]["user"]["voice"]["voice_a_url"].ToString();
-            string voice_b_url = jsonData["data"]["user"]["voice"]["voice_b_url"].ToString();
-            string voice_c_url = jsonData["data"]["user"]["voice"]["voice_c_url"].ToString();
-            string voice_d_url = jsonData["data"]["user"]["voice"]["voice_d_url"].ToString();
-            string voice_e_url = jsonData["data"]["user"]["voice"]["voice_e_url"].ToString();
-            string voice_f_url = jsonData["data"]["user"]["voice"]["voice_f_url"].ToString();
+            string voice_a_url = string.Empty, voice_b_url = string.Empty, voice_c_url = string.Empty;
+            string voice_d_url = string.Empty, voice_e_url = string.Empty, voice_f_url = string.Empty;
+            if (jsonData["data"]["user"]["voice"] != null) {
+                voice_a_url = jsonData["data"]["user"]["voice"]["voice_a_url"].ToString();
+                voice_b_url = jsonData["data"]["user"]["voice"]["voice_b_url"].ToString();
+                voice_c_url = jsonData["data"]["user"]["voice"]["voice_c_url"].ToString();
+                voice_d_url = jsonData["data"]["user"]["voice"]["voice_d_url"].ToString();
+                voice_e_url = jsonData["data"]["user"]["voice"]["voice_e_url"].ToString();
+                voice_f_url = jsonData["data"]["user"]["voice"]["voice_f_url"].ToString();
+            }
             string wechatID = jsonData["data"]["user"]["wechat_id"].ToString();
             string wechatQRCodeUrl = jsonData["data"]["user"]["wechat_qrcode_url"].ToString();
             Teacher teacher = new Teacher(serviceScore, teacher_description, nickname, avatar_url, userStuCount, userid, voice_a_url,voice_b_url, voice_c_url, voice_d_url, voice_e_url, voice_f_url);
@@ -714,7 +718,7 @@ public class CourseListPanel : MonoBehaviour
         lessons_count = (int)jsonData["data"]["lessons_count"];
         Singleton<StudentData>.Instance.SetNewprogress(completed_lessons_count, lessons_count);
 
-        if (curCourseLevel == CourseLevel.tutorial && allcompleted) {
+        if (curCourseLevel == CourseLevel.tutorial && allcompleted && Singleton<ApplicationData>.Instance.instrumentType == InstrumentType.ukulele) {
             lessons_count++;
         }
         titleTxt.text = jsonData["data"]["name"].ToString();
