@@ -2551,7 +2551,7 @@ public class GameManager : MonoBehaviour
                             if (dataInfo.beatRenderArr[index + 1].noteRenderArr != null && dataInfo.beatRenderArr[index + 1].noteRenderArr[0].index == dataInfo.beatRenderArr[index].noteRenderArr[j].index &&
                                 dataInfo.beatRenderArr[index + 1].noteRenderArr[0].fret != dataInfo.beatRenderArr[index].noteRenderArr[j].fret)
                             {
-                                nextNodeFret = dataInfo.beatRenderArr[index + 1].noteRenderArr[j].fret;
+                                nextNodeFret = dataInfo.beatRenderArr[index + 1].noteRenderArr[0].fret;
                                 GameObject temphpsPrefabGameObject = Instantiate(textPrefabGameObject);
                                 temphpsPrefabGameObject.name = "HpsPrefab";
                                 temphpsPrefabGameObject.transform.SetParent(beatRenderPrefabRootTran);
@@ -2576,7 +2576,7 @@ public class GameManager : MonoBehaviour
                             if (dataInfo.beatRenderArr[index + 1].noteRenderArr != null && dataInfo.beatRenderArr[index + 1].noteRenderArr[0].index == dataInfo.beatRenderArr[index].noteRenderArr[j].index &&
                                 dataInfo.beatRenderArr[index + 1].noteRenderArr[0].fret != dataInfo.beatRenderArr[index].noteRenderArr[j].fret)
                             {
-                                nextNodeFret = dataInfo.beatRenderArr[index + 1].noteRenderArr[j].fret;
+                                nextNodeFret = dataInfo.beatRenderArr[index + 1].noteRenderArr[0].fret;
                                 GameObject temphpsPrefabGameObject = Instantiate(textPrefabGameObject);
                                 temphpsPrefabGameObject.name = "HpsPrefab";
                                 temphpsPrefabGameObject.transform.SetParent(beatRenderPrefabRootTran);
