@@ -309,7 +309,7 @@ public static class GameObjectPanelExtend
     public static void setBackMeshColor(this GameObject gameObj, Color color)
     {
         MeshFilter meshFilter = gameObj.GetComponent<MeshFilter>();
-        int count = meshFilter.mesh.colors.Length;
+        int count = meshFilter.mesh.vertexCount;
         Color[] cols = new Color[count];
         for (int i = 0; i < count; i++)
         {
@@ -463,7 +463,8 @@ public static class GameObjectPanelExtend
         if (scrollRect != null)
         {
             scrollRect.horizontal = enable;
-            scrollRect.horizontalScrollbar.interactable = enable;
+            if (scrollRect.horizontalScrollbar != null)
+                scrollRect.horizontalScrollbar.interactable = enable;
         }
     }
     public static float getScrollHorizontalValue(this GameObject gameObj)
