@@ -71,6 +71,7 @@ public class GetHelpPanel : MonoBehaviour
     public void OnChatButtonClick()
     {
         if (Singleton<UserHelper>.Instance.needShowLogin) return;
+        if (Singleton<StudentData>.Instance.curteacher == null) return;
 
         string targetUID = Singleton<StudentData>.Instance.curteacher.userid.ToString();
         NativeBridgeHelper.OpenChatWithUID(targetUID);
