@@ -86,6 +86,9 @@ public class LessonResultPanel : MonoBehaviour {
                 leftButtonText.text = "下一课";
                 rightButtonText.text = "分享";
                 playNextButtonCallback = nextCallback;
+                leftButtonText.gameObject.getParent().SetActive(true);
+                leftButtonText.gameObject.getParent().setPositionX(-173);
+                rightButtonText.gameObject.getParent().setPositionX(173);
             }
             else {
                 leftButtonText.gameObject.getParent().SetActive(false);
