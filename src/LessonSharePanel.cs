@@ -100,6 +100,9 @@ public class LessonSharePanel : MonoBehaviour {
                 leftButtonText.text = "下一课";
                 rightButtonText.text = "分享";
                 playNextButtonCallback = nextCallback;
+                leftButtonText.gameObject.getParent().SetActive(true);
+                leftButtonText.gameObject.getParent().setPositionX(-173);
+                rightButtonText.gameObject.getParent().setPositionX(173);
             } else {
                 leftButtonText.gameObject.getParent().SetActive(false);
                 rightButtonText.gameObject.getParent().setPositionX(0);
@@ -140,7 +143,7 @@ public class LessonSharePanel : MonoBehaviour {
         LabelText = Singleton<LessonData>.Instance.share_slogan;
         lessonName = Singleton<LessonData>.Instance.lessonName;
 
-        updateProgress(true);
+        updateProgress(isLessonPassed);
 
         if (ApplicationData.isGuitar())
         {
