@@ -146,6 +146,8 @@ public class LoadResourceScene: MonoBehaviour {
         {
             if (string.IsNullOrEmpty(responseText))
             {
+                Singleton<Tipsmanager>.Instance.ShowTips(TipType.none, gameObject, "请求报错 ");
+                Invoke("BackScene", 2.0f);
                 return;
             }
 
@@ -157,11 +159,15 @@ public class LoadResourceScene: MonoBehaviour {
             if (jsonData == null || jsonData["data"] == null || jsonData["data"].IsNull)
             {
                 Debug.Log("ERROR：数据异常！");
+                Singleton<Tipsmanager>.Instance.ShowTips(TipType.none, gameObject, "数据异常！");
+                Invoke("BackScene", 2.0f);
                 return;
             }
             if (jsonData["error"].AsInt != 0)
             {
                 Debug.Log("asset_boudle_info：接口报错：" + jsonData["message"] + " " + jsonData["error"]);
+                Singleton<Tipsmanager>.Instance.ShowTips(TipType.none, gameObject, "请求报错 ");
+                Invoke("BackScene", 2.0f);
                 return;
             }
 
@@ -183,6 +189,8 @@ public class LoadResourceScene: MonoBehaviour {
             AISceneManager.Instance.Open(redirectScene, routeParams);
             return;
         }
+        Singleton<Tipsmanager>.Instance.ShowTips(TipType.none, gameObject, "请求报错 ");
+        Invoke("BackScene", 2.0f);
 
     }
 
@@ -306,7 +314,7 @@ public class LoadResourceScene: MonoBehaviour {
                                 Invoke("BackScene", 2.0f);
                                 return;
                             }
-                            string event_data = (sections[j]["event_data"]).ToString();
+                            string event_data = (string)sections[j]["event_data"];
                             string captionJ = (string)sections[j]["caption"];
                             if (!string.IsNullOrEmpty(captionJ))
                             {
@@ -399,14 +407,14 @@ public class LoadResourceScene: MonoBehaviour {
                                         {
                                             if (resources[k]["data"]["url"] != null)
                                             {
-                                                addDownloadQueue(sectionIdJ, (string)resources[k]["url"]);
+                                                addDownloadQueue(sectionIdJ, (string)resources[k]["data"]["url"]);
                                             }
                                         }
                                         else if (type == 3)
                                         {
                                             if (resources[k]["data"]["url"] != null)
                                             {
-                                                addDownloadQueue(sectionIdJ, (string)resources[k]["url"],true);
+                                                addDownloadQueue(sectionIdJ, (string)resources[k]["data"]["url"],true);
                                             }
                                         }
                                         else if (type == 15)
@@ -541,6 +549,13 @@ public class LoadResourceScene: MonoBehaviour {
                 _downloadUrlArr = new List<string>();
                 _savePathArr = new List<string>();
 
+                if (!IsSinglePathSegment(lessonId))
+                {
+                    Singleton<LessonData>.Instance.lessonId = string.Empty;
+                    Singleton<Tipsmanager>.Instance.ShowTips(TipType.none, gameObject, "课件数据异常！");
+                    Invoke("BackScene", 2.0f);
+                    return;
+                }
                 Util.CreateLessonPath(lessonId);
                 string path = Util.lessonPath(lessonId) + "main.json";
                 File.WriteAllText(path, event_data);

@@ -284,6 +284,7 @@ public class CourseTests : MicTest
     [InlineData("unity://loadresource?redirect=class/play&mode=play&lessonId=24", "文件下载失败：404")] // its score is missing on the server
     [InlineData("unity://loadresource?mode=play&lessonId=22", null)] // no redirect ("缺少url参数！", hidden at once by the router's end of loading)
     [InlineData("unity://loadresource?redirect=class/play&mode=play&lessonId=99", "请求报错: ")]
+    [InlineData("unity://loadresource?redirect=ScorePractice&scoreId=9999", "数据异常！")] // a score without a guide
     public void C4_TheLoaderShowsAFailureAndGoesBack(string url, string message)
     {
         CourseTab(InstrumentType.guitar, tab: 0);
