@@ -316,7 +316,7 @@ public class LoginPanel : MonoBehaviour
     //验证手机号
     private bool validPhoneNumber(string phoneNumber)
     {
-        return Regex.IsMatch(phoneNumber, @"^(1[3|4|5|7|8])\d{9}$");
+        return Regex.IsMatch(phoneNumber, @"^(1[3-9])\d{9}$");
     }
 	
 	//隐藏登陆注册按钮

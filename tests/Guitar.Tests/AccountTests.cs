@@ -75,6 +75,17 @@ public class AccountTests : AppTest
     }
 
     // the second request offers the code by a voice call; a phone without an account gets one of its own
+    // A1: numbers of the newer ranges (16x, 19x) get their code too
+    [Fact]
+    public void A1_ANumberOfTheNewerRangesGetsItsCode()
+    {
+        LoginPanel login = LoginFromTheTabBar(Home());
+        Type(login.phoneInputField, "19900001111");
+        Click(login.getCodeButton.gameObject);
+        Assert.True(RunUntil(() => Toast == "发送成功！"), Toast);
+        Assert.NotNull(server.SentCode("19900001111"));
+    }
+
     [Fact]
     public void ANewPhoneAsksAgainForAVoiceCodeAndGetsAnAccount()
     {
