@@ -45,6 +45,12 @@ public class LuaBehaviour : MonoBehaviour
         DontDestroyOnLoad(gameObject);
     }
 
+    private bool IsBound(GameObject go, LuaFunction func)
+    {
+        LuaFunction bound;
+        return mButtonCallbacks.TryGetValue(go.name, out bound) && bound == func;
+    }
+
     private void SafeRelease(ref LuaTable table)
     {
         if (table != null)
@@ -170,6 +176,18 @@ public class LuaBehaviour : MonoBehaviour
         {
             luaOnDestroy(gameObject);
         }
+        ClearClick();
+        luaAwake = null;
+        luaStart = null;
+        luaUpdate = null;
+        luaOnDestroy = null;
+        luaFixedUpdate = null;
+        luaLateUpdate = null;
+        luaOnEnable = null;
+        luaOnDisable = null;
+        luaOnGUI = null;
+        SafeRelease(ref CheckCoroutine);
+        SafeRelease(ref mLuaTable);
     }
 
     #region UnityUI----Lua 脚本添加按钮事件
@@ -194,31 +212,31 @@ public class LuaBehaviour : MonoBehaviour
                 case "Toggle":
                     go.GetComponent<Toggle>().onValueChanged.AddListener((b) =>
                     {
-                        luafunc.Call(go, b);
+                        if (IsBound(go, luafunc)) luafunc.Call(go, b);
                     });
                     break;
                 case "Slider":
                     go.GetComponent<Slider>().onValueChanged.AddListener((f) =>
                     {
-                        luafunc.Call(go, f);
+                        if (IsBound(go, luafunc)) luafunc.Call(go, f);
                     });
                     break;
                 case "Scrollbar":
                     go.GetComponent<Scrollbar>().onValueChanged.AddListener((f) =>
                     {
-                        luafunc.Call(go, f);
+                        if (IsBound(go, luafunc)) luafunc.Call(go, f);
                     });
                     break;
                 case "ScrollRect":
                     go.GetComponent<ScrollRect>().onValueChanged.AddListener((v) =>
                     {
-                        luafunc.Call(v);
+                        if (IsBound(go, luafunc)) luafunc.Call(v);
                     });
                     break;
                 case "Button":
                     go.GetComponent<Button>().onClick.AddListener(() =>
                     {
-                        luafunc.Call(go);
+                        if (IsBound(go, luafunc)) luafunc.Call(go);
                     });
                     break;
                 default:
