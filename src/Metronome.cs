@@ -185,7 +185,9 @@ public class Metronome : MonoBehaviour, IBITResourcePlayObject
         this.denominator = data.denominator;
         this.blinking = 0;
         this.isQuarterNoteMode = false;
+        acArr = audioListArr[tone];
         initViews();
+        setUpView(tempo, numerator, denominator);
         initSettingUI();
 
         showMode(currentMode);
