@@ -33,6 +33,11 @@ public class MusicLibraryScene : MonoBehaviour
 		getAPIItems ();
 	}
 
+	void OnDestroy()
+	{
+		EventManager.Instance.InstrumentChangedEvent -= onInstrumentChanged;
+	}
+
 	void Start()
 	{
 		downTipsObj.transform.DOLocalMoveY (20.0f, 0.5f).SetRelative().SetLoops(-1, LoopType.Yoyo);
