@@ -613,12 +613,13 @@ public class NewStudyPanel : MonoBehaviour
             int id = (int)jsonData["data"]["user"]["id"];
             int students_count = (int)jsonData["data"]["user"]["students_count"];
 
-            string voice_aUrl = jsonData["data"]["user"]["voice"]["voice_a_url"].ToString();
-            string voice_bUrl = jsonData["data"]["user"]["voice"]["voice_b_url"].ToString();
-            string voice_cUrl = jsonData["data"]["user"]["voice"]["voice_c_url"].ToString();
-            string voice_dUrl = jsonData["data"]["user"]["voice"]["voice_d_url"].ToString();
-            string voice_eUrl = jsonData["data"]["user"]["voice"]["voice_e_url"].ToString();
-            string voice_fUrl = jsonData["data"]["user"]["voice"]["voice_f_url"].ToString();
+            JsonData voice = jsonData["data"]["user"]["voice"];
+            string voice_aUrl = voice != null ? voice["voice_a_url"].ToString() : string.Empty;
+            string voice_bUrl = voice != null ? voice["voice_b_url"].ToString() : string.Empty;
+            string voice_cUrl = voice != null ? voice["voice_c_url"].ToString() : string.Empty;
+            string voice_dUrl = voice != null ? voice["voice_d_url"].ToString() : string.Empty;
+            string voice_eUrl = voice != null ? voice["voice_e_url"].ToString() : string.Empty;
+            string voice_fUrl = voice != null ? voice["voice_f_url"].ToString() : string.Empty;
 
             Teacher newteacher = new Teacher(teacherserve, teacherdes, nickname, avatar_urlstr, students_count, id, voice_aUrl, voice_bUrl, voice_cUrl, voice_dUrl, voice_eUrl, voice_fUrl);
 
