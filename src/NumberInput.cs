@@ -62,7 +62,11 @@ public class NumberInput : MonoBehaviour
         {
             _input.text = minNumber.ToString();
         }
-        int curvalue = int.Parse(_input.text);
+        int curvalue;
+        if (!int.TryParse(_input.text, out curvalue))
+        {
+            curvalue = _input.text.StartsWith("-") ? minNumber : maxNumber;
+        }
         if (curvalue > maxNumber)
         {
             curvalue = maxNumber;

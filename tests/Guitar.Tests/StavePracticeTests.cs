@@ -127,6 +127,8 @@ public class StavePracticeTests : MicTest
         Assert.Equal(6, stave.contentNode.transform.Cast<Transform>().Count(b => b.name.StartsWith("ccNode-b-"))); // the melody's beats
 
         Click(Top + "cycleButton"); // the melody's second bar, again and again
+        Assert.True(UserInput.Type(GameObject.Find(Settings + "cycleSettingPanel/cycleEndNumberInput/InputField"), "-"));
+        Assert.Equal("0", GameObject.Find(Settings + "cycleSettingPanel/cycleEndNumberInput/InputField").GetComponent<UnityEngine.UI.InputField>().text);
         Assert.True(UserInput.Type(GameObject.Find(Settings + "cycleSettingPanel/cycleEndNumberInput/InputField"), "2"));
         Assert.True(UserInput.Type(GameObject.Find(Settings + "cycleSettingPanel/cycleStartNumberInput/InputField"), "2"));
         Click(Settings + "cycleSettingPanel/cycleToggle");
