@@ -638,7 +638,7 @@ public class PracticeGamePanel : MonoBehaviour
         }
         lastRanktimes = currentRankNum;
 
-        for (int i = 0; i < currentRankNum; i++)
+        for (int i = 0; i < currentRankNum && i < rankParentTrans.childCount; i++)
         {
             rankParentTrans.GetChild(i).GetComponent<Image>().color = rankOverColor;
         }
