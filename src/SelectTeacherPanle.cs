@@ -86,6 +86,10 @@ public class SelectTeacherPanle : MonoBehaviour {
     public void Init()
     {
         curTeacher = Singleton<StudentData>.Instance.curteacher;
+        if (curTeacher == null && Singleton<StudentData>.Instance.teacherlist.Count == 0)
+        {
+            return;
+        }
         if (curTeacher == null)
         {
             curTeacher = Singleton<StudentData>.Instance.teacherlist[0];
@@ -104,7 +108,7 @@ public class SelectTeacherPanle : MonoBehaviour {
         studentnumTxt.text = curTeacher.studynum.ToString();
         tacherdesTxt.text = curTeacher.teacherDes;
         
-        Singleton<LoadManager>.Instance.LoadImage(curTeacher.iconUrlStr, this.smallIconImage);
+        Singleton<LoadManager>.Instance.LoadImage(curTeacher.iconUrlStr, this.bigiIconImag);
         Singleton<Common>.Instance.RefreshStar(starArr, curTeacher.starlevel);
         StartCoroutine(SetTitem());
     }
@@ -137,7 +141,10 @@ public class SelectTeacherPanle : MonoBehaviour {
         }
         APIRequest.Create("http://api.musicapp.example:2525/v3/").Send("GET", url, null, this, (APIRequest apiRequest, long responseCode, string responseText) =>
         {
-            JsonEncodTeacher(is_tutorial, responseText, false);
+            if (responseCode == 200)
+            {
+                JsonEncodTeacher(is_tutorial, responseText, false);
+            }
 
 
         });
@@ -148,6 +155,10 @@ public class SelectTeacherPanle : MonoBehaviour {
     {
         if (!isexit)
         {
+            if (string.IsNullOrEmpty(json))
+            {
+                return;
+            }
             if (!string.IsNullOrEmpty(json))
             {
                 if (teacherJson == json)
