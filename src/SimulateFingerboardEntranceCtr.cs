@@ -114,7 +114,7 @@ public class SimulateFingerboardEntranceCtr : MonoBehaviour
 			closeRect.localPosition = Vector3.zero;
 			closeRect.GetComponent<RectTransform> ().anchoredPosition = new Vector2 (44, 44);
 		}
-		closeRect.DOComplete ();
+		closeRect.DOKill ();
 		closeRect.DOShakePosition (1f, 1f, 10, 90f, false, true).SetLoops (-1).SetAutoKill ();
 		EventTriggerListener.Get (closeRect.gameObject).onClick = (EventData, data) => {
 			go.transform.DOScale (Vector3.zero, 0.2f).OnComplete (delegate {
@@ -190,6 +190,7 @@ public class SimulateFingerboardEntranceCtr : MonoBehaviour
 					index1 = index1 + 1;
 					Debug.LogError (index2);
 					UnitySingleton<SimulateFingerboardData>.Instance.SwitchChordNode (index, index2 - 1);
+					index = index2 - 1;
 					item.transform.DOLocalMoveX (warp.getLocalPositionByIndex (index2 - 2).x, 0.2f);
 					item.SetIndex (item.Index - 1);
 					rect.GetComponent<UIWarpContentItem> ().Index++;	
@@ -201,6 +202,7 @@ public class SimulateFingerboardEntranceCtr : MonoBehaviour
 					index1 = index1 - 1;
 					index2 = index2 - 1;
 					UnitySingleton<SimulateFingerboardData>.Instance.SwitchChordNode (index, index2 - 1);
+					index = index2 - 1;
 					item.transform.DOLocalMoveX (warp.getLocalPositionByIndex (index1 + 2).x, 0.2f);
 					item.SetIndex (item.Index + 1);
 					rect.GetComponent<UIWarpContentItem> ().Index--;	
