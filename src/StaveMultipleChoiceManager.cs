@@ -454,7 +454,9 @@ public class StaveMultipleChoiceManager
     private float playAtBeatIndex(int beatIndex, int beatLength)
     {
         float startTime = beatRenderArr[beatIndex].beatOffsetTime - 0.01f;
-        float endTime = beatRenderArr[beatIndex + beatLength].beatOffsetTime - 0.05f;
+        int endIndex = beatIndex + beatLength;
+        float endTime = (endIndex < beatRenderArr.Length ? beatRenderArr[endIndex].beatOffsetTime
+            : beatRenderArr[beatRenderArr.Length - 1].beatOffsetTime + beatRenderArr[beatRenderArr.Length - 1].beatTime) - 0.05f;
         isPlaying = true;
         this._playMIDI(startTime);
         float playLength = endTime - startTime;
