@@ -697,6 +697,20 @@ public class StavePractice : MonoBehaviour
         {
             _staveLayer.Clear();
         }
+        if (isVideoRecordEnable)
+        {
+            if (isVideoRecording)
+            {
+                VideoProcess.endCapture();
+                isVideoRecording = false;
+                deleteRecordVideoFile();
+            }
+            isVideoRecordEnable = false;
+            VideoProcess.stop();
+            VideoProcess.clear();
+            Destroy(videoRecordTexture);
+            videoRecordTexture = null;
+        }
         freeAudioRecorder();
     }
 
