@@ -571,7 +571,7 @@ using AOT;
 
             if (BLEHelper.instance.isConnected && curStringNum == 4)
             {
-                if (beatRender.isEmpty != 1)
+                if (beatRenderArr[curBeatIndex].isEmpty != 1)
                 {
                     _turnOnBeatRenderLight(curBeatIndex, beatRenderArr[curBeatIndex]);
 
@@ -711,7 +711,8 @@ using AOT;
                 //说明可以叠加到该和弦
                 if (prevFrets[note.index] == fret)
                 {
-                    isSameChord = true;
+                    if (i == 0)
+                        isSameChord = true;
                 }
                 else
                 {
