@@ -439,6 +439,7 @@ namespace TimeLine
             markObjPositionXMap[posX] = flagMarkObjs;
             eventMarkInfoMap[posX] = info;
             MarkObjTimeMap[absTime] = flagMarkObjs;
+            eventCount++;
             if (mode == (int)ResourceShowMode.ClickEventMode)
             {
                 numberText.setVisible(true);
@@ -708,7 +709,11 @@ namespace TimeLine
             int lineWIDTH = 0;
             bool IsShowName = false;
             lineWIDTH = 800;
-            totalTime = 100000;
+            int groupTotalTime = 100000;
+            foreach (GameObject oldGroupMark in groupMarkObjPositionXMap.Values)
+            {
+                oldGroupMark.destroy();
+            }
             groupMarkObjPositionXMap.Clear(); 
             groupMarkInfoMap.Clear();
             arrLen = events.Length;
@@ -720,7 +725,7 @@ namespace TimeLine
                 {
                     timeMark = info.timeTag;
                     nameStr = info.groupName;
-                    posX = timeMark * lineWIDTH / totalTime;
+                    posX = timeMark * lineWIDTH / groupTotalTime;
                     flagMarkObjs = groupMarkObj.clone<GameObject>(false);
                     flagMarkObjs.setPositionX(posX);
                     flagMarkObjs.name = timeMark + string.Empty;
