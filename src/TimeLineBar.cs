@@ -391,7 +391,7 @@ public class TimeLineBar : MonoBehaviour
 			eventMarkInfoMap.Remove(markPosX);
 		}
 		updateEventInfo();
-		BITEventNodeInfo[] events = eventMarkInfoMap.Values.ToArray();
+		BITEventNodeInfo[] events = eventMarkInfoMap.Values.Reverse().ToArray();
 		showEventLineFlag(events, currentMode);
 	}
 
@@ -408,10 +408,10 @@ public class TimeLineBar : MonoBehaviour
 			for (int i = 0; i < num; i++)
 			{
 				bITEventNodeInfo = array2[i];
-				if (bITEventNodeInfo.serialNum != i + 1)
+				if (bITEventNodeInfo.serialNum != num - i)
 				{
 					key = array[i];
-					bITEventNodeInfo.serialNum = i + 1;
+					bITEventNodeInfo.serialNum = num - i;
 					eventMarkInfoMap[key] = bITEventNodeInfo;
 				}
 			}

@@ -205,6 +205,8 @@ public class EditorTests : AppTest
         Assert.Equal("3. 标准吉他调音器", detail.Find("NameText").GetComponent<Text>().text);
         Click(detail.Find("RemoveButton").gameObject);
         Assert.Equal(2, bar.Cast<Transform>().Count(t => t.gameObject.activeSelf && t.name != "EventDetail(Clone)"));
+        Click(bar.Cast<Transform>().Where(t => t.gameObject.activeSelf && t.name != "EventDetail(Clone)").OrderBy(t => int.Parse(t.name)).Last().gameObject);
+        Assert.Equal("2. 吉他和弦组", bar.Find("EventDetail(Clone)/NameText").GetComponent<Text>().text); // the practice keeps its place
 
         Tap(recorder, "Menu/MenuItemSave");
         Tap(recorder, "SaveUI/Save");
