@@ -56,11 +56,11 @@ namespace TimeUtil
 					s = (t-h*3600-m*60);
 					if (space)
 					{
-						value = unitFormat(h)+" : "+unitFormat(m)+" : "+unitFormat(s) + " : " + unitFormatMs(ms);
+						value = unitFormat(h)+" : "+unitFormat(m)+" : "+unitFormat(s);
 					}
 					else 
 					{
-						value = unitFormat(h)+":"+unitFormat(m)+":"+unitFormat(s) + ":" + unitFormatMs(ms);
+						value = unitFormat(h)+":"+unitFormat(m)+":"+unitFormat(s);
 					}
 				}
 			}
