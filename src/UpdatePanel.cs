@@ -25,8 +25,10 @@ public class UpdatePanel : MonoBehaviour
 
         tex = progressImage.sprite.texture;
 
+        testBtn.onClick.RemoveListener(test);
         testBtn.onClick.AddListener(test);
         ClickListener.Get(closeButton).onClickAction = OnCloseButtonClick;
+        UpdateButton.onClick.RemoveListener(OnUpdateButtonClick);
         UpdateButton.onClick.AddListener(OnUpdateButtonClick);
 
         if(string.IsNullOrEmpty(Singleton<ApplicationData>.Instance.ios_download_url))
