@@ -35,6 +35,11 @@ public class UserCenterPanel : MonoBehaviour
 
     }
 
+    void OnDestroy()
+    {
+        Singleton<EventManager>.Instance.OnGetMessageCountEvent -= OnGetMessageCount;
+    }
+
     void OnGetMessageCount(object sender, System.EventArgs e)
     {
         int messageCount = NativeBridgeHelper.Instance.messageCount;
