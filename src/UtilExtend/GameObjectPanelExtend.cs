@@ -216,7 +216,7 @@ namespace UtilExtend
             if (ObjectPool.getInstance().hasPool(objName))
             {
                 gameObj.transform.SetParent(ObjectPool.getInstance().rootObject.transform, false);
-                ObjectPool.getInstance()[gameObj.name] = gameObj;
+                ObjectPool.getInstance()[objName] = gameObj;
             }
             else
             {
@@ -369,7 +369,7 @@ namespace UtilExtend
         public static void setBackMeshColor(this GameObject gameObj, Color color)
         {
             MeshFilter mf = gameObj.GetComponent<MeshFilter>();
-            int meshColorLength = mf.mesh.colors.Length;
+            int meshColorLength = mf.mesh.vertexCount;
             Color[] cs = new Color[meshColorLength];
             for (int i = 0; i < meshColorLength; i++)
             {
@@ -458,8 +458,8 @@ namespace UtilExtend
             if (btn == null)
             {
                 btn = gameObj.AddComponent<Button>();
-                btn.onClick.AddListener(clientEvent);
             }
+            btn.onClick.AddListener(clientEvent);
         }
 
         public static void setButtonText(this GameObject gameObj, string text)
@@ -490,7 +490,8 @@ namespace UtilExtend
             if (scrollView != null)
             {
                 scrollView.horizontal = enable;
-                scrollView.horizontalScrollbar.interactable = enable;
+                if (scrollView.horizontalScrollbar != null)
+                    scrollView.horizontalScrollbar.interactable = enable;
             }
         }
 

@@ -76,6 +76,7 @@ namespace UnityEngine
         public int[] triangles { get; set; } = new int[0];
         public Vector2[] uv { get; set; } = new Vector2[0];
         public Color[] colors { get; set; } = new Color[0];
+        public int vertexCount { get { return vertices.Length; } }
 
         public void Clear()
         {
