@@ -9,7 +9,7 @@ namespace UtilExtend
 		
 		public static float GetPreferredHeight(this Text text)
 		{
-			var settings = text.GetGenerationSettings(new Vector2(1000, 1000));
+			var settings = text.GetGenerationSettings(new Vector2(text.rectTransform.rect.width, 1000));
 			
 			return generator.GetPreferredHeight(text.text, settings);
 		}
