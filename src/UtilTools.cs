@@ -136,7 +136,7 @@ public class UtilTools
         int[] arr = new int[table.Length];
         for (int i = 0; i < arr.Length; i++)
         {
-            arr[i] = Int32.Parse(table[i].ToString());
+            arr[i] = Int32.Parse(table[i + 1].ToString());
         }
         return arr;
     }
