@@ -66,6 +66,13 @@ public class CourseListPanel : MonoBehaviour
         Singleton<EventManager>.Instance.LogoutEvent += onLoginSuccess;
         Singleton<EventManager>.Instance.InstrumentChangedEvent += onInstrumentChanged;
     }
+
+    void OnDestroy()
+    {
+        Singleton<EventManager>.Instance.LoginEvent -= onLoginSuccess;
+        Singleton<EventManager>.Instance.LogoutEvent -= onLoginSuccess;
+        Singleton<EventManager>.Instance.InstrumentChangedEvent -= onInstrumentChanged;
+    }
     
     void onLoginSuccess(object sender, EventArgs e) {
         cachedResponse.Clear();

@@ -105,6 +105,15 @@ public class HomeScene : MonoBehaviour
 		tabbarNode.refreshInReviewStatus ();
 	}
 
+	void OnDestroy ()
+	{
+		Singleton<EventManager>.Instance.LoginEvent -= new EventHandler (onLoginSuccess);
+		Singleton<EventManager>.Instance.LogoutEvent -= new EventHandler (onLogoutSuccess);
+		Singleton<EventManager>.Instance.InstrumentChangedEvent -= new EventHandler (onInstrumentChanged);
+		Singleton<EventManager>.Instance.UnRegister (AIEventType.ChangeViewFromHomePanel.ToString (), onChangeView);
+		Singleton<EventManager>.Instance.UnRegister ("ExecuteChangeInstrument", onExecuteChangeInstrument);
+	}
+
 	private void initUmeng ()
 	{
 		string param1 = "YOUR_UMENG_IOS_APPKEY";

@@ -64,6 +64,11 @@ public class SettingPanel : MonoBehaviour {
         Singleton<EventManager>.Instance.InstrumentChangedEvent += onInstrumentChanged;
     }
 
+    void OnDestroy()
+    {
+        Singleton<EventManager>.Instance.InstrumentChangedEvent -= onInstrumentChanged;
+    }
+
     void OnEnable()
 	{
         int cellWidth = 300;

@@ -76,6 +76,14 @@ public class TabbarNode : MonoBehaviour {
 		onInstrumentChanged (null,null);
 	}
 
+	void OnDestroy()
+	{
+		Singleton<EventManager>.Instance.LoginEvent -= onLoginSuccess;
+		Singleton<EventManager>.Instance.LogoutEvent -= onLoginSuccess;
+		Singleton<EventManager>.Instance.InstrumentChangedEvent -= onInstrumentChanged;
+		Singleton<EventManager>.Instance.OnGetMessageCountEvent -= OnGetMessageCount;
+	}
+
     private void OnGetMessageCount(object sender,EventArgs e)
     {
         int cnt = NativeBridgeHelper.Instance.messageCount;
