@@ -3,14 +3,14 @@ using UnityEngine;
 using Xunit;
 using Object = UnityEngine.Object;
 
-// G2: the AI game step of lesson 28 (at 11 s; the open A string palm-muted; locked until played once at level E), which the lesson
+// the AI game step of lesson 28 (at 11 s; the open A string palm-muted; locked until played once at level E), which the lesson
 // player shows through its branch layer; played right it passes and the lesson goes on (LessonTests), missed it holds the lesson
 public class AIGameTests : MicTest
 {
     static ResultPanle Result => Object.FindObjectOfType<ResultPanle>();
 
     [Fact]
-    public void G2_TheStepsGameMissedShowsTheRuleAndRankAndPlaysAgain()
+    public void TheStepsGameMissedShowsTheRuleAndRankAndPlaysAgain()
     {
         BITPlayer player = LessonTests.Load("28");
         Assert.True(RunUntil(() => player.mediaPlayer.Control.GetCurrentTimeMs() > 100));

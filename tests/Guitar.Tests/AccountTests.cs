@@ -6,7 +6,7 @@ using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using Xunit;
 
-// A1, A2: logging in from the home screen, the session kept on the phone; the user centre, its profile edits and its settings
+// logging in from the home screen, the session kept on the phone; the user centre, its profile edits and its settings
 public class AccountTests : AppTest
 {
     static void Type(InputField field, string text) { UserInput.Type(field.gameObject, text); }
@@ -36,7 +36,7 @@ public class AccountTests : AppTest
     }
 
     [Fact]
-    public void A1_TheCodeSentToThePhoneLogsItsUserInAndTheNextStartRestoresTheSession()
+    public void TheCodeSentToThePhoneLogsItsUserInAndTheNextStartRestoresTheSession()
     {
         HomeScene home = Home();
         LoginPanel login = LoginFromTheTabBar(home);
@@ -75,9 +75,9 @@ public class AccountTests : AppTest
     }
 
     // the second request offers the code by a voice call; a phone without an account gets one of its own
-    // A1: numbers of the newer ranges (16x, 19x) get their code too
+    // numbers of the newer ranges (16x, 19x) get their code too
     [Fact]
-    public void A1_ANumberOfTheNewerRangesGetsItsCode()
+    public void ANumberOfTheNewerRangesGetsItsCode()
     {
         LoginPanel login = LoginFromTheTabBar(Home());
         Type(login.phoneInputField, "19900001111");
@@ -133,7 +133,7 @@ public class AccountTests : AppTest
     }
 
     [Fact]
-    public void A2_TheProfileEditsAreKeptByTheServerAndReadBack()
+    public void TheProfileEditsAreKeptByTheServerAndReadBack()
     {
         HomeScene home = Home(new UserData { uid = 10002, token = "t", telphone = "13900002222" });
         UserCenterPanel centre = UserCentre(home);

@@ -3,7 +3,7 @@ using UnityEngine.EventSystems;
 using UnityEngine.SceneManagement;
 using Xunit;
 
-// A2: the user centre's activation code: the exchange refuses a code it does not know, and the app shows the server's message;
+// the user centre's activation code: the exchange refuses a code it does not know, and the app shows the server's message;
 // a code the exchange accepts welcomes the new student to the course it unlocks
 public class ActivationTests : AppTest
 {

@@ -8,7 +8,7 @@ using UnityEngine.SceneManagement;
 using Xunit;
 using Object = UnityEngine.Object;
 
-// A6, A7, A8: the Bluetooth guitar, the Android host's messages and calls, the developer's proxy panel
+// the Bluetooth guitar, the Android host's messages and calls, the developer's proxy panel
 public class BridgeTests : AppTest
 {
 
@@ -23,7 +23,7 @@ public class BridgeTests : AppTest
     }
 
     [Fact]
-    public void A6_TheBluetoothPanelListsTheGuitarsConnectsOneShowsItsBatteryLightsItAndDisconnects()
+    public void TheBluetoothPanelListsTheGuitarsConnectsOneShowsItsBatteryLightsItAndDisconnects()
     {
         HomeScene home = Home(InstrumentType.ukulele);
         Click(home.tabbarNode.btButtonObj);
@@ -56,7 +56,7 @@ public class BridgeTests : AppTest
     }
 
     [Fact]
-    public void A7_TheHostsMessagesReachTheirTargetsAndTheAppsCallsReachTheHost()
+    public void TheHostsMessagesReachTheirTargetsAndTheAppsCallsReachTheHost()
     {
         Application.platform = RuntimePlatform.Android;
         HomeScene home = Home(InstrumentType.guitar);
@@ -92,7 +92,7 @@ public class BridgeTests : AppTest
     }
 
     [Fact]
-    public void A8_TheProxyTakesTheRequestsUntilItIsTurnedOffAndTheLogSwitchTurnsLoggingOn()
+    public void TheProxyTakesTheRequestsUntilItIsTurnedOffAndTheLogSwitchTurnsLoggingOn()
     {
         HomeScene home = Home(InstrumentType.guitar);
         Assert.False(Debug.logger.logEnabled); // the home screen turns the app's logging off

@@ -7,7 +7,7 @@ using UtilExtend;
 using Xunit;
 using Object = UnityEngine.Object;
 
-// G4: the 60-second chord game (ChordGameScene) and the scrolling chord row (ChordGame), which no code opens: started by name
+// the 60-second chord game (ChordGameScene) and the scrolling chord row (ChordGame), which no code opens: started by name
 public class ChordGameTests : MicTest
 {
     // the chord that the game shows, read from its name's glyphs
@@ -18,7 +18,7 @@ public class ChordGameTests : MicTest
     }
 
     [Fact]
-    public void G4_AChordHeardRightCountsAndTheNextOneComesUntilTheMinuteIsUp()
+    public void AChordHeardRightCountsAndTheNextOneComesUntilTheMinuteIsUp()
     {
         double[] c = new double[] { 67, 60, 64, 72 }.Select(m => 440 * Math.Pow(2, (m - 69) / 12)).ToArray(); // the ukulele's C: G4 C4 E4 C5
         Mic(7, t => t < 1 ? 0 : c.Sum(f => Math.Sin(2 * Math.PI * f * t)) / c.Length);
@@ -45,7 +45,7 @@ public class ChordGameTests : MicTest
     }
 
     [Fact]
-    public void G4_TheChordRowScrollsWhileTappedOn()
+    public void TheChordRowScrollsWhileTappedOn()
     {
         SceneManager.LoadScene("ChordGame");
         EngineLoop.Step();

@@ -6,8 +6,8 @@ using UnityEngine.SceneManagement;
 using Xunit;
 using Object = UnityEngine.Object;
 
-// K1: the chord library (ChordLibraryScene, which no code opens: started by its name as the editor would);
-// K4: the ChordNode diagrams in their modes, guitar and ukulele (the diagram test scene, also started by its name)
+// the chord library (ChordLibraryScene, which no code opens: started by its name as the editor would);
+// the ChordNode diagrams in their modes, guitar and ukulele (the diagram test scene, also started by its name)
 public class ChordLibraryTests : AppTest
 {
 
@@ -37,7 +37,7 @@ public class ChordLibraryTests : AppTest
     static GameObject Cell(GameObject content, string name) => content.transform.Find(name).gameObject;
 
     [Fact]
-    public void K1_PickRootTypeAndExtensionsShowsTheComputedVoicingsAndSelectsTheTappedOne()
+    public void PickRootTypeAndExtensionsShowsTheComputedVoicingsAndSelectsTheTappedOne()
     {
         ChordLibraryScene scene = Open(InstrumentType.guitar);
         ChordLibraryGuide guide = Find<ChordLibraryGuide>();
@@ -109,7 +109,7 @@ public class ChordLibraryTests : AppTest
         .Where(t => t.transform.parent.name.StartsWith("finger")).Select(t => t.transform.parent.name + ":" + t.text).ToArray();
 
     [Fact]
-    public void K4_DiagramsDrawGuitarAndUkuleleChordsWithFingersBarresAndMarksInEachMode()
+    public void DiagramsDrawGuitarAndUkuleleChordsWithFingersBarresAndMarksInEachMode()
     {
         SceneManager.LoadScene("TestAssetBundle");
         EngineLoop.Step();

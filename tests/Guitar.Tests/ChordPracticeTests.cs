@@ -9,7 +9,7 @@ using UnityEngine.UI;
 using Object = UnityEngine.Object;
 using Xunit;
 
-// K3: chord practice, recognised from the microphone (a WAV of strummed chords that the test makes)
+// chord practice, recognised from the microphone (a WAV of strummed chords that the test makes)
 public class ChordPracticeTests : MicTest
 {
     static readonly int[] Ukulele = { 69, 64, 60, 67 }; // from the first string
@@ -32,7 +32,7 @@ public class ChordPracticeTests : MicTest
     }
 
     [Fact]
-    public void K3_ChordPracticeFromThePracticeListMovesOnWithEachChordHeardAndCountsTheRound()
+    public void ChordPracticeFromThePracticeListMovesOnWithEachChordHeardAndCountsTheRound()
     {
         Strums(Ukulele, G, C, Am, F, G, C); // G out of turn first
         SceneManager.LoadScene("Default");
@@ -70,7 +70,7 @@ public class ChordPracticeTests : MicTest
     }
 
     [Fact]
-    public void K3_LessonChordStepCountsTheRoundsHeardAndPassesAtTheLessonsTarget()
+    public void LessonChordStepCountsTheRoundsHeardAndPassesAtTheLessonsTarget()
     {
         Strums(Ukulele, C, Am, Am, C, Am);
         GameObject lesson = new GameObject("lesson");

@@ -3,7 +3,7 @@ using System.Linq;
 using ChordLibrary;
 using Xunit;
 
-// K2 and the rules under the chord screens: the ChordLibrary replacement through the app's wrappers (ChordUtils,
+// the rules under the chord screens: the ChordLibrary replacement through the app's wrappers (ChordUtils,
 // ChordFretboard, ChordClassify). Fret arrays run from the lowest string up, as ChordLibraryScene reads them; -1 = not played.
 public class ChordRuleTests : AppTest
 {
@@ -123,7 +123,7 @@ public class ChordRuleTests : AppTest
     }
 
     [Fact]
-    public void K2_HelpersNameInversionsCheckStrumsAndAssignFingers()
+    public void HelpersNameInversionsCheckStrumsAndAssignFingers()
     {
         ChordUtils.calTransformNameArr("Cm7", 0, new[] { 3, 7, 10 }, out string[] names, 0);
         Assert.Equal(new[] { "Cm7", "Cm7/D#", "Cm7/G", "Cm7/A#" }, names);

@@ -37,7 +37,7 @@ public class CourseTests : MicTest
 
 
     [Fact]
-    public void C1_TheTutorialTabShowsTheTeachersLessonsWithTheirStatesAndKeepsTheAnswer()
+    public void TheTutorialTabShowsTheTeachersLessonsWithTheirStatesAndKeepsTheAnswer()
     {
         HomeScene home = CourseTab(InstrumentType.guitar);
         CourseListPanel panel = home.courseListPanel;
@@ -84,7 +84,7 @@ public class CourseTests : MicTest
     [Theory]
     [InlineData(InstrumentType.guitar, 3, "level=advanced&instrument_type=guitar", "指弹基础 民谣弹唱进阶")]
     [InlineData(InstrumentType.ukulele, 2, "level=tutorial&type=two&instrument_type=ukulele", "亲子尤克里里")]
-    public void C1_TheAdvancedAndParentingTabsListCourses(InstrumentType instrument, int tab, string query, string names)
+    public void TheAdvancedAndParentingTabsListCourses(InstrumentType instrument, int tab, string query, string names)
     {
         CourseTab(instrument, tab: tab);
         Assert.True(RunUntil(() => Texts<HightCourseItem>(i => i.coursenameTxt).Length > 0));
@@ -93,7 +93,7 @@ public class CourseTests : MicTest
     }
 
     [Fact]
-    public void C2_AnAdvancedCourseCardOpensItsLessonsAndReturnGoesBackToTheCourses()
+    public void AnAdvancedCourseCardOpensItsLessonsAndReturnGoesBackToTheCourses()
     {
         HomeScene home = CourseTab(InstrumentType.guitar, tab: 3);
         CourseListPanel panel = home.courseListPanel;
@@ -116,7 +116,7 @@ public class CourseTests : MicTest
     }
 
     [Fact]
-    public void C1_AUkuleleStudentChoosesATeacherAndItsBoughtCourseOffersThePractices()
+    public void AUkuleleStudentChoosesATeacherAndItsBoughtCourseOffersThePractices()
     {
         server.Set("v3/teachers/501/tutorial_course", "{\"purchased\":true}"); // bought: only a test's own call says so
         HomeScene home = CourseTab(InstrumentType.ukulele);
@@ -138,9 +138,9 @@ public class CourseTests : MicTest
         Assert.Equal("43", UnityURLRouter.CurrentRouter().GetCurrentParams("courseId"));
     }
 
-    // C2: the course scene that a route opens (unity://beginnerClass) with its study type
+    // the course scene that a route opens (unity://beginnerClass) with its study type
     [Fact]
-    public void C2_TheBeginnerClassRouteListsTheTutorialOrTheAdvancedCourses()
+    public void TheBeginnerClassRouteListsTheTutorialOrTheAdvancedCourses()
     {
         SceneManager.LoadScene("Default");
         EngineLoop.Step();
@@ -177,7 +177,7 @@ public class CourseTests : MicTest
     }
 
     [Fact]
-    public void C3_ALessonDownloadsItsMissingFilesWithProgressThenOpensTheLessonPlayer()
+    public void ALessonDownloadsItsMissingFilesWithProgressThenOpensTheLessonPlayer()
     {
         CourseTab(InstrumentType.guitar);
         CourseItem lesson = Cards(4)[1];
@@ -201,7 +201,7 @@ public class CourseTests : MicTest
     }
 
     [Fact]
-    public void C3_ADownloadCanBeCancelledAndTheCacheCleared()
+    public void ADownloadCanBeCancelledAndTheCacheCleared()
     {
         CourseTab(InstrumentType.guitar);
         DownloadcourseItem row = StartDownload(Cards(4)[1]);
@@ -222,7 +222,7 @@ public class CourseTests : MicTest
 
     // a file missing on the server: the app's failure, the files before it kept whole, nothing half written, the lesson not counted
     [Fact]
-    public void C3_AFileMissingOnTheServerFailsTheDownloadAndLeavesNoHalfFile()
+    public void AFileMissingOnTheServerFailsTheDownloadAndLeavesNoHalfFile()
     {
         CourseTab(InstrumentType.guitar, tab: 3);
         Assert.True(RunUntil(() => Object.FindObjectsOfType<HightCourseItem>().Length == 2));
@@ -235,9 +235,9 @@ public class CourseTests : MicTest
         Assert.False(File.Exists(Path.Combine(dataPath, "lessons", "downloaded.json")));
     }
 
-    // C4: the loader as the routes open it (redirect by route host or scene name)
+    // the loader as the routes open it (redirect by route host or scene name)
     [Fact]
-    public void C4_TheLoaderDownloadsALessonWithItsProgressAndHandsItsFilesOnToThePlayer()
+    public void TheLoaderDownloadsALessonWithItsProgressAndHandsItsFilesOnToThePlayer()
     {
         Router().Open("unity://loadresource?redirect=class/play&mode=play&lessonId=22");
         Assert.True(RunUntil(() => Active() == "LoadResourceScene"));
@@ -256,7 +256,7 @@ public class CourseTests : MicTest
     }
 
     [Fact]
-    public void C4_TheLoaderDownloadsAScoreAndOpensTheStavePractice()
+    public void TheLoaderDownloadsAScoreAndOpensTheStavePractice()
     {
         Router();
         UnitySingleton<AISceneManager>.Instance.Open("LoadResourceScene", "redirect=StavePractice&scoreId=1002");
@@ -270,7 +270,7 @@ public class CourseTests : MicTest
     }
 
     [Fact]
-    public void C4_TheLoaderPutsAMaterialWhereTheEditorReadsIt()
+    public void TheLoaderPutsAMaterialWhereTheEditorReadsIt()
     {
         Router().Open("unity://loadresource?redirect=class/edit&materialId=1636");
         Assert.True(RunUntil(() => UnityURLRouter.CurrentRouter().GetCurrentParams("videoFilePath") != null && File.Exists(LessonFile("0", "little_star.ralvebex"))));
@@ -285,7 +285,7 @@ public class CourseTests : MicTest
     [InlineData("unity://loadresource?mode=play&lessonId=22", null)] // no redirect ("缺少url参数！", hidden at once by the router's end of loading)
     [InlineData("unity://loadresource?redirect=class/play&mode=play&lessonId=99", "请求报错: ")]
     [InlineData("unity://loadresource?redirect=ScorePractice&scoreId=9999", "数据异常！")] // a score without a guide
-    public void C4_TheLoaderShowsAFailureAndGoesBack(string url, string message)
+    public void TheLoaderShowsAFailureAndGoesBack(string url, string message)
     {
         CourseTab(InstrumentType.guitar, tab: 0);
         UnityURLRouter.CurrentRouter().Open(url);
@@ -305,7 +305,7 @@ public class CourseTests : MicTest
     }
 
     [Fact]
-    public void C5_ThePracticeListOpensAStavePracticeThroughTheLoader()
+    public void ThePracticeListOpensAStavePracticeThroughTheLoader()
     {
         Router().Open("unity://class/practiceList?courseId=43");
         Assert.True(RunUntil(() => Active() == "PracticeList"));
@@ -320,7 +320,7 @@ public class CourseTests : MicTest
     }
 
     [Fact]
-    public void C5_ThePracticeListOpensAChordPractice()
+    public void ThePracticeListOpensAChordPractice()
     {
         Router().Open("unity://class/practiceList?courseId=43");
         Click(Cells()[1].gameObject);
@@ -330,7 +330,7 @@ public class CourseTests : MicTest
     }
 
     [Fact]
-    public void C6_TheMusicLibraryListsSongsByInstrumentAndDifficultyAndASongLoadsItsGame()
+    public void TheMusicLibraryListsSongsByInstrumentAndDifficultyAndASongLoadsItsGame()
     {
         HomeScene home = CourseTab(InstrumentType.guitar, tab: 4);
         MusicLibraryScene library = home.libraryObj.GetComponent<MusicLibraryScene>();
@@ -349,7 +349,7 @@ public class CourseTests : MicTest
     }
 
     [Fact]
-    public void C7_TheDemoPlayPanelListsItsDemosAndCloses()
+    public void TheDemoPlayPanelListsItsDemosAndCloses()
     {
         GameObject canvas = new GameObject("Canvas", typeof(Canvas));
         DemoPlayPanel.Show(canvas);
@@ -363,7 +363,7 @@ public class CourseTests : MicTest
     // the latency calibration (opened by no code: by its name) copies its click from the streaming assets, plays it and keeps
     // the delay until the microphone hears it
     [Fact]
-    public void C7_TheCalibrationHearsItsClickAndKeepsTheDelay()
+    public void TheCalibrationHearsItsClickAndKeepsTheDelay()
     {
         Mic(5, t => t >= 1 && t < 1.2 ? 0.5 * Math.Sin(2 * Math.PI * 1000 * t) : 0);
         SceneManager.LoadScene("CalibratePanel");
@@ -377,7 +377,7 @@ public class CourseTests : MicTest
     }
 
     [Fact]
-    public void C7_PassCourseCompletesEachLessonOfTheTypedCourse()
+    public void PassCourseCompletesEachLessonOfTheTypedCourse()
     {
         SceneManager.LoadScene("PassCourse");
         EngineLoop.Step();

@@ -4,7 +4,7 @@ using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using Xunit;
 
-// T2: developer scenes opened by name, as the editor's Play opens them
+// developer scenes opened by name, as the editor's Play opens them
 public class DevSceneTests : AppTest
 {
     // the video test's seek field: a time or a number of milliseconds within the video is kept and seeks; anything else resets it

@@ -39,7 +39,7 @@ public class EditorTests : AppTest
     static JSONNode Saved(string path) { return JSON.Parse(System.Web.HttpUtility.ParseQueryString(server.Requests.Last(r => r.Method == "PUT" && r.Path == path).Body)["event_data"]); }
 
     [Fact]
-    public void E1_E2_EventsRecordedOverTheVideoAreSavedAndComeBackAndThePreviewPlaysThem()
+    public void EventsRecordedOverTheVideoAreSavedAndComeBackAndThePreviewPlaysThem()
     {
         BITMakerL editor = Editor("lessonId=10001");
         Assert.True(RunUntil(() => Marks(editor).Length == 1));
@@ -108,7 +108,7 @@ public class EditorTests : AppTest
     // a resource of a kind already shown is refused where it would be shown too; a practice that stops its explaining
     // where other events lie is refused; a mark removed takes its resource's events up to their hiding, or a practice and its end
     [Fact]
-    public void E1_ConflictsAreRefusedAndRemovedMarksTakeTheirEvents()
+    public void ConflictsAreRefusedAndRemovedMarksTakeTheirEvents()
     {
         BITMakerL editor = Editor("lessonId=10001");
         Text toast = editor.transform.Find("ToastContainer/Text").GetComponent<Text>();
@@ -176,7 +176,7 @@ public class EditorTests : AppTest
     // the recorder on its own resources (no lesson): events timed by the clock while it records; a practice's mark removed;
     // the recording saved into out.json; its preview without the camera's video
     [Fact]
-    public void E1_E2_TheRecorderRecordsOnItsClockAndSavesOutJson()
+    public void TheRecorderRecordsOnItsClockAndSavesOutJson()
     {
         Router().Open("unity://class/record");
         Assert.True(RunUntil(() => Find<BITRecorder>() != null && Find<BITRecorder>().transform.Find("ControlLayer/ResScroll/Viewport/Content").childCount == 7));
@@ -224,7 +224,7 @@ public class EditorTests : AppTest
 
     // a recording restarted after a save is saved anew, over the first one
     [Fact]
-    public void E1_E2_ARestartedRecordingIsSavedAnew()
+    public void ARestartedRecordingIsSavedAnew()
     {
         Router().Open("unity://class/record");
         Assert.True(RunUntil(() => Find<BITRecorder>() != null && Find<BITRecorder>().transform.Find("ControlLayer/ResScroll/Viewport/Content").childCount == 7));
@@ -249,7 +249,7 @@ public class EditorTests : AppTest
     // a material (demo 1636, its score and video): the video's offset is where the score starts playing; saved to the material
     // (a lesson is not edited: its save is refused with a tip) and handed to the editor when it opens the material again
     [Fact]
-    public void E2_AMaterialsOffsetIsWhereItsScoreStarts()
+    public void AMaterialsOffsetIsWhereItsScoreStarts()
     {
         BITMakerL editor = Editor("materialId=1636");
         Assert.Equal("1. 小星星示范", editor.transform.Find("ControlLayer/ResScroll/Viewport/Content/0/NameText").GetComponent<Text>().text);
@@ -280,7 +280,7 @@ public class EditorTests : AppTest
     // a demo of the score recorded in the editor (the camera writes its video; the stand-in camera writes none, so the test does)
     // is uploaded when the lesson is saved: keys and tokens from the server, the file through the Qiniu uploader in blocks
     [Fact]
-    public void E3_ARecordedDemoVideoIsUploadedWhenTheLessonIsSaved()
+    public void ARecordedDemoVideoIsUploadedWhenTheLessonIsSaved()
     {
         var log = new System.Collections.Generic.List<string>();
         Application.LogCallback keep = (text, stack, type) => { lock (log) log.Add(text); };
@@ -323,7 +323,7 @@ public class EditorTests : AppTest
     // the uploader as the editor makes it: a resumable upload reports each block and leaves no record behind; a file that is
     // not there, or an upload without a token, is refused
     [Fact]
-    public void E3_TheUploaderReportsItsBlocksAndRefusesMissingFilesAndTokens()
+    public void TheUploaderReportsItsBlocksAndRefusesMissingFilesAndTokens()
     {
         string file = Path.Combine(dataPath, "demo.mp4");
         Directory.CreateDirectory(dataPath);
@@ -352,7 +352,7 @@ public class EditorTests : AppTest
     // the LED panel (opened by no code: by its name) with a guitar connected: each tapped string and fret turns on or off and
     // the guitar lights the ones on; done hides the panel
     [Fact]
-    public void E3_TheLedPanelLightsTheTappedFretsOnTheGuitar()
+    public void TheLedPanelLightsTheTappedFretsOnTheGuitar()
     {
         BLEDevice guitar = BLEHelper.instance.DevicesInRange[0];
         BLEHelper.instance.ConnectToDevice(guitar);
@@ -374,7 +374,7 @@ public class EditorTests : AppTest
     // the demo editor (by its name, on a screen size that the app's start has set): the slider takes the video to its time,
     // a tapped beat takes the stave to its own
     [Fact]
-    public void E3_TheDemoEditorTakesTheVideoAndTheStaveToTheirTimes()
+    public void TheDemoEditorTakesTheVideoAndTheStaveToTheirTimes()
     {
         ScreenResolution.width = 1280;
         UnityEngine.SceneManagement.SceneManager.LoadScene("BITDemoEditor");
@@ -395,7 +395,7 @@ public class EditorTests : AppTest
     // the editor opened without a route (the camera test's next scene): its built-in resources over the developers' video;
     // its preview hands the lesson player the video and the events through the saved settings, and the player plays them
     [Fact]
-    public void E2_WithoutARouteThePreviewGoesThroughTheSettings()
+    public void WithoutARouteThePreviewGoesThroughTheSettings()
     {
         UnityEngine.SceneManagement.SceneManager.LoadScene("TestA");
         Assert.True(RunUntil(() => Find<TestA>() != null));

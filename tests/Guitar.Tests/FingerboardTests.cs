@@ -6,7 +6,7 @@ using UnityEngine.UI;
 using Xunit;
 using Object = UnityEngine.Object;
 
-// G5: the simulated fingerboard from the chord library: the chord group edited in the strip, the fingers held on the free and timed fingerboards
+// the simulated fingerboard from the chord library: the chord group edited in the strip, the fingers held on the free and timed fingerboards
 public class FingerboardTests : AppTest
 {
     static ChordLibraryScene Library => Object.FindObjectOfType<ChordLibraryScene>();
@@ -38,7 +38,7 @@ public class FingerboardTests : AppTest
 
     // the group: none (a toast), C and G added, an A taken out again; the free fingerboard: each chord's fingers held in turn
     [Fact]
-    public void G5_TheChordGroupIsEditedAndItsChordsHeldInTurn()
+    public void TheChordGroupIsEditedAndItsChordsHeldInTurn()
     {
         OpenStrip();
         Click(Strip.okButtonObj);
@@ -73,7 +73,7 @@ public class FingerboardTests : AppTest
     [Theory]
     [InlineData(true, "B", "300", "100%")]
     [InlineData(false, "F", "0", "0%")]
-    public void G5_TheTimedFingerboardGradesTheChordsHeldInTime(bool held, string grade, string score, string share)
+    public void TheTimedFingerboardGradesTheChordsHeldInTime(bool held, string grade, string score, string share)
     {
         OpenStrip();
         Add("0", 1);

@@ -35,7 +35,7 @@ public class HomeTests : AppTest
     }
 
     [Fact]
-    public void H1_FirstRunShowsTheIntroAndTheInstrumentChoiceThenLoadsAndCachesTheStartConfig()
+    public void FirstRunShowsTheIntroAndTheInstrumentChoiceThenLoadsAndCachesTheStartConfig()
     {
         SceneManager.LoadScene("MainUIScene");
         EngineLoop.Step();
@@ -124,7 +124,7 @@ public class HomeTests : AppTest
     }
 
     [Fact]
-    public void H2_TheBannerCardsAndProgressComeFromTheServerAndTheirButtonsSwitchTabs()
+    public void TheBannerCardsAndProgressComeFromTheServerAndTheirButtonsSwitchTabs()
     {
         HomeScene home = Returning(true);
         Assert.True(Started(home));
@@ -167,7 +167,7 @@ public class HomeTests : AppTest
     }
 
     [Fact]
-    public void H3_TheTabBarSwitchesContentAndBackgroundAndOpensUserCentreBluetoothAndTuner()
+    public void TheTabBarSwitchesContentAndBackgroundAndOpensUserCentreBluetoothAndTuner()
     {
         UnityURLRouter router = Router();
         HomeScene home = Returning(true, null, InstrumentType.ukulele);
@@ -213,7 +213,7 @@ public class HomeTests : AppTest
     }
 
     [Fact]
-    public void H4_TheIntroVideoPlaysToItsEndAndTheInstrumentChoiceIsBroadcast()
+    public void TheIntroVideoPlaysToItsEndAndTheInstrumentChoiceIsBroadcast()
     {
         SceneManager.LoadScene("MainUIScene");
         EngineLoop.Run(4.5f);

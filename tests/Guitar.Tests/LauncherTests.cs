@@ -2,7 +2,7 @@ using System.Linq;
 using UnityEngine;
 using Xunit;
 
-// T1: the developer launcher (route ralvebexList) lists the scores in the streaming assets and the lessons, and opens their routes
+// the developer launcher (route ralvebexList) lists the scores in the streaming assets and the lessons, and opens their routes
 public class LauncherTests : AppTest
 {
     [Fact]

@@ -43,7 +43,7 @@ public class LessonTests : MicTest
     }
 
     [Fact]
-    public void L1_ALessonFromTheCourseListPlaysItsVideoAndItsResourcesFollowTheTimeline()
+    public void ALessonFromTheCourseListPlaysItsVideoAndItsResourcesFollowTheTimeline()
     {
         CourseTests.CourseTab(InstrumentType.guitar, tab: 3);
         Assert.True(RunUntil(() => Object.FindObjectsOfType<HightCourseItem>().Length == 2));
@@ -104,7 +104,7 @@ public class LessonTests : MicTest
     // the A string heard: the tuner practice passes and its score is posted; the quiz (Lua) takes a wrong answer, then the right
     // ones, and posts its answers; the lesson goes on to its result, which offers the next lesson
     [Fact]
-    public void L3_L4_L5_ThePracticesPassPostTheirScoresAndTheLessonEndsPassed()
+    public void ThePracticesPassPostTheirScoresAndTheLessonEndsPassed()
     {
         Mic(60f, t => Math.Sin(2 * Math.PI * 110 * t));
         CourseTests.CourseTab(InstrumentType.guitar, tab: 3);
@@ -149,9 +149,9 @@ public class LessonTests : MicTest
         Assert.Empty(EngineLoop.Errors);
     }
 
-    // L5: a lesson's result opens the next lesson through the loader
+    // a lesson's result opens the next lesson through the loader
     [Fact]
-    public void L5_TheNextLessonOpensFromTheResult()
+    public void TheNextLessonOpensFromTheResult()
     {
         BITPlayer player = Load("12");
         Assert.True(RunUntil(() => Ms(player) > 500));
@@ -206,12 +206,12 @@ public class LessonTests : MicTest
         Assert.InRange(Ms(player), 7000, 7100);
     }
 
-    // the lesson editor's preview (issue 15's input): the lesson's JSON and video as the route hands them on, or in PlayerPrefs when
+    // the lesson editor's preview: the lesson's JSON and video as the route hands them on, or in PlayerPrefs when
     // there is no router; an extension list, the Bluetooth guitar's lights, and an image whose file is missing
     [Theory]
     [InlineData(true)]
     [InlineData(false)]
-    public void L2_ThePreviewPlaysTheEditorsLessonWithItsExtensionsAndLights(bool router)
+    public void ThePreviewPlaysTheEditorsLessonWithItsExtensionsAndLights(bool router)
     {
         string video = Path.Combine(AppContext.BaseDirectory, "ServerData", "files", "lessons", "27", "lesson27");
         string json = "{\"resources\":[{\"id\":1,\"name\":\"图\",\"type\":1,\"data\":{\"url\":\"http://files.musicapp.example/files/lessons/27/missing.png\"}},"
@@ -259,7 +259,7 @@ public class LessonTests : MicTest
 
     // nothing played: the score's result offers no going on, and another go plays the score again; the lesson waits at the step
     [Fact]
-    public void L3_AScoreStepNotPassedHoldsTheLessonAndPlaysAgain()
+    public void AScoreStepNotPassedHoldsTheLessonAndPlaysAgain()
     {
         BITPlayer player = Load("28");
         Assert.True(RunPaced(() => Result() != null, 20));
@@ -277,7 +277,7 @@ public class LessonTests : MicTest
     }
 
     [Fact]
-    public void L3_AScoreStepPlayedRightPassesAndTheLessonGoesOn()
+    public void AScoreStepPlayedRightPassesAndTheLessonGoesOn()
     {
         OpenA(30);
         BITPlayer player = Load("28");
@@ -295,7 +295,7 @@ public class LessonTests : MicTest
 
     // the chord step heard (C, G, C, G) posts its score; the lesson goes on to the teacher's video, which plays to its end, and on
     [Fact]
-    public void L3_AChordStepPassedAndTheTeachersVideoStepGoOn()
+    public void AChordStepPassedAndTheTeachersVideoStepGoOn()
     {
         sbyte[] c = { 0, 1, 0, 2, 3, -1 }, g = { 3, 0, 0, 0, 2, 3 };
         Strums(Guitar, c, g, c, g, c, g, c, g, c, g);
@@ -318,7 +318,7 @@ public class LessonTests : MicTest
 
     // the AI game step played right passes, and the lesson goes on to its end (the steps dragged over count as not passed)
     [Fact]
-    public void L3_AnAIGameStepPassedGoesOnToTheLessonsEnd()
+    public void AnAIGameStepPassedGoesOnToTheLessonsEnd()
     {
         OpenA(40);
         BITPlayer player = Load("28");

@@ -8,7 +8,7 @@ using UnityEngine.UI;
 using Xunit;
 using Object = UnityEngine.Object;
 
-// U3: the metronome as a lesson resource and as its own screen
+// the metronome as a lesson resource and as its own screen
 public class MetronomeTests : AppTest
 {
     static void Type(GameObject go, string text) { Assert.True(UserInput.Type(go, text), go.name); EngineLoop.Step(); }
@@ -29,7 +29,7 @@ public class MetronomeTests : AppTest
     }
 
     [Fact]
-    public void U3_TheLessonsMetronomeClicksItsBarsAtItsTempo()
+    public void TheLessonsMetronomeClicksItsBarsAtItsTempo()
     {
         var resource = new BITResource { id = 3, type = ResourceType.ResourceType_Metronome, data = new MetronomeData { tempo = 120, numerator = 3, denominator = 4, tone = 0 } };
         var metronome = (Metronome)BITResourceObjectFactory.CreateObject(ResourceType.ResourceType_Metronome);
@@ -53,7 +53,7 @@ public class MetronomeTests : AppTest
 
     // the metronome screen keeps tempo, signature, tone, flashing and beat unit for the next time; a tempo past 360 is refused
     [Fact]
-    public void U3_TheMetronomesSettingsSurviveAReload()
+    public void TheMetronomesSettingsSurviveAReload()
     {
         SceneManager.LoadScene("Metronome");
         EngineLoop.Step();
@@ -93,7 +93,7 @@ public class MetronomeTests : AppTest
     [InlineData(5, new[] { 3, 1, 1, 2, 1 })]
     [InlineData(7, new[] { 3, 1, 2, 1, 2, 1, 1 })]
     [InlineData(9, new[] { 3, 1, 1, 2, 1, 1, 2, 1, 1 })]
-    public void U3_AccentsFollowTheSignature(int numerator, int[] accents)
+    public void AccentsFollowTheSignature(int numerator, int[] accents)
     {
         SceneManager.LoadScene("Metronome");
         EngineLoop.Step();

@@ -5,7 +5,7 @@ using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using Xunit;
 
-// S3: unity://host?query routes open scenes additively with their parameters; back pops the scene stack
+// unity://host?query routes open scenes additively with their parameters; back pops the scene stack
 public class NavigationTests : AppTest
 {
     // (the stave's sprite set, made while the tuner loads, is kept hidden by the app)
@@ -14,7 +14,7 @@ public class NavigationTests : AppTest
         return SceneManager.GetSceneByName(scene).GetRootGameObjects().Where(go => go.name != "StaveSpriteSet").All(go => go.activeSelf == active);
     }
 
-    // S3: the home screen's tuner button opens unity://tool/tuner with the instrument; back returns to the home screen
+    // the home screen's tuner button opens unity://tool/tuner with the instrument; back returns to the home screen
     [Fact]
     public void TunerRouteFromHomeThenBack()
     {

@@ -5,7 +5,7 @@ using UnityEngine.UI;
 using Xunit;
 using Object = UnityEngine.Object;
 
-// G3: the chord practice levels of the song guide (ScorePractice), which the loader opens with the server's guide
+// the chord practice levels of the song guide (ScorePractice), which the loader opens with the server's guide
 public class PracticeGameTests : MicTest
 {
     // the song's chords on the guitar (MIDI notes of the strings that sound)
@@ -28,7 +28,7 @@ public class PracticeGameTests : MicTest
 
     // the first level: each chord in turn until a round is played; the next level: as many chords as asked in 30 seconds
     [Fact]
-    public void G3_TheChordsPlayedInTurnPassTheFirstLevelAndTheTimedLevelFailsWithoutThem()
+    public void TheChordsPlayedInTurnPassTheFirstLevelAndTheTimedLevelFailsWithoutThem()
     {
         Mic(17, t => t < 7 ? Strum(C_Am_F_G[0], t) : t < 10 ? Strum(C_Am_F_G[1], t) : t < 13 ? Strum(C_Am_F_G[2], t) : t < 16 ? Strum(C_Am_F_G[3], t) : 0);
         OpenGuide();
@@ -60,7 +60,7 @@ public class PracticeGameTests : MicTest
     // chord, whose cell the stand-in's narrow strip has not laid out. The third level judges each chord as it crosses the strip's
     // judge line, which the code measures in world units of 100 pixels
     [Fact]
-    public void G3_AllChordsSoundingPassEachLevel()
+    public void AllChordsSoundingPassEachLevel()
     {
         int[] all = C_Am_F_G.SelectMany(c => c).Distinct().ToArray();
         Mic(75, t => Strum(all, t));

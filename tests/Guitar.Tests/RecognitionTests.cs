@@ -7,7 +7,7 @@ using UnityEngine;
 using Xunit;
 using Engine = AudioProcess.AudioProcess;
 
-// U4 and the recognition that the chord, stave and game screens rest on: the engine hears the microphone (a WAV the test writes)
+// the recognition that the chord, stave and game screens rest on: the engine hears the microphone (a WAV the test writes)
 // and judges what the app asks for, as the app's classes ask
 public class RecognitionTests : MicTest
 {

@@ -7,7 +7,7 @@ using RALVEBEXParse;
 using UnityEngine;
 using Xunit;
 
-// R1: a .ralvebex score (the stand-in text form, README) parsed by the native library into tracks, measures, beats,
+// a .ralvebex score (the stand-in text form, README) parsed by the native library into tracks, measures, beats,
 // notes, chords and lyrics with their layout; BITParse slices and caches it for the lesson's stave resources
 public class ScoreTests : AppTest
 {

@@ -3,7 +3,7 @@ using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using Xunit;
 
-// S4: the launch sets the landscape design screen and 60 fps; a scene's canvas matches the screen's width or height by its shape
+// the launch sets the landscape design screen and 60 fps; a scene's canvas matches the screen's width or height by its shape
 public class ScreenTests : AppTest
 {
     [Fact]

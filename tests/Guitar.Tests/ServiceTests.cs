@@ -7,7 +7,7 @@ using UnityEngine.UI;
 using Xunit;
 using Object = UnityEngine.Object;
 
-// A3, A4, A5: the teachers, the course offer and its payment, the diploma and the lesson's share card, reached from the course tab
+// the teachers, the course offer and its payment, the diploma and the lesson's share card, reached from the course tab
 public class ServiceTests : AppTest
 {
     static T[] All<T>() where T : Component { return Object.FindObjectsOfType<T>().OrderBy(c => c.name).ToArray(); }
@@ -28,7 +28,7 @@ public class ServiceTests : AppTest
 
 
     [Fact]
-    public void A3_TheStudentWatchesATeachersVideoChoosesTheTeacherAndCopiesTheHelpersWeChatId()
+    public void TheStudentWatchesATeachersVideoChoosesTheTeacherAndCopiesTheHelpersWeChatId()
     {
         HomeScene home = Tab(InstrumentType.ukulele, 1);
         Assert.True(RunUntil(() => All<TeacherItem>().Length == 2)); // no teacher chosen yet: the ukulele's teachers
@@ -84,7 +84,7 @@ public class ServiceTests : AppTest
     }
 
     [Fact]
-    public void A4_TheDiscountCodeLowersTheOfferAndTheUnpaidPaymentLeavesTheCourseLocked()
+    public void TheDiscountCodeLowersTheOfferAndTheUnpaidPaymentLeavesTheCourseLocked()
     {
         HomeScene home = Tab(InstrumentType.guitar, 3);
         Assert.True(RunUntil(() => All<HightCourseItem>().Length == 2));
@@ -136,7 +136,7 @@ public class ServiceTests : AppTest
     }
 
     [Fact]
-    public void A5_TheLessonShareCardSharesItsScreenshotAndShowsTheAvatars()
+    public void TheLessonShareCardSharesItsScreenshotAndShowsTheAvatars()
     {
         Application.platform = RuntimePlatform.Android;
         Singleton<UserHelper>.Instance.SetLoginData(new UserData { uid = 10001, token = "t", nickname = "Test Student", avatar_url = "http://img.musicapp.example/files/images/avatar.png" });

@@ -3,13 +3,13 @@ using System.Linq;
 using UnityEngine;
 using Xunit;
 
-// U5: the app's click sounds and its voice clips, downloaded once and then played from the cache
+// the app's click sounds and its voice clips, downloaded once and then played from the cache
 public class SoundTests : AppTest
 {
     // on a phone the click is loaded from the streaming assets the first time, then played at once from memory;
     // on the desktop the code leaves it silent (a clip loaded there would be empty)
     [Fact]
-    public void U5_ClickSoundsAreLoadedOnceThenPlayedFromMemory()
+    public void ClickSoundsAreLoadedOnceThenPlayedFromMemory()
     {
         AudioSource helper = AudioHelper.Instance.GetComponent<AudioSource>();
         AudioSource manager = UnitySingleton<AudioManager>.Instance.GetComponent<AudioSource>();
@@ -35,7 +35,7 @@ public class SoundTests : AppTest
 
     // a voice is downloaded and kept in the cache; the second time it plays from there; a voice the server lacks plays nothing
     [Fact]
-    public void U5_VoiceClipsAreCachedFromTheServer()
+    public void VoiceClipsAreCachedFromTheServer()
     {
         const string url = "http://audio.musicapp.example/files/audio/teacher_voice_b.wav";
         AudioManager audio = UnitySingleton<AudioManager>.Instance;

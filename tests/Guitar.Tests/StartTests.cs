@@ -9,7 +9,7 @@ using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using Xunit;
 
-// S1, S2: the app's start, from AppLaunchScene to the home screen
+// the app's start, from AppLaunchScene to the home screen
 public class StartTests : AppTest
 {
     static string Scene() { return SceneManager.GetActiveScene().name; }
@@ -28,7 +28,7 @@ public class StartTests : AppTest
         probe.Stop();
     }
 
-    // S1: the packaged bundles are extracted, the newer ones come from the server and pass their md5 check, then the home screen opens
+    // the packaged bundles are extracted, the newer ones come from the server and pass their md5 check, then the home screen opens
     [Fact]
     public void BootExtractsAndUpdatesBundlesThenOpensHome()
     {
@@ -46,7 +46,7 @@ public class StartTests : AppTest
             Assert.Equal(line.Split('|')[1], UtilTools.md5file(Path.Combine(bundles, line.Split('|')[0])));
     }
 
-    // S1: with the server down the retry button shows; a retry once it is up goes on to the home screen
+    // with the server down the retry button shows; a retry once it is up goes on to the home screen
     [Fact]
     public void RetryAfterTheServerComesUpOpensHome()
     {
@@ -61,7 +61,7 @@ public class StartTests : AppTest
         Assert.True(RunUntil(() => Scene() == "MainUIScene"));
     }
 
-    // S1: when the retries fail too, the repair button extracts the packaged bundles again and the app starts without the server
+    // when the retries fail too, the repair button extracts the packaged bundles again and the app starts without the server
     [Fact]
     public void RepairStartsFromThePackagedBundles()
     {
@@ -80,7 +80,7 @@ public class StartTests : AppTest
         Assert.Equal("2.0.0.0", File.ReadAllText(Path.Combine(dataPath, "AssetBundles", "done.flg")).Trim());
     }
 
-    // S2: a forced update stops the start at the update panel; the APK download's progress shows as the Android side reports it
+    // a forced update stops the start at the update panel; the APK download's progress shows as the Android side reports it
     [Fact]
     public void ForcedUpdateShowsTheUpdatePanelWithDownloadProgress()
     {

@@ -9,7 +9,7 @@ using UnityEngine.UI;
 using Xunit;
 using Object = UnityEngine.Object;
 
-// P1-P3: the stave practice (StavePractice, its chord popup, the sprite set and the camera), the vertical stave, the song guide,
+// the stave practice (StavePractice, its chord popup, the sprite set and the camera), the vertical stave, the song guide,
 // the first-use guide and the stave quiz; the microphone hears a WAV that the test writes
 public class StavePracticeTests : MicTest
 {
@@ -50,9 +50,9 @@ public class StavePracticeTests : MicTest
         Assert.True(RunUntil(() => Active() == "StavePractice" && TextAt("StavePractice/controlContentNode/topContentNode/titleText").text == "短歌"));
     }
 
-    // P1: the practice list's homework (the route class/practice through the loader): scored, sent to the practice, ranked
+    // the practice list's homework (the route class/practice through the loader): scored, sent to the practice, ranked
     [Fact]
-    public void P1_AHomeworkPracticeIsPlayedScoredAndSentToItsPractice()
+    public void AHomeworkPracticeIsPlayedScoredAndSentToItsPractice()
     {
         Singleton<UserHelper>.Instance.SetLoginData(new UserData { uid = 1001, token = "t" });
         Router().Open("unity://class/practiceList?courseId=43");
@@ -98,10 +98,10 @@ public class StavePracticeTests : MicTest
 
     const string Top = "StavePractice/controlContentNode/topContentNode/", Settings = "StavePractice/controlContentNode/settingContentNode/";
 
-    // P1: the score mode refuses another speed and a repeat; the practice mode takes the speed, a repeated range of measures,
+    // the score mode refuses another speed and a repeat; the practice mode takes the speed, a repeated range of measures,
     // the metronome and the song's other track
     [Fact]
-    public void P1_PracticeModeTakesTheSpeedARepeatedRangeTheMetronomeAndTheOtherTrack()
+    public void PracticeModeTakesTheSpeedARepeatedRangeTheMetronomeAndTheOtherTrack()
     {
         OpenSong(Song + "track Melody\ninstrument 25\nstrings 6\nmeasure 2/4\nbeat 2 1:3\nmeasure 2/4\nbeat 4 1:5\nbeat 4 1:7\nmeasure 2/4\nbeat 2\n", diff: 0);
         CCStaveLayer stave = Find<CCStaveLayer>();
@@ -141,9 +141,9 @@ public class StavePracticeTests : MicTest
         Assert.Equal(1.05f, stave.curPlayTime, 1);
     }
 
-    // P1: a chord tapped on the paused stave pops up with its diagram; the camera films the scored play (a device: nothing is written)
+    // a chord tapped on the paused stave pops up with its diagram; the camera films the scored play (a device: nothing is written)
     [Fact]
-    public void P1_AChordOfThePausedStavePopsUpAndTheCameraFilmsTheScoredPlay()
+    public void AChordOfThePausedStavePopsUpAndTheCameraFilmsTheScoredPlay()
     {
         OpenSong(File.ReadAllText(Path.Combine(Application.streamingAssetsPath, "ralvebex", "demo.ralvebex")));
         Assert.False(Shown("StavePractice/_chordAlertPanel"));
@@ -176,11 +176,11 @@ public class StavePracticeTests : MicTest
         Assert.Empty(Directory.GetFiles(Path.Combine(dataPath, "VideoRecord", "1001")));
     }
 
-    // P2: the practice's vertical button opens the song (downloaded again by the loader) as a vertical stave: the judge line goes
+    // the practice's vertical button opens the song (downloaded again by the loader) as a vertical stave: the judge line goes
     // through the beats with the score's MIDI; a beat not played turns red; a tapped beat is where the play goes on; the speed;
     // the screen is shot for sharing; back to the practice
     [Fact]
-    public void P2_TheVerticalStavePlaysJudgesSeeksAndSharesItsScreen()
+    public void TheVerticalStavePlaysJudgesSeeksAndSharesItsScreen()
     {
         OpenSong();
         Singleton<UserHelper>.Instance.LogOut(); // a guest is asked to log in, over the practice
@@ -225,10 +225,10 @@ public class StavePracticeTests : MicTest
         Assert.True(RunUntil(() => Active() == "StavePractice", 15));
     }
 
-    // P3: the song guide that the loader opens with the server's guide (score/guide): the song, its chords; the bookmark, which
+    // the song guide that the loader opens with the server's guide (score/guide): the song, its chords; the bookmark, which
     // the server keeps; the jumps through the loader to the stave practice and to the game; a song without chords goes to the game
     [Fact]
-    public void P3_TheSongGuideShowsTheChordsBookmarksTheSongAndOpensItsPractices()
+    public void TheSongGuideShowsTheChordsBookmarksTheSongAndOpensItsPractices()
     {
         Singleton<ApplicationData>.Instance.instrumentType = InstrumentType.guitar;
         UnityURLRouter router = Router();
@@ -259,9 +259,9 @@ public class StavePracticeTests : MicTest
         Assert.True(RunUntil(() => Active() == "GameScene", 15));
     }
 
-    // P3: the practice's first-use guide: the vertical stave's button, then the mode, repeat and more buttons, once
+    // the practice's first-use guide: the vertical stave's button, then the mode, repeat and more buttons, once
     [Fact]
-    public void P3_TheFirstUseGuideShowsTheButtonsOnce()
+    public void TheFirstUseGuideShowsTheButtonsOnce()
     {
         OpenSong();
         const string guide = "StavePractice/StaveGuide/";
@@ -279,10 +279,10 @@ public class StavePracticeTests : MicTest
         Assert.False(Shown("StavePractice/StaveGuide"));
     }
 
-    // P3: the stave quiz (the scene TestScene, opened by its name): its topics and answers from the text marks of a score's beats;
+    // the stave quiz (the scene TestScene, opened by its name): its topics and answers from the text marks of a score's beats;
     // the test button plays the third topic's measures and stops at their end
     [Fact]
-    public void P3_TheStaveQuizShowsATopicWithItsAnswersAndPlaysOne()
+    public void TheStaveQuizShowsATopicWithItsAnswersAndPlaysOne()
     {
         SceneManager.LoadScene("TestScene");
         EngineLoop.Step();

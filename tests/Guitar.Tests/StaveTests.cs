@@ -7,7 +7,7 @@ using UnityEngine.UI;
 using UtilExtend;
 using Xunit;
 
-// R2: the stave that CCStaveLayer builds from a parsed score through the CC* nodes (placeholder sprites): measures,
+// the stave that CCStaveLayer builds from a parsed score through the CC* nodes (placeholder sprites): measures,
 // beats, chords and lyrics that move left with the play time; a tapped beat raises set-index, a tapped chord the chord event
 public class StaveTests : AppTest
 {

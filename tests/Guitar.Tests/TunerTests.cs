@@ -7,7 +7,7 @@ using UnityEngine.UI;
 using Xunit;
 using Object = UnityEngine.Object;
 
-// U1-U2: the tuners hear the microphone (a WAV that the test writes) through the audio engine
+// the tuners hear the microphone (a WAV that the test writes) through the audio engine
 public class TunerTests : MicTest
 {
     void Mic(float fre) { Mic(8f, t => Math.Sin(2 * Math.PI * fre * t)); }
@@ -30,7 +30,7 @@ public class TunerTests : MicTest
     }
 
     [Fact]
-    public void U1_TheTunerFromTheHomeScreenTunesTheAStringHeardAndGoesBack()
+    public void TheTunerFromTheHomeScreenTunesTheAStringHeardAndGoesBack()
     {
         Mic(110);
         SceneManager.LoadScene("AppLaunchScene");
@@ -54,7 +54,7 @@ public class TunerTests : MicTest
     [InlineData(105f, -1)]
     [InlineData(115f, 1)]
     [InlineData(0f, 0)]
-    public void U1_TheCursorShowsHowFarTheStringIsFromItsNote(float fre, int side)
+    public void TheCursorShowsHowFarTheStringIsFromItsNote(float fre, int side)
     {
         Mic(fre);
         OpenTuner("guitar");
@@ -75,7 +75,7 @@ public class TunerTests : MicTest
     }
 
     [Fact]
-    public void U1_TheUkuleleTunerTunesItsFourStrings()
+    public void TheUkuleleTunerTunesItsFourStrings()
     {
         Mic(440);
         OpenTuner("ukulele");
@@ -86,7 +86,7 @@ public class TunerTests : MicTest
 
     // a logged-in user picks Dropped D: the low D is the sixth string in tune, not a flat E; a guest is asked to log in first
     [Fact]
-    public void U1_ANonStandardTuningTakesEffect()
+    public void ANonStandardTuningTakesEffect()
     {
         Mic(73.42f);
         OpenTuner("guitar");
@@ -104,7 +104,7 @@ public class TunerTests : MicTest
     }
 
     [Fact]
-    public void U2_TheKalimbaTunerShowsTheKeyHeardAndItsOffset()
+    public void TheKalimbaTunerShowsTheKeyHeardAndItsOffset()
     {
         Mic(444);
         SceneManager.LoadScene("KalimbaTunerScene");
@@ -116,7 +116,7 @@ public class TunerTests : MicTest
 
     // the high E6 is a key of the 17-key kalimba only; a guest who picks 10 keys is asked to log in
     [Fact]
-    public void U2_TheKalimbaTunerHearsOnlyTheKeysOfTheChosenKalimba()
+    public void TheKalimbaTunerHearsOnlyTheKeysOfTheChosenKalimba()
     {
         Mic(1318.5f);
         SceneManager.LoadScene("KalimbaTunerScene");
