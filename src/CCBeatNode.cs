@@ -98,42 +98,42 @@ public class CCBeatNode : CCNode
 
 	private void _findPreChord()
 	{
-		int num = beatRender.beatInMeasureIndex;
-		int num2 = beatRender.beatRenderIndex;
+		int beatInMeasureIndex = beatRender.beatInMeasureIndex;
+		int beatRenderIndex = beatRender.beatRenderIndex;
 		findFretArr = beatRender.fretArr;
-		while (num != 0)
+		while (beatInMeasureIndex != 0)
 		{
 			if (beatRender.fretArr != null)
 			{
 				findFretArr = beatRender.fretArr;
 				break;
 			}
-			RALVEBEXParse.BeatRender preBeatRender = beatRenderArr[--num2];
+			RALVEBEXParse.BeatRender preBeatRender = beatRenderArr[--beatRenderIndex];
 			if (preBeatRender.fretArr != null)
 			{
 				findFretArr = preBeatRender.fretArr;
 				break;
 			}
-			if (num == 0)
+			if (beatInMeasureIndex == 0)
 			{
 				break;
 			}
-			num = preBeatRender.beatInMeasureIndex;
+			beatInMeasureIndex = preBeatRender.beatInMeasureIndex;
 		}
 	}
 
 	private void _calChordMatch()
 	{
 		RALVEBEXParse.NoteRender[] noteRenderArr = beatRender.noteRenderArr;
-		sbyte[] array = findFretArr;
-		if (noteRenderArr != null && array != null)
+		sbyte[] fretArr = findFretArr;
+		if (noteRenderArr != null && fretArr != null)
 		{
-			int num = noteRenderArr.Length;
-			for (int i = 0; i < num; i++)
+			int noteCount = noteRenderArr.Length;
+			for (int i = 0; i < noteCount; i++)
 			{
 				RALVEBEXParse.NoteRender noteRender = noteRenderArr[i];
 				int fret = noteRender.fret;
-				if (array[noteRender.index] == fret)
+				if (fretArr[noteRender.index] == fret)
 				{
 					matchChord = true;
 					continue;
@@ -156,17 +156,17 @@ public class CCBeatNode : CCNode
 		}
 	}
 
-	private void drawFretNum(int index, int num, Vector2 point)
+	private void drawFretNum(int index, int fret, Vector2 point)
 	{
-		int num2 = 0;
+		int digitCount = 0;
 		GameObject gameObject = null;
-		GameObject gameObject2 = null;
+		GameObject secondDigitNode = null;
 		Sprite sprite = null;
-		Sprite sprite2 = null;
-		sbyte[] array = findFretArr;
-		string text = num.ToString();
-		num2 = text.Length;
-		if (array != null && array[index] == num)
+		Sprite secondDigitSprite = null;
+		sbyte[] fretArr = findFretArr;
+		string fretText = fret.ToString();
+		digitCount = fretText.Length;
+		if (fretArr != null && fretArr[index] == fret)
 		{
 			gameObject = spriteNode.clone(true, "deadNode");
 			gameObject.setColor(Color.black);
@@ -176,24 +176,24 @@ public class CCBeatNode : CCNode
 		}
 		else
 		{
-			gameObject = spriteNode.clone(isClone: true, "noteNumNode-" + text[0].ToString());
+			gameObject = spriteNode.clone(isClone: true, "noteNumNode-" + fretText[0].ToString());
 			sprite = gameObject.getSprite();
 			gameObject.setColor(Color.black);
 			gameObject.setScale(fretScale);
-			if (num2 > 1)
+			if (digitCount > 1)
 			{
 				float width = 0f;
-				float width2 = 0f;
-				gameObject2 = spriteNode.clone(isClone: true, "noteNumNode-" + text[1].ToString());
-				sprite2 = gameObject2.getSprite();
+				float secondDigitWidth = 0f;
+				secondDigitNode = spriteNode.clone(isClone: true, "noteNumNode-" + fretText[1].ToString());
+				secondDigitSprite = secondDigitNode.getSprite();
 				width = sprite.rect.width;
-				width2 = sprite2.rect.width;
+				secondDigitWidth = secondDigitSprite.rect.width;
 				gameObject.setAnchorPoint(new Vector2(0.5f, 0.5f));
 				gameObject.setPosition(new Vector2(point.x - width / 2f, point.y));
-				gameObject2.setAnchorPoint(new Vector2(0.5f, 0.5f));
-				gameObject2.setPosition(new Vector2(point.x + width2 / 2f, point.y));
-				gameObject2.setColor(Color.black);
-				gameObject2.setScale(fretScale);
+				secondDigitNode.setAnchorPoint(new Vector2(0.5f, 0.5f));
+				secondDigitNode.setPosition(new Vector2(point.x + secondDigitWidth / 2f, point.y));
+				secondDigitNode.setColor(Color.black);
+				secondDigitNode.setScale(fretScale);
 			}
 			else
 			{
@@ -202,19 +202,19 @@ public class CCBeatNode : CCNode
 			}
 		}
 		this.gameObject.addChild(gameObject);
-		if ((UnityEngine.Object)gameObject2 != (UnityEngine.Object)null)
+		if ((UnityEngine.Object)secondDigitNode != (UnityEngine.Object)null)
 		{
-			this.gameObject.addChild(gameObject2);
+			this.gameObject.addChild(secondDigitNode);
 		}
 	}
 
 	private void drawBeatNoteGroup()
 	{
-		int num = 0;
+		int noteCount = 0;
 		RALVEBEXParse.NoteRender[] noteRenderArr = beatRender.noteRenderArr;
 		if (noteRenderArr != null)
 		{
-			num = noteRenderArr.Length;
+			noteCount = noteRenderArr.Length;
 			if (CCCalculationManager.useBackNodeShader && !noShader)
 			{
 				GameObject gameObject = this.spriteNode.clone(isClone: false, "backNode");
@@ -227,19 +227,19 @@ public class CCBeatNode : CCNode
 				gameObject.setPositionZ(1f);
 				this.gameObject.addChild(gameObject);
 			}
-			Vector2 vector = new Vector2();
-			for (int i = 0; i < num; i++)
+			Vector2 notePoint = new Vector2();
+			for (int i = 0; i < noteCount; i++)
 			{
 				byte fret = noteRenderArr[i].fret;
 				byte index = noteRenderArr[i].index;
-				vector.x = radius;
-				vector.y = yArr[stringNum - 1 - index];
+				notePoint.x = radius;
+				notePoint.y = yArr[stringNum - 1 - index];
 				GameObject gameObject;
 				if (!CCCalculationManager.useBackNodeShader || noShader)
 				{
 					gameObject = this.spriteNode.clone(isClone: true, "backNode1");
 					gameObject.setAnchorPoint(new Vector2(0.5f, 0.5f));
-					gameObject.setPosition(new Vector3(vector.x, vector.y, 2f));
+					gameObject.setPosition(new Vector3(notePoint.x, notePoint.y, 2f));
 					gameObject.setColor(Color.white);
 					gameObject.setScale(1f, 1f);
 					this.gameObject.addChild(gameObject);
@@ -248,58 +248,58 @@ public class CCBeatNode : CCNode
 				{
 					if (noteRenderArr[i].isDead != 0)
 					{
-						GameObject gameObject2 = null;
+						GameObject deadNoteNode = null;
 						Sprite dead1Sprite = spriteSet.dead1Sprite;
-						gameObject2 = spriteNode.clone(isClone: true, "spriteNode");
-						gameObject2.setSprite(dead1Sprite, isClone: true);
-						gameObject2.setAnchorPoint(new Vector2(0.5f, 0.5f));
-						gameObject2.setPosition(vector);
-						gameObject2.setColor(Color.black);
-						gameObject2.setScale((!scaleSizeFlag) ? 1f : 0.7f);
-						this.gameObject.addChild(gameObject2);
+						deadNoteNode = spriteNode.clone(isClone: true, "spriteNode");
+						deadNoteNode.setSprite(dead1Sprite, isClone: true);
+						deadNoteNode.setAnchorPoint(new Vector2(0.5f, 0.5f));
+						deadNoteNode.setPosition(notePoint);
+						deadNoteNode.setColor(Color.black);
+						deadNoteNode.setScale((!scaleSizeFlag) ? 1f : 0.7f);
+						this.gameObject.addChild(deadNoteNode);
 					}
 					else
 					{
-						drawFretNum(index, fret, vector);
+						drawFretNum(index, fret, notePoint);
 					}
 				}
 			}
-			for (int j = 0; j < num; j++)
+			for (int j = 0; j < noteCount; j++)
 			{
 				RALVEBEXParse.NoteRender noteRender = noteRenderArr[j];
 				if (noteRender.isTied == 1)
 				{
-					int num2 = 0;
+					int preNoteFound = 0;
 					if (beatRender.beatRenderIndex - 1 >= 0)
 					{
-						int num3 = beatRenderArr[beatRender.beatRenderIndex - 1].length;
-						RALVEBEXParse.NoteRender[] noteRenderArr2 = beatRenderArr[beatRender.beatRenderIndex - 1].noteRenderArr;
-						for (int k = 0; k < num3; k++)
+						int preNoteCount = beatRenderArr[beatRender.beatRenderIndex - 1].length;
+						RALVEBEXParse.NoteRender[] preNoteRenderArr = beatRenderArr[beatRender.beatRenderIndex - 1].noteRenderArr;
+						for (int k = 0; k < preNoteCount; k++)
 						{
-							if (noteRender.index == noteRenderArr2[k].index)
+							if (noteRender.index == preNoteRenderArr[k].index)
 							{
-								num2 = 1;
+								preNoteFound = 1;
 								break;
 							}
 						}
 					}
-					if (num2 == 1)
+					if (preNoteFound == 1)
 					{
-						GameObject gameObject3 = null;
+						GameObject tieNode = null;
 						Sprite tileSprite = spriteSet.tileSprite;
-						gameObject3 = spriteNode.clone(isClone: true, "spriteNode");
-						gameObject3.setSprite(tileSprite, isClone: true);
+						tieNode = spriteNode.clone(isClone: true, "spriteNode");
+						tieNode.setSprite(tileSprite, isClone: true);
 						Vector2 size = tileSprite.rect.size;
 						float width = beatRenderArr[beatRender.beatRenderIndex - 1].beatWidth;
-						float num4 = 0f - width + radius;
-						float num5 = yArr[stringNum - 1 - noteRender.index] - radius;
-						float num6 = 0.6f * fretScale;
-						float num7 = width / size.x;
-						gameObject3.setScale(num7, num6);
-						gameObject3.setAnchorPoint(new Vector2(0f, 0f));
-						gameObject3.setPosition(new Vector2(num4 + size.x * num7 / 2f, num5 - num6 * size.y / 2f * ((!scaleSizeFlag) ? 1 : 0)));
-						gameObject3.setColor(Color.black);
-						this.gameObject.addChild(gameObject3);
+						float tieX = 0f - width + radius;
+						float tieY = yArr[stringNum - 1 - noteRender.index] - radius;
+						float scaleY = 0.6f * fretScale;
+						float scaleX = width / size.x;
+						tieNode.setScale(scaleX, scaleY);
+						tieNode.setAnchorPoint(new Vector2(0f, 0f));
+						tieNode.setPosition(new Vector2(tieX + size.x * scaleX / 2f, tieY - scaleY * size.y / 2f * ((!scaleSizeFlag) ? 1 : 0)));
+						tieNode.setColor(Color.black);
+						this.gameObject.addChild(tieNode);
 					}
 				}
 			}
@@ -311,37 +311,37 @@ public class CCBeatNode : CCNode
 					int nextNoteCount = nextBeatRender.noteRenderArr.Length;
 					for (int l = 0; l < nextNoteCount; l++)
 					{
-						RALVEBEXParse.NoteRender noteRender2 = nextBeatRender.noteRenderArr[l];
-						if (noteRender2.isTied == 1)
+						RALVEBEXParse.NoteRender nextNoteRender = nextBeatRender.noteRenderArr[l];
+						if (nextNoteRender.isTied == 1)
 						{
-							int num8 = 0;
+							int curNoteFound = 0;
 							int length = beatRenderArr[this.beatRender.beatRenderIndex].length;
-							RALVEBEXParse.NoteRender[] noteRenderArr3 = beatRenderArr[this.beatRender.beatRenderIndex].noteRenderArr;
+							RALVEBEXParse.NoteRender[] curNoteRenderArr = beatRenderArr[this.beatRender.beatRenderIndex].noteRenderArr;
 							for (int m = 0; m < length; m++)
 							{
-								if (noteRender2.index == noteRenderArr3[m].index)
+								if (nextNoteRender.index == curNoteRenderArr[m].index)
 								{
-									num8 = 1;
+									curNoteFound = 1;
 									break;
 								}
 							}
-							if (num8 == 1)
+							if (curNoteFound == 1)
 							{
-								GameObject gameObject4 = null;
+								GameObject tieNode = null;
 								Sprite tileSprite2 = this.spriteSet.tileSprite;
-								gameObject4 = this.spriteNode.clone(isClone: true, "spriteNode");
-								gameObject4.setSprite(tileSprite2, isClone: true);
+								tieNode = this.spriteNode.clone(isClone: true, "spriteNode");
+								tieNode.setSprite(tileSprite2, isClone: true);
 								Vector2 size2 = tileSprite2.rect.size;
 								float beatWidth = this.beatRender.beatWidth;
 								float x = radius;
-								float num9 = yArr[stringNum - 1 - noteRender2.index] - radius;
-								float num10 = 0.6f * fretScale;
-								float num11 = beatWidth / size2.x;
-								gameObject4.setScale(num11, num10);
-								gameObject4.setAnchorPoint(new Vector2(0f, 0f));
-								gameObject4.setPosition(new Vector2(x + size2.x * num11 / 2f, num9 - num10 * size2.y / 2f * ((!scaleSizeFlag) ? 1 : 0)));
-								gameObject4.setColor(Color.black);
-								this.gameObject.addChild(gameObject4);
+								float tieY = yArr[stringNum - 1 - nextNoteRender.index] - radius;
+								float scaleY = 0.6f * fretScale;
+								float scaleX = beatWidth / size2.x;
+								tieNode.setScale(scaleX, scaleY);
+								tieNode.setAnchorPoint(new Vector2(0f, 0f));
+								tieNode.setPosition(new Vector2(x + size2.x * scaleX / 2f, tieY - scaleY * size2.y / 2f * ((!scaleSizeFlag) ? 1 : 0)));
+								tieNode.setColor(Color.black);
+								this.gameObject.addChild(tieNode);
 							}
 						}
 					}
@@ -353,63 +353,63 @@ public class CCBeatNode : CCNode
 			int duration = 0;
 			int isDotted = 0;
 			int isDoubleDotted = 0;
-			GameObject gameObject5 = null;
-			Sprite sprite2 = null;
-			Vector2 vector2 = new Vector2();
+			GameObject restNode = null;
+			Sprite sprite = null;
+			Vector2 point = new Vector2();
 			duration = beatRender.duration;
 			isDotted = beatRender.isDotted;
 			isDoubleDotted = beatRender.isDoubleDotted;
-			vector2.x = radius;
-			gameObject5 = spriteNode.clone(isClone: true, "spriteNode");
+			point.x = radius;
+			restNode = spriteNode.clone(isClone: true, "spriteNode");
 			if (duration == 1)
 			{
-				sprite2 = spriteSet.pauseWholeSprite;
+				sprite = spriteSet.pauseWholeSprite;
 			}
 			else if (duration == 2)
 			{
-				sprite2 = spriteSet.pauseHalfSprite;
+				sprite = spriteSet.pauseHalfSprite;
 			}
 			else if (duration == 4)
 			{
-				sprite2 = spriteSet.pauseQuarterSprite;
+				sprite = spriteSet.pauseQuarterSprite;
 			}
 			else if (duration == 8)
 			{
-				sprite2 = spriteSet.pauseEighthSprite;
+				sprite = spriteSet.pauseEighthSprite;
 			}
 			else if (duration == 16)
 			{
-				sprite2 = spriteSet.pauseSixteenthSprite;
+				sprite = spriteSet.pauseSixteenthSprite;
 			}
 			else if (duration == 32)
 			{
-				sprite2 = spriteSet.pauseThirtySecondSprite;
+				sprite = spriteSet.pauseThirtySecondSprite;
 			}
 			else
 			{
-				sprite2 = spriteSet.pauseSixtyFourthSprite;
+				sprite = spriteSet.pauseSixtyFourthSprite;
 			}
-			vector2.y = (spaceHeight * (float)(stringNum - 1) - sprite2.rect.height) / 2f + sprite2.rect.height / 2f + spaceHeight / 2f;
-			gameObject5.setSprite(sprite2, isClone: true);
-			gameObject5.setAnchorPoint(new Vector2(0f, 0.5f));
-			gameObject5.setPosition(vector2);
-			gameObject5.setColor(Color.black);
-			gameObject5.setScale(1f, 1f);
-			this.gameObject.addChild(gameObject5);
+			point.y = (spaceHeight * (float)(stringNum - 1) - sprite.rect.height) / 2f + sprite.rect.height / 2f + spaceHeight / 2f;
+			restNode.setSprite(sprite, isClone: true);
+			restNode.setAnchorPoint(new Vector2(0f, 0.5f));
+			restNode.setPosition(point);
+			restNode.setColor(Color.black);
+			restNode.setScale(1f, 1f);
+			this.gameObject.addChild(restNode);
 			if (isDotted == 1 || isDoubleDotted == 1)
 			{
-				GameObject gameObject6 = null;
-				vector2.x = sprite2.rect.width + spriteSet.unitBarSprite.rect.width * 4f;
-				vector2.y = (float)(stringNum - 1) * spaceHeight / 2f + spaceHeight / 2f;
-				gameObject6 = spriteNode.clone(isClone: true, "spriteNode");
-				sprite2 = ((isDotted != 1) ? spriteSet.doubleDottedSprite : spriteSet.dottedSprite);
-				gameObject6.setSprite(sprite2, isClone: true);
-				gameObject6.setAnchorPoint(new Vector2(0f, 0.5f));
-				gameObject6.setPosition(vector2);
-				gameObject6.setScale(dottedScale, dottedScale);
-				gameObject6.setColor(Color.black);
-				gameObject6.setScale(1f, 1f);
-				this.gameObject.addChild(gameObject6);
+				GameObject dotNode = null;
+				point.x = sprite.rect.width + spriteSet.unitBarSprite.rect.width * 4f;
+				point.y = (float)(stringNum - 1) * spaceHeight / 2f + spaceHeight / 2f;
+				dotNode = spriteNode.clone(isClone: true, "spriteNode");
+				sprite = ((isDotted != 1) ? spriteSet.doubleDottedSprite : spriteSet.dottedSprite);
+				dotNode.setSprite(sprite, isClone: true);
+				dotNode.setAnchorPoint(new Vector2(0f, 0.5f));
+				dotNode.setPosition(point);
+				dotNode.setScale(dottedScale, dottedScale);
+				dotNode.setColor(Color.black);
+				dotNode.setScale(1f, 1f);
+				this.gameObject.addChild(dotNode);
 			}
 		}
 	}
@@ -433,73 +433,73 @@ public class CCBeatNode : CCNode
 
 	private void drawArpeggio()
 	{
-		int num = 0;
-		RALVEBEXParse.NoteRender[] array = null;
-		float y = 0f;
-		float y2 = 0f;
+		int noteCount = 0;
+		RALVEBEXParse.NoteRender[] noteRenderArr = null;
+		float firstNoteY = 0f;
+		float lastNoteY = 0f;
 		float x = 0f;
-		int num2 = 0;
+		int direction = 0;
 		int type = 0;
-		array = beatRender.noteRenderArr;
-		num = beatRender.length;
-		if (num <= 1 || (beatRender.upStroke == 0 && beatRender.downStroke == 0))
+		noteRenderArr = beatRender.noteRenderArr;
+		noteCount = beatRender.length;
+		if (noteCount <= 1 || (beatRender.upStroke == 0 && beatRender.downStroke == 0))
 		{
 			return;
 		}
 		hasStroke = true;
-		y = yArr[stringNum - 1 - array[0].index];
-		y2 = yArr[stringNum - 1 - array[num - 1].index];
+		firstNoteY = yArr[stringNum - 1 - noteRenderArr[0].index];
+		lastNoteY = yArr[stringNum - 1 - noteRenderArr[noteCount - 1].index];
 		if ((beatRender.upStroke != 0 && beatRender.upStroke <= 16) || (beatRender.downStroke != 0 && beatRender.downStroke <= 16))
 		{
-			if (num > 1)
+			if (noteCount > 1)
 			{
-				num2 = ((beatRender.upStroke == 0) ? 1 : 0);
+				direction = ((beatRender.upStroke == 0) ? 1 : 0);
 				type = 1;
 			}
 			else
 			{
-				num2 = ((beatRender.upStroke == 0) ? 1 : 0);
+				direction = ((beatRender.upStroke == 0) ? 1 : 0);
 				type = 0;
 			}
 		}
 		else
 		{
-			num2 = ((beatRender.upStroke == 0) ? 1 : 0);
+			direction = ((beatRender.upStroke == 0) ? 1 : 0);
 			type = 0;
 		}
-		_drawStroke(gameObject, y, y2, x, num2, type);
+		_drawStroke(gameObject, firstNoteY, lastNoteY, x, direction, type);
 	}
 
 	private void drawHPS()
 	{
-		int num = 0;
-		RALVEBEXParse.NoteRender[] array;
-		int num2 = 0;
-		RALVEBEXParse.NoteRender[] array2;
-		int num3 = 0;
-		int num4 = 0;
-		int num6 = 1000;
-		num = beatRender.length;
-		array = beatRender.noteRenderArr;
+		int noteCount = 0;
+		RALVEBEXParse.NoteRender[] noteRenderArr;
+		int nextNoteCount = 0;
+		RALVEBEXParse.NoteRender[] nextNoteRenderArr;
+		int stringIndex = 0;
+		int nextStringIndex = 0;
+		int minStringIndex = 1000;
+		noteCount = beatRender.length;
+		noteRenderArr = beatRender.noteRenderArr;
 		if (beatRender.beatRenderIndex + 1 >= beatCount)
 		{
 			return;
 		}
-		array2 = beatRenderArr[beatRender.beatRenderIndex + 1].noteRenderArr;
-		num2 = beatRenderArr[beatRender.beatRenderIndex + 1].length;
-		for (int i = 0; i < num; i++)
+		nextNoteRenderArr = beatRenderArr[beatRender.beatRenderIndex + 1].noteRenderArr;
+		nextNoteCount = beatRenderArr[beatRender.beatRenderIndex + 1].length;
+		for (int i = 0; i < noteCount; i++)
 		{
-			if (array[i].slide != 0)
+			if (noteRenderArr[i].slide != 0)
 			{
-				num3 = array[i].index;
-				for (int j = 0; j < num2; j++)
+				stringIndex = noteRenderArr[i].index;
+				for (int j = 0; j < nextNoteCount; j++)
 				{
-					num4 = array2[j].index;
-					if (num3 == num4 && array[i].fret != array2[j].fret)
+					nextStringIndex = nextNoteRenderArr[j].index;
+					if (stringIndex == nextStringIndex && noteRenderArr[i].fret != nextNoteRenderArr[j].fret)
 					{
-						if (num3 < num6)
+						if (stringIndex < minStringIndex)
 						{
-							num6 = num3;
+							minStringIndex = stringIndex;
 						}
 						break;
 					}
@@ -507,86 +507,86 @@ public class CCBeatNode : CCNode
 			}
 			else
 			{
-				if (array[i].isHammerOnOrPullOff == 0)
+				if (noteRenderArr[i].isHammerOnOrPullOff == 0)
 				{
 					continue;
 				}
-				num3 = array[i].index;
-				for (int k = 0; k < num2; k++)
+				stringIndex = noteRenderArr[i].index;
+				for (int k = 0; k < nextNoteCount; k++)
 				{
-					num4 = array2[k].index;
-					if (num3 == num4 && array[i].fret != array2[k].fret)
+					nextStringIndex = nextNoteRenderArr[k].index;
+					if (stringIndex == nextStringIndex && noteRenderArr[i].fret != nextNoteRenderArr[k].fret)
 					{
-						if (num3 < num6)
+						if (stringIndex < minStringIndex)
 						{
-							num6 = num3;
+							minStringIndex = stringIndex;
 						}
 						break;
 					}
 				}
 			}
 		}
-		for (int l = 0; l < num; l++)
+		for (int l = 0; l < noteCount; l++)
 		{
-			int num9 = 0;
-			int num10 = 0;
-			if (array[l].slide != 0)
+			int hasSlide = 0;
+			int hammerOnOrPullOffType = 0;
+			if (noteRenderArr[l].slide != 0)
 			{
-				num3 = array[l].index;
-				for (int m = 0; m < num2; m++)
+				stringIndex = noteRenderArr[l].index;
+				for (int m = 0; m < nextNoteCount; m++)
 				{
-					num4 = array2[m].index;
-					if (num3 == num4 && array[l].fret != array2[m].fret)
+					nextStringIndex = nextNoteRenderArr[m].index;
+					if (stringIndex == nextStringIndex && noteRenderArr[l].fret != nextNoteRenderArr[m].fret)
 					{
-						num9 = 1;
+						hasSlide = 1;
 						break;
 					}
 				}
 			}
 			else
 			{
-				if (array[l].isHammerOnOrPullOff == 0)
+				if (noteRenderArr[l].isHammerOnOrPullOff == 0)
 				{
 					continue;
 				}
-				num3 = array[l].index;
-				for (int n = 0; n < num2; n++)
+				stringIndex = noteRenderArr[l].index;
+				for (int n = 0; n < nextNoteCount; n++)
 				{
-					num4 = array2[n].index;
-					if (num3 == num4 && array[l].fret != array2[n].fret)
+					nextStringIndex = nextNoteRenderArr[n].index;
+					if (stringIndex == nextStringIndex && noteRenderArr[l].fret != nextNoteRenderArr[n].fret)
 					{
-						if (array[l].fret < array2[n].fret)
+						if (noteRenderArr[l].fret < nextNoteRenderArr[n].fret)
 						{
-							num10 = 1;
+							hammerOnOrPullOffType = 1;
 						}
 						else
 						{
-							num10 = 2;
+							hammerOnOrPullOffType = 2;
 						}
 						break;
 					}
 				}
 			}
-			if (num9 != 0 || num10 != 0)
+			if (hasSlide != 0 || hammerOnOrPullOffType != 0)
 			{
 				float beatWidth = beatRender.beatWidth;
-				float num11 = 0f;
-				float num12 = 0f;
-				float num13 = 0f;
-				num11 = radius;
-				num12 = yArr[stringNum - 1 - array[l].index] + radius;
-				num13 = _drawUpTie(gameObject, new Vector2(num11, num12), beatWidth);
-				if (num3 == num6)
+				float pointX = 0f;
+				float pointY = 0f;
+				float tieTopY = 0f;
+				pointX = radius;
+				pointY = yArr[stringNum - 1 - noteRenderArr[l].index] + radius;
+				tieTopY = _drawUpTie(gameObject, new Vector2(pointX, pointY), beatWidth);
+				if (stringIndex == minStringIndex)
 				{
-					num11 = radius + beatWidth / 2f;
-					num12 = num13;
-					if (num9 != 0)
+					pointX = radius + beatWidth / 2f;
+					pointY = tieTopY;
+					if (hasSlide != 0)
 					{
-						_drawHPS(gameObject, new Vector2(num11, num12));
+						_drawHPS(gameObject, new Vector2(pointX, pointY));
 					}
-					else if (num10 != 0)
+					else if (hammerOnOrPullOffType != 0)
 					{
-						_drawHPS(gameObject, new Vector2(num11, num12), num10);
+						_drawHPS(gameObject, new Vector2(pointX, pointY), hammerOnOrPullOffType);
 					}
 				}
 			}
@@ -604,30 +604,30 @@ public class CCBeatNode : CCNode
 		gameObject = spriteNode.clone(isClone: true, "spriteNode");
 		gameObject.setSprite(tileSprite, isClone: true);
 		Vector2 size = tileSprite.rect.size;
-		float num = 0.6f;
-		float num2 = width / size.x;
+		float scaleY = 0.6f;
+		float scaleX = width / size.x;
 		gameObject.setRotation(180f);
-		gameObject.setScale(num2, num);
-		gameObject.setPosition(new Vector2(point.x + width / 2f, point.y + tileSprite.rect.height * num / 2f));
+		gameObject.setScale(scaleX, scaleY);
+		gameObject.setPosition(new Vector2(point.x + width / 2f, point.y + tileSprite.rect.height * scaleY / 2f));
 		gameObject.setColor(Color.black);
 		parent.addChild(gameObject);
-		return point.y + tileSprite.rect.height * num;
+		return point.y + tileSprite.rect.height * scaleY;
 	}
 
 	private void _drawStroke(GameObject parent, float y1, float y2, float x, int direction, int type = 0)
 	{
 		GameObject gameObject = null;
-		GameObject gameObject2 = null;
+		GameObject arrowNode = null;
 		Sprite sprite = null;
-		Sprite sprite2 = null;
-		float num = 1f;
-		float num2 = 1f;
-		float num3 = 0f;
-		float num4 = 0f;
-		float num5 = 0f;
-		float num6 = 0f;
-		float num7 = 0f;
-		num3 = Math.Abs(y1 - y2) + 2f * radius;
+		Sprite arrowSprite = null;
+		float scaleX = 1f;
+		float scaleY = 1f;
+		float lineHeight = 0f;
+		float lineX = 0f;
+		float lineY = 0f;
+		float arrowX = 0f;
+		float arrowY = 0f;
+		lineHeight = Math.Abs(y1 - y2) + 2f * radius;
 		if (type == 0)
 		{
 			gameObject = spriteNode.clone(isClone: true, "unitBarNode");
@@ -639,30 +639,30 @@ public class CCBeatNode : CCNode
 			sprite = spriteSet.arpeggioSprite;
 			gameObject.setSprite(sprite, isClone: true);
 		}
-		gameObject2 = spriteNode.clone(isClone: true, "spriteNode");
-		sprite2 = ((direction != 0) ? spriteSet.downarrowSprite : spriteSet.uparrowSprite);
-		gameObject2.setSprite(sprite2, isClone: true);
+		arrowNode = spriteNode.clone(isClone: true, "spriteNode");
+		arrowSprite = ((direction != 0) ? spriteSet.downarrowSprite : spriteSet.uparrowSprite);
+		arrowNode.setSprite(arrowSprite, isClone: true);
 		if (type == 0)
 		{
-			num = 4f / sprite.rect.size.x * ((!scaleSizeFlag) ? 1f : 0.75f);
+			scaleX = 4f / sprite.rect.size.x * ((!scaleSizeFlag) ? 1f : 0.75f);
 		}
-		float num8 = sprite.rect.width * num;
-		num2 = num3 / sprite.rect.height;
-		num4 = ((!matchChord) ? (x - sprite.rect.width * num) : (x + radius - sprite.rect.width / 2f * num));
-		num5 = ((y1 > y2) ? y2 : y1);
-		num5 -= radius;
+		float lineWidth = sprite.rect.width * scaleX;
+		scaleY = lineHeight / sprite.rect.height;
+		lineX = ((!matchChord) ? (x - sprite.rect.width * scaleX) : (x + radius - sprite.rect.width / 2f * scaleX));
+		lineY = ((y1 > y2) ? y2 : y1);
+		lineY -= radius;
 		gameObject.setAnchorPoint(new Vector2(0f, 0f));
-		gameObject.setPosition(new Vector2(num4 + num8 / 2f, num5 + num3 / 2f));
-		gameObject.setScale(num, num2);
+		gameObject.setPosition(new Vector2(lineX + lineWidth / 2f, lineY + lineHeight / 2f));
+		gameObject.setScale(scaleX, scaleY);
 		gameObject.setColor(Color.black);
-		num6 = ((!matchChord) ? (x - sprite.rect.width / 2f * num) : (x + radius));
-		num7 = ((direction != 0) ? num5 : (num5 + num3));
-		gameObject2.setAnchorPoint(new Vector2(0.5f, 0f));
-		gameObject2.setPosition(new Vector2(num6, num7));
-		gameObject2.setColor(Color.black);
-		gameObject2.setScale(1f, 1f);
+		arrowX = ((!matchChord) ? (x - sprite.rect.width / 2f * scaleX) : (x + radius));
+		arrowY = ((direction != 0) ? lineY : (lineY + lineHeight));
+		arrowNode.setAnchorPoint(new Vector2(0.5f, 0f));
+		arrowNode.setPosition(new Vector2(arrowX, arrowY));
+		arrowNode.setColor(Color.black);
+		arrowNode.setScale(1f, 1f);
 		parent.addChild(gameObject);
-		parent.addChild(gameObject2);
+		parent.addChild(arrowNode);
 	}
 
 	private void _drawHPS(GameObject parent, Vector2 point, int type = 0)
@@ -681,21 +681,21 @@ public class CCBeatNode : CCNode
 
 	private void drawBend()
 	{
-		int num = 0;
-		RALVEBEXParse.NoteRender[] array = null;
+		int noteCount = 0;
+		RALVEBEXParse.NoteRender[] noteRenderArr = null;
 		RALVEBEXParse.BendRender bendRender;
 		float x = 0f;
 		float y = 0f;
 		int type = 0;
-		array = beatRender.noteRenderArr;
-		num = beatRender.length;
-		for (int i = 0; i < num; i++)
+		noteRenderArr = beatRender.noteRenderArr;
+		noteCount = beatRender.length;
+		for (int i = 0; i < noteCount; i++)
 		{
-			bendRender = array[i].bendRender;
+			bendRender = noteRenderArr[i].bendRender;
 			type = bendRender.type;
-			if (num > 0 && type != 0)
+			if (noteCount > 0 && type != 0)
 			{
-				y = yArr[stringNum - 1 - array[i].index];
+				y = yArr[stringNum - 1 - noteRenderArr[i].index];
 				_drawBend(gameObject, x, y, type);
 			}
 		}
@@ -705,40 +705,40 @@ public class CCBeatNode : CCNode
 	{
 		GameObject gameObject = null;
 		Sprite sprite = null;
-		float a = 1f;
-		float b = 1f;
-		float x2 = 0f;
-		float y2 = 0f;
+		float scaleX = 1f;
+		float scaleY = 1f;
+		float posX = 0f;
+		float posY = 0f;
 		gameObject = spriteNode.clone(isClone: true, "spriteNode");
 		sprite = spriteSet.bendSpriteMap[type.ToString()];
 		gameObject.setSprite(sprite, isClone: true);
-		x2 = x + radius * 2f + sprite.rect.width / 2f;
-		y2 = y + sprite.rect.height / 2f;
+		posX = x + radius * 2f + sprite.rect.width / 2f;
+		posY = y + sprite.rect.height / 2f;
 		if (type > 2)
 		{
-			x2 -= 8f;
+			posX -= 8f;
 		}
 		gameObject.setAnchorPoint(new Vector2(0f, 0f));
-		gameObject.setPosition(new Vector2(x2, y2));
-		gameObject.setScale(a, b);
+		gameObject.setPosition(new Vector2(posX, posY));
+		gameObject.setScale(scaleX, scaleY);
 		gameObject.setColor(Color.black);
 		parent.addChild(gameObject);
 	}
 
 	private void drawHarmonic()
 	{
-		int num = 0;
-		RALVEBEXParse.NoteRender[] array = null;
+		int noteCount = 0;
+		RALVEBEXParse.NoteRender[] noteRenderArr = null;
 		float x = 0f;
 		float y = 0f;
-		array = beatRender.noteRenderArr;
-		num = beatRender.length;
-		for (int i = 0; i < num; i++)
+		noteRenderArr = beatRender.noteRenderArr;
+		noteCount = beatRender.length;
+		for (int i = 0; i < noteCount; i++)
 		{
-			RALVEBEXParse.NoteRender noteRender = array[i];
+			RALVEBEXParse.NoteRender noteRender = noteRenderArr[i];
 			if (noteRender.harmonic != 0)
 			{
-				y = yArr[stringNum - 1 - array[i].index];
+				y = yArr[stringNum - 1 - noteRenderArr[i].index];
 				_drawHarmonic(gameObject, x, y, noteRender.harmonic);
 			}
 		}
@@ -748,15 +748,15 @@ public class CCBeatNode : CCNode
 	{
 		GameObject gameObject = null;
 		Sprite sprite = null;
-		float x2 = 0f;
-		float y2 = 0f;
+		float posX = 0f;
+		float posY = 0f;
 		gameObject = spriteNode.clone(isClone: true, "spriteNode");
 		sprite = ((type != 1) ? spriteSet.harmonic2Sprite : spriteSet.harmonic1Sprite);
 		gameObject.setSprite(sprite, isClone: true);
-		x2 = x - sprite.rect.width / 2f;
-		y2 = y;
+		posX = x - sprite.rect.width / 2f;
+		posY = y;
 		gameObject.setAnchorPoint(new Vector2(0.5f, 0.5f));
-		gameObject.setPosition(new Vector2(x2, y2));
+		gameObject.setPosition(new Vector2(posX, posY));
 		gameObject.setScale(fretScale);
 		gameObject.setColor(Color.black);
 		parent.addChild(gameObject);
@@ -764,18 +764,18 @@ public class CCBeatNode : CCNode
 
 	private void drawPalmMute()
 	{
-		int num = 0;
-		RALVEBEXParse.NoteRender[] array = null;
-		int num2 = 0;
+		int noteCount = 0;
+		RALVEBEXParse.NoteRender[] noteRenderArr = null;
+		int hasPalmMute = 0;
 		float x = 0f;
 		float y = 0f;
-		array = beatRender.noteRenderArr;
-		num = beatRender.length;
-		for (int i = 0; i < num; i++)
+		noteRenderArr = beatRender.noteRenderArr;
+		noteCount = beatRender.length;
+		for (int i = 0; i < noteCount; i++)
 		{
-			num2 = ((array[i].isPalmMute <= 0) ? num2 : 1);
+			hasPalmMute = ((noteRenderArr[i].isPalmMute <= 0) ? hasPalmMute : 1);
 		}
-		if (num2 != 0)
+		if (hasPalmMute != 0)
 		{
 			y = yArr[stringNum - 1];
 			_drawPalmMute(gameObject, x, y);
@@ -786,17 +786,17 @@ public class CCBeatNode : CCNode
 	{
 		GameObject gameObject = null;
 		Sprite sprite = null;
-		float num = 80f / 100f;
-		float x2 = 0f;
-		float y2 = 0f;
+		float palmMuteScale = 80f / 100f;
+		float posX = 0f;
+		float posY = 0f;
 		gameObject = spriteNode.clone(isClone: true, "spriteNode");
 		sprite = spriteSet.palmMuteSprite;
 		gameObject.setSprite(sprite, isClone: true);
-		x2 = x + radius;
-		y2 = y + radius + sprite.rect.height;
+		posX = x + radius;
+		posY = y + radius + sprite.rect.height;
 		gameObject.setAnchorPoint(new Vector2(0.5f, 0.5f));
-		gameObject.setPosition(new Vector2(x2, y2));
-		gameObject.setScale(num * fretScale);
+		gameObject.setPosition(new Vector2(posX, posY));
+		gameObject.setScale(palmMuteScale * fretScale);
 		gameObject.setColor(Color.black);
 		parent.addChild(gameObject);
 	}
@@ -810,8 +810,8 @@ public class CCBeatNode : CCNode
 		RALVEBEXParse.MeasureRender measureRender = measureRenderArr[beatRender.measureRenderIndex];
 		if (measureRender.measureRenderIndex != 0)
 		{
-			RALVEBEXParse.MeasureRender measureRender2 = measureRenderArr[measureRender.measureRenderIndex - 1];
-			if (measureRender2.numerator == measureRender.numerator && measureRender2.denominator == measureRender.denominator)
+			RALVEBEXParse.MeasureRender preMeasureRender = measureRenderArr[measureRender.measureRenderIndex - 1];
+			if (preMeasureRender.numerator == measureRender.numerator && preMeasureRender.denominator == measureRender.denominator)
 			{
 				return;
 			}
@@ -819,84 +819,84 @@ public class CCBeatNode : CCNode
 		if (measureRender.measureRenderIndex != 0)
 		{
 			int beatOffsetLength = measureRender.beatOffsetLength;
-			float x2 = beatRenderArr[beatOffsetLength - 1].beatWidth - (float)spriteSet.noteBackgroundSprite.rect.width;
-			x = ((!(x2 / 2f < baseNoteWidth)) ? (0f - baseNoteWidth) : ((0f - x2) / 2f));
+			float preBeatGapWidth = beatRenderArr[beatOffsetLength - 1].beatWidth - (float)spriteSet.noteBackgroundSprite.rect.width;
+			x = ((!(preBeatGapWidth / 2f < baseNoteWidth)) ? (0f - baseNoteWidth) : ((0f - preBeatGapWidth) / 2f));
 		}
 		float scale = spaceHeight * (float)stringNum / 2f / (float)spriteSet.tempoNumSpriteMap["0"].rect.height * 60f / 100f;
 		int numerator = measureRender.numerator;
 		int denominator = measureRender.denominator;
-		float num = (float)spriteSet.tempoNumSpriteMap["0"].rect.height * scale;
-		float x3 = x + radius * 1.5f;
+		float digitHeight = (float)spriteSet.tempoNumSpriteMap["0"].rect.height * scale;
+		float numeratorX = x + radius * 1.5f;
 		if (numerator.ToString().Length == 1 && denominator.ToString().Length == 2)
 		{
-			float num2 = (float)spriteSet.tempoNumSpriteMap[denominator.ToString()[0] + string.Empty].rect.width * scale + (float)spriteSet.tempoNumSpriteMap[denominator.ToString()[1] + string.Empty].rect.width * scale;
-			x3 += (num2 - (float)spriteSet.tempoNumSpriteMap[numerator.ToString()[0] + string.Empty].rect.width * scale) / 2f;
+			float denominatorWidth = (float)spriteSet.tempoNumSpriteMap[denominator.ToString()[0] + string.Empty].rect.width * scale + (float)spriteSet.tempoNumSpriteMap[denominator.ToString()[1] + string.Empty].rect.width * scale;
+			numeratorX += (denominatorWidth - (float)spriteSet.tempoNumSpriteMap[numerator.ToString()[0] + string.Empty].rect.width * scale) / 2f;
 		}
-		float x4 = x + radius * 1.5f;
+		float denominatorX = x + radius * 1.5f;
 		if (numerator.ToString().Length == 2 && denominator.ToString().Length == 1)
 		{
-			float num3 = (float)spriteSet.tempoNumSpriteMap[numerator.ToString()[0] + string.Empty].rect.width * scale + (float)spriteSet.tempoNumSpriteMap[numerator.ToString()[1] + string.Empty].rect.width * scale;
-			x4 += (num3 - (float)spriteSet.tempoNumSpriteMap[denominator.ToString()[0] + string.Empty].rect.width * scale) / 2f;
+			float numeratorWidth = (float)spriteSet.tempoNumSpriteMap[numerator.ToString()[0] + string.Empty].rect.width * scale + (float)spriteSet.tempoNumSpriteMap[numerator.ToString()[1] + string.Empty].rect.width * scale;
+			denominatorX += (numeratorWidth - (float)spriteSet.tempoNumSpriteMap[denominator.ToString()[0] + string.Empty].rect.width * scale) / 2f;
 		}
-		float num4 = spaceHeight * (float)stringNum / 2f + num / 2f;
-		float y = num4 - num - radius / 2f;
-		drawNum(gameObject, numerator.ToString(), new Vector2(x3, num4), new Color32(0, 0, 0, 34), spriteSet.tempoNumSpriteMap, 0, scale);
-		drawNum(gameObject, denominator.ToString(), new Vector2(x4, y), new Color32(0, 0, 0, 34), spriteSet.tempoNumSpriteMap, 0, scale);
+		float numeratorY = spaceHeight * (float)stringNum / 2f + digitHeight / 2f;
+		float denominatorY = numeratorY - digitHeight - radius / 2f;
+		drawNum(gameObject, numerator.ToString(), new Vector2(numeratorX, numeratorY), new Color32(0, 0, 0, 34), spriteSet.tempoNumSpriteMap, 0, scale);
+		drawNum(gameObject, denominator.ToString(), new Vector2(denominatorX, denominatorY), new Color32(0, 0, 0, 34), spriteSet.tempoNumSpriteMap, 0, scale);
 	}
 
 	private float drawNum(GameObject parent, string str, Vector2 point, Color color, Dictionary<string, Sprite> dict, int type = 0, float scale = 1f)
 	{
 		float x = point.x;
 		float y = point.y;
-		string text = str;
-		int length = text.Length;
+		string numText = str;
+		int length = numText.Length;
 		float result = 0f;
 		for (int i = 0; i < length; i++)
 		{
-			Sprite sprite = dict[text[i].ToString()];
+			Sprite sprite = dict[numText[i].ToString()];
 			result += (float)sprite.rect.width * scale;
 		}
-		float[] array = null;
-		float[] array2 = null;
-		float num = 0f;
+		float[] offsetArr = null;
+		float[] leftOffsetArr = null;
+		float middleHalfWidth = 0f;
 		if (length % 2 == 1)
 		{
-			Sprite sprite = dict[text[length / 2].ToString()];
-			num = (float)sprite.rect.width / 2f * scale;
+			Sprite sprite = dict[numText[length / 2].ToString()];
+			middleHalfWidth = (float)sprite.rect.width / 2f * scale;
 		}
 		if (type == 0)
 		{
-			float num2 = 0f;
-			array = new float[length];
+			float offsetX = 0f;
+			offsetArr = new float[length];
 			for (int i = 0; i < length; i++)
 			{
-				Sprite sprite = dict[text[i].ToString()];
-				array[i] = num2;
-				num2 += (float)sprite.rect.width * scale;
+				Sprite sprite = dict[numText[i].ToString()];
+				offsetArr[i] = offsetX;
+				offsetX += (float)sprite.rect.width * scale;
 			}
 		}
 		else if (type == 1)
 		{
-			int num3 = 0;
-			float num4 = num;
-			num3 = length / 2;
-			array2 = new float[num3];
-			int i = num3 - 1;
+			int halfLength = 0;
+			float offsetX = middleHalfWidth;
+			halfLength = length / 2;
+			leftOffsetArr = new float[halfLength];
+			int i = halfLength - 1;
 			for (int j = 0; i >= 0; i--, j++)
 			{
-				Sprite sprite = dict[text[i].ToString()];
-				array2[j] = num4;
-				num4 += (float)sprite.rect.width * scale;
+				Sprite sprite = dict[numText[i].ToString()];
+				leftOffsetArr[j] = offsetX;
+				offsetX += (float)sprite.rect.width * scale;
 			}
-			num4 = num;
-			array = new float[num3];
-			num3 = length / 2 + length % 2;
-			int k = num3;
+			offsetX = middleHalfWidth;
+			offsetArr = new float[halfLength];
+			halfLength = length / 2 + length % 2;
+			int k = halfLength;
 			for (int l = 0; k < length; k++, l++)
 			{
-				Sprite sprite = dict[text[k].ToString()];
-				array[l] = num4;
-				num4 += (float)sprite.rect.width * scale;
+				Sprite sprite = dict[numText[k].ToString()];
+				offsetArr[l] = offsetX;
+				offsetX += (float)sprite.rect.width * scale;
 			}
 		}
 		if (type == 0)
@@ -904,10 +904,10 @@ public class CCBeatNode : CCNode
 			for (int i = 0; i < length; i++)
 			{
 				GameObject gameObject = spriteNode.clone(isClone: true, string.Empty);
-				Sprite sprite = dict[text[i].ToString()];
+				Sprite sprite = dict[numText[i].ToString()];
 				gameObject.setSprite(sprite, isClone: true);
 				gameObject.setAnchorPoint(new Vector2(0f, 0f));
-				gameObject.setPosition(new Vector2(x + array[i], y));
+				gameObject.setPosition(new Vector2(x + offsetArr[i], y));
 				gameObject.setScale(scale, scale);
 				gameObject.setColor(color);
 				parent.addChild(gameObject);
@@ -915,28 +915,28 @@ public class CCBeatNode : CCNode
 		}
 		else if (type == 1)
 		{
-			int num3 = length / 2;
-			int i = num3 - 1;
+			int halfLength = length / 2;
+			int i = halfLength - 1;
 			for (; i >= 0; i--)
 			{
 				GameObject gameObject = spriteNode.clone(isClone: true, string.Empty);
-				Sprite sprite = dict[text[i].ToString()];
+				Sprite sprite = dict[numText[i].ToString()];
 				gameObject.setSprite(sprite, isClone: true);
 				gameObject.setAnchorPoint(new Vector2(0f, 0.5f));
-				gameObject.setPosition(new Vector2(x - array2[i] - sprite.rect.width, y));
+				gameObject.setPosition(new Vector2(x - leftOffsetArr[i] - sprite.rect.width, y));
 				gameObject.setScale(scale, scale);
 				gameObject.setColor(color);
 				parent.addChild(gameObject);
 			}
-			num3 = length / 2 + length % 2;
-			int k = num3;
+			halfLength = length / 2 + length % 2;
+			int k = halfLength;
 			for (int l = 0; k < length; k++, l++)
 			{
 				GameObject gameObject = spriteNode.clone(isClone: true, string.Empty);
-				Sprite sprite = dict[text[k].ToString()];
+				Sprite sprite = dict[numText[k].ToString()];
 				gameObject.setSprite(sprite, isClone: true);
 				gameObject.setAnchorPoint(new Vector2(0f, 0.5f));
-				gameObject.setPosition(new Vector2(x + array[l], y));
+				gameObject.setPosition(new Vector2(x + offsetArr[l], y));
 				gameObject.setScale(scale, scale);
 				gameObject.setColor(color);
 				parent.addChild(gameObject);
@@ -944,8 +944,8 @@ public class CCBeatNode : CCNode
 			if (length % 2 == 1)
 			{
 				GameObject gameObject = spriteNode.clone(isClone: true, string.Empty);
-				int num5 = length / 2;
-				Sprite sprite = dict[text[num5].ToString()];
+				int middleIndex = length / 2;
+				Sprite sprite = dict[numText[middleIndex].ToString()];
 				gameObject.setSprite(sprite, isClone: true);
 				gameObject.setAnchorPoint(new Vector2(0.5f, 0.5f));
 				gameObject.setPosition(new Vector2(x, y));
@@ -961,17 +961,17 @@ public class CCBeatNode : CCNode
 	{
 		GameObject gameObject = null;
 		Sprite unitBarSprite = spriteSet.unitBarSprite;
-		float x = 10f;
-		float y = 50f;
-		float x2 = 0f;
-		float y2 = 0f;
+		float scaleX = 10f;
+		float scaleY = 50f;
+		float posX = 0f;
+		float posY = 0f;
 		gameObject = spriteNode.clone(isClone: true, "spriteNode");
 		gameObject.setSprite(unitBarSprite, isClone: true);
-		x2 = radius;
-		y2 = spaceHeight * (float)stringNum / 2f;
+		posX = radius;
+		posY = spaceHeight * (float)stringNum / 2f;
 		gameObject.setAnchorPoint(new Vector2(0f, 0f));
-		gameObject.setPosition(new Vector2(x2, y2));
-		gameObject.setScale(x, y);
+		gameObject.setPosition(new Vector2(posX, posY));
+		gameObject.setScale(scaleX, scaleY);
 		gameObject.setColor(color);
 		gameObject.setOpacity(0.4f);
 		this.gameObject.addChild(gameObject);
@@ -994,11 +994,11 @@ public class CCBeatNode : CCNode
 			for (int i = 0; i < ballYArr.Length; i++)
 			{
 				float y = ballYArr[i];
-				GameObject gameObject2 = spriteNode.clone(isClone: true, "ballPath");
-				gameObject2.setColor(Color.red);
-				gameObject2.setPosition(new Vector2(i * 4, y));
-				gameObject2.setScale(1f, 1f);
-				this.gameObject.addChild(gameObject2);
+				GameObject ballPathNode = spriteNode.clone(isClone: true, "ballPath");
+				ballPathNode.setColor(Color.red);
+				ballPathNode.setPosition(new Vector2(i * 4, y));
+				ballPathNode.setScale(1f, 1f);
+				this.gameObject.addChild(ballPathNode);
 			}
 		}
 	}

@@ -461,10 +461,10 @@ public class ChordPlayerScene : MonoBehaviour {
     private void AddChords(int num) {
         RALVEBEXParse.ChordInfor[] chordInfor = new RALVEBEXParse.ChordInfor[num];
 
-        int num2 = 1;
+        int instrumentType = 1;
         var rd =  new System.Random();
-        num2 = rd.Next(2);
-        if (num2 == 0) {
+        instrumentType = rd.Next(2);
+        if (instrumentType == 0) {
             for (int i = 0; i < chordInfor.Length; i++)
             {
                 chordInfor[i].name = "D";
@@ -484,7 +484,7 @@ public class ChordPlayerScene : MonoBehaviour {
             }
         }
        
-        chordScroll.addChords(num2, chordInfor);
+        chordScroll.addChords(instrumentType, chordInfor);
         chordScroll.setLayout(10, 10,6,6,10);
     }
 

@@ -95,30 +95,30 @@ public class TimeLineBar : MonoBehaviour
 
 	private void showMarkMode(GameObject[] objArr, int mode)
 	{
-		int num = 0;
+		int markCount = 0;
 		if (objArr != null)
 		{
-			num = objArr.Length;
-			for (int i = 0; i < num; i++)
+			markCount = objArr.Length;
+			for (int i = 0; i < markCount; i++)
 			{
 				GameObject gameObject = objArr[i];
-				GameObject childByName = GameObjectPanelExtend.getChildByName(gameObject, "NumText");
-				GameObject childByName2 = GameObjectPanelExtend.getChildByName(gameObject, "FrameImg");
-				GameObject childByName3 = GameObjectPanelExtend.getChildByName(gameObject, "BackgroundImg");
-				GameObject childByName4 = GameObjectPanelExtend.getChildByName(gameObject, "SpotImg");
+				GameObject numTextObj = GameObjectPanelExtend.getChildByName(gameObject, "NumText");
+				GameObject frameImgObj = GameObjectPanelExtend.getChildByName(gameObject, "FrameImg");
+				GameObject backgroundImgObj = GameObjectPanelExtend.getChildByName(gameObject, "BackgroundImg");
+				GameObject spotImgObj = GameObjectPanelExtend.getChildByName(gameObject, "SpotImg");
 				if (mode == 1 || mode == 2)
 				{
-					GameObjectPanelExtend.setVisible(childByName, false);
-					GameObjectPanelExtend.setVisible(childByName3, false);
-					GameObjectPanelExtend.setVisible(childByName2, false);
+					GameObjectPanelExtend.setVisible(numTextObj, false);
+					GameObjectPanelExtend.setVisible(backgroundImgObj, false);
+					GameObjectPanelExtend.setVisible(frameImgObj, false);
 				}
 				else
 				{
-					GameObjectPanelExtend.setVisible(childByName, true);
-					GameObjectPanelExtend.setVisible(childByName3, true);
-					GameObjectPanelExtend.setVisible(childByName2, true);
+					GameObjectPanelExtend.setVisible(numTextObj, true);
+					GameObjectPanelExtend.setVisible(backgroundImgObj, true);
+					GameObjectPanelExtend.setVisible(frameImgObj, true);
 				}
-				GameObjectPanelExtend.setVisible(childByName4, true);
+				GameObjectPanelExtend.setVisible(spotImgObj, true);
 			}
 		}
 	}
@@ -135,27 +135,27 @@ public class TimeLineBar : MonoBehaviour
 
 	private void updateMode(int mode)
 	{
-		GameObject[] array = markObjPositionXMap.Values.ToArray();
+		GameObject[] markObjArr = markObjPositionXMap.Values.ToArray();
 		if (mode == 0)
 		{
-			showFullMark(array);
+			showFullMark(markObjArr);
 			return;
 		}
 		hiddenDetail();
-		showSpotOnly(array);
+		showSpotOnly(markObjArr);
 	}
 
 	public void clear()
 	{
-		int num = 0;
-		GameObject[] array = markObjPositionXMap.Values.ToArray();
-		if (array != null)
+		int markCount = 0;
+		GameObject[] markObjArr = markObjPositionXMap.Values.ToArray();
+		if (markObjArr != null)
 		{
-			num = array.Length;
+			markCount = markObjArr.Length;
 		}
-		for (int i = 0; i < num; i++)
+		for (int i = 0; i < markCount; i++)
 		{
-			GameObject obj = array[i];
+			GameObject obj = markObjArr[i];
 			GameObjectPanelExtend.destroy(obj);
 		}
 		currentSelectEventMarkPosX = -1f;
@@ -165,58 +165,58 @@ public class TimeLineBar : MonoBehaviour
 
 	public void showEventLineFlag(BITEventNodeInfo[] events, int mode)
 	{
-		int num = 0;
-		int num2 = 0;
-		float num3 = 0f;
-		BITEventNodeInfo bITEventNodeInfo = null;
-		string text = string.Empty;
+		int eventTotal = 0;
+		int absoluteTime = 0;
+		float markPosX = 0f;
+		BITEventNodeInfo eventInfo = null;
+		string serialNumText = string.Empty;
 		clear();
 		totalLength = (int)GameObjectPanelExtend.getContentRectSize(base.gameObject).x;
-		num = events.Length;
-		eventCount = num;
-		for (int i = 0; i < num; i++)
+		eventTotal = events.Length;
+		eventCount = eventTotal;
+		for (int i = 0; i < eventTotal; i++)
 		{
-			bITEventNodeInfo = events[i];
-			num2 = bITEventNodeInfo.absoluteTime;
-			text = bITEventNodeInfo.serialNum + string.Empty;
-			num3 = totalLength - (i + 0.5f) * markWidth;
+			eventInfo = events[i];
+			absoluteTime = eventInfo.absoluteTime;
+			serialNumText = eventInfo.serialNum + string.Empty;
+			markPosX = totalLength - (i + 0.5f) * markWidth;
 			GameObject gameObject = GameObjectPanelExtend.clone(flagMarkObj);
-			GameObjectPanelExtend.setPositionX(gameObject, num3);
-			gameObject.name = num2 + string.Empty;
+			GameObjectPanelExtend.setPositionX(gameObject, markPosX);
+			gameObject.name = absoluteTime + string.Empty;
 			GameObjectPanelExtend.setParent(gameObject, base.gameObject);
-			GameObject childByName = GameObjectPanelExtend.getChildByName(gameObject, "NumText");
-			GameObjectPanelExtend.setText(childByName, text);
-			GameObjectPanelExtend.setColor(childByName, Color.white);
-			GameObject childByName2 = GameObjectPanelExtend.getChildByName(gameObject, "BackgroundImg");
-			GameObject childByName3 = GameObjectPanelExtend.getChildByName(gameObject, "SpotImg");
-			GameObject childByName4 = GameObjectPanelExtend.getChildByName(gameObject, "FrameImg");
-			if (bITEventNodeInfo.eventType == BITEventType.BITEventType_BranchTimeline)
+			GameObject numTextObj = GameObjectPanelExtend.getChildByName(gameObject, "NumText");
+			GameObjectPanelExtend.setText(numTextObj, serialNumText);
+			GameObjectPanelExtend.setColor(numTextObj, Color.white);
+			GameObject backgroundImgObj = GameObjectPanelExtend.getChildByName(gameObject, "BackgroundImg");
+			GameObject spotImgObj = GameObjectPanelExtend.getChildByName(gameObject, "SpotImg");
+			GameObject frameImgObj = GameObjectPanelExtend.getChildByName(gameObject, "FrameImg");
+			if (eventInfo.eventType == BITEventType.BITEventType_BranchTimeline)
 			{
-				GameObjectPanelExtend.setColor(childByName2, colorPractice);
-				GameObjectPanelExtend.setColor(childByName3, colorPractice);
-				GameObjectPanelExtend.setColor(childByName4, colorPractice);
+				GameObjectPanelExtend.setColor(backgroundImgObj, colorPractice);
+				GameObjectPanelExtend.setColor(spotImgObj, colorPractice);
+				GameObjectPanelExtend.setColor(frameImgObj, colorPractice);
 			}
 			else
 			{
-				GameObjectPanelExtend.setColor(childByName2, colorShow);
-				GameObjectPanelExtend.setColor(childByName3, colorShow);
-				GameObjectPanelExtend.setColor(childByName4, colorShow);
+				GameObjectPanelExtend.setColor(backgroundImgObj, colorShow);
+				GameObjectPanelExtend.setColor(spotImgObj, colorShow);
+				GameObjectPanelExtend.setColor(frameImgObj, colorShow);
 			}
-			markObjPositionXMap[num3] = gameObject;
-			eventMarkInfoMap[num3] = bITEventNodeInfo;
+			markObjPositionXMap[markPosX] = gameObject;
+			eventMarkInfoMap[markPosX] = eventInfo;
 			if (mode == 0)
 			{
-				GameObjectPanelExtend.setVisible(childByName, true);
-				GameObjectPanelExtend.setVisible(childByName2, true);
-				GameObjectPanelExtend.setVisible(childByName4, true);
+				GameObjectPanelExtend.setVisible(numTextObj, true);
+				GameObjectPanelExtend.setVisible(backgroundImgObj, true);
+				GameObjectPanelExtend.setVisible(frameImgObj, true);
 			}
 			else
 			{
-				GameObjectPanelExtend.setVisible(childByName, false);
-				GameObjectPanelExtend.setVisible(childByName2, false);
-				GameObjectPanelExtend.setVisible(childByName4, false);
+				GameObjectPanelExtend.setVisible(numTextObj, false);
+				GameObjectPanelExtend.setVisible(backgroundImgObj, false);
+				GameObjectPanelExtend.setVisible(frameImgObj, false);
 			}
-			GameObjectPanelExtend.setVisible(childByName3, true);
+			GameObjectPanelExtend.setVisible(spotImgObj, true);
 		}
 	}
 
@@ -232,86 +232,86 @@ public class TimeLineBar : MonoBehaviour
 
 	public void addOneNode(BITEventNodeInfo info, int mode)
 	{
-		int num = 0;
-		float num2 = 0f;
-		int num3 = 0;
-		string text = string.Empty;
+		int absoluteTime = 0;
+		float markPosX = 0f;
+		int markCount = 0;
+		string serialNumText = string.Empty;
 		if (info.eventSubType != BITEventType.BITEventType_Recognize)
 		{
-			num3 = eventMarkInfoMap.Count;
-			num = info.absoluteTime;
-			info.serialNum = num3 + 1;
-			text = info.serialNum + string.Empty;
+			markCount = eventMarkInfoMap.Count;
+			absoluteTime = info.absoluteTime;
+			info.serialNum = markCount + 1;
+			serialNumText = info.serialNum + string.Empty;
 			totalLength = (int)GameObjectPanelExtend.getContentRectSize(base.gameObject).x;
-			num2 = totalLength - (num3 + 0.5f) * markWidth;
+			markPosX = totalLength - (markCount + 0.5f) * markWidth;
 			GameObject gameObject = GameObjectPanelExtend.clone(flagMarkObj);
-			GameObjectPanelExtend.setPositionX(gameObject, num2);
-			gameObject.name = num + string.Empty;
+			GameObjectPanelExtend.setPositionX(gameObject, markPosX);
+			gameObject.name = absoluteTime + string.Empty;
 			GameObjectPanelExtend.setParent(gameObject, base.gameObject);
-			GameObject childByName = GameObjectPanelExtend.getChildByName(gameObject, "NumText");
-			GameObjectPanelExtend.setText(childByName, text);
-			GameObjectPanelExtend.setColor(childByName, Color.white);
-			GameObject childByName2 = GameObjectPanelExtend.getChildByName(gameObject, "BackgroundImg");
-			GameObject childByName3 = GameObjectPanelExtend.getChildByName(gameObject, "SpotImg");
-			GameObject childByName4 = GameObjectPanelExtend.getChildByName(gameObject, "FrameImg");
+			GameObject numTextObj = GameObjectPanelExtend.getChildByName(gameObject, "NumText");
+			GameObjectPanelExtend.setText(numTextObj, serialNumText);
+			GameObjectPanelExtend.setColor(numTextObj, Color.white);
+			GameObject backgroundImgObj = GameObjectPanelExtend.getChildByName(gameObject, "BackgroundImg");
+			GameObject spotImgObj = GameObjectPanelExtend.getChildByName(gameObject, "SpotImg");
+			GameObject frameImgObj = GameObjectPanelExtend.getChildByName(gameObject, "FrameImg");
 			if (info.eventType == BITEventType.BITEventType_BranchTimeline)
 			{
-				GameObjectPanelExtend.setColor(childByName2, colorPractice);
-				GameObjectPanelExtend.setColor(childByName3, colorPractice);
-				GameObjectPanelExtend.setColor(childByName4, colorPractice);
+				GameObjectPanelExtend.setColor(backgroundImgObj, colorPractice);
+				GameObjectPanelExtend.setColor(spotImgObj, colorPractice);
+				GameObjectPanelExtend.setColor(frameImgObj, colorPractice);
 			}
 			else
 			{
-				GameObjectPanelExtend.setColor(childByName2, colorShow);
-				GameObjectPanelExtend.setColor(childByName3, colorShow);
-				GameObjectPanelExtend.setColor(childByName4, colorShow);
+				GameObjectPanelExtend.setColor(backgroundImgObj, colorShow);
+				GameObjectPanelExtend.setColor(spotImgObj, colorShow);
+				GameObjectPanelExtend.setColor(frameImgObj, colorShow);
 			}
-			markObjPositionXMap[num2] = gameObject;
-			eventMarkInfoMap[num2] = info;
+			markObjPositionXMap[markPosX] = gameObject;
+			eventMarkInfoMap[markPosX] = info;
 			eventCount = eventMarkInfoMap.Count;
 			if (mode == 0)
 			{
-				GameObjectPanelExtend.setVisible(childByName, true);
-				GameObjectPanelExtend.setVisible(childByName2, true);
-				GameObjectPanelExtend.setVisible(childByName4, true);
+				GameObjectPanelExtend.setVisible(numTextObj, true);
+				GameObjectPanelExtend.setVisible(backgroundImgObj, true);
+				GameObjectPanelExtend.setVisible(frameImgObj, true);
 			}
 			else
 			{
-				GameObjectPanelExtend.setVisible(childByName, false);
-				GameObjectPanelExtend.setVisible(childByName2, false);
-				GameObjectPanelExtend.setVisible(childByName4, false);
+				GameObjectPanelExtend.setVisible(numTextObj, false);
+				GameObjectPanelExtend.setVisible(backgroundImgObj, false);
+				GameObjectPanelExtend.setVisible(frameImgObj, false);
 			}
-			GameObjectPanelExtend.setVisible(childByName3, true);
+			GameObjectPanelExtend.setVisible(spotImgObj, true);
 		}
 	}
 
 	private int findClickItem(float clickX, float clickY, out float markPosX)
 	{
 		int result = -1;
-		float num = 0f;
+		float markX = 0f;
 		markPosX = -1f;
-		float num2 = GameObjectPanelExtend.getPosition(base.gameObject).x;
-		float num3 = clickX - num2;
-		float num4 = GameObjectPanelExtend.getPosition(base.gameObject).y;
-		float num5 = clickY - num4;
-		if (num5 < trunkHight)
+		float barX = GameObjectPanelExtend.getPosition(base.gameObject).x;
+		float localClickX = clickX - barX;
+		float barY = GameObjectPanelExtend.getPosition(base.gameObject).y;
+		float localClickY = clickY - barY;
+		if (localClickY < trunkHight)
 		{
 			markPosX = -1f;
 			return -1;
 		}
-		float[] array = markObjPositionXMap.Keys.ToArray();
-		if (array != null)
+		float[] markPosXArr = markObjPositionXMap.Keys.ToArray();
+		if (markPosXArr != null)
 		{
-			int num6 = array.Length;
-			for (int i = 0; i < num6; i++)
+			int markCount = markPosXArr.Length;
+			for (int i = 0; i < markCount; i++)
 			{
-				num = array[i];
-				if (Math.Abs(num3 - num) < markWidth / 2)
+				markX = markPosXArr[i];
+				if (Math.Abs(localClickX - markX) < markWidth / 2)
 				{
 					result = i;
-					markPosX = num;
+					markPosX = markX;
 					BITEventNodeInfo value;
-					if (eventMarkInfoMap.TryGetValue(num, out value) && value.eventType != BITEventType.BITEventType_BranchTimeline)
+					if (eventMarkInfoMap.TryGetValue(markX, out value) && value.eventType != BITEventType.BITEventType_BranchTimeline)
 					{
 						markPosX = -1f;
 						return -1;
@@ -336,13 +336,13 @@ public class TimeLineBar : MonoBehaviour
 		}
 		Vector2 position = eventData.position;
 		float markPosX;
-		int num = findClickItem(position.x, position.y, out markPosX);
-		if (num >= 0 && num < eventCount)
+		int markIndex = findClickItem(position.x, position.y, out markPosX);
+		if (markIndex >= 0 && markIndex < eventCount)
 		{
 			GameObject value;
 			if (markObjPositionXMap.TryGetValue(markPosX, out value))
 			{
-				showEventDetail(num, markPosX);
+				showEventDetail(markIndex, markPosX);
 			}
 		}
 		else
@@ -362,12 +362,12 @@ public class TimeLineBar : MonoBehaviour
 		{
 			currentSelectEventMarkPosX = eventMarkPosX;
 			GameObjectPanelExtend.setVisible(value, false);
-			BITEventNodeInfo value2;
-			if (eventDetail != null && eventMarkInfoMap.TryGetValue(eventMarkPosX, out value2))
+			BITEventNodeInfo eventInfo;
+			if (eventDetail != null && eventMarkInfoMap.TryGetValue(eventMarkPosX, out eventInfo))
 			{
-				eventDetail.setupDetailUI(base.gameObject, value2, eventMarkPosX);
+				eventDetail.setupDetailUI(base.gameObject, eventInfo, eventMarkPosX);
 				eventDetail.setEventDetailRemoveCallback(onEventDetailRemove);
-				Vector2 vector = GameObjectPanelExtend.getScreenPosition(detailObj);
+				Vector2 detailScreenPos = GameObjectPanelExtend.getScreenPosition(detailObj);
 			}
 		}
 	}
@@ -385,8 +385,8 @@ public class TimeLineBar : MonoBehaviour
 				eventRemoveCallback(eventAbsTime);
 			}
 		}
-		BITEventNodeInfo value2;
-		if (eventMarkInfoMap.TryGetValue(markPosX, out value2))
+		BITEventNodeInfo eventInfo;
+		if (eventMarkInfoMap.TryGetValue(markPosX, out eventInfo))
 		{
 			eventMarkInfoMap.Remove(markPosX);
 		}
@@ -397,28 +397,28 @@ public class TimeLineBar : MonoBehaviour
 
 	public void updateEventInfo()
 	{
-		int num = 0;
+		int eventTotal = 0;
 		float key = 0f;
-		float[] array = eventMarkInfoMap.Keys.ToArray();
-		BITEventNodeInfo bITEventNodeInfo = null;
-		BITEventNodeInfo[] array2 = eventMarkInfoMap.Values.ToArray();
-		if (array2 != null)
+		float[] markPosXArr = eventMarkInfoMap.Keys.ToArray();
+		BITEventNodeInfo eventInfo = null;
+		BITEventNodeInfo[] eventInfoArr = eventMarkInfoMap.Values.ToArray();
+		if (eventInfoArr != null)
 		{
-			num = array2.Length;
-			for (int i = 0; i < num; i++)
+			eventTotal = eventInfoArr.Length;
+			for (int i = 0; i < eventTotal; i++)
 			{
-				bITEventNodeInfo = array2[i];
-				if (bITEventNodeInfo.serialNum != num - i)
+				eventInfo = eventInfoArr[i];
+				if (eventInfo.serialNum != eventTotal - i)
 				{
-					key = array[i];
-					bITEventNodeInfo.serialNum = num - i;
-					eventMarkInfoMap[key] = bITEventNodeInfo;
+					key = markPosXArr[i];
+					eventInfo.serialNum = eventTotal - i;
+					eventMarkInfoMap[key] = eventInfo;
 				}
 			}
 		}
-		int count = eventMarkInfoMap.Count;
-		int count2 = markObjPositionXMap.Count;
-		Debug.Log("eventCount________________________" + count + "EventMarkCount____" + count2);
+		int infoCount = eventMarkInfoMap.Count;
+		int markCount = markObjPositionXMap.Count;
+		Debug.Log("eventCount________________________" + infoCount + "EventMarkCount____" + markCount);
 	}
 
 	public void hiddenDetail()
