@@ -159,7 +159,7 @@ public class CCBeatNode : CCNode
 	private void drawFretNum(int index, int fret, Vector2 point)
 	{
 		int digitCount = 0;
-		GameObject gameObject = null;
+		GameObject fretNumNode = null;
 		GameObject secondDigitNode = null;
 		Sprite sprite = null;
 		Sprite secondDigitSprite = null;
@@ -168,18 +168,18 @@ public class CCBeatNode : CCNode
 		digitCount = fretText.Length;
 		if (fretArr != null && fretArr[index] == fret)
 		{
-			gameObject = spriteNode.clone(true, "deadNode");
-			gameObject.setColor(Color.black);
-			gameObject.setAnchorPoint(new Vector2(0.5f, 0.5f));
-			gameObject.setPosition(point);
-			gameObject.setScale(deadScale);
+			fretNumNode = spriteNode.clone(true, "deadNode");
+			fretNumNode.setColor(Color.black);
+			fretNumNode.setAnchorPoint(new Vector2(0.5f, 0.5f));
+			fretNumNode.setPosition(point);
+			fretNumNode.setScale(deadScale);
 		}
 		else
 		{
-			gameObject = spriteNode.clone(isClone: true, "noteNumNode-" + fretText[0].ToString());
-			sprite = gameObject.getSprite();
-			gameObject.setColor(Color.black);
-			gameObject.setScale(fretScale);
+			fretNumNode = spriteNode.clone(isClone: true, "noteNumNode-" + fretText[0].ToString());
+			sprite = fretNumNode.getSprite();
+			fretNumNode.setColor(Color.black);
+			fretNumNode.setScale(fretScale);
 			if (digitCount > 1)
 			{
 				float width = 0f;
@@ -188,8 +188,8 @@ public class CCBeatNode : CCNode
 				secondDigitSprite = secondDigitNode.getSprite();
 				width = sprite.rect.width;
 				secondDigitWidth = secondDigitSprite.rect.width;
-				gameObject.setAnchorPoint(new Vector2(0.5f, 0.5f));
-				gameObject.setPosition(new Vector2(point.x - width / 2f, point.y));
+				fretNumNode.setAnchorPoint(new Vector2(0.5f, 0.5f));
+				fretNumNode.setPosition(new Vector2(point.x - width / 2f, point.y));
 				secondDigitNode.setAnchorPoint(new Vector2(0.5f, 0.5f));
 				secondDigitNode.setPosition(new Vector2(point.x + secondDigitWidth / 2f, point.y));
 				secondDigitNode.setColor(Color.black);
@@ -197,11 +197,11 @@ public class CCBeatNode : CCNode
 			}
 			else
 			{
-				gameObject.setAnchorPoint(new Vector2(0.5f, 0.5f));
-				gameObject.setPosition(point);
+				fretNumNode.setAnchorPoint(new Vector2(0.5f, 0.5f));
+				fretNumNode.setPosition(point);
 			}
 		}
-		this.gameObject.addChild(gameObject);
+		this.gameObject.addChild(fretNumNode);
 		if ((UnityEngine.Object)secondDigitNode != (UnityEngine.Object)null)
 		{
 			this.gameObject.addChild(secondDigitNode);
@@ -217,15 +217,15 @@ public class CCBeatNode : CCNode
 			noteCount = noteRenderArr.Length;
 			if (CCCalculationManager.useBackNodeShader && !noShader)
 			{
-				GameObject gameObject = this.spriteNode.clone(isClone: false, "backNode");
-				MeshFilter component = gameObject.GetComponent<MeshFilter>();
+				GameObject backNode = this.spriteNode.clone(isClone: false, "backNode");
+				MeshFilter component = backNode.GetComponent<MeshFilter>();
 				component.mesh.Clear();
 				component.mesh.vertices = CCCalculationManager.beatBackVertexArr[beatRender.beatRenderIndex];
 				component.mesh.triangles = CCCalculationManager.beatBackIndexArr[beatRender.beatRenderIndex];
 				component.mesh.uv = CCCalculationManager.beatBackUvArr[beatRender.beatRenderIndex];
 				component.mesh.colors = CCCalculationManager.beatBackColorArr[beatRender.beatRenderIndex];
-				gameObject.setPositionZ(1f);
-				this.gameObject.addChild(gameObject);
+				backNode.setPositionZ(1f);
+				this.gameObject.addChild(backNode);
 			}
 			Vector2 notePoint = new Vector2();
 			for (int i = 0; i < noteCount; i++)
@@ -234,15 +234,15 @@ public class CCBeatNode : CCNode
 				byte index = noteRenderArr[i].index;
 				notePoint.x = radius;
 				notePoint.y = yArr[stringNum - 1 - index];
-				GameObject gameObject;
+				GameObject noteBackNode;
 				if (!CCCalculationManager.useBackNodeShader || noShader)
 				{
-					gameObject = this.spriteNode.clone(isClone: true, "backNode1");
-					gameObject.setAnchorPoint(new Vector2(0.5f, 0.5f));
-					gameObject.setPosition(new Vector3(notePoint.x, notePoint.y, 2f));
-					gameObject.setColor(Color.white);
-					gameObject.setScale(1f, 1f);
-					this.gameObject.addChild(gameObject);
+					noteBackNode = this.spriteNode.clone(isClone: true, "backNode1");
+					noteBackNode.setAnchorPoint(new Vector2(0.5f, 0.5f));
+					noteBackNode.setPosition(new Vector3(notePoint.x, notePoint.y, 2f));
+					noteBackNode.setColor(Color.white);
+					noteBackNode.setScale(1f, 1f);
+					this.gameObject.addChild(noteBackNode);
 				}
 				if (!hasStroke || !matchChord)
 				{
@@ -599,24 +599,24 @@ public class CCBeatNode : CCNode
 
 	private float _drawUpTie(GameObject parent, Vector2 point, float width)
 	{
-		GameObject gameObject = null;
+		GameObject tieNode = null;
 		Sprite tileSprite = spriteSet.tileSprite;
-		gameObject = spriteNode.clone(isClone: true, "spriteNode");
-		gameObject.setSprite(tileSprite, isClone: true);
+		tieNode = spriteNode.clone(isClone: true, "spriteNode");
+		tieNode.setSprite(tileSprite, isClone: true);
 		Vector2 size = tileSprite.rect.size;
 		float scaleY = 0.6f;
 		float scaleX = width / size.x;
-		gameObject.setRotation(180f);
-		gameObject.setScale(scaleX, scaleY);
-		gameObject.setPosition(new Vector2(point.x + width / 2f, point.y + tileSprite.rect.height * scaleY / 2f));
-		gameObject.setColor(Color.black);
-		parent.addChild(gameObject);
+		tieNode.setRotation(180f);
+		tieNode.setScale(scaleX, scaleY);
+		tieNode.setPosition(new Vector2(point.x + width / 2f, point.y + tileSprite.rect.height * scaleY / 2f));
+		tieNode.setColor(Color.black);
+		parent.addChild(tieNode);
 		return point.y + tileSprite.rect.height * scaleY;
 	}
 
 	private void _drawStroke(GameObject parent, float y1, float y2, float x, int direction, int type = 0)
 	{
-		GameObject gameObject = null;
+		GameObject lineNode = null;
 		GameObject arrowNode = null;
 		Sprite sprite = null;
 		Sprite arrowSprite = null;
@@ -630,14 +630,14 @@ public class CCBeatNode : CCNode
 		lineHeight = Math.Abs(y1 - y2) + 2f * radius;
 		if (type == 0)
 		{
-			gameObject = spriteNode.clone(isClone: true, "unitBarNode");
-			sprite = gameObject.getSprite();
+			lineNode = spriteNode.clone(isClone: true, "unitBarNode");
+			sprite = lineNode.getSprite();
 		}
 		else
 		{
-			gameObject = spriteNode.clone(isClone: true, "spriteNode");
+			lineNode = spriteNode.clone(isClone: true, "spriteNode");
 			sprite = spriteSet.arpeggioSprite;
-			gameObject.setSprite(sprite, isClone: true);
+			lineNode.setSprite(sprite, isClone: true);
 		}
 		arrowNode = spriteNode.clone(isClone: true, "spriteNode");
 		arrowSprite = ((direction != 0) ? spriteSet.downarrowSprite : spriteSet.uparrowSprite);
@@ -651,32 +651,32 @@ public class CCBeatNode : CCNode
 		lineX = ((!matchChord) ? (x - sprite.rect.width * scaleX) : (x + radius - sprite.rect.width / 2f * scaleX));
 		lineY = ((y1 > y2) ? y2 : y1);
 		lineY -= radius;
-		gameObject.setAnchorPoint(new Vector2(0f, 0f));
-		gameObject.setPosition(new Vector2(lineX + lineWidth / 2f, lineY + lineHeight / 2f));
-		gameObject.setScale(scaleX, scaleY);
-		gameObject.setColor(Color.black);
+		lineNode.setAnchorPoint(new Vector2(0f, 0f));
+		lineNode.setPosition(new Vector2(lineX + lineWidth / 2f, lineY + lineHeight / 2f));
+		lineNode.setScale(scaleX, scaleY);
+		lineNode.setColor(Color.black);
 		arrowX = ((!matchChord) ? (x - sprite.rect.width / 2f * scaleX) : (x + radius));
 		arrowY = ((direction != 0) ? lineY : (lineY + lineHeight));
 		arrowNode.setAnchorPoint(new Vector2(0.5f, 0f));
 		arrowNode.setPosition(new Vector2(arrowX, arrowY));
 		arrowNode.setColor(Color.black);
 		arrowNode.setScale(1f, 1f);
-		parent.addChild(gameObject);
+		parent.addChild(lineNode);
 		parent.addChild(arrowNode);
 	}
 
 	private void _drawHPS(GameObject parent, Vector2 point, int type = 0)
 	{
-		GameObject gameObject = null;
+		GameObject hpsNode = null;
 		Sprite sprite = null;
-		gameObject = spriteNode.clone(isClone: true, "spriteNode");
+		hpsNode = spriteNode.clone(isClone: true, "spriteNode");
 		sprite = ((type != 0) ? ((type == 1) ? spriteSet.hammerOnOrPullOff2Sprite : spriteSet.hammerOnOrPullOff1Sprite) : spriteSet.slideSprite);
-		gameObject.setSprite(sprite, isClone: true);
-		gameObject.setAnchorPoint(new Vector2(0.5f, 0.5f));
-		gameObject.setPosition(new Vector2(point.x, point.y + sprite.rect.height / 2f));
-		gameObject.setColor(Color.black);
-		gameObject.setScale(fretScale);
-		parent.addChild(gameObject);
+		hpsNode.setSprite(sprite, isClone: true);
+		hpsNode.setAnchorPoint(new Vector2(0.5f, 0.5f));
+		hpsNode.setPosition(new Vector2(point.x, point.y + sprite.rect.height / 2f));
+		hpsNode.setColor(Color.black);
+		hpsNode.setScale(fretScale);
+		parent.addChild(hpsNode);
 	}
 
 	private void drawBend()
@@ -703,26 +703,26 @@ public class CCBeatNode : CCNode
 
 	private void _drawBend(GameObject parent, float x, float y, int type = 1)
 	{
-		GameObject gameObject = null;
+		GameObject bendNode = null;
 		Sprite sprite = null;
 		float scaleX = 1f;
 		float scaleY = 1f;
 		float posX = 0f;
 		float posY = 0f;
-		gameObject = spriteNode.clone(isClone: true, "spriteNode");
+		bendNode = spriteNode.clone(isClone: true, "spriteNode");
 		sprite = spriteSet.bendSpriteMap[type.ToString()];
-		gameObject.setSprite(sprite, isClone: true);
+		bendNode.setSprite(sprite, isClone: true);
 		posX = x + radius * 2f + sprite.rect.width / 2f;
 		posY = y + sprite.rect.height / 2f;
 		if (type > 2)
 		{
 			posX -= 8f;
 		}
-		gameObject.setAnchorPoint(new Vector2(0f, 0f));
-		gameObject.setPosition(new Vector2(posX, posY));
-		gameObject.setScale(scaleX, scaleY);
-		gameObject.setColor(Color.black);
-		parent.addChild(gameObject);
+		bendNode.setAnchorPoint(new Vector2(0f, 0f));
+		bendNode.setPosition(new Vector2(posX, posY));
+		bendNode.setScale(scaleX, scaleY);
+		bendNode.setColor(Color.black);
+		parent.addChild(bendNode);
 	}
 
 	private void drawHarmonic()
@@ -746,20 +746,20 @@ public class CCBeatNode : CCNode
 
 	private void _drawHarmonic(GameObject parent, float x, float y, int type = 1)
 	{
-		GameObject gameObject = null;
+		GameObject harmonicNode = null;
 		Sprite sprite = null;
 		float posX = 0f;
 		float posY = 0f;
-		gameObject = spriteNode.clone(isClone: true, "spriteNode");
+		harmonicNode = spriteNode.clone(isClone: true, "spriteNode");
 		sprite = ((type != 1) ? spriteSet.harmonic2Sprite : spriteSet.harmonic1Sprite);
-		gameObject.setSprite(sprite, isClone: true);
+		harmonicNode.setSprite(sprite, isClone: true);
 		posX = x - sprite.rect.width / 2f;
 		posY = y;
-		gameObject.setAnchorPoint(new Vector2(0.5f, 0.5f));
-		gameObject.setPosition(new Vector2(posX, posY));
-		gameObject.setScale(fretScale);
-		gameObject.setColor(Color.black);
-		parent.addChild(gameObject);
+		harmonicNode.setAnchorPoint(new Vector2(0.5f, 0.5f));
+		harmonicNode.setPosition(new Vector2(posX, posY));
+		harmonicNode.setScale(fretScale);
+		harmonicNode.setColor(Color.black);
+		parent.addChild(harmonicNode);
 	}
 
 	private void drawPalmMute()
@@ -784,21 +784,21 @@ public class CCBeatNode : CCNode
 
 	private void _drawPalmMute(GameObject parent, float x, float y)
 	{
-		GameObject gameObject = null;
+		GameObject palmMuteNode = null;
 		Sprite sprite = null;
 		float palmMuteScale = 80f / 100f;
 		float posX = 0f;
 		float posY = 0f;
-		gameObject = spriteNode.clone(isClone: true, "spriteNode");
+		palmMuteNode = spriteNode.clone(isClone: true, "spriteNode");
 		sprite = spriteSet.palmMuteSprite;
-		gameObject.setSprite(sprite, isClone: true);
+		palmMuteNode.setSprite(sprite, isClone: true);
 		posX = x + radius;
 		posY = y + radius + sprite.rect.height;
-		gameObject.setAnchorPoint(new Vector2(0.5f, 0.5f));
-		gameObject.setPosition(new Vector2(posX, posY));
-		gameObject.setScale(palmMuteScale * fretScale);
-		gameObject.setColor(Color.black);
-		parent.addChild(gameObject);
+		palmMuteNode.setAnchorPoint(new Vector2(0.5f, 0.5f));
+		palmMuteNode.setPosition(new Vector2(posX, posY));
+		palmMuteNode.setScale(palmMuteScale * fretScale);
+		palmMuteNode.setColor(Color.black);
+		parent.addChild(palmMuteNode);
 	}
 
 	private void drawTimeSignature(float x)
@@ -903,14 +903,14 @@ public class CCBeatNode : CCNode
 		{
 			for (int i = 0; i < length; i++)
 			{
-				GameObject gameObject = spriteNode.clone(isClone: true, string.Empty);
+				GameObject digitNode = spriteNode.clone(isClone: true, string.Empty);
 				Sprite sprite = dict[numText[i].ToString()];
-				gameObject.setSprite(sprite, isClone: true);
-				gameObject.setAnchorPoint(new Vector2(0f, 0f));
-				gameObject.setPosition(new Vector2(x + offsetArr[i], y));
-				gameObject.setScale(scale, scale);
-				gameObject.setColor(color);
-				parent.addChild(gameObject);
+				digitNode.setSprite(sprite, isClone: true);
+				digitNode.setAnchorPoint(new Vector2(0f, 0f));
+				digitNode.setPosition(new Vector2(x + offsetArr[i], y));
+				digitNode.setScale(scale, scale);
+				digitNode.setColor(color);
+				parent.addChild(digitNode);
 			}
 		}
 		else if (type == 1)
@@ -919,39 +919,39 @@ public class CCBeatNode : CCNode
 			int i = halfLength - 1;
 			for (; i >= 0; i--)
 			{
-				GameObject gameObject = spriteNode.clone(isClone: true, string.Empty);
+				GameObject digitNode = spriteNode.clone(isClone: true, string.Empty);
 				Sprite sprite = dict[numText[i].ToString()];
-				gameObject.setSprite(sprite, isClone: true);
-				gameObject.setAnchorPoint(new Vector2(0f, 0.5f));
-				gameObject.setPosition(new Vector2(x - leftOffsetArr[i] - sprite.rect.width, y));
-				gameObject.setScale(scale, scale);
-				gameObject.setColor(color);
-				parent.addChild(gameObject);
+				digitNode.setSprite(sprite, isClone: true);
+				digitNode.setAnchorPoint(new Vector2(0f, 0.5f));
+				digitNode.setPosition(new Vector2(x - leftOffsetArr[i] - sprite.rect.width, y));
+				digitNode.setScale(scale, scale);
+				digitNode.setColor(color);
+				parent.addChild(digitNode);
 			}
 			halfLength = length / 2 + length % 2;
 			int k = halfLength;
 			for (int l = 0; k < length; k++, l++)
 			{
-				GameObject gameObject = spriteNode.clone(isClone: true, string.Empty);
+				GameObject digitNode = spriteNode.clone(isClone: true, string.Empty);
 				Sprite sprite = dict[numText[k].ToString()];
-				gameObject.setSprite(sprite, isClone: true);
-				gameObject.setAnchorPoint(new Vector2(0f, 0.5f));
-				gameObject.setPosition(new Vector2(x + offsetArr[l], y));
-				gameObject.setScale(scale, scale);
-				gameObject.setColor(color);
-				parent.addChild(gameObject);
+				digitNode.setSprite(sprite, isClone: true);
+				digitNode.setAnchorPoint(new Vector2(0f, 0.5f));
+				digitNode.setPosition(new Vector2(x + offsetArr[l], y));
+				digitNode.setScale(scale, scale);
+				digitNode.setColor(color);
+				parent.addChild(digitNode);
 			}
 			if (length % 2 == 1)
 			{
-				GameObject gameObject = spriteNode.clone(isClone: true, string.Empty);
+				GameObject digitNode = spriteNode.clone(isClone: true, string.Empty);
 				int middleIndex = length / 2;
 				Sprite sprite = dict[numText[middleIndex].ToString()];
-				gameObject.setSprite(sprite, isClone: true);
-				gameObject.setAnchorPoint(new Vector2(0.5f, 0.5f));
-				gameObject.setPosition(new Vector2(x, y));
-				gameObject.setScale(scale, scale);
-				gameObject.setColor(color);
-				parent.addChild(gameObject);
+				digitNode.setSprite(sprite, isClone: true);
+				digitNode.setAnchorPoint(new Vector2(0.5f, 0.5f));
+				digitNode.setPosition(new Vector2(x, y));
+				digitNode.setScale(scale, scale);
+				digitNode.setColor(color);
+				parent.addChild(digitNode);
 			}
 		}
 		return result;
@@ -959,35 +959,35 @@ public class CCBeatNode : CCNode
 
 	private void drawSelected(Color color)
 	{
-		GameObject gameObject = null;
+		GameObject selectedNode = null;
 		Sprite unitBarSprite = spriteSet.unitBarSprite;
 		float scaleX = 10f;
 		float scaleY = 50f;
 		float posX = 0f;
 		float posY = 0f;
-		gameObject = spriteNode.clone(isClone: true, "spriteNode");
-		gameObject.setSprite(unitBarSprite, isClone: true);
+		selectedNode = spriteNode.clone(isClone: true, "spriteNode");
+		selectedNode.setSprite(unitBarSprite, isClone: true);
 		posX = radius;
 		posY = spaceHeight * (float)stringNum / 2f;
-		gameObject.setAnchorPoint(new Vector2(0f, 0f));
-		gameObject.setPosition(new Vector2(posX, posY));
-		gameObject.setScale(scaleX, scaleY);
-		gameObject.setColor(color);
-		gameObject.setOpacity(0.4f);
-		this.gameObject.addChild(gameObject);
+		selectedNode.setAnchorPoint(new Vector2(0f, 0f));
+		selectedNode.setPosition(new Vector2(posX, posY));
+		selectedNode.setScale(scaleX, scaleY);
+		selectedNode.setColor(color);
+		selectedNode.setOpacity(0.4f);
+		this.gameObject.addChild(selectedNode);
 	}
 
 	public void drawBallPath(float[] ballYArr, Vector3[] vertexArr = null, Vector2[] uvArr = null, int[] indexArr = null)
 	{
 		if (CCCalculationManager.useBallPathShader)
 		{
-			GameObject gameObject = this.spriteNode.clone(isClone: false, "pointPath");
-			MeshFilter component = gameObject.GetComponent<MeshFilter>();
+			GameObject pointPathNode = this.spriteNode.clone(isClone: false, "pointPath");
+			MeshFilter component = pointPathNode.GetComponent<MeshFilter>();
 			component.mesh.Clear();
 			component.mesh.vertices = vertexArr;
 			component.mesh.triangles = indexArr;
 			component.mesh.uv = uvArr;
-			this.gameObject.addChild(gameObject);
+			this.gameObject.addChild(pointPathNode);
 		}
 		else
 		{

@@ -101,11 +101,11 @@ public class TimeLineBar : MonoBehaviour
 			markCount = objArr.Length;
 			for (int i = 0; i < markCount; i++)
 			{
-				GameObject gameObject = objArr[i];
-				GameObject numTextObj = GameObjectPanelExtend.getChildByName(gameObject, "NumText");
-				GameObject frameImgObj = GameObjectPanelExtend.getChildByName(gameObject, "FrameImg");
-				GameObject backgroundImgObj = GameObjectPanelExtend.getChildByName(gameObject, "BackgroundImg");
-				GameObject spotImgObj = GameObjectPanelExtend.getChildByName(gameObject, "SpotImg");
+				GameObject markObj = objArr[i];
+				GameObject numTextObj = GameObjectPanelExtend.getChildByName(markObj, "NumText");
+				GameObject frameImgObj = GameObjectPanelExtend.getChildByName(markObj, "FrameImg");
+				GameObject backgroundImgObj = GameObjectPanelExtend.getChildByName(markObj, "BackgroundImg");
+				GameObject spotImgObj = GameObjectPanelExtend.getChildByName(markObj, "SpotImg");
 				if (mode == 1 || mode == 2)
 				{
 					GameObjectPanelExtend.setVisible(numTextObj, false);
@@ -180,16 +180,16 @@ public class TimeLineBar : MonoBehaviour
 			absoluteTime = eventInfo.absoluteTime;
 			serialNumText = eventInfo.serialNum + string.Empty;
 			markPosX = totalLength - (i + 0.5f) * markWidth;
-			GameObject gameObject = GameObjectPanelExtend.clone(flagMarkObj);
-			GameObjectPanelExtend.setPositionX(gameObject, markPosX);
-			gameObject.name = absoluteTime + string.Empty;
-			GameObjectPanelExtend.setParent(gameObject, base.gameObject);
-			GameObject numTextObj = GameObjectPanelExtend.getChildByName(gameObject, "NumText");
+			GameObject markObj = GameObjectPanelExtend.clone(flagMarkObj);
+			GameObjectPanelExtend.setPositionX(markObj, markPosX);
+			markObj.name = absoluteTime + string.Empty;
+			GameObjectPanelExtend.setParent(markObj, base.gameObject);
+			GameObject numTextObj = GameObjectPanelExtend.getChildByName(markObj, "NumText");
 			GameObjectPanelExtend.setText(numTextObj, serialNumText);
 			GameObjectPanelExtend.setColor(numTextObj, Color.white);
-			GameObject backgroundImgObj = GameObjectPanelExtend.getChildByName(gameObject, "BackgroundImg");
-			GameObject spotImgObj = GameObjectPanelExtend.getChildByName(gameObject, "SpotImg");
-			GameObject frameImgObj = GameObjectPanelExtend.getChildByName(gameObject, "FrameImg");
+			GameObject backgroundImgObj = GameObjectPanelExtend.getChildByName(markObj, "BackgroundImg");
+			GameObject spotImgObj = GameObjectPanelExtend.getChildByName(markObj, "SpotImg");
+			GameObject frameImgObj = GameObjectPanelExtend.getChildByName(markObj, "FrameImg");
 			if (eventInfo.eventType == BITEventType.BITEventType_BranchTimeline)
 			{
 				GameObjectPanelExtend.setColor(backgroundImgObj, colorPractice);
@@ -202,7 +202,7 @@ public class TimeLineBar : MonoBehaviour
 				GameObjectPanelExtend.setColor(spotImgObj, colorShow);
 				GameObjectPanelExtend.setColor(frameImgObj, colorShow);
 			}
-			markObjPositionXMap[markPosX] = gameObject;
+			markObjPositionXMap[markPosX] = markObj;
 			eventMarkInfoMap[markPosX] = eventInfo;
 			if (mode == 0)
 			{
@@ -244,16 +244,16 @@ public class TimeLineBar : MonoBehaviour
 			serialNumText = info.serialNum + string.Empty;
 			totalLength = (int)GameObjectPanelExtend.getContentRectSize(base.gameObject).x;
 			markPosX = totalLength - (markCount + 0.5f) * markWidth;
-			GameObject gameObject = GameObjectPanelExtend.clone(flagMarkObj);
-			GameObjectPanelExtend.setPositionX(gameObject, markPosX);
-			gameObject.name = absoluteTime + string.Empty;
-			GameObjectPanelExtend.setParent(gameObject, base.gameObject);
-			GameObject numTextObj = GameObjectPanelExtend.getChildByName(gameObject, "NumText");
+			GameObject markObj = GameObjectPanelExtend.clone(flagMarkObj);
+			GameObjectPanelExtend.setPositionX(markObj, markPosX);
+			markObj.name = absoluteTime + string.Empty;
+			GameObjectPanelExtend.setParent(markObj, base.gameObject);
+			GameObject numTextObj = GameObjectPanelExtend.getChildByName(markObj, "NumText");
 			GameObjectPanelExtend.setText(numTextObj, serialNumText);
 			GameObjectPanelExtend.setColor(numTextObj, Color.white);
-			GameObject backgroundImgObj = GameObjectPanelExtend.getChildByName(gameObject, "BackgroundImg");
-			GameObject spotImgObj = GameObjectPanelExtend.getChildByName(gameObject, "SpotImg");
-			GameObject frameImgObj = GameObjectPanelExtend.getChildByName(gameObject, "FrameImg");
+			GameObject backgroundImgObj = GameObjectPanelExtend.getChildByName(markObj, "BackgroundImg");
+			GameObject spotImgObj = GameObjectPanelExtend.getChildByName(markObj, "SpotImg");
+			GameObject frameImgObj = GameObjectPanelExtend.getChildByName(markObj, "FrameImg");
 			if (info.eventType == BITEventType.BITEventType_BranchTimeline)
 			{
 				GameObjectPanelExtend.setColor(backgroundImgObj, colorPractice);
@@ -266,7 +266,7 @@ public class TimeLineBar : MonoBehaviour
 				GameObjectPanelExtend.setColor(spotImgObj, colorShow);
 				GameObjectPanelExtend.setColor(frameImgObj, colorShow);
 			}
-			markObjPositionXMap[markPosX] = gameObject;
+			markObjPositionXMap[markPosX] = markObj;
 			eventMarkInfoMap[markPosX] = info;
 			eventCount = eventMarkInfoMap.Count;
 			if (mode == 0)
