@@ -141,7 +141,7 @@ public class SelectTeacherPanle : MonoBehaviour {
         }
         APIRequest.Create("http://api.musicapp.example:2525/v3/").Send("GET", url, null, this, (APIRequest apiRequest, long responseCode, string responseText) =>
         {
-            if (responseCode == 200)
+            if (responseCode == 200 && !string.IsNullOrEmpty(responseText))
             {
                 JsonEncodTeacher(is_tutorial, responseText, false);
             }
@@ -155,10 +155,6 @@ public class SelectTeacherPanle : MonoBehaviour {
     {
         if (!isexit)
         {
-            if (string.IsNullOrEmpty(json))
-            {
-                return;
-            }
             if (!string.IsNullOrEmpty(json))
             {
                 if (teacherJson == json)
