@@ -23,6 +23,7 @@ public class UserInfoPanel : MonoBehaviour
 
     public void OnLogoutClick()
     {
+        Singleton<UserHelper>.Instance.LogOut();
         OnCloseClick();
     }
 

@@ -216,5 +216,10 @@ public class AccountTests : AppTest
         Assert.Equal(new[] { "13800001111", "未解锁", "Version:" + Application.version }, new[] { info.phoneText, info.statusText, info.versionText }.Select(t => t.text));
         Click(info, "closeButton");
         Assert.False(info.gameObject.activeSelf);
+
+        info.gameObject.SetActive(true);
+        Click(info, "logoutButton");
+        Assert.False(info.gameObject.activeSelf);
+        Assert.False(Singleton<UserHelper>.Instance.isLoggedIn);
     }
 }
