@@ -152,11 +152,11 @@ public class NativeBridgeHelper : MonoBehaviour
         {
             Singleton<PanelManager>.Instance.ShowDialogPanel((int index) =>
             {
-                Singleton<EventManager>.Instance.Send("ExecuteChangeInstrument", new object[] { insType });
                 UnitySingleton<AudioManager>.Instance.PlayOpenSound();
                 Singleton<PanelManager>.Instance.PopPanel();
                 if (index == (int)DialogType.Sure)
                 {
+                    Singleton<EventManager>.Instance.Send("ExecuteChangeInstrument", new object[] { insType });
                     msgJumpTo(type, val);
                 }
 

@@ -76,6 +76,10 @@ public class BridgeTests : AppTest
         Assert.StartsWith("nativeBridge_openURL(http://www.learnapp.example/files/web/shop.html?t=", AndroidHost.Calls.Last());
         bridge.SendMessage("onMessageClick", "1-31-1"); // of the ukulele's parenting course: asks to switch the instrument first
         EngineLoop.Step();
+        Click(Find<TipsPanle>().messageConfirmBtn.gameObject); // "取消": no switch
+        Assert.Equal(InstrumentType.guitar, Singleton<ApplicationData>.Instance.instrumentType);
+        bridge.SendMessage("onMessageClick", "1-31-1");
+        EngineLoop.Step();
         Assert.Equal("是否切换乐器类型？", Find<TipsPanle>().messageBoxMessafeTxt.text);
         Click(Find<TipsPanle>().messageCancleBtn.gameObject); // "确定"
         Assert.Equal(InstrumentType.ukulele, Singleton<ApplicationData>.Instance.instrumentType);
