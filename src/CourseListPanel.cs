@@ -587,19 +587,21 @@ public class CourseListPanel : MonoBehaviour
             int userid = (int)jsonData["data"][i]["user"]["id"];
             int userStuCount= (int)jsonData["data"][i]["user"]["students_count"];
 
+            string voice_a_url = string.Empty, voice_b_url = string.Empty, voice_c_url = string.Empty;
+            string voice_d_url = string.Empty, voice_e_url = string.Empty, voice_f_url = string.Empty;
             if (jsonData["data"][i]["user"]["voice"] != null)
             {
-                string voice_a_url = jsonData["data"][i]["user"]["voice"]["voice_a_url"].ToString();
-                string voice_b_url = jsonData["data"][i]["user"]["voice"]["voice_b_url"].ToString();
-                string voice_c_url = jsonData["data"][i]["user"]["voice"]["voice_c_url"].ToString();
-                string voice_d_url = jsonData["data"][i]["user"]["voice"]["voice_d_url"].ToString();
-                string voice_e_url = jsonData["data"][i]["user"]["voice"]["voice_e_url"].ToString();
-                string voice_f_url = jsonData["data"][i]["user"]["voice"]["voice_f_url"].ToString();
-                Teacher teacher = new Teacher(serviceScore, teacher_description, nickname, avatar_url, userStuCount,
-                                userid, voice_a_url, voice_b_url, voice_c_url, voice_d_url, voice_e_url, voice_f_url);
-                HightCourceData courceData = new HightCourceData(name, price, lessons_count, completed_lessons_count, studied_count, ispublish, id, cover_url, teacher);
-                Singleton<StudentData>.Instance.hightcourceList.Add(courceData);
+                voice_a_url = jsonData["data"][i]["user"]["voice"]["voice_a_url"].ToString();
+                voice_b_url = jsonData["data"][i]["user"]["voice"]["voice_b_url"].ToString();
+                voice_c_url = jsonData["data"][i]["user"]["voice"]["voice_c_url"].ToString();
+                voice_d_url = jsonData["data"][i]["user"]["voice"]["voice_d_url"].ToString();
+                voice_e_url = jsonData["data"][i]["user"]["voice"]["voice_e_url"].ToString();
+                voice_f_url = jsonData["data"][i]["user"]["voice"]["voice_f_url"].ToString();
             }
+            Teacher teacher = new Teacher(serviceScore, teacher_description, nickname, avatar_url, userStuCount,
+                            userid, voice_a_url, voice_b_url, voice_c_url, voice_d_url, voice_e_url, voice_f_url);
+            HightCourceData courceData = new HightCourceData(name, price, lessons_count, completed_lessons_count, studied_count, ispublish, id, cover_url, teacher);
+            Singleton<StudentData>.Instance.hightcourceList.Add(courceData);
             
 
 		}

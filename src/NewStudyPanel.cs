@@ -482,19 +482,21 @@ public class NewStudyPanel : MonoBehaviour
             int _students_count = (int)jsonData["data"][i]["user"]["students_count"];
 
             HightCourceData newCourceData;
+            string _voiceurlA = string.Empty, _voiceurlB = string.Empty, _voiceurlC = string.Empty;
+            string _voiceurlD = string.Empty, _voiceurlE = string.Empty, _voiceurlF = string.Empty;
             if (jsonData["data"][i]["user"]["voice"] != null)
             {
-                string _voiceurlA = jsonData["data"][i]["user"]["voice"]["voice_a_url"].ToString();
-                string _voiceurlB = jsonData["data"][i]["user"]["voice"]["voice_b_url"].ToString();
-                string _voiceurlC = jsonData["data"][i]["user"]["voice"]["voice_c_url"].ToString();
-                string _voiceurlD = jsonData["data"][i]["user"]["voice"]["voice_d_url"].ToString();
-                string _voiceurlE = jsonData["data"][i]["user"]["voice"]["voice_e_url"].ToString();
-                string _voiceurlF = jsonData["data"][i]["user"]["voice"]["voice_f_url"].ToString();
-
-                Teacher _teacher = new Teacher(_teacher_serve_score, _teacher_description, _nickname, _avatar_urlstr, _students_count, _tuid, _voiceurlA, _voiceurlB, _voiceurlC, _voiceurlD, _voiceurlE, _voiceurlF);
-                newCourceData = new HightCourceData(_title, _price, _lessons_count, _completed_lessons_count, _studied_count, _clearance_to_unlock, _id, _imgurl, _teacher);
-                Singleton<StudentData>.Instance.hightcourceList.Add(newCourceData);
+                _voiceurlA = jsonData["data"][i]["user"]["voice"]["voice_a_url"].ToString();
+                _voiceurlB = jsonData["data"][i]["user"]["voice"]["voice_b_url"].ToString();
+                _voiceurlC = jsonData["data"][i]["user"]["voice"]["voice_c_url"].ToString();
+                _voiceurlD = jsonData["data"][i]["user"]["voice"]["voice_d_url"].ToString();
+                _voiceurlE = jsonData["data"][i]["user"]["voice"]["voice_e_url"].ToString();
+                _voiceurlF = jsonData["data"][i]["user"]["voice"]["voice_f_url"].ToString();
             }
+
+            Teacher _teacher = new Teacher(_teacher_serve_score, _teacher_description, _nickname, _avatar_urlstr, _students_count, _tuid, _voiceurlA, _voiceurlB, _voiceurlC, _voiceurlD, _voiceurlE, _voiceurlF);
+            newCourceData = new HightCourceData(_title, _price, _lessons_count, _completed_lessons_count, _studied_count, _clearance_to_unlock, _id, _imgurl, _teacher);
+            Singleton<StudentData>.Instance.hightcourceList.Add(newCourceData);
         }
 
         RefreshCouese();
