@@ -17,7 +17,7 @@ public class APIRequest
     public delegate void DownloadCompleteCallback(APIRequest apiRequest, bool isSuccess, int code, string savePath);
 
     // Create(string.Empty) 用的默认接口地址
-    public const string DefaultBaseUrl = "http://api.lessons.example:2525/v3/";
+    public const string DefaultBaseUrl = "https://api.lessons.example:2525/v3/";
 
     // 重试时切换：用 HttpDNS 查到的 IP 直连
     public static bool bUseHttpDNS { get; set; }
